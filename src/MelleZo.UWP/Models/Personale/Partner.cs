@@ -1,0 +1,6 @@
+namespace MelleZo.Models
+{
+    public class Partner : Collaboratore
+    {
+    }
+}

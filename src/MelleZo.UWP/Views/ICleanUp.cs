@@ -1,0 +1,7 @@
+namespace MelleZo.Views
+{
+    internal interface ICleanUp
+    {
+        void CleanUp();
+    }
+}

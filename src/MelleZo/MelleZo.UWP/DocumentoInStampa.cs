@@ -1,0 +1,9 @@
+namespace MelleZo.UWP
+{
+    internal enum DocumentoInStampa
+    {
+        Etichetta,
+        DocumentoIngresso,
+        DocumentoUscita
+    }
+}

@@ -1,0 +1,4 @@
+namespace MelleZo
+{
+    public delegate void Carica(Item item);
+}

@@ -1,0 +1,10 @@
+namespace MelleZo
+{
+    public enum CausaleArrivo
+    {
+        NonSpecificato=0,
+        Acquisto,
+        Reso,
+        CLD
+    }
+}

@@ -1,0 +1,14 @@
+namespace MelleZo
+{
+    public enum CausaleDocumentoUscita
+    {
+        NonSpecificato=0,
+        DDT,
+        Fattura,
+        FatturaDifferita,
+        NotaCredito,
+        NotaDebito,
+        Ricevuta,
+        CLD
+    }
+}

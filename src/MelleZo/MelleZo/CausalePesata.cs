@@ -1,0 +1,11 @@
+namespace MelleZo
+{
+    public enum CausalePesata
+    {
+        NonSpecificato=0,
+        Vendita,
+        Deperimento,
+        ResoAlFornitore,
+        CLD
+    }
+}

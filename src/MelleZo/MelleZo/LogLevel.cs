@@ -1,0 +1,10 @@
+namespace MelleZo
+{
+    public enum LogLevel
+    {
+        None=0,
+        Error,
+        Info,
+        Debug
+    }
+}

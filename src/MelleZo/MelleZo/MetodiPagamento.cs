@@ -1,0 +1,10 @@
+namespace MelleZo
+{
+    public enum MetodiPagamento
+    {
+        Contanti=0,
+        Assegno,
+        Bonifico,
+        CartaBancomat
+    }
+}

@@ -1,0 +1,8 @@
+namespace MelleZo
+{
+    public enum RegimeFiscale
+    {
+        Ordinario=0,
+        NonImponibileArt41
+    }
+}

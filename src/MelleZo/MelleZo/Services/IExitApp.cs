@@ -1,0 +1,7 @@
+namespace MelleZo.Services
+{
+    public interface IExitApp
+    {
+        void ExitApp();
+    }
+}

@@ -1,0 +1,10 @@
+namespace MelleZo
+{
+    public enum Stato
+    {
+        Nessuna_Risposta=0,
+        Accettato,
+        Rifiutato,
+        Firmato
+    }
+}

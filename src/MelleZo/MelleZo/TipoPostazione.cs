@@ -1,0 +1,10 @@
+namespace MelleZo
+{
+    public enum TipoPostazione
+    {
+        Ufficio=0,
+        Esterna,
+        Amministrativa,
+        Dirigente
+    }
+}

@@ -1,0 +1,9 @@
+namespace MelleZo
+{
+    public enum TipoSaldo
+    {
+        NonSpecificato=0,
+        Economico,
+        Imballi
+    }
+}

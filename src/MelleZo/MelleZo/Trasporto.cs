@@ -1,0 +1,10 @@
+namespace MelleZo
+{
+    public enum Trasporto
+    {
+        Nessuno=0,
+        Cedente,
+        Cessionario,
+        Vettore
+    }
+}

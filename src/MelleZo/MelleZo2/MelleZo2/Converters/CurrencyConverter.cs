@@ -1,0 +1,30 @@
+using System;
+using System.Globalization;
+using System.Text.RegularExpressions;
+using Xamarin.Forms;
+
+namespace MelleZo.Converters
+{
+    public class CurrencyConverter: IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return Decimal.Parse(value.ToString()).ToString("c");
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (double.TryParse(value.ToString().Replace('.', ','), NumberStyles.Currency, System.Globalization.CultureInfo.CurrentCulture, out double dbl))
+                return (decimal)dbl;
+            else
+            {
+                var cifre = Regex.Replace(value.ToString(), @"\D", "");
+                if (cifre.Length <= 0) return 0M;
+                else if (!long.TryParse(cifre, out Int64 salvo)) return 0M;
+                else if (salvo <= 0) return 0M;
+                else
+                    return (decimal)salvo / 100M;
+            }
+        }
+    }
+}

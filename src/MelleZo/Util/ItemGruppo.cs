@@ -1,0 +1,7 @@
+namespace MelleZo.Util
+{
+    public class ItemGruppo : Item
+    {
+        public GruppoIVA GruppoIVA { get; set; }
+    }
+}
