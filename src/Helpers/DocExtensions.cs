@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
-using static MelleZo.Util;
+using MelleZo.Util;
 
 namespace MelleZo
 {

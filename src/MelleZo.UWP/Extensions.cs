@@ -11,6 +11,16 @@ namespace MelleZo
 {
     public static class Extensions
     {
+        public static string SplitCamelCase(this string str)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(str ?? "", "(?<=[a-z])(?=[A-Z])|(?<=[A-Z])(?=[A-Z][a-z])|_", " ");
+        }
+
+        public static T BinaryClone<T>(this T obj)
+        {
+            return Serializzatore<T>.BinaryClone(obj);
+        }
+
         public static string GetIdIVA(this IdFiscaleIVA anagrafica)
         {
             return $"{anagrafica.IdPaese}{anagrafica.IdCodice}";

@@ -1,7 +1,6 @@
 using FatturaElettronica.Common;
 using FatturaElettronica.Ordinaria;
 using FatturaElettronica.Ordinaria.BodyElements;
-using MelleZo.Interfaces;
 using MelleZo.Models;
 using MelleZo.Util;
 using MelleZo.Views;
@@ -9,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace MelleZo.ViewModels

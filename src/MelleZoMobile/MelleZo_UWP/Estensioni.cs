@@ -1,5 +1,4 @@
 using MelleZo.Models;
-using MelleZo.Models.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -14,7 +14,7 @@ namespace MelleZo.ViewModels
             DataStoreName = "UWP_Anno_Manager";
         }
 
-        protected override void Caricamento(OptionsToolBars.Item item)
+        protected override void Caricamento(Item item)
         {
             base.Caricamento(item);
 

@@ -29,7 +29,7 @@ namespace MelleZo.ViewModels
             return key;
         }
 
-        protected override void Caricamento(OptionsToolBars.Item item)
+        protected override void Caricamento(Item item)
         {
             var tv = item as Models.TimelineVisit;
             if (tv == null)

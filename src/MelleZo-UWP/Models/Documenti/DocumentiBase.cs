@@ -166,7 +166,7 @@ namespace MelleZo.Models.Documenti
             decimal som3 = Servizi.Sum(o => o.IVA);
 
             decimal somma = som1 + som2 + som3;
-            decimal imponibile = GetImponibile();
+            decimal imponibile = GetImponibile() - Rivalsa;
             if (Rivalsa > decimal.Zero && imponibile > decimal.Zero)
             {
                 // L'imposta va calcolata su imponibile comprensivo di rivalsa.

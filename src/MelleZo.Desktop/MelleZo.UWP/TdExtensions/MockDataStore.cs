@@ -2,15 +2,12 @@ using System;
 using System.Collections;
 using MelleZo;
 using MelleZo.Persist;
-using MelleZo.VisualItems;
 using System.Collections.Generic;
 
 using System.Linq;
 
 
 using System.Threading.Tasks;
-using MelleZo.VisualItems.VisualUtility;
-using MelleZo.VisualItems.Controls;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 

@@ -32,7 +32,7 @@ namespace MelleZo.Models
             }
         }
         [JsonIgnore]
-        public decimal PesoLordo { get { return Lotti.Sum(o => o.Netto + o.Lotto?.Tara * o.NumeroColli ?? 0 * o.NumeroColli) + _tara; } set { OnPropertyChanged("PesoLordo"); } }
+        public decimal PesoLordo { get { return Lotti.Sum(o => o.Netto + (o.Lotto?.Tara ?? 0) * o.NumeroColli) + _tara; } set { OnPropertyChanged("PesoLordo"); } }
 
         public decimal Tara { get { return _tara; } set { SetProperty(ref _tara, value); } }
         public string IdImballo { get { return _idImballo; } set { SetProperty(ref _idImballo, value); } }

@@ -1,17 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
 
-namespace MelleZo.Services
+namespace MelleZo
 {
-    class Deserializzatore<T>
+    public static class Serializzatore<T>
     {
         static Newtonsoft.Json.JsonSerializerSettings setting = new Newtonsoft.Json.JsonSerializerSettings()
         {
             NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore
         };
-        public T Deserializza(byte[] buffer, bool useZip = false)
+        public static T Deserializza(byte[] buffer, bool useZip = false)
         {
             T pagedItems = default(T);
             try
@@ -47,6 +48,44 @@ namespace MelleZo.Services
                 throw ex;
             }
             return pagedItems;
+        }
+
+        public static byte[] Serializza(T obj, bool zip = false)
+        {
+            var json = Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(obj, setting));
+            if (!zip)
+                return json;
+            using (var strm = new MemoryStream())
+            {
+                using (var gz = new GZipStream(strm, CompressionMode.Compress))
+                    gz.Write(json, 0, json.Length);
+                return strm.ToArray();
+            }
+        }
+
+        public static T BinaryClone(T obj)
+        {
+            return obj == null ? obj : Deserializza(Serializza(obj));
+        }
+
+        public static List<U> DeserializzaListaParallel<U>(List<Persist.PersistUnit> units, bool zip) where U : Item
+        {
+            var items = new U[units.Count];
+            System.Threading.Tasks.Parallel.For(0, units.Count, i =>
+            {
+                var unit = units[i];
+                if (unit.Blob == null || unit.Blob.Length == 0)
+                    return;
+                var item = Serializzatore<U>.Deserializza(unit.Blob, zip);
+                if (item == null)
+                    return;
+                item.Id = unit.Uid.ToString();
+                item.LastSaved = unit.LastMod;
+                item.NumCode = unit.Id;
+                item.Archivied = unit.UserNameLock;
+                items[i] = item;
+            });
+            return new List<U>(System.Linq.Enumerable.Where(items, o => o != null));
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
-using Windows.Storage;
 
 namespace MelleZo.Persist
 {
@@ -81,7 +80,7 @@ namespace MelleZo.Persist
 		/// <param name="sqliteFilename">The SQLite filename.</param>
 		public void Init(string sqliteFilename)
 		{
-			string dbPath = ApplicationData.Current.LocalFolder.Path;
+			string dbPath = System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)).FullName;
 
 			var path = System.IO.Path.Combine(dbPath, sqliteFilename);
 			_connection = new SqliteConnection("Filename=" + path + ";Mode=ReadWriteCreate;");

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using TillerInstruments;
 using MelleZo.Models.Listino;
 
 namespace MelleZo.Models

@@ -16,11 +16,11 @@ namespace MelleZo.Converters
             else if (lottousato.Lotto == null) return Color.Default;
             else
             {                
-                var tozzo = Models.AppManager.Magazzino.GetBarcode(lottousato.Lotto.BarCode);
+                var tozzo = AppManager.Magazzino.GetBarcode(lottousato.Lotto.BarCode);
                 if (tozzo == null) return Color.Default;
                 else
                 {
-                    tozzo = Models.AppManager.Magazzino.Duplica(tozzo);
+                    tozzo = AppManager.Magazzino.Duplica(tozzo);
                     var iconz = tozzo.Scarichi.FirstOrDefault(o => o.IdLottoOrdinato == lottousato.Id);
                     if (iconz != null) tozzo.Scarichi.Remove(iconz);
 

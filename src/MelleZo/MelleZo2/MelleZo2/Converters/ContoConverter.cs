@@ -11,7 +11,7 @@ namespace MelleZo.Converters
             if (value == null) return "";
             else
             {
-                var cliente = Models.AppManager.Conti.Items.FirstOrDefault(o => o.Id == value.ToString());
+                var cliente = AppManager.Conti.Items.FirstOrDefault(o => o.Id == value.ToString());
                 return cliente;
             }
         }

@@ -17,13 +17,13 @@ namespace MelleZo.Converters
                 else if (pes.Causale == CausalePesata.ResoAlFornitore) return "RESO AL FORNITORE";
                 else
                 {
-                    var co = Models.AppManager.Clienti.Items.FirstOrDefault(o => o.Id == pes.IdCliente);
+                    var co = AppManager.Clienti.Items.FirstOrDefault(o => o.Id == pes.IdCliente);
                     return co?.Text ?? "";
                 }
             }
             else
             {
-                var chino = Models.AppManager.Clienti.Items.FirstOrDefault(o => o.Id == value.ToString());
+                var chino = AppManager.Clienti.Items.FirstOrDefault(o => o.Id == value.ToString());
                 return chino?.Text ?? "";
             }            
         }

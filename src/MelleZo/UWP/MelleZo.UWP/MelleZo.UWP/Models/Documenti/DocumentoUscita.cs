@@ -27,7 +27,7 @@ namespace MelleZo.Models.Documenti
             {
                 if (Causale == CausaleDocumentoUscita.DDT)
                 {
-                    DocumentoUscita w = AppManager.DDTUscita.ItemsFiltered[(int)Stato.Confermato].FirstOrDefault(o=>o.Riferiti.Contains(Id));
+                    DocumentoUscita w = AppManager.DDTUscita.ItemsFiltered[(int)CausaleDocumentoUscita.FatturaDifferita].FirstOrDefault(o=>o.Riferiti.Contains(Id));
                     if (w == null)
                         return null;
                 }
@@ -145,7 +145,7 @@ namespace MelleZo.Models.Documenti
         }
         protected override decimal GetIVA()
         {
-            if (Cliente != null && Cliente.RegimeFiscale > RegimeFiscaleAzienda.Ordinario)
+            if (Cliente != null && Cliente.RegimeFiscale > RegimeFiscale.Ordinario)
                 return 0;
             return this.GetDettaglioIVA().Sum(o => o.IVA) * (1 - Sconto / 100);
         }

@@ -1,0 +1,211 @@
+using MelleZo.Persist;
+using MelleZo.Services;
+using MelleZo.ViewModels;
+using Plugin.Settings;
+using System;
+
+namespace MelleZo
+{
+    public static class AppManager
+    {
+        public static string IP_Server
+        {
+            get => CrossSettings.Current.GetValueOrDefault(nameof(IP_Server), (string)null);
+            set => CrossSettings.Current.AddOrUpdateValue(nameof(IP_Server), value);
+        }
+
+        public static TipoPostazione Postazione
+        {
+            get => (TipoPostazione)CrossSettings.Current.GetValueOrDefault(nameof(Postazione), (int)TipoPostazione.Ufficio);
+            set => CrossSettings.Current.AddOrUpdateValue(nameof(Postazione), (int)value);
+        }
+
+        public static bool InCLoud
+        {
+            get => CrossSettings.Current.GetValueOrDefault(nameof(InCLoud), false);
+            set => CrossSettings.Current.AddOrUpdateValue(nameof(InCLoud), value);
+        }
+
+        public static bool CaricaSoloAnnoCorrente
+        {
+            get => CrossSettings.Current.GetValueOrDefault(nameof(CaricaSoloAnnoCorrente), false);
+            set => CrossSettings.Current.AddOrUpdateValue(nameof(CaricaSoloAnnoCorrente), value);
+        }
+
+        public static bool CaricaArchiviati
+        {
+            get => CrossSettings.Current.GetValueOrDefault(nameof(CaricaArchiviati), false);
+            set => CrossSettings.Current.AddOrUpdateValue(nameof(CaricaArchiviati), value);
+        }
+
+        public static bool RitardaRicerca
+        {
+            get => CrossSettings.Current.GetValueOrDefault(nameof(RitardaRicerca), false);
+            set => CrossSettings.Current.AddOrUpdateValue(nameof(RitardaRicerca), value);
+        }
+
+        public static bool IsSlidingMenu
+        {
+            get => CrossSettings.Current.GetValueOrDefault(nameof(IsSlidingMenu), false);
+            set => CrossSettings.Current.AddOrUpdateValue(nameof(IsSlidingMenu), value);
+        }
+
+        public static IAdapter PrimaryAdapter { get; private set; }
+        public static LocalAdapter SecondaryAdapter { get; private set; }
+        public static ILogger Logger { get; } = new Logger();
+
+        public static AnnoManagerViewModel AnnoManager { get; private set; }
+        public static ImpostazioniViewModel Impostazioni { get; private set; }
+        public static ClientiViewModel Clienti { get; private set; }
+        public static FornitoreViewModel Fornitori { get; private set; }
+        public static VettoriViewModel Vettori { get; private set; }
+        public static IVAViewModel CodiciIVA { get; private set; }
+        public static ContiViewModel Conti { get; private set; }
+        public static TerminiPagamentoViewModel TerminiPagamento { get; private set; }
+        public static ProdottiViewModel Prodotti { get; private set; }
+        public static ImballiViewModel Imballi { get; private set; }
+        public static MagazzinoImballi MagazzinoImballi { get; private set; }
+        public static CategorieViewModel Categorie { get; private set; }
+        public static LottiViewModel Lotti { get; private set; }
+        public static MagazzinoViewModel Magazzino { get; private set; }
+        public static ArriviViewModel Arrivi { get; private set; }
+        public static PesateViewModel Pesate { get; private set; }
+        public static EsterniViewModel Esterni { get; private set; }
+        public static DocIngressoModelView DDTIngresso { get; private set; }
+        public static DocUscitaViewModel DDTUscita { get; private set; }
+        public static ProFormaViewModel FattureProForma { get; private set; }
+        public static eFattureClientiModel FattureCModel { get; private set; }
+        public static eFattureFornitoriModel FattureFModel { get; private set; }
+        public static PagamentiViewModel Pagamenti { get; private set; }
+        public static PrimaNotaViewModel PrimaNota { get; private set; }
+        public static SaldiViewModel Saldi { get; private set; }
+        public static AVisitaViewModel AVisita { get; private set; }
+        public static AppuntamentiViewModel Appuntamenti { get; private set; }
+        public static AuleViewModel Aule { get; private set; }
+        public static CollaboratoriViewModel Collaboratori { get; private set; }
+        public static ContrattiViewModel Contratti { get; private set; }
+        public static CorsiModelView Corsi { get; private set; }
+        public static CorsistiViewModel Corsisti { get; private set; }
+        public static EntiViewModel Enti { get; private set; }
+        public static PreiscrizioniViewModel Iscrizioni { get; private set; }
+        public static PartnerViewModel Partners { get; private set; }
+        public static PreventiviViewModel Preventivi { get; private set; }
+        public static ServiziViewModel Servizi { get; private set; }
+        public static TimelineContractViewModel Timeline { get; private set; }
+
+        //Crea gli adattatori e, la prima volta, un contenitore per ogni archivio; poi li inizializza caricandone i dati
+        public static void Init(bool reset)
+        {
+            Crea();
+            Carica(reset);
+        }
+
+        public static void InitNoLoad()
+        {
+            Crea();
+            Carica(false);
+        }
+
+        static void Crea()
+        {
+            PrimaryAdapter = new RestAdapter();
+            PrimaryAdapter.Init($"http://{IP_Server}:8046/");
+
+            if (Clienti != null)
+                return;
+            SecondaryAdapter = new LocalAdapter();
+            SecondaryAdapter.Init("MelleZo.db");
+            AnnoManager = new AnnoManagerViewModel();
+            Impostazioni = new ImpostazioniViewModel();
+            Clienti = new ClientiViewModel();
+            Fornitori = new FornitoreViewModel();
+            Vettori = new VettoriViewModel();
+            CodiciIVA = new IVAViewModel();
+            Conti = new ContiViewModel();
+            TerminiPagamento = new TerminiPagamentoViewModel();
+            Prodotti = new ProdottiViewModel();
+            Imballi = new ImballiViewModel();
+            MagazzinoImballi = new MagazzinoImballi();
+            Categorie = new CategorieViewModel();
+            Lotti = new LottiViewModel();
+            Magazzino = new MagazzinoViewModel();
+            Arrivi = new ArriviViewModel();
+            Pesate = new PesateViewModel();
+            Esterni = new EsterniViewModel();
+            DDTIngresso = new DocIngressoModelView();
+            DDTUscita = new DocUscitaViewModel();
+            FattureProForma = new ProFormaViewModel();
+            FattureCModel = new eFattureClientiModel();
+            FattureFModel = new eFattureFornitoriModel();
+            Pagamenti = new PagamentiViewModel();
+            PrimaNota = new PrimaNotaViewModel();
+            Saldi = new SaldiViewModel();
+            AVisita = new AVisitaViewModel();
+            Appuntamenti = new AppuntamentiViewModel();
+            Aule = new AuleViewModel();
+            Collaboratori = new CollaboratoriViewModel();
+            Contratti = new ContrattiViewModel();
+            Corsi = new CorsiModelView();
+            Corsisti = new CorsistiViewModel();
+            Enti = new EntiViewModel();
+            Iscrizioni = new PreiscrizioniViewModel();
+            Partners = new PartnerViewModel();
+            Preventivi = new PreventiviViewModel();
+            Servizi = new ServiziViewModel();
+            Timeline = new TimelineContractViewModel();
+        }
+
+        static void Carica(bool load)
+        {
+            AnnoManager.InitAsync(load);
+            Impostazioni.InitAsync(load);
+            Clienti.InitAsync(load);
+            Fornitori.InitAsync(load);
+            Vettori.InitAsync(load);
+            CodiciIVA.InitAsync(load);
+            Conti.InitAsync(load);
+            TerminiPagamento.InitAsync(load);
+            Prodotti.InitAsync(load);
+            Imballi.InitAsync(load);
+            MagazzinoImballi.InitAsync(load);
+            Categorie.InitAsync(load);
+            Lotti.InitAsync(load);
+            Magazzino.InitAsync(load);
+            Arrivi.InitAsync(load);
+            Pesate.InitAsync(load);
+            Esterni.InitAsync(load);
+            DDTIngresso.InitAsync(load);
+            DDTUscita.InitAsync(load);
+            FattureProForma.InitAsync(load);
+            FattureCModel.InitAsync(load);
+            FattureFModel.InitAsync(load);
+            Pagamenti.InitAsync(load);
+            PrimaNota.InitAsync(load);
+            Saldi.InitAsync(load);
+            AVisita.InitAsync(load);
+            Appuntamenti.InitAsync(load);
+            Aule.InitAsync(load);
+            Collaboratori.InitAsync(load);
+            Contratti.InitAsync(load);
+            Corsi.InitAsync(load);
+            Corsisti.InitAsync(load);
+            Enti.InitAsync(load);
+            Iscrizioni.InitAsync(load);
+            Partners.InitAsync(load);
+            Preventivi.InitAsync(load);
+            Servizi.InitAsync(load);
+            Timeline.InitAsync(load);
+        }
+
+        //Il server non offre transazioni: l'inizio e la fine del gruppo di operazioni restano nel log
+        public static void BeginTransaction()
+        {
+            Logger.Log(LogLevel.Debug, "Transazione", "Inizio");
+        }
+
+        public static void CommitTransaction()
+        {
+            Logger.Log(LogLevel.Debug, "Transazione", "Fine");
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using MelleZo.Models;
+using MelleZo.Models.Documenti;
+
+namespace MelleZo.ViewModels
+{
+    public class PreventiviViewModel : ItemsViewModel<PreventivoServizi>
+    {
+        public PreventiviViewModel()
+        {
+            Title = "Preventivi";
+            SubscribeString = "Preventivo";
+            DataStoreName = "UWP_Preventivi";
+        }
+    }
+}

@@ -1,0 +1,102 @@
+using MelleZo.Models;
+using System;
+using System.Linq;
+using Xamarin.Forms;
+using Xunit;
+
+namespace MelleZo.Tests
+{
+    [Collection("App")]
+    public class StoreTests
+    {
+        public StoreTests()
+        {
+            Ui.Start();
+        }
+
+        internal static void Avvia(TipoPostazione postazione)
+        {
+            AppManager.Postazione = postazione;
+            AppManager.Init(true);
+            Ui.Until(() => AppManager.Clienti.LoadComplete && AppManager.Esterni.LoadComplete && AppManager.Impostazioni.LoadComplete);
+        }
+
+        static Cliente SulServer(string id)
+        {
+            return Ui.Wait(AppManager.Clienti.DataStore.GetItemsAsyncDirect(null)).FirstOrDefault(o => o.Id == id);
+        }
+
+        static void Modifica(object subscriber, Cliente cliente)
+        {
+            bool fatto = false;
+            MessagingCenter.Subscribe<Cliente>(subscriber, "PostEditCliente", c => fatto = true);
+            MessagingCenter.Send(cliente, "EditCliente");
+            Ui.Until(() => fatto);
+            MessagingCenter.Unsubscribe<Cliente>(subscriber, "PostEditCliente");
+        }
+
+        [Fact]
+        public void Un_cliente_si_aggiunge_modifica_ricarica_ed_elimina_sul_server()
+        {
+            Avvia(TipoPostazione.Amministrativa);
+            var cliente = new Cliente { Nome = "Ortofrutta Rossi" };
+            MessagingCenter.Send(cliente, "AddCliente");
+            Ui.Until(() => cliente.NumCode > 0);
+            Assert.Equal("Ortofrutta Rossi", SulServer(cliente.Id).Nome);
+
+            var modifica = AppManager.Clienti.Duplica(AppManager.Clienti.GetItem(cliente.Id));
+            modifica.Nome = "Ortofrutta Bianchi";
+            Modifica(this, modifica);
+            AppManager.Clienti.LoadItemsCommand.Execute(null);
+            Ui.Until(() => AppManager.Clienti.LoadComplete);
+            Assert.Equal("Ortofrutta Bianchi", AppManager.Clienti.GetItem(cliente.Id).Nome);
+
+            MessagingCenter.Send(AppManager.Clienti.GetItem(cliente.Id), "DeleteCliente");
+            Ui.Until(() => AppManager.Clienti.GetItem(cliente.Id) == null);
+            Assert.Null(SulServer(cliente.Id));
+        }
+
+        [Fact]
+        public void La_lettura_diretta_filtrata_restituisce_solo_le_unita_corrispondenti()
+        {
+            Avvia(TipoPostazione.Amministrativa);
+            var vecchia = new Pesata { Data = new DateTime(2025, 3, 1), IdCliente = "A" };
+            var altroCliente = new Pesata { Data = new DateTime(2025, 3, 2), IdCliente = "B" };
+            var nuova = new Pesata { Data = new DateTime(2026, 3, 1), IdCliente = "A" };
+            foreach (var pesata in new[] { vecchia, altroCliente, nuova })
+                MessagingCenter.Send(pesata, "AddPesataEsterni");
+            Ui.Until(() => vecchia.NumCode > 0 && altroCliente.NumCode > 0 && nuova.NumCode > 0);
+
+            var trovate = Ui.Wait(AppManager.Esterni.DataStore.GetItemsAsyncDirect(new[] { "Anno = 2025", "Esterno = 'A'" }));
+
+            Assert.Equal(new[] { vecchia.Id }, trovate.Select(o => o.Id));
+        }
+
+        [Fact]
+        public void Un_elemento_archiviato_non_si_modifica_da_una_postazione_non_amministrativa()
+        {
+            Avvia(TipoPostazione.Amministrativa);
+            var cliente = new Cliente { Nome = "Storico" };
+            MessagingCenter.Send(cliente, "AddCliente");
+            Ui.Until(() => cliente.NumCode > 0);
+            var archivia = AppManager.Clienti.Duplica(cliente);
+            archivia.Archivied = "2025";
+            Modifica(this, archivia);
+
+            AppManager.Postazione = TipoPostazione.Ufficio;
+            AppManager.Clienti.LoadItemsCommand.Execute(null);
+            Ui.Until(() => AppManager.Clienti.LoadComplete);
+            var modifica = AppManager.Clienti.Duplica(AppManager.Clienti.GetItem(cliente.Id));
+            Assert.Equal("2025", modifica.Archivied);
+            modifica.Nome = "Cambiato";
+            Exception errore = null;
+            MessagingCenter.Subscribe<Exception>(this, "Error", e => errore = e);
+            MessagingCenter.Send(modifica, "EditCliente");
+            Ui.Until(() => errore != null);
+            MessagingCenter.Unsubscribe<Exception>(this, "Error");
+
+            Assert.IsType<ArgumentException>(errore);
+            Assert.Equal("Storico", SulServer(cliente.Id).Nome);
+        }
+    }
+}
