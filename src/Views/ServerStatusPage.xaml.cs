@@ -29,6 +29,7 @@ namespace MelleZo.Views
             var isRemoteReachable = await CrossConnectivity.Current.IsRemoteReachable(ipserver.Text, 8046, 1000);
             if (isRemoteReachable)
             {
+                AppManager.IP_Server = ipserver.Text;
                 DependencyService.Get<IExitApp>().ExitApp();
             }
         }

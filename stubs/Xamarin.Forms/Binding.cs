@@ -99,7 +99,7 @@ namespace Xamarin.Forms
             value = obj;
             for (int i = 0; i < count; i++)
             {
-                if (obj == null) { value = null; return i > 0; }
+                if (obj == null) { value = null; return false; }
                 var part = _parts[i];
                 if (subscribe && obj is INotifyPropertyChanged npc) Subscribe(npc, part);
                 if (!part.TryGet(obj, out obj)) { value = null; return false; }
@@ -324,6 +324,11 @@ namespace Xamarin.Forms
                 }
                 var op = FindImplicit(value.GetType(), type);
                 if (op != null) { result = op.Invoke(null, new[] { value }); return true; }
+                if (value is IConvertible && IsNumeric(value.GetType()) && FindImplicit(typeof(double), type) is MethodInfo dop)
+                {
+                    result = dop.Invoke(null, new object[] { Convert.ToDouble(value, CultureInfo.InvariantCulture) });
+                    return true;
+                }
                 if (value is IConvertible && (IsNumeric(type) || type == typeof(bool) || type == typeof(char)))
                 {
                     result = Convert.ChangeType(value, type, CultureInfo.CurrentCulture);

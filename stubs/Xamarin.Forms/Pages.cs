@@ -256,6 +256,7 @@ namespace Xamarin.Forms
         }
     }
 
+    [ContentProperty("Children")]
     public abstract class MultiPage<T> : Page where T : Page
     {
         readonly ElementCollection<T> _children;

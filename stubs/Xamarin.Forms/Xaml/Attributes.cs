@@ -23,7 +23,7 @@ namespace Xamarin.Forms.Xaml
 
 namespace Xamarin.Forms.Xaml.Diagnostics { }
 
-namespace Xamarin.Forms.Internals
+namespace Xamarin.Forms.Xaml
 {
     [AttributeUsage(AttributeTargets.Assembly, Inherited = false, AllowMultiple = true)]
     public sealed class XamlResourceIdAttribute : Attribute
@@ -39,6 +39,6 @@ namespace Xamarin.Forms
 {
     public static class NameScopeExtensions
     {
-        public static T FindByName<T>(Element element, string name) => element.FindByName<T>(name);
+        public static T FindByName<T>(this Element element, string name) => element.FindByName<T>(name);
     }
 }

@@ -1,0 +1,34 @@
+using MelleZo.Models;
+using MelleZo.Views;
+using Plugin.Connectivity;
+using System.Collections.Generic;
+using Xamarin.Forms;
+
+namespace MelleZo
+{
+    public partial class App : Application
+    {
+        public App()
+        {
+            InitializeComponent();
+            ControllaServer();
+        }
+
+        //Senza server raggiungibile sulla porta 8046 si apre la configurazione del server, altrimenti si caricano gli archivi
+        async void ControllaServer()
+        {
+            string ip = AppManager.IP_Server;
+            if (string.IsNullOrEmpty(ip) || !await CrossConnectivity.Current.IsRemoteReachable(ip, 8046, 1000))
+            {
+                MainPage = new ServerStatusPage();
+                return;
+            }
+            MessagingCenter.Subscribe<List<Impostazione>>(this, "CompletedImpostazione", impostazioni =>
+            {
+                MessagingCenter.Unsubscribe<List<Impostazione>>(this, "CompletedImpostazione");
+                MainPage = new NavigationPage(new ImpostazioniPage());
+            });
+            AppManager.Init(true);
+        }
+    }
+}
