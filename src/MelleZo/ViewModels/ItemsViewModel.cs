@@ -110,10 +110,16 @@ namespace MelleZo.ViewModels
 
         void Inserisci(T item)
         {
-            int i = 0;
-            while (i < Items.Count && Items[i].CompareTo(item) <= 0)
-                i++;
-            Items.Insert(i, item);
+            int da = 0, a = Items.Count;
+            while (da < a)
+            {
+                int mezzo = (da + a) / 2;
+                if (Items[mezzo].CompareTo(item) <= 0)
+                    da = mezzo + 1;
+                else
+                    a = mezzo;
+            }
+            Items.Insert(da, item);
         }
 
         void Rimuovi(Item item)
