@@ -4,6 +4,7 @@ using Windows.UI;
 using Windows.UI.Xaml.Media;
 using Xamarin.Forms.Platform.UWP;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Page), typeof(MelleZo.UWP.Renderer.MasterPageRenderer))]
 namespace MelleZo.UWP.Renderer
 {
     class MasterPageRenderer : PageRenderer

@@ -9,6 +9,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.UWP;
 using KeyboardNavigationMode = Windows.UI.Xaml.Input.KeyboardNavigationMode;
 
+[assembly: ExportRenderer(typeof(Entry), typeof(MelleZo.UWP.Renderer.NovaEntryRenderer))]
 namespace MelleZo.UWP.Renderer
 {
     public class NovaEntryRenderer : EntryRenderer

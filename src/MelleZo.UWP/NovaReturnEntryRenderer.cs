@@ -4,6 +4,7 @@ using Windows.UI.Xaml.Input;
 using Xamarin.Forms.Platform.UWP;
 using MelleZo.Util;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(NovaReturnEntry), typeof(MelleZo.UWP.Renderer.NovaReturnEntryRenderer))]
 namespace MelleZo.UWP.Renderer
 {
     public class NovaReturnEntryRenderer : EntryRenderer

@@ -3,6 +3,7 @@ using Windows.UI.Xaml.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.UWP;
 
+[assembly: ExportRenderer(typeof(Switch), typeof(MelleZo.UWP.Renderer.NovaSwitchRenderer))]
 namespace MelleZo.UWP.Renderer
 {
     class NovaSwitchRenderer : SwitchRenderer

@@ -23,13 +23,11 @@ using Windows.Storage.Pickers;
 using System.Runtime.InteropServices.WindowsRuntime;
 using MelleZo.Models.Documenti;
 using MelleZo.Util;
-using Syncfusion.Pdf.Grid;
 using Windows.Graphics.Printing;
 using Windows.UI.Xaml.Printing;
 using Windows.Graphics.Imaging;
 using Windows.Storage.Streams;
 using Windows.Graphics.Display;
-using Syncfusion.Pdf.Parsing;
 using MailKit.Net.Smtp;
 using MimeKit;
 using MimeKit.IO;
@@ -37,11 +35,9 @@ using MailKit;
 using System.Security.Authentication;
 using Windows.ApplicationModel.Email;
 using Windows.Storage.Pickers.Provider;
-using Syncfusion.Pdf.Interactive;
 
 namespace MelleZo.UWP
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StampaPage : ContentPage, IStampa
     {
         public async Task<String> StampaOgg(bool silent)

@@ -9,12 +9,9 @@ using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Media.Imaging;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
-using FatturaElettronica.Extensions;
 using MelleZo.Services;
 using MelleZo.UWP;
 using MelleZo.UWP.Print;
-using MelleZo.Core.AppManager;
-using MelleZo.Core.Enums;
 using Color = Windows.UI.Color;
 using Size = Windows.Foundation.Size;
 

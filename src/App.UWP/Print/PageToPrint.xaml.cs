@@ -9,10 +9,7 @@ using Windows.UI.Xaml.Navigation;
 
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
-using MelleZo.Models.Exceptions;
-using MelleZo.UWP.Utility;
 using Xamarin.Essentials;
-using Syncfusion.Pdf.Barcode;
 
 namespace MelleZo.UWP.Print
 {

@@ -4,7 +4,6 @@ using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using MelleZo.Util;
 using Syncfusion.Pdf;
-using Syncfusion.Pdf.Barcode;
 using Syncfusion.Pdf.Graphics;
 using System;
 using System.Collections.Generic;

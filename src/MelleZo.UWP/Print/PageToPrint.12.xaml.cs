@@ -1,6 +1,5 @@
 using FatturaElettronica.Ordinaria;
 using MelleZo.Models.Documenti;
-using MelleZo.UWP.Helpers;
 using MelleZo.Util;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,13 +1,6 @@
 using FatturaElettronica;
-using FatturaElettronica.DataStructures.FatturaOrdinaria;
-using MelleZo.BLL;
-using MelleZo.Implements;
-using MelleZo.Implements.Documenti;
-using MelleZo.Languages;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
-using MelleZo.Printing;
-using MelleZo.View.Documenti;
 using Windows.Storage;
 using Windows.UI;
 using Windows.UI.Core;

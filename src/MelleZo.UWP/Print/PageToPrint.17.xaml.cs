@@ -3,7 +3,6 @@ using Windows.UI.Text;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Media;
-using MelleZo.Custom;
 
 
 using MelleZo.UWP.Print;

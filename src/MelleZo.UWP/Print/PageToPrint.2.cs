@@ -1,7 +1,5 @@
-using MelleZo.DataLayer;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
-using MelleZo.UWP.Utilities.Printing;
 using System;
 using System.Linq;
 using Windows.Foundation;

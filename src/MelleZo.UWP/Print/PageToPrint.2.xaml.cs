@@ -1,7 +1,6 @@
 using System;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
-using MelleZo.UWP.Services;
 using Windows.ApplicationModel;
 using Windows.Storage.Streams;
 using Windows.UI;

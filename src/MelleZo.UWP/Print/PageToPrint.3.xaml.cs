@@ -4,13 +4,9 @@ using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Documents;
 using Windows.UI.Xaml.Media;
 
-using MelleZo.Globals;
-using static MelleZo.Settings.DatiConfigurazione;
-using MelleZo.Models.Prodotti;
 using MelleZo.Models.Documenti;
 using Syncfusion.Pdf.Graphics;
 using Syncfusion.Pdf;
-using Syncfusion.Drawing;
 
 namespace MelleZo.UWP.Print
 {

@@ -1,13 +1,10 @@
 using System;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
-using MelleZo.Models.Spese;
-using MelleZo.UI;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;
-using Syncfusion.Pdf.Tables;
 using Windows.Storage;
 using Windows.Storage.Pickers;
 using Windows.UI;

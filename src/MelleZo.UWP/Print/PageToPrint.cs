@@ -1,11 +1,7 @@
 using FatturaElettronica;
-using MelleZo.DAL;
 using MelleZo.Models;
-using MelleZo.Models.Aggregations.Abstractions;
-using MelleZo.Models.Aggregations.Implementations;
 using MelleZo.Models.Documenti;
 using MelleZo.Services;
-using MelleZo.Util.Messages;
 using System.Linq;
 using Windows.Graphics.Printing;
 using Windows.Storage.Streams;

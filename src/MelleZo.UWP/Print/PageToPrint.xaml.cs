@@ -46,9 +46,9 @@ namespace MelleZo.UWP.Print
                 Source = logo,
                 Margin = new Thickness(0, 0, 0, 0)
             });
-            Grid.SetRow(grd.Children[0], 0);
-            Grid.SetColumn(grd.Children[0], 0);
-            Grid.SetColumnSpan(grd.Children[0], 3);
+            Grid.SetRow((FrameworkElement)grd.Children[0], 0);
+            Grid.SetColumn((FrameworkElement)grd.Children[0], 0);
+            Grid.SetColumnSpan((FrameworkElement)grd.Children[0], 3);
 
             grd.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
 

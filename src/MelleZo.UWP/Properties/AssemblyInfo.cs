@@ -27,3 +27,4 @@ using System.Runtime.InteropServices;
 [assembly: AssemblyFileVersion("1.0.0.0")]
 
 [assembly: ComVisible(false)]
+[assembly: InternalsVisibleTo("MelleZo.UWP")]

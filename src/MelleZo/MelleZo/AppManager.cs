@@ -50,9 +50,13 @@ namespace MelleZo
             set => CrossSettings.Current.AddOrUpdateValue(nameof(IsSlidingMenu), value);
         }
 
+        public static bool Forfettario => Impostazioni != null && Impostazioni.GetImpostazione<bool>("Forfettario");
+
         public static IAdapter PrimaryAdapter { get; private set; }
         public static LocalAdapter SecondaryAdapter { get; private set; }
         public static ILogger Logger { get; } = new Logger();
+
+        public static void SendError(Exception ex) => Xamarin.Forms.MessagingCenter.Send(ex, "Error");
 
         public static AnnoManagerViewModel AnnoManager { get; private set; }
         public static ImpostazioniViewModel Impostazioni { get; private set; }

@@ -8,6 +8,7 @@ namespace MelleZo
     public class Item : INotifyPropertyChanged
     {
         public string Id { get; set; }
+        public string IdOperazione { get; set; }
         public virtual int NumCode { get; set; }
         public DateTime LastSaved { get; set; }
         public string Archivied { get; set; }

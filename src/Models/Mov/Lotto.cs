@@ -14,6 +14,7 @@ namespace MelleZo.Models
         }
         public bool Attivo { get; set; }
         public string BarCode { get; set; }
+        public string RiferimentoDocumento { get; set; }
 
         [JsonIgnore]
         public string Codice

@@ -12,7 +12,7 @@ namespace MelleZo.UWP
 {
     public partial class StampaPage : Xamarin.Forms.ContentPage, Services.IStampa
     {
-        public async System.Threading.Tasks.Task<bool> StampaDoc(List<Item> list, string pdfDir, string titolo, string sottotitolo, Destinatario destinatario, string footer = null)
+        public async System.Threading.Tasks.Task<bool> StampaDoc(List<Item> list, string pdfDir, string titolo, string sottotitolo, Destinatario destinatario, string footer = null, Xamarin.Forms.Page parent = null)
         {
             landscape = false;
             primavolta = false;
@@ -455,14 +455,14 @@ namespace MelleZo.UWP
                             //stampa intestazione fattura di uscita 
                             PageToPrint.AddDocsUscitaItem((Models.Documenti.DocumentoUscita)item, page, rowpagin++, fgray, bgray);
 
-                            var pagame = AppManager.Pagamenti.Items.FirstOrDefault(o => o.DescApp == "SCONTROCASSA" && o.DocOri == ((Models.Documenti.DocumentoUscita)item).Codice);
+                            var pagame = AppManager.Pagamenti.Items.FirstOrDefault(o => o.Documenti != null && o.Documenti.Any(d => d.IdDocumento == ((Models.Documenti.DocumentoUscita)item).Id));
                             if (pagame != null)
                                 PageToPrint.AddPagamentoDoc(pagame, page, rowpagin++, fgray, bgray);
                         }
                         else
                         {
                             PageToPrint.AddDocsUscitaItem((Models.Documenti.DocumentoUscita)item, page, rowpagin++, fgray, bwhite);
-                            var pagame = AppManager.Pagamenti.Items.FirstOrDefault(o => o.DescApp == "SCONTROCASSA" && o.DocOri == ((Models.Documenti.DocumentoUscita)item).Codice);
+                            var pagame = AppManager.Pagamenti.Items.FirstOrDefault(o => o.Documenti != null && o.Documenti.Any(d => d.IdDocumento == ((Models.Documenti.DocumentoUscita)item).Id));
                             if (pagame != null)
                                 PageToPrint.AddPagamentoDoc(pagame, page, rowpagin++, fgray, bwhite);
                         }

@@ -1,4 +1,3 @@
-using MelleZo.Model.Documenti;
 using MelleZo.Models.Documenti;
 using Windows.UI.Text;
 using Windows.UI.Xaml.Controls;

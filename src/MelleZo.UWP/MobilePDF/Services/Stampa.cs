@@ -12,7 +12,7 @@ namespace MelleZo.UWP
 {
     public partial class StampaPage : IStampa 
     {
-        async Task IStampa.Print(string file)
+        public async Task Print(string file)
         {
             try
             {

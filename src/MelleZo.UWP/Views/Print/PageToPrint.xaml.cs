@@ -1,5 +1,4 @@
 using MelleZo.Models;
-using MelleZo.Models.Commerciale;
 using MelleZo.Models.Documenti;
 using System;
 using System.Linq;

@@ -1,8 +1,6 @@
 using Newtonsoft.Json;
 using MelleZo.Models;
-using MelleZo.Models.Contatti;
 using MelleZo.Models.Documenti;
-using MelleZo.Models.Utils;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;
 using System;
@@ -101,22 +99,12 @@ namespace MelleZo.UWP.Print
             string[] altro = { $"Causale <> '{CausaleDocumentoIngresso.FatturaDifferitaAcquisto.ToString()}'" };
             string[] altro2 = { $"Causale <> '{CausaleDocumentoUscita.FatturaDifferita.ToString()}'" };
             DateTime dataini = new DateTime(2015, 1, 1);
-            Utente ut = null;
-            Task te = new Task(() => { ut = (AppManager.Impostazioni as ImpostazioniDocumenti)?.GetSegnatempo(ScopoSegnatempo.ReportInventario); });
-            te.Start();
-            Task.WaitAll(new[] { te }, 2000);
-
-            Utente emp = null;
-            Task ter = new Task(() => { emp = AppManager.Prefernces.GetEmployeeData(); });
-            ter.Start();
-            Task.WaitAll(new[] { ter }, 2000);
-
             foreach (ImballoUsato imb in imballi)
             {
                 if (imb.Causale == CausaleImballaggio.ResoConCauzione)
                 {
-                    List<SaldoImballoItem> saldo = AppManager.Saldi.GetSaldoDettaglioImballi(doc.Fornitore.Id, imb.CodiceImballo, doc.Data, ut, emp);
-                    SaldoImballoItem item = saldo.FirstOrDefault(o => o.IdFornitore < 9000000);
+                    List<SaldoImballoItem> saldo = AppManager.Saldi.GetSaldoDettaglioImballi(doc.Fornitore.Id, imb.CodiceImballo, doc.Data);
+                    SaldoImballoItem item = saldo.FirstOrDefault(o => !o.IsCliente);
 
                     string valore = "";
                     string valorepre = "";

@@ -1,8 +1,4 @@
-using MelleZo.Layout;
 using MelleZo.Models.Documenti;
-using MelleZo.Models.Documenti.MovimentiContabili;
-using MelleZo.Models.EnumTypes;
-using MelleZo.ViewModels.Documenti;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
 using Windows.UI.Xaml;

@@ -1,6 +1,5 @@
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
-using MelleZo.Print;
 using MelleZo.ViewModels;
 using System;
 using Windows.ApplicationModel.Core;

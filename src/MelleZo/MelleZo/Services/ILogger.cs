@@ -9,5 +9,6 @@ namespace MelleZo.Services
         void Log(LogLevel level, string argument, string msg);
         void Log(LogLevel level, string argument, Item item);
         void Log(LogLevel level, Exception exception);
+        void LogError(string argument, string msg);
     }
 }

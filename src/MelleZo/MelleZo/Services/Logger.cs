@@ -27,5 +27,7 @@ namespace MelleZo.Services
         {
             Log(level, exception.GetType().Name, exception.ToString());
         }
+
+        public void LogError(string argument, string msg) => Log(LogLevel.Error, argument, msg);
     }
 }

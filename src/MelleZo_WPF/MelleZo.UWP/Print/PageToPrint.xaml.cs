@@ -1,6 +1,5 @@
 using FatturaElettronica;
 using MelleZo.Models.Documenti;
-using MelleZo.Models.Organizzazione;
 using System;
 using System.Collections.Generic;
 using System.Linq;

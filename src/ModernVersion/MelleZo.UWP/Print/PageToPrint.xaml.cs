@@ -1,5 +1,4 @@
 using MelleZo.Models.Documenti;
-using MelleZo.UWP.ViewModels;
 using Windows.Foundation;
 using Windows.System.Threading;
 using Windows.UI;

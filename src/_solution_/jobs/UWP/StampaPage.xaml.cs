@@ -8,10 +8,8 @@ using Windows.UI.Xaml.Printing;
 using Windows.UI.Xaml;
 using MelleZo.Models.Documenti;
 using MelleZo.Models;
-using MelleZo.Helpers;
 using Windows.UI.Xaml.Media;
 using Syncfusion.SfSchedule.XForms;
-using MelleZo.Home.Controls;
 using Windows.Graphics.Printing.OptionDetails;
 using Windows.Foundation;
 using Windows.Storage;
@@ -20,10 +18,8 @@ using System.Collections.Immutable;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.UWP;
 using Syncfusion.Pdf;
-using Syncfusion.Pdf.Parsing;
 using Syncfusion.Pdf.Graphics;
 using MelleZo.Services;
-using static MelleZo.Home.Controls.StampaTemplatedElement;
 using static System.Collections.Specialized.BitVector32;
 
 namespace MelleZo.UWP
@@ -280,7 +276,6 @@ namespace MelleZo.UWP
             if (sender == share)
             {
                 await Attach();
-                MelleZo.Home.Controls.AppMainPage.ShareFile(MelleZo.Services.FileService.OutputFolder+"\\"+ _nomedoc + ".pdf", "Pdf");
             }
             else if (sender == print)
             {
@@ -295,7 +290,7 @@ namespace MelleZo.UWP
                 string ff = await SavePdf();
                 if (!ff.EndsWith(".pdf"))
                     ff += ".pdf";
-                AppMainPage.OpenFile(ff,"Pdf");
+                await Print(ff);
             }
         }
 
@@ -305,17 +300,12 @@ namespace MelleZo.UWP
             {
                 if (docnum > 0)
                 {
-                    var doc = MelleZo.Services.FileService.GetDocument(docnum); var dd = new DocumentoUscitaView(doc);
-                    var elements = dd.StampaWinRT(_destinatario);
-                    _elementsstoPrint = elements[0];
-                    _nomedoc = dd.FileName;
-                    numberofcopies = Math.Max(dd.Copie, 0) + 1;
+                    await StampaOgg(true);
                     landscape = false;
                 }
                 else if (docsctring != null)
                 {
-                    var elements = ProgrammaStampa.StampaWinRT(docsctring);
-                    _elementsstoPrint = elements;
+                    await StampaOgg(true);
                     _nomedoc = "Progr";
                     landscape = false;
                     numberofcopies = 1;
@@ -361,7 +351,7 @@ namespace MelleZo.UWP
         {
             printTask = e.Request.CreatePrintTask("MelleZo Printing Job", sourceRequested =>
             {
-                sourceRequested.SetSource(printSource);
+                PrintTaskSourceRequested(sourceRequested);
             });
             printTask.Previewing += PrintTask_Previewing;
         }
@@ -478,6 +468,7 @@ namespace MelleZo.UWP
 
         private async Task<string> SavePdf(bool silent = false)
         {
+#if false // SavePdf of another version: FileService, FontService, DocumentoUscitaView, SIZES; this version writes the PDF with StampaOgg
             var file = await FileService.SaveTempFile(_nomedoc + ".pdf", async f =>
             {
                 var doc = await FileService.GetDocumento(docnum);
@@ -563,36 +554,29 @@ namespace MelleZo.UWP
                 }
             });
             return FileService.OutputFolder + "/" + file.FileName;
+#else
+            return await StampaOgg(silent);
+#endif
         }
 
-        public async Task<bool> Stampa(Item item, Contatto destinatario, Page parent)
+        async Task<bool> IStampa.Stampa(Item item, Contatto destinatario, Page parent)
         {
             try
             {
-                docnum = item.DocumentoId;
-                if (item.Tappo)
-                {
-                    docnum = (item.DocAssociato as DocumentoUscita).Id;
-                }
+                docnum = 0;
                 _nomedoc = null;
                 _destinatario = destinatario;
 
-                Navigation.InsertPageBefore(this, Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
                 var nav = parent.Navigation;
                 if (nav != null)
                     await Navigation.PopModalAsync();
 
                 _numcopie = 1;
-                var doc = await Odp.DataService.GetDocumentoAllRighe(docnum);
-                var dg = doc.GetGeneric();
-                if(dg.PrintingMode == PrintMode.SuUnFile || dg.PrintingMode == PrintMode.Unico)
-                    numberofcopies = 0;
+                await Stampa(item, destinatario, parent);
 
                 if (PrintManager.IsSupported() == false)
                 {
-                    var dvd = new DocumentoUscitaView(doc);
-                    dvd.BeforePrintDocumento(_destinatario);
-                    await DialogService.ShowMessage("Operazione non Riuscita! NON sembra ad interfaccia stampa supportata", Home.NBaseDataPage.TITLE);
+                    await DisplayAlert("Stampa", "Operazione non Riuscita! NON sembra ad interfaccia stampa supportata", "Ok");
                     PrintFiles();
                     return false;
                 }
@@ -619,28 +603,19 @@ namespace MelleZo.UWP
             {
                 _destinatario = null;
 
-                Navigation.InsertPageBefore(this, Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
                 var nav = parent.Navigation;
                 if (nav != null)
                     await Navigation.PopModalAsync();
                 _nomedoc = null;
-                FontService s = DependencyService.Resolve<FontService>();
-                var fonts = s.GetFonts();
-                foreach (var el in fonts)
-                {
-                    s.SetFont(@"\Windows\Fonts\" + el.Value + ".ttf", el.Key);
-                }
-                var metafile = s.ConvertToMetafile(doc.StampaEtichetta(null));
+                var metafile = UWP.Print.PageToPrint.GetEtichettaSpedizione(doc, new SolidColorBrush(Windows.UI.Colors.Black));
                 if (metafile == null) return true;
                 _elementsstoPrint = new List<UIElement>();
                 _elementsstoPrint.Add(metafile);
-                _nomedoc = doc.CodiceDocumento;
+                _nomedoc = "Etichetta" + doc.Numero;
                 _numcopie = (uint)Math.Max(numcopies,1);
                 if (PrintManager.IsSupported() == false)
                 {
-                    var dvd = new DocumentoUscitaView(doc);
-                    dvd.BeforePrintDocumento(_destinatario);
-                    await DialogService.ShowMessage("Funzionalità non disponibile su questo dispositivo!", Home.NBaseDataPage.TITLE);
+                    await DisplayAlert("Stampa", "Funzionalità non disponibile su questo dispositivo!", "Ok");
                     return false;
                 }
                 else
@@ -668,32 +643,21 @@ namespace MelleZo.UWP
             {
                 docnum = 0;
 
-                bool b = FileService.WriteFile("FileBarcode.txt", lotto.CodiceABarre, false, false);
-                Navigation.InsertPageBefore(this, Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
                 var nav = parent.Navigation;
                 if (nav != null)
                     await Navigation.PopModalAsync();
 
-                FontService s = DependencyService.Resolve<FontService>();
-                var fonts = s.GetFonts();
-                foreach (var el in fonts)
-                {
-                    s.SetFont(@"\Windows\Fonts\" + el.Value + ".ttf", el.Key);
-                }
-                var doc = await Odp.DataService.GetDocumento(lotto.DocOrigine.DocumentoId);
-                ContaItem c = new ContaItem(lotto.Articolo,null,doc.Data);
-                fileb = lotto.CodiceABarre;
-                LottoUscitaView lot = new LottoUscitaView(Guid.NewGuid().ToString(),doc,c,lotto, fileb);
+                fileb = lotto.BarCode;
 
-                var metafile = s.ConvertToMetafile(lot.StampaLotto(null));
+                var metafile = UWP.Print.PageToPrint.GetEtichetta(lotto, new SolidColorBrush(Windows.UI.Colors.Black));
                 if (metafile == null) return true;
                 _elementsstoPrint = new List<UIElement>();
                 _elementsstoPrint.Add(metafile);
                 _numcopie = (uint)Math.Max(numcopies, 1);
-                _nomedoc = "Lotto" + lotto.Progressivo;
+                _nomedoc = "Lotto" + lotto.LottoCode;
                 if (PrintManager.IsSupported() == false)
                 {
-                    await DialogService.ShowMessage("Funzionalità non disponibile su questo dispositivo!", Home.NBaseDataPage.TITLE);
+                    await DisplayAlert("Stampa", "Funzionalità non disponibile su questo dispositivo!", "Ok");
                     return false;
                 }
                 else
@@ -718,18 +682,17 @@ namespace MelleZo.UWP
             try
             {
                 docnum = 0;
-                docsctring = ProgrammaStampa.ToHtml(list, titolo, sottotitolo, destinatario);
                 _nomedoc = null;
                 _destinatario = destinatario;
 
-                Navigation.InsertPageBefore(this, Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
                 var nav = parent.Navigation;
                 if (nav != null)
                     await Navigation.PopModalAsync();
                 _numcopie = 1;
+                await StampaDoc(list, null, titolo, sottotitolo, destinatario, null, parent);
                 if (PrintManager.IsSupported() == false)
                 {
-                    await DialogService.ShowMessage("Funzionalità non disponibile su questo dispositivo!", Home.NBaseDataPage.TITLE);
+                    await DisplayAlert("Stampa", "Funzionalità non disponibile su questo dispositivo!", "Ok");
                     return false;
                 }
                 else

@@ -4,7 +4,6 @@ using Windows.UI.Xaml.Controls;
 using Newtonsoft.Json;
 using System.Xml.Serialization;
 using MelleZo.Models;
-using MelleZo.Utils;
 using MelleZo.Models.Documenti;
 using Windows.UI.Xaml.Controls.Primitives;
 
@@ -12,11 +11,6 @@ namespace MelleZo.UWP.Print
 {
     public sealed partial class PageToPrint : Page
     {
-        public PageToPrint()
-        {
-            this.InitializeComponent();
-        }
-
         internal static Grid CondizioniPreventivo(PreventivoServizi doc, Windows.UI.Xaml.Media.SolidColorBrush colorbold1, Windows.UI.Xaml.Media.SolidColorBrush sfondo1)
         {
             Windows.UI.Xaml.Media.FontFamily fam = Windows.UI.Xaml.Media.FontFamily.XamlAutoFontFamily;

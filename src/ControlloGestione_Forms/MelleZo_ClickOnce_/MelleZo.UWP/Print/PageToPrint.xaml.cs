@@ -1,14 +1,10 @@
 using Microsoft.Data.Sqlite;
 using MelleZo.Converters;
-using MelleZo.Helper;
-using MelleZo.Mobile;
-using MelleZo.Mobile.Pagamenti;
 using MelleZo.Models;
 using MelleZo.ViewModels;
 using System.Dynamic;
 using System.Runtime.InteropServices.WindowsRuntime;
 using Syncfusion.Pdf;
-using Syncfusion.Pdf.Grid;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
 using Windows.UI.ViewManagement;

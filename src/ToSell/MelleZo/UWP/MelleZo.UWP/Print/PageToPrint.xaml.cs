@@ -3,21 +3,10 @@ using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Documents;
 using Windows.UI.Xaml.Media;
-using MelleZo.Helper;
 using MelleZo.Models;
-using MelleZo.ViewModels.Impostazioni;
-using MelleZo.Views.Impostaizoni;
 using MelleZo.Services;
 using System.Net.Mail;
-using Plugin.Messaging;
-using MelleZo.Models.Settings;
-using MelleZo.Models.SQLite.TableHelpers;
 using MelleZo.Models.Documenti;
-using MelleZo.Models.Anagrafiche;
-using FatturaElettronica.FatturaElettronicaSemplificata;
-using FatturaElettronica.Extensions;
-using static MelleZo.Models.AliquoteIVAPredefinite.AliquoteIVAPredefinite;
-using MelleZo.Services.DocumentoAcquisto.CalcoAcquisto.Tipi;
 
 namespace MelleZo.UWP.Print
 {
