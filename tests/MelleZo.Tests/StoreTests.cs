@@ -1,4 +1,5 @@
 using MelleZo.Models;
+using MelleZo.Models.Documenti;
 using System;
 using System.Linq;
 using Xamarin.Forms;
@@ -57,19 +58,22 @@ namespace MelleZo.Tests
         }
 
         [Fact]
-        public void La_lettura_diretta_filtrata_restituisce_solo_le_unita_corrispondenti()
+        public void La_lettura_diretta_filtrata_restituisce_solo_i_documenti_corrispondenti()
         {
             Avvia(TipoPostazione.Amministrativa);
-            var vecchia = new Pesata { Data = new DateTime(2025, 3, 1), IdCliente = "A" };
-            var altroCliente = new Pesata { Data = new DateTime(2025, 3, 2), IdCliente = "B" };
-            var nuova = new Pesata { Data = new DateTime(2026, 3, 1), IdCliente = "A" };
-            foreach (var pesata in new[] { vecchia, altroCliente, nuova })
-                MessagingCenter.Send(pesata, "AddPesataEsterni");
-            Ui.Until(() => vecchia.NumCode > 0 && altroCliente.NumCode > 0 && nuova.NumCode > 0);
+            var rossi = new Cliente { Id = Guid.NewGuid().ToString(), Nome = "Rossi" };
+            var ddt = new DocumentoUscita { Causale = CausaleDocumentoUscita.DDT, Data = new DateTime(2025, 3, 1), Cliente = rossi };
+            var differita = new DocumentoUscita { Causale = CausaleDocumentoUscita.FatturaDifferita, Data = new DateTime(2025, 3, 2), Cliente = rossi };
+            var altroCliente = new DocumentoUscita { Causale = CausaleDocumentoUscita.DDT, Data = new DateTime(2025, 3, 3), Cliente = new Cliente { Id = "altro", Nome = "Verdi" } };
+            var fuoriPeriodo = new DocumentoUscita { Causale = CausaleDocumentoUscita.DDT, Data = new DateTime(2025, 4, 1), Cliente = rossi };
+            var documenti = new[] { ddt, differita, altroCliente, fuoriPeriodo };
+            foreach (var doc in documenti)
+                MessagingCenter.Send(doc, "AddDocUscita");
+            Ui.Until(() => documenti.All(o => o.NumCode > 0));
 
-            var trovate = Ui.Wait(AppManager.Esterni.DataStore.GetItemsAsyncDirect(new[] { "Anno = 2025", "Esterno = 'A'" }));
+            var trovati = Ui.Wait(AppManager.DDTUscita.GetDirectList(new DateTime(2025, 3, 1), new DateTime(2025, 3, 31), rossi.Id, new[] { $"Causale <> '{CausaleDocumentoUscita.FatturaDifferita}'" }));
 
-            Assert.Equal(new[] { vecchia.Id }, trovate.Select(o => o.Id));
+            Assert.Equal(new[] { ddt.Id }, trovati.Select(o => o.Id));
         }
 
         [Fact]

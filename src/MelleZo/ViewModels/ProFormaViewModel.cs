@@ -1,18 +1,14 @@
-using MelleZo.Models;
 using MelleZo.Models.Documenti;
-using System.Linq;
 
 namespace MelleZo.ViewModels
 {
-    public class ProFormaViewModel : ItemsViewModel<DocumentoUscita>
+    public class ProFormaViewModel : DocumentiViewModel<DocumentoUscita>
     {
-        public ProFormaViewModel()
+        public ProFormaViewModel() : base("IdCliente", o => o.Cliente?.Id, o => o.Causale)
         {
             Title = "Pro forma";
             SubscribeString = "ProForma";
             DataStoreName = "UWP_ProForma";
         }
-
-        public ILookup<int, DocumentoUscita> ItemsFiltered => Items.ToLookup(o => (int)o.Causale);
     }
 }

@@ -1,0 +1,46 @@
+using MelleZo.Models.Documenti;
+using MelleZo.Persist;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace MelleZo.ViewModels
+{
+    //Archivio di documenti: data, causale e soggetto sono campi del contenitore, per le letture dirette filtrate
+    public class DocumentiViewModel<T> : ItemsViewModel<T> where T : DocumentoBase
+    {
+        readonly string _soggetto;
+        readonly Func<T, string> _idSoggetto;
+        readonly Func<T, Enum> _causale;
+
+        public DocumentiViewModel(string soggetto, Func<T, string> idSoggetto, Func<T, Enum> causale)
+        {
+            _soggetto = soggetto;
+            _idSoggetto = idSoggetto;
+            _causale = causale;
+            _info = new List<PersistFieldInfo>
+            {
+                new PersistFieldInfo { Name = "Data", Tipo = typeof(DateTime) },
+                new PersistFieldInfo { Name = "Causale", Tipo = typeof(string) },
+                new PersistFieldInfo { Name = soggetto, Tipo = typeof(string) }
+            };
+        }
+
+        protected override Hashtable FillFields(T item, List<PersistFieldInfo> info)
+        {
+            var res = base.FillFields(item, info);
+            res.Add("Data", item.Data);
+            res.Add("Causale", _causale(item).ToString());
+            res.Add(_soggetto, _idSoggetto(item));
+            return res;
+        }
+
+        public Task<List<T>> GetDirectList(DateTime ini, DateTime fin, string idSoggetto, string[] altri = null)
+        {
+            return GetDirectList(ini, fin, new[] { $"{_soggetto} = '{idSoggetto}'" }.Concat(altri ?? new string[0]).ToArray());
+        }
+
+        public ILookup<int, T> ItemsFiltered => Items.ToLookup(o => Convert.ToInt32(_causale(o)));
+    }
+}
