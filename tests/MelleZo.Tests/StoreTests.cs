@@ -58,6 +58,21 @@ namespace MelleZo.Tests
         }
 
         [Fact]
+        public void Un_archivio_di_oltre_200_elementi_si_carica_a_pagine_per_intero()
+        {
+            Avvia(TipoPostazione.Amministrativa);
+            var conti = AppManager.Conti;
+            for (int i = conti.Items.Count; i < 230; i++)
+                Ui.Wait(conti.DataStore.AddItemAsync(new Conto { Text = $"Conto {i:000}" }));
+
+            conti.LoadItemsCommand.Execute(null);
+            Ui.Until(() => conti.LoadComplete);
+
+            Assert.Equal(230, conti.Items.Count);
+            Assert.Equal(1, conti.PercentualeLoaded);
+        }
+
+        [Fact]
         public void La_lettura_diretta_filtrata_restituisce_solo_i_documenti_corrispondenti()
         {
             Avvia(TipoPostazione.Amministrativa);
@@ -77,7 +92,7 @@ namespace MelleZo.Tests
         }
 
         [Fact]
-        public void Un_elemento_archiviato_non_si_modifica_da_una_postazione_non_amministrativa()
+        public void Una_postazione_non_amministrativa_non_modifica_gli_archiviati_e_non_elimina()
         {
             Avvia(TipoPostazione.Amministrativa);
             var cliente = new Cliente { Nome = "Storico" };
@@ -101,6 +116,14 @@ namespace MelleZo.Tests
 
             Assert.IsType<ArgumentException>(errore);
             Assert.Equal("Storico", SulServer(cliente.Id).Nome);
+
+            errore = null;
+            MessagingCenter.Subscribe<Exception>(this, "Error", e => errore = e);
+            MessagingCenter.Send(modifica, "DeleteCliente");
+            Ui.Until(() => errore != null);
+            MessagingCenter.Unsubscribe<Exception>(this, "Error");
+            Assert.IsType<InvalidOperationException>(errore);
+            Assert.NotNull(SulServer(cliente.Id));
         }
     }
 }
