@@ -20,7 +20,6 @@ namespace MelleZo.Tests
 
         public AvvioTests()
         {
-            Ui.Start();
             DependencyService.RegisterSingleton<IExitApp>(_uscita);
         }
 
@@ -32,6 +31,7 @@ namespace MelleZo.Tests
         [Fact]
         public void Al_primo_avvio_si_configura_il_server_e_l_indirizzo_resta_salvato()
         {
+            Ui.Start();
             AppManager.IP_Server = null;
             var app = new App();
             Ui.Until(() => app.MainPage != null);
@@ -47,6 +47,7 @@ namespace MelleZo.Tests
         [Fact]
         public void Il_nome_dell_azienda_salvato_nelle_impostazioni_si_rilegge_dal_server()
         {
+            Ui.Start();
             AppManager.Postazione = TipoPostazione.Amministrativa;
             var app = new App();
             Ui.Until(() => app.MainPage is NavigationPage);
@@ -68,6 +69,7 @@ namespace MelleZo.Tests
         [Fact]
         public void Solo_la_password_di_amministratore_cambia_la_postazione()
         {
+            Ui.Start();
             AppManager.Postazione = TipoPostazione.Ufficio;
             var page = new ServerStatusPage();
             Vista<Picker>(page, p => true).SelectedIndex = (int)TipoPostazione.Amministrativa;

@@ -56,6 +56,7 @@ namespace MelleZo.Tests
         [Fact]
         public void Un_documento_pagato_in_parte_resta_da_saldare_fino_al_saldo()
         {
+            Ui.Start();
             StoreTests.Avvia(TipoPostazione.Amministrativa);
             var doc = new DocumentoIngresso { Id = "doc-1", Fornitore = new Fornitore { Nome = "Fornitore" } };
             doc.Servizi.Add(new Servizio { CodiceIVA = Iva10, Prezzo = 100, Quanto = 1 });

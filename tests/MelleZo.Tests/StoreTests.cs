@@ -10,11 +10,6 @@ namespace MelleZo.Tests
     [Collection("App")]
     public class StoreTests
     {
-        public StoreTests()
-        {
-            Ui.Start();
-        }
-
         internal static void Avvia(TipoPostazione postazione)
         {
             AppManager.Postazione = postazione;
@@ -39,6 +34,7 @@ namespace MelleZo.Tests
         [Fact]
         public void Un_cliente_si_aggiunge_modifica_ricarica_ed_elimina_sul_server()
         {
+            Ui.Start();
             Avvia(TipoPostazione.Amministrativa);
             var cliente = new Cliente { Nome = "Ortofrutta Rossi" };
             MessagingCenter.Send(cliente, "AddCliente");
@@ -60,6 +56,7 @@ namespace MelleZo.Tests
         [Fact]
         public void Un_archivio_di_oltre_200_elementi_si_carica_a_pagine_per_intero()
         {
+            Ui.Start();
             Avvia(TipoPostazione.Amministrativa);
             var conti = AppManager.Conti;
             for (int i = conti.Items.Count; i < 230; i++)
@@ -75,6 +72,7 @@ namespace MelleZo.Tests
         [Fact]
         public void La_lettura_diretta_filtrata_restituisce_solo_i_documenti_corrispondenti()
         {
+            Ui.Start();
             Avvia(TipoPostazione.Amministrativa);
             var rossi = new Cliente { Id = Guid.NewGuid().ToString(), Nome = "Rossi" };
             var ddt = new DocumentoUscita { Causale = CausaleDocumentoUscita.DDT, Data = new DateTime(2025, 3, 1), Cliente = rossi };
@@ -94,6 +92,7 @@ namespace MelleZo.Tests
         [Fact]
         public void Una_postazione_non_amministrativa_non_modifica_gli_archiviati_e_non_elimina()
         {
+            Ui.Start();
             Avvia(TipoPostazione.Amministrativa);
             var cliente = new Cliente { Nome = "Storico" };
             MessagingCenter.Send(cliente, "AddCliente");

@@ -9,6 +9,7 @@ namespace MelleZo.Tests
     // Runs the test on the program's main thread: awaits come back to it and the queue is pumped while waiting.
     static class Ui
     {
+        // Within a test method: xunit restores its own context when the method returns
         public static void Start()
         {
             SynchronizationContext.SetSynchronizationContext(MainThread.Context);
