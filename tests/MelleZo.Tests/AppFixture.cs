@@ -15,8 +15,10 @@ namespace MelleZo.Tests
         {
             Directory.CreateDirectory(_dir);
             Environment.SetEnvironmentVariable("PLUGIN_SETTINGS_FILE", Path.Combine(_dir, "settings.json"));
-            _server = MelleZo.Server.ServerHost.Start(Path.Combine(_dir, "server.db"));
-            AppManager.IP_Server = "127.0.0.1";
+            // MELLEZO_TEST_IP (another loopback address) lets several test runs share the machine
+            var ip = Environment.GetEnvironmentVariable("MELLEZO_TEST_IP") ?? "127.0.0.1";
+            _server = MelleZo.Server.ServerHost.Start(Path.Combine(_dir, "server.db"), $"http://{ip}:8046");
+            AppManager.IP_Server = ip;
         }
 
         public void Dispose()

@@ -32,16 +32,17 @@ namespace MelleZo.Tests
         public void Al_primo_avvio_si_configura_il_server_e_l_indirizzo_resta_salvato()
         {
             Ui.Start();
+            var ip = AppManager.IP_Server;
             AppManager.IP_Server = null;
             var app = new App();
             Ui.Until(() => app.MainPage != null);
             var page = Assert.IsType<ServerStatusPage>(app.MainPage);
 
-            page.FindByName<Entry>("ipserver").Text = "127.0.0.1";
+            page.FindByName<Entry>("ipserver").Text = ip;
             Vista<Button>(page, b => b.Text == "Connetti").SendClicked();
             Ui.Until(() => _uscita.Chiamata);
 
-            Assert.Equal("127.0.0.1", AppManager.IP_Server);
+            Assert.Equal(ip, AppManager.IP_Server);
         }
 
         [Fact]
