@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using MelleZo.Models;
 using MelleZo.ViewModels;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -86,7 +85,7 @@ namespace MelleZo.Views
 
                 if (await DisplayAlert("Eliminazione", "Eliminare l'oggetto selezonato?", "Elimina", "Annulla"))
                 {
-                    MessagingCenter.Send(dettaglio, "DeleteCliente");
+                    MessagingCenter.Send(dettaglio, "DeleteVettore");
                     SearchBar_TextChanged(null, null);
                 }
 

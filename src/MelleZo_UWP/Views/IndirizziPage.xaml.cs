@@ -1,5 +1,6 @@
 using MelleZo.Models;
 using MelleZo.Services;
+using MelleZo.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -139,7 +140,7 @@ namespace MelleZo.Views
 
             var existingPages = Navigation.NavigationStack;
 
-            if (!existingPages.Contains(Parent))
+            if (!existingPages.Contains(Parent) && !existingPages.Contains(this))
                 return;
 
             Items.Add(indirizzo);

@@ -19,6 +19,7 @@ namespace MelleZo.Views
             InitializeComponent();
             nuovo = true;
             Item = new Models.Cliente { Id = Guid.NewGuid().ToString(), Codice = AppManager.Clienti.GetNextCode() };
+            BindingContext = this;
             Title = "Nuovo";
             if (AppManager.Postazione != TipoPostazione.Amministrativa
                 && AppManager.Postazione != TipoPostazione.Dirigente)
@@ -46,6 +47,7 @@ namespace MelleZo.Views
                 && AppManager.Postazione != TipoPostazione.Dirigente)
                 IsEnabled = false;
             this.nuovo = isnuovo;
+            AddHandler();
         }
 
         public List<string> Province => new Provincia().Codici.ToList();
