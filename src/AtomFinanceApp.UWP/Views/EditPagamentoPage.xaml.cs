@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MelleZo.Enum;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using MelleZo.Util;

@@ -94,20 +94,20 @@ namespace MelleZo.Views
                 var tmp = AppManager.DDTUscita.Items.Where(o => o.Cliente.Id == _pagamento.Fornitore.Id && (o.NonSaldata() || _pagamento.Documenti.FirstOrDefault(a => a.IdDocumento == o.Id) != null)).ToList();
                 if (_pagamento.CausaleDocumenti == CausaleDocumenti.DDT)
                 {
-                    tmp.RemoveAll(o => o.Causale != Models.Documenti.CausaleDocumentoUscita.DDT);
+                    tmp.RemoveAll(o => o.Causale != CausaleDocumentoUscita.DDT);
                 }
                 else if (_pagamento.CausaleDocumenti == CausaleDocumenti.RicevutaFiscale)
                 {
-                    tmp.RemoveAll(o => o.Causale != Models.Documenti.CausaleDocumentoUscita.Ricevuta);
+                    tmp.RemoveAll(o => o.Causale != CausaleDocumentoUscita.Ricevuta);
                 }
                 else if (_pagamento.CausaleDocumenti == CausaleDocumenti.NotaCredito)
                 {
-                    tmp.RemoveAll(o => o.Causale != Models.Documenti.CausaleDocumentoUscita.NotaCredito);
+                    tmp.RemoveAll(o => o.Causale != CausaleDocumentoUscita.NotaCredito);
                 }
                 else // Fattura Attiva
                 {
-                    tmp = tmp.FindAll(o => o.Causale == Models.Documenti.CausaleDocumentoUscita.Fattura || o.Causale == Models.Documenti.CausaleDocumentoUscita.NotaCredito
-                    || o.Causale == Models.Documenti.CausaleDocumentoUscita.FatturaDifferita);
+                    tmp = tmp.FindAll(o => o.Causale == CausaleDocumentoUscita.Fattura || o.Causale == CausaleDocumentoUscita.NotaCredito
+                    || o.Causale == CausaleDocumentoUscita.FatturaDifferita);
                 }
 
                 docs.AddRange(tmp);
@@ -117,16 +117,16 @@ namespace MelleZo.Views
                 var tmp = AppManager.DDTIngresso.Items.Where(o => o.Fornitore.Id == _pagamento.Fornitore.Id && (o.NonSaldata() || _pagamento.Documenti.FirstOrDefault(a => a.IdDocumento == o.Id) != null)).ToList();
                 if (_pagamento.CausaleDocumenti == CausaleDocumenti.DDT)
                 {
-                    tmp.RemoveAll(o => o.Causale != Models.Documenti.CausaleDocumentoIngresso.DDTAcquisto);
+                    tmp.RemoveAll(o => o.Causale != CausaleDocumentoIngresso.DDTAcquisto);
                 }
                 else if (_pagamento.CausaleDocumenti == CausaleDocumenti.NotaCredito)
                 {
-                    tmp.RemoveAll(o => o.Causale != Models.Documenti.CausaleDocumentoIngresso.NotaCreditoAcquisto);
+                    tmp.RemoveAll(o => o.Causale != CausaleDocumentoIngresso.NotaCreditoAcquisto);
                 }
                 else
                 {
-                    tmp = tmp.FindAll(o => o.Causale == Models.Documenti.CausaleDocumentoIngresso.FatturaAcquisto
-                    || o.Causale == Models.Documenti.CausaleDocumentoIngresso.FatturaDifferitaAcquisto || o.Causale == Models.Documenti.CausaleDocumentoIngresso.NotaCreditoAcquisto);
+                    tmp = tmp.FindAll(o => o.Causale == CausaleDocumentoIngresso.FatturaAcquisto
+                    || o.Causale == CausaleDocumentoIngresso.FatturaDifferitaAcquisto || o.Causale == CausaleDocumentoIngresso.NotaCreditoAcquisto);
                 }
                 docs.AddRange(tmp);
             }

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Xamarin.Forms;
 
 namespace MelleZo.ViewModels
 {
@@ -39,6 +40,15 @@ namespace MelleZo.ViewModels
         public Task<List<T>> GetDirectList(DateTime ini, DateTime fin, string idSoggetto, string[] altri = null)
         {
             return GetDirectList(ini, fin, new[] { $"{_soggetto} = '{idSoggetto}'" }.Concat(altri ?? new string[0]).ToArray());
+        }
+
+        //Salva il documento: modifica di quello già in archivio (stesso Id), altrimenti nuovo
+        public void SalvaDocumento(T documento)
+        {
+            if (GetItem2(documento.Id) != null)
+                MessagingCenter.Send(documento, "Edit" + SubscribeString);
+            else
+                MessagingCenter.Send(documento, "Add" + SubscribeString);
         }
 
         public ILookup<int, T> ItemsFiltered => Items.ToLookup(o => Convert.ToInt32(_causale(o)));

@@ -27,12 +27,12 @@ namespace MelleZo.Views
 
         async void OnItemSelected(object sender, SelectedItemChangedEventArgs args)
         {
-            if (!(args.SelectedItem is Cliente item))
+            if (!(args.SelectedItem is Conto item))
                 return;
 
             if (_selection)
             {
-                MessagingCenter.Send<Cliente>(item, "SelectConto");
+                MessagingCenter.Send<Conto>(item, "SelectConto");
                 await Navigation.PopAsync();
             }
                 
