@@ -1,4 +1,3 @@
-using FluentValidation;
 using MelleZo.Models;
 using System;
 using System.Linq;
@@ -136,7 +135,7 @@ namespace MelleZo.Views
                 }
 
 
-                Item.DataScadenza = Item.DataCreazione.AddDays(select.GiorniScadenza);
+                Item.DataScadenza = Item.DataCreazione.AddDays((double)select.GiorniScadenza);
                 Item.CodiceArticolo = select.Codice;
                 Item.DescArticolo = select.Descrizione;
                 Item.IdArticolo = select.Id;

@@ -1,4 +1,5 @@
 using MelleZo.Models;
+using System.Linq;
 
 namespace MelleZo.ViewModels
 {
@@ -9,6 +10,16 @@ namespace MelleZo.ViewModels
             Title = "Arrivi";
             SubscribeString = "Arrivo";
             DataStoreName = "UWP_Arrivi";
+        }
+
+        // ultimo lotto dell'articolo arrivato dal fornitore (gli arrivi sono in ordine dal più recente)
+        internal Lotto GetLastLotto(string idfornitore, string codice)
+        {
+            var test = Items.FirstOrDefault(o => o.IdFornitore == idfornitore &&
+            o.Lotti.FirstOrDefault(a => a.CodiceArticolo == codice) != null);
+            if (test == null)
+                return null;
+            return test.Lotti.FirstOrDefault(a => a.CodiceArticolo == codice);
         }
     }
 }

@@ -160,7 +160,7 @@ namespace MelleZo.Views
                         Item.DataScadenza = Item.DataCreazione.AddDays(tempoScadenzaOriginario.TotalDays);
                     }
                 } else
-                    Item.DataScadenza = Item.DataCreazione.AddDays(select.GiorniScadenza);
+                    Item.DataScadenza = Item.DataCreazione.AddDays((double)select.GiorniScadenza);
 
                 Item.CodiceArticolo = select.Codice;
                 Item.DescArticolo = select.Descrizione;

@@ -1,10 +1,8 @@
 using MelleZo.Models;
 using MelleZo.Util;
-using Syncfusion.XForms.Buttons;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
