@@ -138,8 +138,7 @@ namespace MelleZo.ViewModels
             var altro = new string[] { $"Causale <> '{CausaleDocumentoIngresso.FatturaDifferitaAcquisto}'" };
             DateTime dataini = new DateTime(2015, 01, 01);
             List<DocumentoIngresso> zz = null;
-            Task dio = new Task(async () => zz = await AppManager.DDTIngresso.GetDirectList(dataini, fin, id, altro));
-            dio.Start();
+            Task dio = Task.Run(async () => zz = await AppManager.DDTIngresso.GetDirectList(dataini, fin, id, altro));
             Task.WaitAll(new Task[] { dio }, 2000);
             foreach (DocumentoIngresso ddt in zz)
             {
@@ -167,8 +166,7 @@ namespace MelleZo.ViewModels
             }
             var altro2 = new string[] { $"Causale <> '{CausaleDocumentoUscita.FatturaDifferita}'" };
             List<DocumentoUscita> yy = null;
-            Task dio2 = new Task(async () => yy = await AppManager.DDTUscita.GetDirectList(dataini, fin, id, altro2));
-            dio2.Start();
+            Task dio2 = Task.Run(async () => yy = await AppManager.DDTUscita.GetDirectList(dataini, fin, id, altro2));
             Task.WaitAll(new Task[] { dio2 }, 2000);
             foreach (DocumentoUscita ddt in yy)
             {
