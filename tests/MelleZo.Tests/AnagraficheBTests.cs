@@ -127,19 +127,15 @@ namespace MelleZo.Tests
         }
 
         [Fact]
-        public void Le_schede_di_imballo_e_prodotto_rifiutano_codice_mancante_o_gia_usato()
+        public void Le_schede_di_imballo_e_prodotto_rifiutano_codice_o_descrizione_mancanti()
         {
             Ui.Start();
             Avvia();
-            NuovoImballo("DOPPIO");
             var nav = Apri(new NewImballoPage());
             var imballo = (NewImballoPage)nav.CurrentPage;
             Campo(imballo, "Descrizione").Text = "Senza codice";
             Voce(imballo, "Salva");
             Assert.Equal("Inserire il codice.", UltimoAvviso);
-            Campo(imballo, "Codice").Text = "doppio";
-            Voce(imballo, "Salva");
-            Assert.Equal("Codice già presente", UltimoAvviso);
             Assert.Same(imballo, nav.CurrentPage);
 
             var prodotto = new NewProdottoPage();

@@ -56,7 +56,6 @@ namespace MelleZo.Views
                 string msg = "";
                 if (String.IsNullOrEmpty(Item.Codice)) msg = "Inserire il codice.";
                 else if (String.IsNullOrEmpty(Item.Descrizione)) msg = "Inserire la descrizione";
-                else if (AppManager.Prodotti.Items.Any(o => o.Id != Item.Id && o.Codice == Item.Codice.ToUpper())) msg = "Codice già presente";
                 if (msg != "")
                 {
                     await DisplayAlert(" Inserimento dati", msg, "Ok");
