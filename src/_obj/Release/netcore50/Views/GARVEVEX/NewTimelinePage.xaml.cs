@@ -9,21 +9,13 @@ namespace MelleZo.Views.GARVEVEX {
     using MailKit.Net.Smtp;
     using MimeKit;
     using Newtonsoft.Json;
-    using Syncfusion.Pdf;
-    using Syncfusion.Pdf.Grid;
-    using Syncfusion.Pdf.Graphics;
-    using Syncfusion.Pdf.Tables;
     using Syncfusion.SfSchedule.XForms;
-    using Xamarin.Essentials;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
     using MelleZo;
     using MelleZo.Models;
-    using MelleZo.Controls;
     using MelleZo.Services;
     using MelleZo.ViewModels;
-    using MelleZo.Controls.Messages;
-    using MelleZo.Controls.Basic;
     
     
     [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views\\GARVEVEX\\NewTimelinePage.xaml")]
