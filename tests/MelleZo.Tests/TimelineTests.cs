@@ -2,7 +2,11 @@ using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using MelleZo.Views.GARVEVEX;
 using System;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -13,14 +17,14 @@ namespace MelleZo.Tests
     [Collection("App")]
     public class TimelineTests
     {
-        static Contratto NuovoContratto(string cliente, Stato stato, string codiceServizio)
+        static Contratto NuovoContratto(string cliente, Stato stato, string codiceServizio, int inizio = -30, int scadenza = 300)
         {
             var contratto = new Contratto
             {
                 Cliente = new Fornitore { Id = Guid.NewGuid().ToString(), Nome = cliente },
                 Stato = stato,
-                Data = DateTime.Today.AddDays(-30),
-                DataScadenza = DateTime.Today.AddDays(300)
+                Data = DateTime.Today.AddDays(inizio),
+                DataScadenza = DateTime.Today.AddDays(scadenza)
             };
             contratto.Servizi.Add(new Servizio { Codice = codiceServizio, CodiceIVA = new CodiceIVA() });
             MessagingCenter.Send(contratto, "AddContratto");
@@ -66,6 +70,89 @@ namespace MelleZo.Tests
             Ui.Until(() => nav.CurrentPage != editor);
         }
 
+        // Un server SMTP minimo su un indirizzo di loopback: accetta l'autenticazione e conserva il messaggio ricevuto
+        sealed class PostaFinta
+        {
+            readonly TcpListener _listener;
+            public int Porta => ((IPEndPoint)_listener.LocalEndpoint).Port;
+            public string Destinatario, Dati;
+
+            public PostaFinta(string ip)
+            {
+                _listener = new TcpListener(IPAddress.Parse(ip), 0);
+                _listener.Start();
+                Task.Run(Servi);
+            }
+
+            async Task Servi()
+            {
+                using (var client = await _listener.AcceptTcpClientAsync())
+                using (var stream = client.GetStream())
+                using (var r = new StreamReader(stream, Encoding.ASCII))
+                using (var w = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true })
+                {
+                    await w.WriteLineAsync("220 posta pronta");
+                    string riga;
+                    while ((riga = await r.ReadLineAsync()) != null)
+                    {
+                        var cmd = riga.ToUpperInvariant();
+                        if (cmd.StartsWith("EHLO")) await w.WriteAsync("250-posta\r\n250 AUTH PLAIN\r\n");
+                        else if (cmd.StartsWith("AUTH")) await w.WriteLineAsync("235 autenticato");
+                        else if (cmd.StartsWith("RCPT")) { Destinatario = riga.Substring(riga.IndexOf('<') + 1).TrimEnd('>'); await w.WriteLineAsync("250 ok"); }
+                        else if (cmd == "DATA")
+                        {
+                            await w.WriteLineAsync("354 avanti");
+                            var dati = new StringBuilder();
+                            while ((riga = await r.ReadLineAsync()) != ".") dati.Append(riga).Append("\r\n");
+                            Dati = dati.ToString();
+                            await w.WriteLineAsync("250 ricevuto");
+                        }
+                        else if (cmd == "QUIT") { await w.WriteLineAsync("221 ciao"); break; }
+                        else await w.WriteLineAsync("250 ok");
+                    }
+                }
+                _listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void Il_report_della_verifica_HACCP_si_invia_per_posta()
+        {
+            Ui.Start();
+            StoreTests.Avvia(TipoPostazione.Amministrativa);
+            var contratto = NuovoContratto("Ristorante Posta", Stato.Accettato, "04");
+            var ip = Environment.GetEnvironmentVariable("MELLEZO_TEST_IP") ?? "127.0.0.1";
+            var posta = new PostaFinta(ip);
+            var imp = AppManager.Impostazioni;
+            imp.SalvaImpostazione("SMTP", ip);
+            imp.SalvaImpostazione("SMTP_PORT", posta.Porta);
+            imp.SalvaImpostazione("USA_SSL", false);
+            imp.SalvaImpostazione("EMAIL", "studio@studio.example");
+            imp.SalvaImpostazione("MAILPWD", "segreta");
+            Ui.Until(() => imp.GetImpostazione<int>("SMTP_PORT") == posta.Porta && imp.GetImpostazione<string>("MAILPWD") == "segreta"
+                && imp.GetImpostazione<string>("SMTP") == ip && imp.GetImpostazione<string>("EMAIL") == "studio@studio.example");
+
+            var nav = new NavigationPage(new ContentPage());
+            nav.SendAppearing();
+            var editor = new NewTimelinePage(new TimelineVisit { ContractId = contratto.Id, Data = DateTime.Today });
+            nav.PushAsync(editor);
+            Vista<Entry>(editor, e => e.Placeholder == "Titolo").Text = "VERIFICA HACCP";
+            Vista<Entry>(editor, e => e.Placeholder == "N. Addetti").Text = "7";
+            editor.FindByName<Switch>("Idoneo").SendToggle();
+            Exception errore = null;
+            MessagingCenter.Subscribe<Exception>(this, "Error", e => errore = e);
+            editor.ToolbarItems.First(t => t.Text == "Invia").Activate();
+            Ui.Until(() => errore != null || Dialogs.Log.Any(r => r.Title == "Invio posta elettronica"));
+            MessagingCenter.Unsubscribe<Exception>(this, "Error");
+
+            Assert.Null(errore);
+            Assert.Equal("commerciale@studio.example", posta.Destinatario);
+            var messaggio = MimeKit.MimeMessage.Load(new MemoryStream(Encoding.UTF8.GetBytes(posta.Dati)));
+            Assert.Contains("Ristorante Posta", messaggio.Subject);
+            Assert.Contains("N. Addetti: <strong>7</strong>", messaggio.HtmlBody);
+            Assert.Contains("<strong>IDONEO</strong>", messaggio.HtmlBody);
+        }
+
         [Fact]
         public void La_timeline_mostra_i_contratti_accettati_o_firmati_cerca_e_apre_visite_e_contratto()
         {
@@ -74,14 +161,19 @@ namespace MelleZo.Tests
             var bar = NuovoContratto("Bar Sport Timeline", Stato.Accettato, "04");
             var pizzeria = NuovoContratto("Pizzeria Timeline", Stato.Firmato, "10");
             var trattoria = NuovoContratto("Trattoria Timeline", Stato.Rifiutato, "04");
+            var rinnovato = NuovoContratto("Bar Sport Timeline", Stato.Firmato, "04", -400, 0);
             var visita = new TimelineVisit { ContractId = bar.Id, Title = "Sopralluogo", Text = "Sopr.", Data = DateTime.Today };
+            var vecchia = new TimelineVisit { ContractId = rinnovato.Id, Title = "Prima visita", Text = "Prima", Data = DateTime.Today.AddDays(-300) };
             MessagingCenter.Send(visita, "AddTimelineVisit");
-            Ui.Until(() => AppManager.Timeline.GetItem2(visita.Id) != null);
+            MessagingCenter.Send(vecchia, "AddTimelineVisit");
+            Ui.Until(() => AppManager.Timeline.GetItem2(visita.Id) != null && AppManager.Timeline.GetItem2(vecchia.Id) != null);
 
             var nav = Risorse(out var risorse);
             var lista = risorse.FindByName<ListView>("ItemsListView");
             var righe = lista.Items.Cast<TimeLineContract>().Where(o => o.ContractName.Contains("Timeline")).ToList();
+            // il contratto rinnovato sta nella riga del nuovo, con le sue visite
             Assert.Equal(new[] { "Bar Sport Timeline", "Pizzeria Timeline" }, righe.Select(o => o.ContractName).OrderBy(o => o));
+            Assert.Equal(new[] { visita.Id, vecchia.Id }, righe.First(o => o.ContractId == bar.Id).Visite.Select(o => o.Id));
             Assert.Equal(Color.Red, righe.First(o => o.ContractId == bar.Id).ColoreRiga);
             Assert.Equal(Color.Green, righe.First(o => o.ContractId == pizzeria.Id).ColoreRiga);
             Assert.DoesNotContain(lista.Items.Cast<TimeLineContract>(), o => o.ContractId == trattoria.Id);
@@ -89,6 +181,9 @@ namespace MelleZo.Tests
             risorse.FindByName<SearchBar>("searchbar1").Text = "pizzeria timeline";
             Assert.Equal(new[] { pizzeria.Id }, lista.Items.Cast<TimeLineContract>().Select(o => o.ContractId));
             risorse.FindByName<SearchBar>("searchbar1").Text = "";
+            Vista<Entry>(risorse, e => e.Placeholder == "Anno").Text = (DateTime.Today.AddDays(300).Year + 1).ToString();
+            Assert.DoesNotContain(lista.Items.Cast<TimeLineContract>(), o => o.ContractName.Contains("Timeline"));
+            Vista<Entry>(risorse, e => e.Placeholder == "Anno").Text = DateTime.Today.Year.ToString();
 
             // il pulsante della visita sulla barra del contratto apre la visita
             Riga(lista, o => ((TimeLineContract)o).ContractId == bar.Id, "Sopr.").SendClicked();
@@ -98,7 +193,8 @@ namespace MelleZo.Tests
 
             var timeline = ApriTimeline(nav, risorse, bar);
             var visite = timeline.FindByName<ListView>("ItemsListView");
-            Assert.Equal(new[] { "Sopralluogo" }, visite.Items.Cast<TimelineVisit>().Select(o => o.Title));
+            Assert.Equal(new[] { "Sopralluogo", "Prima visita" }, visite.Items.Cast<TimelineVisit>().Select(o => o.Title));
+            MessagingCenter.Unsubscribe<System.Collections.Generic.List<Contratto>>(risorse, "CompletedContratto");
         }
 
         [Fact]
@@ -142,6 +238,7 @@ namespace MelleZo.Tests
 
             timeline.ToolbarItems.First(t => t.Text == "Salva").Activate();
             Ui.Until(() => nav.CurrentPage == risorse);
+            MessagingCenter.Unsubscribe<System.Collections.Generic.List<Contratto>>(risorse, "CompletedContratto");
         }
 
         [Fact]
