@@ -1,5 +1,6 @@
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
+using Xamarin.Forms;
 
 namespace MelleZo.ViewModels
 {
@@ -10,6 +11,15 @@ namespace MelleZo.ViewModels
             Title = "Preventivi";
             SubscribeString = "Preventivo";
             DataStoreName = "UWP_Preventivi";
+        }
+
+        //Salva il preventivo: modifica di quello già in archivio (stesso Id), altrimenti nuovo
+        public void SalvaDocumento(PreventivoServizi documento)
+        {
+            if (GetItem2(documento.Id) != null)
+                MessagingCenter.Send(documento, "Edit" + SubscribeString);
+            else
+                MessagingCenter.Send(documento, "Add" + SubscribeString);
         }
     }
 }
