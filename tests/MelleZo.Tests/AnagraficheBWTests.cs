@@ -57,7 +57,7 @@ namespace MelleZo.Tests
         static string UltimoAvviso() => Dialogs.Log.Last().Message;
 
         // Una lista di anagrafica come la usa l'utente: aggiungi, cerca, modifica, aggiorna, scelta, elimina
-        static string Anagrafica<T, TEditor>(Func<bool, ContentPage> apri, ItemsViewModel<T> store, string select,
+        static void Anagrafica<T, TEditor>(Func<bool, ContentPage> apri, ItemsViewModel<T> store, string select,
             Action<TEditor, string> compila, Func<T, string> nome, Action<NavigationPage, ListView, string> altro = null)
             where T : Item where TEditor : Page
         {
@@ -112,7 +112,6 @@ namespace MelleZo.Tests
             }
             finally { Dialogs.Handler = Dialogs.CancelAtOnce; }
             Assert.Null(SulServer(store, id));
-            return id;
         }
 
         [Fact]
