@@ -105,7 +105,8 @@ namespace MelleZo.Tests
             Assert.NotSame(imballo, editor.Item);
             Campo(editor, "Descrizione").Text = "Cassa plastica";
             Voce(editor, "Salva");
-            Ui.Until(() => SulServer(AppManager.Imballi, imballo.Id).Descrizione == "Cassa plastica");
+            Ui.Until(() => AppManager.Imballi.GetItem(imballo.Id)?.Descrizione == "Cassa plastica");
+            Assert.Equal("Cassa plastica", SulServer(AppManager.Imballi, imballo.Id).Descrizione);
 
             Voce(lista, "Aggiorna");
             Ui.Until(() => AppManager.Imballi.LoadComplete);
