@@ -275,13 +275,12 @@ namespace MelleZo.Tests
             try
             {
                 BottoneRiga(righe, 0, "Elimina").SendClicked();
-                Ui.Until(() => righe.Items.Count == 0);
+                Ui.Until(() => righe.Items.Count == 0 && SulServer(AppManager.MagazzinoImballi, reso.Id) == null);
             }
             finally
             {
                 Dialogs.Handler = Dialogs.CancelAtOnce;
             }
-            Assert.Null(SulServer(AppManager.MagazzinoImballi, reso.Id));
         }
 
         [Fact]

@@ -14,8 +14,12 @@ namespace MelleZo.Tests
         {
             AppManager.Postazione = postazione;
             AppManager.Init(true);
-            Ui.Until(() => AppManager.Clienti.LoadComplete && AppManager.Esterni.LoadComplete && AppManager.Impostazioni.LoadComplete);
+            // every store loaded: an item added while its store is still loading would be listed twice
+            Ui.Until(() => Archivi.All(p => (bool)p.PropertyType.GetProperty("LoadComplete").GetValue(p.GetValue(null))));
         }
+
+        static readonly System.Reflection.PropertyInfo[] Archivi = typeof(AppManager).GetProperties()
+            .Where(p => p.PropertyType.GetProperty("LoadComplete") != null).ToArray();
 
         static Cliente SulServer(string id)
         {
