@@ -1,4 +1,5 @@
 using MelleZo.Models;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace MelleZo.ViewModels
@@ -20,6 +21,12 @@ namespace MelleZo.ViewModels
             if (test == null)
                 return null;
             return test.Lotti.FirstOrDefault(a => a.CodiceArticolo == codice);
+        }
+
+        // arrivi non ancora registrati in un documento
+        public List<Arrivo> GetArriviNonRegistrati()
+        {
+            return Items.Where(o => string.IsNullOrEmpty(o.IdDocumento)).ToList();
         }
     }
 }

@@ -1,4 +1,6 @@
+using MelleZo.Models;
 using MelleZo.Models.Documenti;
+using System.Linq;
 
 namespace MelleZo.ViewModels
 {
@@ -9,6 +11,22 @@ namespace MelleZo.ViewModels
             Title = "Documenti in uscita";
             SubscribeString = "DocUscita";
             DataStoreName = "UWP_DocUscita";
+        }
+
+        // ultima riga venduta al cliente con quel lotto (i documenti sono in ordine dal più recente)
+        internal LottoOrdinato GetLastByLotto(string idcliente, string barcode)
+        {
+            var test = Items.FirstOrDefault(o => o.Cliente?.Id == idcliente &&
+            o.LottiOrdinati.FirstOrDefault(a => a.Lotto?.BarCode == barcode) != null);
+            return test?.LottiOrdinati.FirstOrDefault(a => a.Lotto?.BarCode == barcode);
+        }
+
+        // ultima riga venduta al cliente con quell'articolo
+        internal LottoOrdinato GetLastLotto(string idcliente, string codice)
+        {
+            var test = Items.FirstOrDefault(o => o.Cliente?.Id == idcliente &&
+            o.LottiOrdinati.FirstOrDefault(a => a.Lotto?.CodiceArticolo == codice) != null);
+            return test?.LottiOrdinati.FirstOrDefault(a => a.Lotto?.CodiceArticolo == codice);
         }
     }
 }
