@@ -30,7 +30,7 @@ namespace MelleZo.ConsoleHost
     {
         const int QuietMs = 300, MaxSettleMs = 5000;
         const string Help = "commands: show | tap <name|text|#> | type <name|placeholder|#> <text> | pick <name|#> <text|#> | date <name|#> <yyyy-mm-dd>"
-            + " | toggle <name|#> | select <list> <row> | answer <button> | back | quit";
+            + " | toggle <name|#> | select <list> <row> | answer <button> | scan <code> | back | quit";
 
         public static volatile bool Exited;
         static bool _quit, _eof, _ran, _print;
@@ -216,6 +216,10 @@ namespace MelleZo.ConsoleHost
                         else req.Answer(choice);
                         return true;
                     }
+                case "scan":
+                    if (!(PageHost.VisiblePage is ZXing.Net.Mobile.Forms.ZXingScannerPage scanner)) return Error("no scanner page is shown");
+                    scanner.RaiseScanResult(new ZXing.Result(all, null, null, ZXing.BarcodeFormat.All_1D));
+                    return true;
                 case "back":
                     {
                         var modal = Application.Current?.ModalStack.LastOrDefault();
