@@ -1,4 +1,6 @@
 using MelleZo.Models.Documenti;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace MelleZo.ViewModels
 {
@@ -9,6 +11,13 @@ namespace MelleZo.ViewModels
             Title = "Documenti in uscita";
             SubscribeString = "DocUscita";
             DataStoreName = "UWP_DocUscita";
+        }
+
+        //DDT non ancora riferiti da una fattura differita
+        public List<DocumentoUscita> GetDDTNonRegistrati()
+        {
+            var riferiti = ItemsFiltered[(int)CausaleDocumentoUscita.FatturaDifferita].SelectMany(o => o.Riferiti).ToList();
+            return Items.Where(o => o.Causale == CausaleDocumentoUscita.DDT && !riferiti.Contains(o.Id)).ToList();
         }
     }
 }

@@ -51,6 +51,18 @@ namespace MelleZo.ViewModels
                 MessagingCenter.Send(documento, "Add" + SubscribeString);
         }
 
+        //Elimina il documento dall'archivio
+        public void EliminaDocumento(T documento)
+        {
+            MessagingCenter.Send(documento, "Delete" + SubscribeString);
+        }
+
+        //Numero successivo all'ultimo dei documenti con la stessa causale nello stesso anno
+        public int GetNextNumeroDocumento(Enum causale, int anno)
+        {
+            return Items.Where(o => _causale(o).Equals(causale) && o.Data.Year == anno).Select(o => o.Numero).DefaultIfEmpty().Max() + 1;
+        }
+
         public ILookup<int, T> ItemsFiltered => Items.ToLookup(o => Convert.ToInt32(_causale(o)));
     }
 }

@@ -1,7 +1,4 @@
-using FatturaElettronica.Extensions;
 using Newtonsoft.Json;
-using MelleZo.Controls;
-using MelleZo.Interfaces;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using MelleZo.Services;

@@ -1,4 +1,3 @@
-using MelleZo.Extensions;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using MelleZo.Services;

@@ -1,9 +1,6 @@
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using MelleZo.Services;
-using MelleZo.Services.Easyfatt;
-using MelleZo.Views.Clienti;
-using MelleZo.Views.Magazino;
 using Plugin.Connectivity;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using MelleZo.Helpers;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using MelleZo.Services;

@@ -166,7 +166,7 @@ namespace MelleZo.Views
             if (s == null) return;
             foreach (var g in Items)
             {
-                if (g.IdFornitore != s.Documento.Cliente.Id)
+                if (g.IdFornitore != ((DocumentoUscita)s.Documento).Cliente.Id)
                 {
                     g.Selected = false;
                     foreach (var gruppo in g)

@@ -6,6 +6,7 @@ using Xamarin.Forms.Xaml;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using MelleZo.Util;
+using MelleZo.ViewModels;
 
 namespace MelleZo.Views
 {
