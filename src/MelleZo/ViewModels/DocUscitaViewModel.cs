@@ -1,5 +1,6 @@
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace MelleZo.ViewModels
@@ -27,6 +28,13 @@ namespace MelleZo.ViewModels
             var test = Items.FirstOrDefault(o => o.Cliente?.Id == idcliente &&
             o.LottiOrdinati.FirstOrDefault(a => a.Lotto?.CodiceArticolo == codice) != null);
             return test?.LottiOrdinati.FirstOrDefault(a => a.Lotto?.CodiceArticolo == codice);
+        }
+
+        //DDT non ancora riferiti da una fattura differita
+        public List<DocumentoUscita> GetDDTNonRegistrati()
+        {
+            var riferiti = ItemsFiltered[(int)CausaleDocumentoUscita.FatturaDifferita].SelectMany(o => o.Riferiti).ToList();
+            return Items.Where(o => o.Causale == CausaleDocumentoUscita.DDT && !riferiti.Contains(o.Id)).ToList();
         }
     }
 }
