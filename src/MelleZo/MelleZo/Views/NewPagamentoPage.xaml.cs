@@ -2,7 +2,6 @@
 using FluentValidation.Results;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
-using MelleZo.Validation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
