@@ -26,6 +26,17 @@ namespace MelleZo.ConsoleHost
         public Task<string> NavigaVerso(IndirizzoSpedizione indirizzo, Page parent) => Task.FromResult<string>(null);
     }
 
+    /// <summary>No printer here: each request prints one line naming what it was asked to print.</summary>
+    sealed class StampaStandIn : IStampa
+    {
+        static Task<bool> Riga(string cosa) { Console.WriteLine($"(printed: {cosa})"); return Task.FromResult(true); }
+        public Task<bool> Stampa(Lotto page, Page parent, int numcopies) => Riga($"label of lot {page?.Text} x{numcopies}");
+        public Task<bool> StampaEtichetta(MelleZo.Models.Documenti.DocumentoUscita doc, Page parent, int numcopies) => Riga($"label of {doc?.RiferimentoString} x{numcopies}");
+        public Task<bool> Stampa(Item item, Contatto destinatario, Page parent) => Riga($"{item?.GetType().Name} {item?.Text}");
+        public Task<bool> Invia(Item item, Contatto destinatario, Page parent) => Riga($"{item?.GetType().Name} {item?.Text} (to send to {destinatario?.Email})");
+        public Task<bool> Stampa(List<Item> list, string titolo, string sottotitolo, Contatto destinatario, Page parent) => Riga($"{titolo}, {sottotitolo}, {list?.Count} rows");
+    }
+
     static class Program
     {
         const int QuietMs = 300, MaxSettleMs = 5000;
@@ -47,6 +58,7 @@ namespace MelleZo.ConsoleHost
             if (phone) _screenSize = new Rectangle(0, 0, 400, 800);
             DependencyService.RegisterSingleton<IExitApp>(new ExitAppStandIn());
             DependencyService.RegisterSingleton<IGetLocation>(new GetLocationStandIn());
+            DependencyService.RegisterSingleton<IStampa>(new StampaStandIn());
             Dialogs.Handler = Dialogs.WaitForAnswer;
             MainThread.UnhandledException = e =>
             {

@@ -28,3 +28,4 @@ using System.Runtime.InteropServices;
 
 [assembly: ComVisible(false)]
 [assembly: InternalsVisibleTo("MelleZo.UWP")]
+[assembly: InternalsVisibleTo("MelleZo.ConsoleHost"), InternalsVisibleTo("MelleZo.Tests")]

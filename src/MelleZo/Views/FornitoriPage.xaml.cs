@@ -100,7 +100,7 @@ namespace MelleZo
         {
             if (string.IsNullOrEmpty(searchbar1.Text))
             {
-                if (_selection)
+                if (!_selection)
                     ItemsListView.ItemsSource = viewModel.Items;
                 else
                     ItemsListView.ItemsSource = viewModel.Items.Where(o => o.Attivo);

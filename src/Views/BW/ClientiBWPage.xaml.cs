@@ -163,7 +163,7 @@ namespace MelleZo.Views.BW
         {
             if (string.IsNullOrEmpty(searchbar1.Text))
             {
-                if (_selection)
+                if (!_selection)
                     ItemsListView.ItemsSource = viewModel.Items;
                 else
                     ItemsListView.ItemsSource = viewModel.Items.Where(o => o.Attivo);
