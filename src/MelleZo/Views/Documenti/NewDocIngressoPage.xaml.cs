@@ -1,4 +1,3 @@
-using FatturaElettronicaPCL.Tipi;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using MelleZo.Services;

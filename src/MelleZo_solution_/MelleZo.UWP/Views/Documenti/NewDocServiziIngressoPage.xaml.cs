@@ -1,10 +1,7 @@
 using FatturaElettronica;
-using FatturaElettronica.Enums;
 using FatturaElettronica.Ordinaria;
-using FatturaElettronica.Semplificata;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
-using MelleZo.Models.Fatturazione;
 using Plugin.Settings;
 using System;
 using System.Collections.Generic;
@@ -22,6 +19,8 @@ namespace MelleZo.Views
 			get;
 			set;
 		}
+
+        public event EventHandler<DocumentoIngresso> SalvaNuovo;
 
  
         public NewDocServiziIngressoPage()
@@ -73,6 +72,7 @@ namespace MelleZo.Views
                 else
                 {
                     AppManager.DDTIngresso.SalvaDocumento(Item);
+                    SalvaNuovo?.Invoke(this, Item);
                     await Navigation.PopAsync();
                     msg = null;                   
                 }
