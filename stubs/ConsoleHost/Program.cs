@@ -26,11 +26,22 @@ namespace MelleZo.ConsoleHost
         public Task<string> NavigaVerso(IndirizzoSpedizione indirizzo, Page parent) => Task.FromResult<string>(null);
     }
 
+    /// <summary>No printer here: each request prints one line naming what it was asked to print.</summary>
+    sealed class StampaStandIn : IStampa
+    {
+        static Task<bool> Riga(string cosa) { Console.WriteLine($"(printed: {cosa})"); return Task.FromResult(true); }
+        public Task<bool> Stampa(Lotto page, Page parent, int numcopies) => Riga($"label of lot {page?.Text} x{numcopies}");
+        public Task<bool> StampaEtichetta(MelleZo.Models.Documenti.DocumentoUscita doc, Page parent, int numcopies) => Riga($"label of {doc?.RiferimentoString} x{numcopies}");
+        public Task<bool> Stampa(Item item, Contatto destinatario, Page parent) => Riga($"{item?.GetType().Name} {item?.Text}");
+        public Task<bool> Invia(Item item, Contatto destinatario, Page parent) => Riga($"{item?.GetType().Name} {item?.Text} (to send to {destinatario?.Email})");
+        public Task<bool> Stampa(List<Item> list, string titolo, string sottotitolo, Contatto destinatario, Page parent) => Riga($"{titolo}, {sottotitolo}, {list?.Count} rows");
+    }
+
     static class Program
     {
         const int QuietMs = 300, MaxSettleMs = 5000;
         const string Help = "commands: show | tap <name|text|#> | type <name|placeholder|#> <text> | pick <name|#> <text|#> | date <name|#> <yyyy-mm-dd>"
-            + " | toggle <name|#> | select <list> <row> | answer <button> | back | quit";
+            + " | toggle <name|#> | select <list> <row> | answer <button> | scan <code> | back | quit";
 
         public static volatile bool Exited;
         static bool _quit, _eof, _ran, _print;
@@ -47,6 +58,7 @@ namespace MelleZo.ConsoleHost
             if (phone) _screenSize = new Rectangle(0, 0, 400, 800);
             DependencyService.RegisterSingleton<IExitApp>(new ExitAppStandIn());
             DependencyService.RegisterSingleton<IGetLocation>(new GetLocationStandIn());
+            DependencyService.RegisterSingleton<IStampa>(new StampaStandIn());
             Dialogs.Handler = Dialogs.WaitForAnswer;
             MainThread.UnhandledException = e =>
             {
@@ -216,6 +228,10 @@ namespace MelleZo.ConsoleHost
                         else req.Answer(choice);
                         return true;
                     }
+                case "scan":
+                    if (!(PageHost.VisiblePage is ZXing.Net.Mobile.Forms.ZXingScannerPage scanner)) return Error("no scanner page is shown");
+                    scanner.RaiseScanResult(new ZXing.Result(all, null, null, ZXing.BarcodeFormat.All_1D));
+                    return true;
                 case "back":
                     {
                         var modal = Application.Current?.ModalStack.LastOrDefault();

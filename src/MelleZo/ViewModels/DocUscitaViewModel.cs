@@ -1,4 +1,7 @@
+using MelleZo.Models;
 using MelleZo.Models.Documenti;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace MelleZo.ViewModels
 {
@@ -9,6 +12,29 @@ namespace MelleZo.ViewModels
             Title = "Documenti in uscita";
             SubscribeString = "DocUscita";
             DataStoreName = "UWP_DocUscita";
+        }
+
+        //DDT non ancora riferiti da una fattura differita
+        public List<DocumentoUscita> GetDDTNonRegistrati()
+        {
+            var riferiti = ItemsFiltered[(int)CausaleDocumentoUscita.FatturaDifferita].SelectMany(o => o.Riferiti).ToList();
+            return Items.Where(o => o.Causale == CausaleDocumentoUscita.DDT && !riferiti.Contains(o.Id)).ToList();
+        }
+
+        // ultima riga venduta al cliente con quel lotto (i documenti sono in ordine dal più recente)
+        internal LottoOrdinato GetLastByLotto(string idcliente, string barcode)
+        {
+            var test = Items.FirstOrDefault(o => o.Cliente?.Id == idcliente &&
+            o.LottiOrdinati.FirstOrDefault(a => a.Lotto?.BarCode == barcode) != null);
+            return test?.LottiOrdinati.FirstOrDefault(a => a.Lotto?.BarCode == barcode);
+        }
+
+        // ultima riga venduta al cliente con quell'articolo
+        internal LottoOrdinato GetLastLotto(string idcliente, string codice)
+        {
+            var test = Items.FirstOrDefault(o => o.Cliente?.Id == idcliente &&
+            o.LottiOrdinati.FirstOrDefault(a => a.Lotto?.CodiceArticolo == codice) != null);
+            return test?.LottiOrdinati.FirstOrDefault(a => a.Lotto?.CodiceArticolo == codice);
         }
     }
 }
