@@ -78,10 +78,10 @@ namespace MelleZo.Tests
         }
 
         static Cliente NuovoCliente(string codice, string nome)
-            => Anagrafica(AppManager.Clienti, o => o.CodiceCliente == codice, new Cliente { CodiceCliente = codice, Nome = nome, Attivo = true }, "AddCliente");
+            => Anagrafica(AppManager.Clienti, o => o.Codice == codice, new Cliente { Codice = codice, Nome = nome, Attivo = true }, "AddCliente");
 
         static Fornitore NuovoFornitore(string codice, string nome)
-            => Anagrafica(AppManager.Fornitori, o => o.CodiceCliente == codice, new Fornitore { CodiceCliente = codice, Nome = nome, Attivo = true }, "AddFornitore");
+            => Anagrafica(AppManager.Fornitori, o => o.Codice == codice, new Fornitore { Codice = codice, Nome = nome, Attivo = true }, "AddFornitore");
 
         [Fact]
         public void L_arrivo_dal_fornitore_si_salva_con_i_suoi_lotti_che_vanno_in_magazzino()
@@ -229,7 +229,7 @@ namespace MelleZo.Tests
             Salva(pesata, "AddPesata");
             Ui.Until(() => AppManager.Magazzino.Items.Any(o => o.Lotto.Id == lotto.Id && o.Scarichi.Count == 1));
 
-            var lista = new StockListPage(true);
+            var lista = new StockListPage(false);
             var nav = Apri(lista);
             var righe = lista.FindByName<ListView>("ItemsListView");
             lista.FindByName<SearchBar>("searchbar1").Text = "dett-1";
@@ -263,7 +263,7 @@ namespace MelleZo.Tests
             var esauriti = new StockListPage(Storico);
             Apri(esauriti);
             righe = esauriti.FindByName<ListView>("ItemsListView");
-            int i = righe.Items.IndexOf(righe.Items.First(o => ((Stock)o).Lotto.Id == lotto.Id));
+            int i = righe.Items.ToList().FindIndex(o => ((Stock)o).Lotto.Id == lotto.Id);
             ((ViewCell)righe.Rows[i]).View.Descendants().OfType<Switch>().Single().SendToggle();
             Ui.Until(() => AppManager.Magazzino.Items.Any(o => o.Lotto.Id == lotto.Id) && Storico.Items.All(o => o.Lotto.Id != lotto.Id));
             Assert.False(SulServer(AppManager.Magazzino).Single(o => o.Lotto.Id == lotto.Id).IsEsaurito);
