@@ -14,13 +14,6 @@ namespace MelleZo.ViewModels
             DataStoreName = "UWP_DocUscita";
         }
 
-        //DDT non ancora riferiti da una fattura differita
-        public List<DocumentoUscita> GetDDTNonRegistrati()
-        {
-            var riferiti = ItemsFiltered[(int)CausaleDocumentoUscita.FatturaDifferita].SelectMany(o => o.Riferiti).ToList();
-            return Items.Where(o => o.Causale == CausaleDocumentoUscita.DDT && !riferiti.Contains(o.Id)).ToList();
-        }
-
         // ultima riga venduta al cliente con quel lotto (i documenti sono in ordine dal più recente)
         internal LottoOrdinato GetLastByLotto(string idcliente, string barcode)
         {
@@ -35,6 +28,13 @@ namespace MelleZo.ViewModels
             var test = Items.FirstOrDefault(o => o.Cliente?.Id == idcliente &&
             o.LottiOrdinati.FirstOrDefault(a => a.Lotto?.CodiceArticolo == codice) != null);
             return test?.LottiOrdinati.FirstOrDefault(a => a.Lotto?.CodiceArticolo == codice);
+        }
+
+        //DDT non ancora riferiti da una fattura differita
+        public List<DocumentoUscita> GetDDTNonRegistrati()
+        {
+            var riferiti = ItemsFiltered[(int)CausaleDocumentoUscita.FatturaDifferita].SelectMany(o => o.Riferiti).ToList();
+            return Items.Where(o => o.Causale == CausaleDocumentoUscita.DDT && !riferiti.Contains(o.Id)).ToList();
         }
     }
 }
