@@ -36,21 +36,5 @@ namespace MelleZo.ViewModels
             var riferiti = ItemsFiltered[(int)CausaleDocumentoUscita.FatturaDifferita].SelectMany(o => o.Riferiti).ToList();
             return Items.Where(o => o.Causale == CausaleDocumentoUscita.DDT && !riferiti.Contains(o.Id)).ToList();
         }
-
-        // ultima riga venduta al cliente con quel lotto (i documenti sono in ordine dal più recente)
-        internal LottoOrdinato GetLastByLotto(string idcliente, string barcode)
-        {
-            var test = Items.FirstOrDefault(o => o.Cliente?.Id == idcliente &&
-            o.LottiOrdinati.FirstOrDefault(a => a.Lotto?.BarCode == barcode) != null);
-            return test?.LottiOrdinati.FirstOrDefault(a => a.Lotto?.BarCode == barcode);
-        }
-
-        // ultima riga venduta al cliente con quell'articolo
-        internal LottoOrdinato GetLastLotto(string idcliente, string codice)
-        {
-            var test = Items.FirstOrDefault(o => o.Cliente?.Id == idcliente &&
-            o.LottiOrdinati.FirstOrDefault(a => a.Lotto?.CodiceArticolo == codice) != null);
-            return test?.LottiOrdinati.FirstOrDefault(a => a.Lotto?.CodiceArticolo == codice);
-        }
     }
 }
