@@ -1,4 +1,5 @@
 using MelleZo.Models.Documenti;
+using MelleZo.Util;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
