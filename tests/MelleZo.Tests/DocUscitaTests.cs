@@ -147,6 +147,41 @@ namespace MelleZo.Tests
         }
 
         [Fact]
+        public void La_fattura_differita_riprende_i_DDT_del_cliente_che_poi_non_sono_piu_da_fatturare()
+        {
+            Ui.Start();
+            Avvia();
+            var cliente = NuovoCliente("Verdure Neri");
+            var iva4 = Aggiungi(AppManager.CodiciIVA, new CodiceIVA { Codice = "4", PercentualeIVA = 4, Descrizione = "4%" });
+            var cassa = Aggiungi(AppManager.Imballi, new Imballo { Codice = "BIN", Descrizione = "Bins", Cauzione = 5, CodiceIVA = iva4 });
+            var ddt = new DocumentoUscita { Causale = CausaleDocumentoUscita.DDT, Numero = 1, Data = DateTime.Today, Cliente = cliente };
+            var lotto = new Lotto { Id = Guid.NewGuid().ToString(), BarCode = "L0002", CodiceArticolo = "CAR", DescArticolo = "Carote", CodiceIVA = iva4 };
+            ddt.LottiOrdinati.Add(new LottoOrdinato { Id = Guid.NewGuid().ToString(), Lotto = lotto, Netto = 50, NumeroColli = 2, Prezzo = 1 });
+            ddt.Imballi.Add(new ImballoUsato { Imballo = cassa, NumeroColli = 2, Causale = CausaleImballaggio.ResoConCauzione });
+            Aggiungi(AppManager.DDTUscita, ddt);
+            Assert.Contains(AppManager.DDTUscita.GetDDTNonRegistrati(), o => o.Id == ddt.Id);
+
+            var tab = new NewDocUscitaTabbedPage(CausaleDocumentoUscita.FatturaDifferita);
+            var nav = Apri(tab);
+            var generale = (NewDocUscitaPage)tab.Children[0];
+            Tasto(generale, "DDT").SendClicked();
+            var scelta = Assert.IsType<SelectDDTOutPage>(nav.CurrentPage);
+            var righe = scelta.FindByName<ListView>("ItemsListView");
+            Ui.Until(() => righe.Items.OfType<SelectDDT>().Any(o => o.Documento.Id == ddt.Id));
+            int i = righe.Items.ToList().FindIndex(o => (o as SelectDDT)?.Documento.Id == ddt.Id);
+            Vista<Switch>(righe.Rows[i], s => true).SendToggle();
+            Tocca(scelta, "Seleziona");
+            var doc = generale.Item;
+            Assert.Equal((cliente.Id, ddt.Id), (doc.Cliente.Id, doc.Riferiti.Single()));
+            Assert.Equal((50m, 2m, 10m, 62m), (doc.Imponibile, doc.IVA, doc.Cauzione, doc.Totale));
+
+            Tocca(generale, "Salva");
+            Assert.NotSame(tab, nav.CurrentPage);
+            Ui.Until(() => AppManager.DDTUscita.GetItem(doc.Id) != null);
+            Assert.DoesNotContain(AppManager.DDTUscita.GetDDTNonRegistrati(), o => o.Id == ddt.Id);
+        }
+
+        [Fact]
         public void La_fattura_di_servizi_somma_le_righe_aggiunte_modificate_ed_eliminate()
         {
             Ui.Start();
