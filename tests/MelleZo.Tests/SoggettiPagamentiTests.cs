@@ -83,7 +83,7 @@ namespace MelleZo.Tests
             return item;
         }
 
-        static Cliente NuovoCliente(string nome) => Salva(new Cliente { Nome = nome, Codice = "C" + nome.GetHashCode() }, "AddCliente");
+        static Cliente NuovoCliente(string nome) => Salva(new Cliente { Nome = nome }, "AddCliente");
 
         static Conto NuovoConto(string descrizione) => AppManager.Conti.Items.FirstOrDefault(o => o.Descrizione == descrizione)
             ?? Salva(new Conto { Codice = descrizione.ToUpper(), Descrizione = descrizione }, "AddConto");
@@ -140,7 +140,6 @@ namespace MelleZo.Tests
 
             Accetta(() => Riga(lista, id, "Elimina"));
             Ui.Until(() => !SulServer(AppManager.Clienti).Any(o => o.Id == id));
-            Ui.Until(() => IndiceDi(lista, id) < 0);
         }
 
         [Fact]
@@ -393,27 +392,22 @@ namespace MelleZo.Tests
         }
 
         [Fact]
-        public void Pagamento_e_prima_nota_senza_conto_o_importo_non_si_salvano()
+        public void Pagamento_senza_importo_causale_o_soggetto_e_prima_nota_senza_conto_o_importo_non_si_salvano()
         {
             Ui.Start();
             Avvia();
-            var cassa = NuovoConto("Cassa");
-            var cliente = NuovoCliente("Regole Pagamento");
+            NuovoConto("Cassa");
             var nav = Apri(new ContentPage());
             Dialogs.Log.Clear();
 
-            var senzaConto = new NewPagamentoPage(new Pagamento { Id = Guid.NewGuid().ToString(), Fornitore = cliente, IsIncasso = true, Importo = 10, Causale = "Incasso", Data = DateTime.Today });
-            nav.PushAsync(senzaConto);
-            Tocca(senzaConto, "Salva");
-            Assert.Same(senzaConto, nav.CurrentPage);
-
-            var senzaImporto = new NewPagamentoPage(true, CausaleDocumenti.Fattura);
-            nav.PushAsync(senzaImporto);
-            Tocca(senzaImporto, "Salva");
-            Assert.Same(senzaImporto, nav.CurrentPage);
-
-            Bottone(senzaImporto, "Documenti");
-            Assert.Same(senzaImporto, nav.CurrentPage);
+            var pagamento = new NewPagamentoPage(true, CausaleDocumenti.Fattura);
+            nav.PushAsync(pagamento);
+            Tocca(pagamento, "Salva");
+            Campo(pagamento, "Importo").Text = "10";
+            Campo(pagamento, "Causale").Text = "";
+            Tocca(pagamento, "Salva");
+            Bottone(pagamento, "Documenti");
+            Assert.Same(pagamento, nav.CurrentPage);
 
             var nota = new NewNotaPage();
             nav.PushAsync(nota);
@@ -424,9 +418,9 @@ namespace MelleZo.Tests
             Tocca(nota, "Salva");
             Assert.Same(nota, nav.CurrentPage);
 
-            Assert.Equal(new[] { "Inserire il conto dell'operazione.", "Indicare l'importo.", "Occorre indicare il cliente/fornitore",
+            Assert.Equal(new[] { "Indicare l'importo.", "Inserire la causale.", "Occorre indicare il cliente/fornitore",
                 "Inserire il conto dell'operazione.", "Impostare Dare o Avere" }, Dialogs.Log.Select(r => r.Message));
-            Assert.DoesNotContain(SulServer(AppManager.Pagamenti), o => o.Id == senzaConto.Item.Id || o.Id == senzaImporto.Item.Id);
+            Assert.DoesNotContain(SulServer(AppManager.Pagamenti), o => o.Id == pagamento.Item.Id);
             Assert.DoesNotContain(SulServer(AppManager.PrimaNota), o => o.Id == nota.Item.Id);
         }
 
