@@ -476,10 +476,10 @@ namespace MelleZo.Tests
             Assert.Equal(("Marta Menta", "Chiosco al porto", "Chiosco al porto"), (salvato.Contatti[0].Nome, salvato.Contatti[0].Sede.Nome, salvato.IndirizziSpedizione[0].Nome));
 
             // La mail al contatto parte verso il server SMTP delle impostazioni
-            using (var smtp = new ServerSmtp())
+            using (var smtp = new PostaFinta())
             {
                 AppManager.Impostazioni.SalvaImpostazione("EMAIL", "ufficio@mellezo.example");
-                AppManager.Impostazioni.SalvaImpostazione("SMTP", "127.0.0.1");
+                AppManager.Impostazioni.SalvaImpostazione("SMTP", AppManager.IP_Server);
                 AppManager.Impostazioni.SalvaImpostazione("SMTP_PORT", smtp.Porta);
                 Ui.Until(() => AppManager.Impostazioni.GetImpostazione<int>("SMTP_PORT") == smtp.Porta);
                 var righe = contatti.FindByName<ListView>("ItemsListView");
@@ -496,43 +496,6 @@ namespace MelleZo.Tests
             Tocca(contatti, "Salva");
             Assert.Same(page, nav.CurrentPage);
             Assert.Equal(1, SulServer(AppManager.Clienti).Count(o => o.Id == id));
-        }
-
-        // Un server SMTP minimo su 127.0.0.1 che accetta un messaggio e ne tiene il dialogo
-        sealed class ServerSmtp : IDisposable
-        {
-            readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
-            readonly System.Text.StringBuilder _ricevuto = new System.Text.StringBuilder();
-            public int Porta => ((IPEndPoint)_listener.LocalEndpoint).Port;
-            public string Ricevuto { get { lock (_ricevuto) return _ricevuto.ToString(); } }
-
-            public ServerSmtp()
-            {
-                _listener.Start();
-                Task.Run(Servi);
-            }
-
-            async Task Servi()
-            {
-                using var client = await _listener.AcceptTcpClientAsync();
-                using var stream = client.GetStream();
-                var reader = new StreamReader(stream);
-                var writer = new StreamWriter(stream) { AutoFlush = true, NewLine = "\r\n" };
-                await writer.WriteLineAsync("220 test");
-                bool dati = false;
-                string riga;
-                while ((riga = await reader.ReadLineAsync()) != null)
-                {
-                    lock (_ricevuto) _ricevuto.AppendLine(riga);
-                    if (dati) { if (riga == ".") { dati = false; await writer.WriteLineAsync("250 ok"); } continue; }
-                    var cmd = riga.Split(' ')[0].ToUpperInvariant();
-                    if (cmd == "DATA") { dati = true; await writer.WriteLineAsync("354 go"); }
-                    else if (cmd == "QUIT") { await writer.WriteLineAsync("221 bye"); break; }
-                    else await writer.WriteLineAsync("250 ok");
-                }
-            }
-
-            public void Dispose() => _listener.Stop();
         }
     }
 }

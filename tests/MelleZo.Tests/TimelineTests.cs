@@ -70,59 +70,14 @@ namespace MelleZo.Tests
             Ui.Until(() => nav.CurrentPage != editor);
         }
 
-        // Un server SMTP minimo su un indirizzo di loopback: accetta l'autenticazione e conserva il messaggio ricevuto
-        sealed class PostaFinta
-        {
-            readonly TcpListener _listener;
-            public int Porta => ((IPEndPoint)_listener.LocalEndpoint).Port;
-            public string Destinatario, Dati;
-
-            public PostaFinta(string ip)
-            {
-                _listener = new TcpListener(IPAddress.Parse(ip), 0);
-                _listener.Start();
-                Task.Run(Servi);
-            }
-
-            async Task Servi()
-            {
-                using (var client = await _listener.AcceptTcpClientAsync())
-                using (var stream = client.GetStream())
-                using (var r = new StreamReader(stream, Encoding.ASCII))
-                using (var w = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true })
-                {
-                    await w.WriteLineAsync("220 posta pronta");
-                    string riga;
-                    while ((riga = await r.ReadLineAsync()) != null)
-                    {
-                        var cmd = riga.ToUpperInvariant();
-                        if (cmd.StartsWith("EHLO")) await w.WriteAsync("250-posta\r\n250 AUTH PLAIN\r\n");
-                        else if (cmd.StartsWith("AUTH")) await w.WriteLineAsync("235 autenticato");
-                        else if (cmd.StartsWith("RCPT")) { Destinatario = riga.Substring(riga.IndexOf('<') + 1).TrimEnd('>'); await w.WriteLineAsync("250 ok"); }
-                        else if (cmd == "DATA")
-                        {
-                            await w.WriteLineAsync("354 avanti");
-                            var dati = new StringBuilder();
-                            while ((riga = await r.ReadLineAsync()) != ".") dati.Append(riga).Append("\r\n");
-                            Dati = dati.ToString();
-                            await w.WriteLineAsync("250 ricevuto");
-                        }
-                        else if (cmd == "QUIT") { await w.WriteLineAsync("221 ciao"); break; }
-                        else await w.WriteLineAsync("250 ok");
-                    }
-                }
-                _listener.Stop();
-            }
-        }
-
         [Fact]
         public void Il_report_della_verifica_HACCP_si_invia_per_posta()
         {
             Ui.Start();
             StoreTests.Avvia(TipoPostazione.Amministrativa);
             var contratto = NuovoContratto("Ristorante Posta", Stato.Accettato, "04");
-            var ip = Environment.GetEnvironmentVariable("MELLEZO_TEST_IP") ?? "127.0.0.1";
-            var posta = new PostaFinta(ip);
+            var ip = AppManager.IP_Server;
+            var posta = new PostaFinta();
             var imp = AppManager.Impostazioni;
             imp.SalvaImpostazione("SMTP", ip);
             imp.SalvaImpostazione("SMTP_PORT", posta.Porta);
