@@ -42,15 +42,6 @@ namespace MelleZo.ViewModels
             return GetDirectList(ini, fin, new[] { $"{_soggetto} = '{idSoggetto}'" }.Concat(altri ?? new string[0]).ToArray());
         }
 
-        //Salva il documento: modifica di quello già in archivio (stesso Id), altrimenti nuovo
-        public void SalvaDocumento(T documento)
-        {
-            if (GetItem2(documento.Id) != null)
-                MessagingCenter.Send(documento, "Edit" + SubscribeString);
-            else
-                MessagingCenter.Send(documento, "Add" + SubscribeString);
-        }
-
         //Elimina il documento dall'archivio
         public void EliminaDocumento(T documento)
         {

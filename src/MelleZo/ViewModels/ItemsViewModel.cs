@@ -195,6 +195,15 @@ namespace MelleZo.ViewModels
             return await DataStore.GetItemsAsyncDirect(condizioni.ToArray());
         }
 
+        //Salva il documento: modifica di quello già in archivio (stesso Id), altrimenti nuovo; salvato, non è più nuovo
+        public void SalvaDocumento(T documento)
+        {
+            string azione = GetItem2(documento.Id) != null ? "Edit" : "Add";
+            if (documento is Models.Documenti.DocumentoBase doc)
+                doc.Nuovo = false;
+            MessagingCenter.Send(documento, azione + SubscribeString);
+        }
+
         public T GetItem(string id)
         {
             return Items.FirstOrDefault(o => o.Id == id);

@@ -12,14 +12,5 @@ namespace MelleZo.ViewModels
             SubscribeString = "Preventivo";
             DataStoreName = "UWP_Preventivi";
         }
-
-        //Salva il preventivo: modifica di quello già in archivio (stesso Id), altrimenti nuovo
-        public void SalvaDocumento(PreventivoServizi documento)
-        {
-            if (GetItem2(documento.Id) != null)
-                MessagingCenter.Send(documento, "Edit" + SubscribeString);
-            else
-                MessagingCenter.Send(documento, "Add" + SubscribeString);
-        }
     }
 }

@@ -44,7 +44,7 @@ namespace MelleZo.Views
             BindingContext = this;
             this.AddCommonToolbar();
             Title = "Generale";
-            recalcnumber = true;
+            recalcnumber = false;
         }
 
         public bool IsResoSelectable
