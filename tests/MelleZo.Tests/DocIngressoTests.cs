@@ -67,10 +67,6 @@ namespace MelleZo.Tests
 
         static DocumentoIngresso SulServer(string id) => Ui.Wait(AppManager.DDTIngresso.DataStore.GetItemsAsyncDirect(null)).FirstOrDefault(o => o.Id == id);
 
-        // La XAML del primo commit di NewDocIngressoPage (usata così com'è) non ha i pulsanti di questi gestori: li si preme come farebbero
-        static void Premi(Page page, string gestore)
-            => page.GetType().GetMethod(gestore, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(page, new object[] { null, EventArgs.Empty });
-
         static IEnumerable<Cell> Righe(ListView lista) => lista.Groups.SelectMany(g => g.Cells);
 
         // La riga della lista raggruppata con quel contesto: accende il suo interruttore
@@ -151,7 +147,7 @@ namespace MelleZo.Tests
             var ddt = Mostra(nav, new NewDocIngressoTabbedPage(CausaleDocumentoIngresso.DDTAcquisto));
             Assert.Equal(new[] { "Generale", "Imballi", "Pagamenti" }, ddt.Children.Select(c => c.Title));
             var generale = (NewDocIngressoPage)ddt.Children[0];
-            Premi(generale, "Arrivi_Clicked");
+            Bottone(generale, "Arrivi").SendClicked();
             var arrivi = Assert.IsType<SelectArriviPage>(nav.CurrentPage);
             var listaArrivi = arrivi.FindByName<ListView>("ItemsListView");
             Ui.Until(() => Righe(listaArrivi).Any(c => (c.BindingContext as SelectArrivi)?.Arrivo.Id == arrivo.Id));
@@ -190,7 +186,7 @@ namespace MelleZo.Tests
 
             // fattura differita: il DDT si sceglie tra quelli non registrati, i pagamenti seguono il totale
             var fattura = Mostra(nav, new NewDocIngressoTabbedPage(CausaleDocumentoIngresso.FatturaDifferitaAcquisto));
-            Premi(fattura.Children[0], "Ddt_Clicked");
+            Bottone(fattura.Children[0], "DDT").SendClicked();
             var scelta = Assert.IsType<SelectDDTPage>(nav.CurrentPage);
             var listaDDT = scelta.FindByName<ListView>("ItemsListView");
             Ui.Until(() => Righe(listaDDT).Any(c => (c.BindingContext as SelectDDT)?.Documento.Id == ddt.Item.Id));
