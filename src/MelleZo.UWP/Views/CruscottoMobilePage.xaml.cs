@@ -1,5 +1,3 @@
-using MelleZo.Data;
-using MelleZo.Model;
 
 using System;
 using System.Collections.ObjectModel;

@@ -14,13 +14,18 @@ namespace MelleZo
             ControllaServer();
         }
 
-        //Senza server raggiungibile sulla porta 8046 si apre la configurazione del server, altrimenti si caricano gli archivi
+        //Senza server raggiungibile sulla porta 8046 si apre la configurazione del server; su un telefono il cruscotto dei prodotti, altrimenti si caricano gli archivi
         async void ControllaServer()
         {
             string ip = AppManager.IP_Server;
             if (string.IsNullOrEmpty(ip) || !await CrossConnectivity.Current.IsRemoteReachable(ip, 8046, 1000))
             {
                 MainPage = new ServerStatusPage();
+                return;
+            }
+            if (Device.Idiom == TargetIdiom.Phone)
+            {
+                MainPage = new CruscottoMobilePage();
                 return;
             }
             MessagingCenter.Subscribe<List<Impostazione>>(this, "CompletedImpostazione", impostazioni =>

@@ -1,4 +1,3 @@
-using FatturaElettronica.Extensions;
 using MelleZo.Util;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using MelleZo.Views.MobileCases;
 using System;
 using System.Xml.Schema;
 using Xamarin.Forms;
@@ -10,6 +9,13 @@ namespace MelleZo.Views
     public partial class CruscottoMobilePage : MasterDetailPage
     {
         static bool checkserver;
+
+        public CruscottoMobilePage()
+        {
+            InitializeComponent();
+            MasterPage.ListView.ItemSelected += ListView_ItemSelected;
+            MessagingCenter.Subscribe<Exception>(this, "Error", SendError);
+        }
 
         void ListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
