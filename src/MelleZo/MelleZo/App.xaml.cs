@@ -1,7 +1,5 @@
-using MelleZo.Models;
 using MelleZo.Views;
 using Plugin.Connectivity;
-using System.Collections.Generic;
 using Xamarin.Forms;
 
 namespace MelleZo
@@ -14,7 +12,7 @@ namespace MelleZo
             ControllaServer();
         }
 
-        //Senza server raggiungibile sulla porta 8046 si apre la configurazione del server; su un telefono il cruscotto dei prodotti, altrimenti si caricano gli archivi
+        //Senza server raggiungibile sulla porta 8046 si apre la configurazione del server; su un telefono il cruscotto dei prodotti, altrimenti quello del back office
         async void ControllaServer()
         {
             string ip = AppManager.IP_Server;
@@ -28,12 +26,7 @@ namespace MelleZo
                 MainPage = new CruscottoMobilePage();
                 return;
             }
-            MessagingCenter.Subscribe<List<Impostazione>>(this, "CompletedImpostazione", impostazioni =>
-            {
-                MessagingCenter.Unsubscribe<List<Impostazione>>(this, "CompletedImpostazione");
-                MainPage = new NavigationPage(new ImpostazioniPage());
-            });
-            AppManager.Init(true);
+            MainPage = new Views.BW.CruscottoBWPage();
         }
     }
 }

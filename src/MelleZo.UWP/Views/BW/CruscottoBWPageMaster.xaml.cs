@@ -32,7 +32,7 @@ namespace MelleZo.Views.BW
                         new CruscottoMobilePageMenuItem { Id = 0, Title = $"Cruscotto", TargetType = typeof(CruscottoBWPageDetail) },
                         new CruscottoMobilePageMenuItem { Id = 1, Title = $"Timeline contratti", TargetType = typeof(MelleZo.Views.GARVEVEX.ResourcePage) },
                         new CruscottoMobilePageMenuItem { Id = 1, Title = $"Anagrafiche", TargetType = typeof(AnagraficaBWPage) },
-                        new CruscottoMobilePageMenuItem { Id = 2, Title = $"Corsi", TargetType = typeof(MelleZo.Views.GARVEVEX.CorsiPage) },
+                        new CruscottoMobilePageMenuItem { Id = 2, Title = $"Corsi", TargetType = typeof(CorsiPage) },
                         new CruscottoMobilePageMenuItem { Id = 3, Title = $"Documenti", TargetType = typeof(MelleZo.Views.GARVEVEX.DocumentiPage) },
                         new CruscottoMobilePageMenuItem { Id = 5, Title = $"Impostazioni", TargetType = typeof(ImpostazioniPage) }
                     });
@@ -44,7 +44,7 @@ namespace MelleZo.Views.BW
                         new CruscottoMobilePageMenuItem { Id = 0, Title = $"Cruscotto", TargetType = typeof(CruscottoBWPageDetail) },
                         new CruscottoMobilePageMenuItem { Id = 1, Title = $"Timeline contratti", TargetType = typeof(MelleZo.Views.GARVEVEX.ResourcePage) },
                         new CruscottoMobilePageMenuItem { Id = 1, Title = $"Anagrafiche", TargetType = typeof(AnagraficaBWPage) },
-                        new CruscottoMobilePageMenuItem { Id = 2, Title = $"Corsi", TargetType = typeof(MelleZo.Views.GARVEVEX.CorsiPage) },
+                        new CruscottoMobilePageMenuItem { Id = 2, Title = $"Corsi", TargetType = typeof(CorsiPage) },
                         new CruscottoMobilePageMenuItem { Id = 3, Title = $"Documenti", TargetType = typeof(MelleZo.Views.GARVEVEX.DocumentiPage) },
                         new CruscottoMobilePageMenuItem { Id = 4, Title = $"Amministrazione", TargetType = typeof(MelleZo.Views.GARVEVEX.AmministrazionePage) },
                         new CruscottoMobilePageMenuItem { Id = 5, Title = $"Impostazioni", TargetType = typeof(ImpostazioniPage) }
@@ -57,7 +57,7 @@ namespace MelleZo.Views.BW
                         new CruscottoMobilePageMenuItem { Id = 0, Title = $"Cruscotto", TargetType = typeof(CruscottoBWPageDetail) },
                         new CruscottoMobilePageMenuItem { Id = 1, Title = $"Timeline contratti", TargetType = typeof(MelleZo.Views.GARVEVEX.ResourcePage) },
                         new CruscottoMobilePageMenuItem { Id = 1, Title = $"Anagrafiche", TargetType = typeof(AnagraficaBWPage) },
-                        new CruscottoMobilePageMenuItem { Id = 2, Title = $"Corsi", TargetType = typeof(MelleZo.Views.GARVEVEX.CorsiPage) },
+                        new CruscottoMobilePageMenuItem { Id = 2, Title = $"Corsi", TargetType = typeof(CorsiPage) },
                         new CruscottoMobilePageMenuItem { Id = 5, Title = $"Impostazioni", TargetType = typeof(ImpostazioniPage) }
                     });
                 }
@@ -68,7 +68,7 @@ namespace MelleZo.Views.BW
                         new CruscottoMobilePageMenuItem { Id = 0, Title = $"Cruscotto", TargetType = typeof(CruscottoBWPageDetail) },
                         new CruscottoMobilePageMenuItem { Id = 1, Title = $"Timeline contratti", TargetType = typeof(MelleZo.Views.GARVEVEX.ResourcePage) },
                         new CruscottoMobilePageMenuItem { Id = 1, Title = $"Anagrafiche", TargetType = typeof(AnagraficaBWPage) },
-                        new CruscottoMobilePageMenuItem { Id = 2, Title = $"Corsi", TargetType = typeof(MelleZo.Views.GARVEVEX.CorsiPage) },
+                        new CruscottoMobilePageMenuItem { Id = 2, Title = $"Corsi", TargetType = typeof(CorsiPage) },
                         new CruscottoMobilePageMenuItem { Id = 3, Title = $"Documenti", TargetType = typeof(MelleZo.Views.GARVEVEX.DocumentiPage) },
                         new CruscottoMobilePageMenuItem { Id = 4, Title = $"Amministrazione", TargetType = typeof(MelleZo.Views.GARVEVEX.AmministrazionePage) },
                         new CruscottoMobilePageMenuItem { Id = 5, Title = $"Impostazioni", TargetType = typeof(ImpostazioniPage) }

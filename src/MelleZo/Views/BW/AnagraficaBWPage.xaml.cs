@@ -20,8 +20,8 @@ namespace MelleZo.Views.BW
             _anagrafiche.Add(new LoadingItem(AppManager.Fornitori, false) { Text = "Fornitori", Id = "1", Description = "Elenco dei fornitori" });
             _anagrafiche.Add(new LoadingItem(AppManager.Corsi, false) { Text = "Corsisti", Id = "13", Description = "Elenco dei corsisti" });
             _anagrafiche.Add(new LoadingItem(AppManager.AVisita, false) { Text = "Soggetti a Visita Medica", Id = "14", Description = "Elenco dei soggetti a visita medica" });
-            _anagrafiche.Add(new LoadingItem(AppManager.Collaboratori, false) { Text = "Collaboratori", Id = "11", Description = "Elenco dei partner interni" });
-            _anagrafiche.Add(new LoadingItem(AppManager.Partners, false) { Text = "Partner Esterni", Id = "10", Description = "Elenco dei partner esterni" });
+            _anagrafiche.Add(new LoadingItem(AppManager.Collaboratori, false) { Text = "Collaboratori", Id = "10", Description = "Elenco dei partner interni" });
+            _anagrafiche.Add(new LoadingItem(AppManager.Partners, false) { Text = "Partner Esterni", Id = "11", Description = "Elenco dei partner esterni" });
             _anagrafiche.Add(new LoadingItem(AppManager.Servizi, false) { Text = "Servizi", Id = "9", Description = "Elenco dei servizi" });
             _anagrafiche.Add(new LoadingItem(AppManager.Corsi, false) { Text = "Corsi", Id = "12", Description = "Elenco dei corsi" });
             _anagrafiche.Add(new LoadingItem(AppManager.Conti, false) { Text = "Conti", Id = "4", Description = "Elenco dei conti" });

@@ -11,6 +11,13 @@ namespace MelleZo.Views.BW
     {
         private static bool checkserver = false;
 
+        public CruscottoBWPage()
+        {
+            InitializeComponent();
+            MasterPage.ListView.ItemSelected += ListView_ItemSelected;
+            MessagingCenter.Subscribe<Exception>(this, "Error", HandleException);
+        }
+
         private async void ListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             var item = e.SelectedItem as CruscottoMobilePageMenuItem;
