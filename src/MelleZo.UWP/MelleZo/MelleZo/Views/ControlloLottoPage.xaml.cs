@@ -36,7 +36,6 @@ namespace MelleZo.Views
                         {
                             Navigation.PopAsync();
 
-                            TachimetroCession.Barcode = result.Text;
                             entry_barcode.Text = result.Text;
                         }); ;
                     };

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using MelleZo.Models;
 using System.Linq;
 using ZXing.Net.Mobile.Forms;
