@@ -50,6 +50,13 @@ namespace MelleZo
             set => CrossSettings.Current.AddOrUpdateValue(nameof(IsSlidingMenu), value);
         }
 
+        /// <summary>Il calendario del cruscotto BW mostra il riquadro agenda del giorno scelto.</summary>
+        public static bool MostraRiquadro
+        {
+            get => CrossSettings.Current.GetValueOrDefault(nameof(MostraRiquadro), false);
+            set => CrossSettings.Current.AddOrUpdateValue(nameof(MostraRiquadro), value);
+        }
+
         public static bool Forfettario => Impostazioni != null && Impostazioni.GetImpostazione<bool>("Forfettario");
 
         public static IAdapter PrimaryAdapter { get; private set; }

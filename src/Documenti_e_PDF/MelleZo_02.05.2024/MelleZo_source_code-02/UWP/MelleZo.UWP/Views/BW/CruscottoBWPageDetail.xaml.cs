@@ -10,7 +10,6 @@ using TG = Syncfusion.SfSchedule.XForms.SfSchedule;
 using System.Collections.Generic;
 using MelleZo.Models.Documenti;
 using System.Text;
-using MelleZo.Models.Strutture;
 using MelleZo.Views.GARVEVEX;
 
 namespace MelleZo.Views.BW
