@@ -1,6 +1,7 @@
 using MelleZo.Persist;
 using MelleZo.Services;
 using MelleZo.ViewModels;
+using MelleZo.ViewModels.BW;
 using Plugin.Settings;
 using System;
 
@@ -78,6 +79,7 @@ namespace MelleZo
         public static DocIngressoModelView DDTIngresso { get; private set; }
         public static DocUscitaViewModel DDTUscita { get; private set; }
         public static ProFormaViewModel FattureProForma { get; private set; }
+        public static MagazzinoBW MagazzinoBW { get; private set; }
         public static eFattureClientiModel FattureCModel { get; private set; }
         public static eFattureFornitoriModel FattureFModel { get; private set; }
         public static PagamentiViewModel Pagamenti { get; private set; }
@@ -139,6 +141,7 @@ namespace MelleZo
             DDTIngresso = new DocIngressoModelView();
             DDTUscita = new DocUscitaViewModel();
             FattureProForma = new ProFormaViewModel();
+            MagazzinoBW = new MagazzinoBW();
             FattureCModel = new eFattureClientiModel();
             FattureFModel = new eFattureFornitoriModel();
             Pagamenti = new PagamentiViewModel();
@@ -181,6 +184,7 @@ namespace MelleZo
             DDTIngresso.InitAsync(load);
             DDTUscita.InitAsync(load);
             FattureProForma.InitAsync(load);
+            MagazzinoBW.InitAsync(load);
             FattureCModel.InitAsync(load);
             FattureFModel.InitAsync(load);
             Pagamenti.InitAsync(load);

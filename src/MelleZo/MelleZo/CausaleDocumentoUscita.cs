@@ -9,6 +9,9 @@ namespace MelleZo
         NotaCredito,
         NotaDebito,
         Ricevuta,
-        CLD
+        CLD,
+        //valori fuori dalla numerazione delle causali (in fondo all'elenco dei nomi): il preventivo precede ogni documento pagabile, Tutti è il filtro delle liste
+        Preventivo = -2,
+        Tutti = -1
     }
 }

@@ -3,7 +3,6 @@ using Newtonsoft.Json.Serialization;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using MelleZo.Services;
-using MelleZo.ViewModels.Documenti;
 using MelleZo.Views.BW;
 using System;
 using System.Collections.Generic;

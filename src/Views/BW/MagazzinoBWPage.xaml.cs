@@ -1,7 +1,5 @@
 using MelleZo.Models.BW;
 using MelleZo.Models.Documenti;
-using MelleZo.Models.Misc;
-using MelleZo.Utils;
 using MelleZo.ViewModels.BW;
 using System;
 using System.Collections.Generic;

@@ -8,6 +8,7 @@ using MelleZo.Models.Documenti;
 
 using MelleZo.Services;
 using MelleZo.Util;
+using MelleZo.ViewModels;
 
 namespace MelleZo.Views.BW
 {

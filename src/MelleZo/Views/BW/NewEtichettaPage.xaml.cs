@@ -30,7 +30,7 @@ namespace MelleZo.Views.BW
             if (toolbarItem == print)
             {
                     var documento = new DocumentoUscita { DatiSpedizione = Item };
-                    await DependencyService.Get<IStampa>().StampaEtichetta(documento, this.Parent as Page);
+                    await DependencyService.Get<IStampa>().StampaEtichetta(documento, this.Parent as Page, 1);
             }
         }
     }

@@ -46,6 +46,7 @@ namespace MelleZo.Views.GARVEVEX
                 }
                 else
                 {
+                    if (Item is Contratto contratto) AppManager.Contratti.SalvaDocumento(contratto); else
                     AppManager.Preventivi.SalvaDocumento(Item);
                     await Navigation.PopAsync();
                 }
@@ -66,6 +67,7 @@ namespace MelleZo.Views.GARVEVEX
                 }
                 else
                 {
+                    if (Item is Contratto contratto) AppManager.Contratti.SalvaDocumento(contratto); else
                     AppManager.Preventivi.SalvaDocumento(Item);
                     Contatto contatto = null;
                     if (Item.Cliente?.Contatti.Count > 0)

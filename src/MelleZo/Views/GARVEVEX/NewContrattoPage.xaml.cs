@@ -1,10 +1,8 @@
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
-using MelleZo.Models.STD;
 using MelleZo.Services;
 using MelleZo.ViewModels;
 using MelleZo.Views.BW;
-using MelleZo.Views.Documenti;
 using System;
 using System.Collections.Generic;
 using System.Linq;

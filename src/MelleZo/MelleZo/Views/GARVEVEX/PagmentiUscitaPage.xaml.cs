@@ -1,14 +1,11 @@
-using FatturaElettronica.Extensions;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using MelleZo.Services;
-using MelleZo.Views.Magazzino;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static MelleZo.Extensions.Validatori;
 
 namespace MelleZo.Views.GARVEVEX
 {
