@@ -110,7 +110,7 @@ namespace MelleZo.Views.GARVEVEX
                 StringBuilder sb = new StringBuilder();
                 sb.Append("Documento;Cliente;Ente collaboratore;Codice Fiscale;Partita IVA;Data;Numero;Imponibile;IVA;Totale;Pagato;Il;Assegno;Importo;\r\n");
 
-                var lista = ItemsListView.ItemsSource as IEnumerable<DocumentoUscita>;
+                var lista = ItemsListView.ItemsSource as IEnumerable<Contratto>;
                 foreach (var item in lista)
                 {
                     sb.Append("Contratto;");
