@@ -1,4 +1,5 @@
 using MelleZo.Models;
+using System.Linq;
 
 namespace MelleZo.ViewModels
 {
@@ -9,6 +10,14 @@ namespace MelleZo.ViewModels
             Title = "Corsisti";
             SubscribeString = "Corsista";
             DataStoreName = "UWP_Corsisti";
+        }
+
+        internal string GetNextCode()
+        {
+            if (Items.Count == 0)
+                return "0000001";
+            else
+                return (Items.Max(o => int.Parse(o.CodiceCliente ?? "0")) + 1).ToString().PadLeft(7, '0');
         }
     }
 }

@@ -204,6 +204,18 @@ namespace MelleZo.ViewModels
             MessagingCenter.Send(documento, azione + SubscribeString);
         }
 
+        //Aggiunge l'elemento all'archivio
+        public void AddItem(T item)
+        {
+            MessagingCenter.Send(item, "Add" + SubscribeString);
+        }
+
+        //Salva le modifiche dell'elemento (nuovo se non ancora in archivio)
+        public void EditItem(T item)
+        {
+            MessagingCenter.Send(item, "Edit" + SubscribeString);
+        }
+
         public T GetItem(string id)
         {
             return Items.FirstOrDefault(o => o.Id == id);

@@ -34,7 +34,6 @@ namespace MelleZo.Views.GARVEVEX
                 nuovo = true;
                 Title = "Nuovo";
             }
-            prov.SelectedItem = Item.Provincia;
 
             if (string.IsNullOrEmpty(Item.Codice)) Item.Codice = AppManager.Corsisti.GetNextCode();
             if (Item.Provincia?.Length > 2)
@@ -45,6 +44,7 @@ namespace MelleZo.Views.GARVEVEX
                 if (find != null) Item.Provincia = find.Codice;
             }
             BindingContext = this;
+            prov.SelectedItem = Item.Provincia;
             this.AddCommonToolbar();
         }
 
@@ -109,6 +109,7 @@ namespace MelleZo.Views.GARVEVEX
                             Item = (newcorsista);
 
                             OnPropertyChanged("Item");
+                            prov.SelectedItem = Item.Provincia;
                         }
                     });
                     await Navigation.PushAsync(new CorsistiPage(true));
@@ -161,7 +162,7 @@ namespace MelleZo.Views.GARVEVEX
 
         private async void ItemsListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            if (e.SelectedItem is Certificazione cer)
+            if (e.SelectedItem is Visita cer)
             {
 
                 MessagingCenter.Subscribe<Visita>(this, "EditNewVisita", (visita) =>
@@ -175,7 +176,7 @@ namespace MelleZo.Views.GARVEVEX
                     OnPropertyChanged("Item");
                 });
 
-                await Navigation.PushAsync(new NewCertificazionePage(Serializzatore<Certificazione>.BinaryClone(cer)));
+                await Navigation.PushAsync(new NewVisitaPage(Serializzatore<Visita>.BinaryClone(cer)));
                 ItemsListView.SelectedItem = null;
             }
         }

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ReportPdf;
 
 namespace MelleZo.Views.GARVEVEX
 {

@@ -1,6 +1,5 @@
 using FluentValidation.Validators;
 using MelleZo.Models;
-using MelleZo.Models.GARVEVEX;
 using MelleZo.Views.GARVEVEX;
 using MelleZo.ViewModels;
 using System;
@@ -9,8 +8,6 @@ using System.ComponentModel;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MelleZo.Views.Ordini;
-using MySql.Data.MySqlClient;
 
 namespace MelleZo.Views.GARVEVEX
 {

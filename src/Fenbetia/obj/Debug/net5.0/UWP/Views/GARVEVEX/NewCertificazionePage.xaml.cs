@@ -14,7 +14,7 @@ namespace MelleZo.Views.GARVEVEX
 
         public Certificazione Item { get; set; }
 
-        public NewCertificazionePage(Certificazione item)
+        public NewCertificazionePage(Certificazione item = null)
         {
             this.InitializeComponent();
 

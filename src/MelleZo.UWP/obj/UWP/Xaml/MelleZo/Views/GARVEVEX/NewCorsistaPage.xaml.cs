@@ -33,7 +33,6 @@ namespace MelleZo.Views.GARVEVEX
                 Title = "Nuovo";
             }
 
-            prov.SelectedItem = Item.Provincia;
             if (string.IsNullOrEmpty(Item.Codice)) Item.Codice = AppManager.Corsisti.GetNextCode();
 
             if (Item.Provincia?.Length > 2)
@@ -47,6 +46,7 @@ namespace MelleZo.Views.GARVEVEX
             }
 
             BindingContext = this;
+            prov.SelectedItem = Item.Provincia;
 
             this.AddCommonToolbar();
         }
