@@ -204,6 +204,36 @@ namespace MelleZo.ViewModels
             MessagingCenter.Send(documento, azione + SubscribeString);
         }
 
+        //Aggiunge subito l'elemento alla lista e lo salva in archivio
+        public async void AddItem(T item)
+        {
+            Inserisci(item);
+            try
+            {
+                await DataStore.AddItemAsync(item, FillFields(item, _info));
+                MessagingCenter.Send(item, "ModifyList" + SubscribeString);
+            }
+            catch (Exception ex)
+            {
+                MessagingCenter.Send(ex, "Error");
+            }
+        }
+
+        //Toglie subito l'elemento dalla lista e lo elimina dall'archivio
+        public async void RemoveItem(T item)
+        {
+            Rimuovi(item);
+            try
+            {
+                await DataStore.DeleteItemAsync(item.Id);
+                MessagingCenter.Send(item, "ModifyList" + SubscribeString);
+            }
+            catch (Exception ex)
+            {
+                MessagingCenter.Send(ex, "Error");
+            }
+        }
+
         public T GetItem(string id)
         {
             return Items.FirstOrDefault(o => o.Id == id);
