@@ -234,6 +234,12 @@ namespace MelleZo.ViewModels
             }
         }
 
+        //Salva le modifiche dell'elemento (nuovo se non ancora in archivio)
+        public void EditItem(T item)
+        {
+            MessagingCenter.Send(item, "Edit" + SubscribeString);
+        }
+
         public T GetItem(string id)
         {
             return Items.FirstOrDefault(o => o.Id == id);
