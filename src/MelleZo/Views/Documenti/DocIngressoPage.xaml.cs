@@ -6,7 +6,6 @@ using MelleZo.ViewModels;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using FatturaElettronica.Testate;
 using MelleZo.Models.Documenti;
 
 namespace MelleZo.Views
@@ -50,9 +49,9 @@ namespace MelleZo.Views
 			_causale = causale;
 			_isservizio = isServizio;
 			if (isServizio)
-				ItemsListView.ItemsSource = viewModel.ItemsFiltered[_causale].Where(o => o.IsServizio);
+				ItemsListView.ItemsSource = viewModel.ItemsFiltered[(int)_causale].Where(o => o.IsServizio);
 			else
-				ItemsListView.ItemsSource = viewModel.ItemsFiltered[_causale];
+				ItemsListView.ItemsSource = viewModel.ItemsFiltered[(int)_causale];
 			this.AddCommonToolbar();
 			_selection = false;
 		}
@@ -89,14 +88,14 @@ namespace MelleZo.Views
 		void Filter()
 		{
 			var txt = searchbar1.Text.ToLower();
-			if (_causale != CausaleDocumentoIngresso.Tutti)
+			if (_causale != CausaleDocumentoIngresso.NonSpecificato)
 				if (_isservizio)
 				{
-					ItemsListView.ItemsSource = viewModel.ItemsFiltered[_causale].Where(o => o.IsServizio && ((o.Text ?? "").ToLower().Contains(txt) || (o.Description ?? "").ToLower().Contains(txt)));
+					ItemsListView.ItemsSource = viewModel.ItemsFiltered[(int)_causale].Where(o => o.IsServizio && ((o.Text ?? "").ToLower().Contains(txt) || (o.Description ?? "").ToLower().Contains(txt)));
 				}
 				else
 				{
-					ItemsListView.ItemsSource = viewModel.ItemsFiltered[_causale].Where(o => (o.Text ?? "").ToLower().Contains(txt) || (o.Description ?? "").ToLower().Contains(txt));
+					ItemsListView.ItemsSource = viewModel.ItemsFiltered[(int)_causale].Where(o => (o.Text ?? "").ToLower().Contains(txt) || (o.Description ?? "").ToLower().Contains(txt));
 				}
 			else
 			{
@@ -139,7 +138,7 @@ namespace MelleZo.Views
 			}
 
 			if (aggiungi == sender)
-				if (_causale != CausaleDocumentoIngresso.Tutti)
+				if (_causale != CausaleDocumentoIngresso.NonSpecificato)
 					await Navigation.PushAsync(new NewDocIngressoTabbedPage(_causale));
 				else
 					await Navigation.PushAsync(new NewDocIngressoTabbedPage(CausaleDocumentoIngresso.DDTAcquisto));
@@ -149,8 +148,8 @@ namespace MelleZo.Views
 		{
 			if (string.IsNullOrEmpty(searchbar1.Text))
 			{
-				if (_causale != CausaleDocumentoIngresso.Tutti)
-					ItemsListView.ItemsSource = viewModel.ItemsFiltered[_causale];
+				if (_causale != CausaleDocumentoIngresso.NonSpecificato)
+					ItemsListView.ItemsSource = viewModel.ItemsFiltered[(int)_causale];
 				else
 					ItemsListView.ItemsSource = viewModel.Items;
 			}

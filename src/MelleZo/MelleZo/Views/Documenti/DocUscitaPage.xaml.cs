@@ -105,7 +105,7 @@ namespace MelleZo.Views
 		{
 			String fi = searchbar1.Text.ToLower();
 
-			if (_causale != CausaleDocumentoUscita.NO)
+			if (_causale != CausaleDocumentoUscita.NonSpecificato)
 			{
 				if (_isservizio)
 				{
@@ -168,7 +168,7 @@ namespace MelleZo.Views
 			}
 			else if (aggiungi == sender)
 			{
-				if (_causale != CausaleDocumentoUscita.NO)
+				if (_causale != CausaleDocumentoUscita.NonSpecificato)
 					await Navigation.PushAsync(new NewDocUscitaTabbedPage(_causale));
 				else
 					await Navigation.PushAsync(new NewDocUscitaTabbedPage(CausaleDocumentoUscita.DDT));
@@ -179,7 +179,7 @@ namespace MelleZo.Views
 		{
 			if (string.IsNullOrEmpty(searchbar1.Text)) 
 			{
-				if (_causale != CausaleDocumentoUscita.NO)
+				if (_causale != CausaleDocumentoUscita.NonSpecificato)
 					ItemsListView.ItemsSource = viewModel.ItemsFiltered[(int)_causale];
 				else
 					ItemsListView.ItemsSource = viewModel.Items;	
