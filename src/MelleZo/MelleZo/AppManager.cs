@@ -50,6 +50,9 @@ namespace MelleZo
             set => CrossSettings.Current.AddOrUpdateValue(nameof(IsSlidingMenu), value);
         }
 
+        //Inizio del periodo dei carichi ai punti vendita esterni
+        public static DateTime DataIniEsterni { get; set; } = new DateTime(DateTime.Today.Year, 1, 1);
+
         public static bool Forfettario => Impostazioni != null && Impostazioni.GetImpostazione<bool>("Forfettario");
 
         public static IAdapter PrimaryAdapter { get; private set; }

@@ -6,6 +6,7 @@ namespace MelleZo
         RicevutaFiscale=1,
         DDT=2,
         NotaCredito=3,
-        CLD=4
+        CLD=4,
+        VenditaBancale=5
     }
 }

@@ -1,7 +1,10 @@
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
+using MelleZo.Persist;
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace MelleZo.ViewModels
 {
@@ -12,6 +15,15 @@ namespace MelleZo.ViewModels
             Title = "Documenti in uscita";
             SubscribeString = "DocUscita";
             DataStoreName = "UWP_DocUscita";
+            _info.Add(new PersistFieldInfo { Name = "NumeroDoc", Tipo = typeof(string) });
+        }
+
+        //Il numero del documento (con il sezionale) è un campo dell'archivio, per le letture per sezionale
+        protected override Hashtable FillFields(DocumentoUscita item, List<PersistFieldInfo> info)
+        {
+            var res = base.FillFields(item, info);
+            res.Add("NumeroDoc", item.NumeroDocumento);
+            return res;
         }
 
         // ultima riga venduta al cliente con quel lotto (i documenti sono in ordine dal più recente)
@@ -35,6 +47,12 @@ namespace MelleZo.ViewModels
         {
             var riferiti = ItemsFiltered[(int)CausaleDocumentoUscita.FatturaDifferita].SelectMany(o => o.Riferiti).ToList();
             return Items.Where(o => o.Causale == CausaleDocumentoUscita.DDT && !riferiti.Contains(o.Id)).ToList();
+        }
+
+        //Documenti del periodo, di ogni causale, letti direttamente dall'archivio
+        public Task<List<DocumentoUscita>> GetMeseDDT(DateTime ini, DateTime fin)
+        {
+            return GetDirectList(ini, fin, (string[])null);
         }
     }
 }

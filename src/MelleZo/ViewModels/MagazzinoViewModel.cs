@@ -379,6 +379,15 @@ namespace MelleZo.ViewModels
             AppManager.CommitTransaction();
         }
 
+        //Lo stock con quell'Id è esaurito: segnato tale o già in archivio
+        internal bool IsEsaurito(string idstock)
+        {
+            var stock = GetItem2(idstock);
+            if (stock != null)
+                return stock.IsEsaurito;
+            return !string.IsNullOrEmpty(idstock) && _storico.GetItem(idstock) != null;
+        }
+
         private Stock GetFromArchivio(string id)
         {
             return _storico.Items.FirstOrDefault(o => o.Lotto.Id == id);

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xamarin.Forms;
 
 namespace MelleZo.Models.Listino
@@ -18,5 +19,9 @@ namespace MelleZo.Models.Listino
         public Color Color { get { return Color.FromRgba(R, G, B, A); } }
         public Color ForeColor { get { return Color.FromRgba(ForeR, ForeG, ForeB, ForeA); } }
         public bool Attivo { get;set; }
+        //Colore con cui la categoria si vede
+        public Color VisibleColor => Color;
+        //Categoria assegnata a qualche lotto
+        public bool IsInUse => AppManager.Lotti.Items.Any(o => o.Categoria == Name);
     }
 }

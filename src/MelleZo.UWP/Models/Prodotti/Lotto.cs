@@ -59,6 +59,11 @@ namespace MelleZo.Models
         public decimal Lordo { get { return Netto + Lotto.Tara * NumeroColli; } }
         public decimal Prezzo { get; set; }
         public decimal UltimoPrezzoArticolo { get; set; }
+        //Stock di magazzino da cui viene il lotto
+        public string IdStock { get; set; }
+        //Ricarico percentuale del prezzo di vendita sul costo del lotto
+        [JsonIgnore]
+        public decimal Ricarico => Lotto.Costo == 0 ? 0 : 100 * (Prezzo - Lotto.Costo) / Lotto.Costo;
 
         [JsonIgnore]
         public decimal Imponibile

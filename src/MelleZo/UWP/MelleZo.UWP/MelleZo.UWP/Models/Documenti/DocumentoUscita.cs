@@ -318,5 +318,18 @@ namespace MelleZo.Models.Documenti
                 return Totale;
             }
         }
+
+        //Costo dei lotti venduti e utile sull'imponibile
+        [JsonIgnore]
+        public decimal Costo => this.CostoLotti();
+        [JsonIgnore]
+        public decimal UtileLordo => Imponibile - Costo;
+
+        //Saldato dai pagamenti registrati, o segnato tale appena incassato
+        bool? _saldato;
+        [JsonIgnore]
+        public bool IsSaldato { get => _saldato ?? !this.NonSaldata(); set => _saldato = value; }
+        [JsonIgnore]
+        public bool Pagato => IsSaldato;
     }
 }
