@@ -160,7 +160,7 @@ namespace MelleZo.Views.Listino
         {
             if (profi == null)
                 profi = new Categoria();
-            bool dodel = profi.Id > 0;
+            bool dodel = !string.IsNullOrEmpty(profi.Id);
 
             List<NamedColor> b_color = NamedColor.FullList.FindAll(o => o.Color == NamedColor.Black || o.Color == NamedColor.White);
             List<NamedColor> s_color = b_color;

@@ -6,7 +6,6 @@ using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Plugin.Messaging;
 using MelleZo.Services;
 
 

@@ -1,4 +1,3 @@
-using MelleZo.Interfaces;
 using MelleZo.Services;
 using MelleZo.ViewModels;
 using System;

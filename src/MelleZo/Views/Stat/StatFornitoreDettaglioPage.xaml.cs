@@ -1,4 +1,3 @@
-using FatturaElettronica.Extensions;
 using MelleZo.Converters;
 using MelleZo.Models;
 using MelleZo.Util;

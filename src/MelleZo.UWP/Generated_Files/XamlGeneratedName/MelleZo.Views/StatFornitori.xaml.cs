@@ -1,15 +1,8 @@
 #pragma warning disable CS0105
 using MelleZo;
 using MelleZo.Converters;
-using MelleZo.Database;
-using MelleZo.DataViewModels;
-using MelleZo.Excel;
-using MelleZo.Pages;
-using MelleZo.Plugin;
 using MelleZo.ViewModels;
 using MelleZo.Views;
-using MelleZo.Views.Magazzino;
-using MelleZo.Views.NovaMenu;
 using MelleZo.Util;
 using System;
 using System.Collections.Generic;
