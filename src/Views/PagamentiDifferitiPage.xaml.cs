@@ -1,6 +1,5 @@
 using MelleZo.Models;
 using MelleZo.Services;
-using MelleZo.Utility;
 using MelleZo.ViewModels;
 using System;
 using System.Collections.ObjectModel;

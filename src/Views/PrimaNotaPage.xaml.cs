@@ -1,4 +1,3 @@
-using MelleZo.DataStore;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using MelleZo.Services;

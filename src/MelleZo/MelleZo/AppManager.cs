@@ -1,8 +1,13 @@
+using MelleZo.Models;
+using MelleZo.Models.Documenti;
 using MelleZo.Persist;
 using MelleZo.Services;
+using MelleZo.Util;
 using MelleZo.ViewModels;
 using Plugin.Settings;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace MelleZo
 {
@@ -210,6 +215,50 @@ namespace MelleZo
         public static void CommitTransaction()
         {
             Logger.Log(LogLevel.Debug, "Transazione", "Fine");
+        }
+
+        //Scadenziario: rate dei documenti con scadenza nel periodo, da pagare (documenti in entrata) e da incassare (in uscita);
+        //tutte, o solo quelle non ancora saldate
+        public static List<PagamentoItem> GetScadenziario(DateTime dal, DateTime al, bool tutti, bool pagamenti, bool incassi)
+        {
+            var rate = new List<PagamentoItem>();
+            if (incassi)
+                foreach (var doc in DDTUscita.Items)
+                    rate.AddRange(GetRate(doc, doc.Cliente, true, doc.Causale.ToString(), dal, al, tutti));
+            if (pagamenti)
+                foreach (var doc in DDTIngresso.Items)
+                    rate.AddRange(GetRate(doc, doc.Fornitore, false, doc.Causale.ToString(), dal, al, tutti));
+            return rate;
+        }
+
+        static IEnumerable<PagamentoItem> GetRate(DocumentoBase doc, Fornitore soggetto, bool cliente, string causale, DateTime dal, DateTime al, bool tutti)
+        {
+            if (doc.Pagamenti == null)
+                yield break;
+            var atomi = doc.Pagamenti.AtomPagamenti;
+            foreach (var ap in atomi.Where(o => o.Scadenza >= dal.Date && o.Scadenza < al.Date.AddDays(1)))
+            {
+                var rata = new PagamentoItem
+                {
+                    Id = ap.Id,
+                    Day = ap.Day,
+                    Data = ap.Scadenza,
+                    Scadenza = ap.Scadenza,
+                    Fornitore = soggetto,
+                    IsCliente = cliente,
+                    IsIncasso = cliente,
+                    IdConto = ap.IdConto,
+                    Metodo = doc.Pagamenti.Codice,
+                    Causale = causale.SplitCamelCase(),
+                    Documento = doc.RiferimentoString,
+                    Riferimento = new RiferimentoDocumento { Data = doc.Data, IdDocumento = doc.Id, NumeroDocumento = doc.NumeroDocumento },
+                    ImportoDovuto = ap.ImportoDovuto,
+                    ImportoPagato = ap.Importo,
+                    Rata = $"{atomi.IndexOf(ap) + 1}/{atomi.Count}"
+                };
+                if (tutti || !rata.Saldato)
+                    yield return rata;
+            }
         }
     }
 }

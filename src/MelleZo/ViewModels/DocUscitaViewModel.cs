@@ -2,6 +2,8 @@ using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using System;
 
 namespace MelleZo.ViewModels
 {
@@ -35,6 +37,22 @@ namespace MelleZo.ViewModels
         {
             var riferiti = ItemsFiltered[(int)CausaleDocumentoUscita.FatturaDifferita].SelectMany(o => o.Riferiti).ToList();
             return Items.Where(o => o.Causale == CausaleDocumentoUscita.DDT && !riferiti.Contains(o.Id)).ToList();
+        }
+
+        //Vendite del periodo non pagate (note di credito escluse): una riga per documento con il da saldare in Dare
+        public async Task<List<PrimaNotaItem>> GetNonPagati(DateTime ini, DateTime fin)
+        {
+            var sospesi = await GetSospesi(ini, fin);
+            return sospesi.Where(o => o.Causale != CausaleDocumentoUscita.NotaCredito).OrderBy(o => o.Data).Select(o => new PrimaNotaItem
+            {
+                Id = o.Id,
+                Data = o.Data,
+                Causale = o.Causale.ToString().SplitCamelCase(),
+                Documento = o.RiferimentoString,
+                Fornitore = o.Cliente,
+                Riferimento = new RiferimentoDocumento { IdDocumento = o.Id },
+                Dare = o.ASaldare(),
+            }).ToList();
         }
     }
 }

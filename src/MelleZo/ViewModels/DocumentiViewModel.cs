@@ -55,5 +55,12 @@ namespace MelleZo.ViewModels
         }
 
         public ILookup<int, T> ItemsFiltered => Items.ToLookup(o => Convert.ToInt32(_causale(o)));
+
+        //Documenti del periodo non ancora saldati, esclusi quelli riferiti da un altro documento (i DDT già fatturati)
+        public Task<List<T>> GetSospesi(DateTime ini, DateTime fin)
+        {
+            var riferiti = new HashSet<string>(Items.SelectMany(o => o.Riferiti ?? new List<string>()));
+            return Task.FromResult(Items.Where(o => o.Data >= ini.Date && o.Data < fin.Date.AddDays(1) && !riferiti.Contains(o.Id) && o.NonSaldata()).ToList());
+        }
     }
 }

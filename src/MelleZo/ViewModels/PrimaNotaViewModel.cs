@@ -82,5 +82,58 @@ namespace MelleZo.ViewModels
 
             return Task.FromResult(conto);
         }
+
+        //Movimenti di un conto nel periodo (tutti i conti se null): prima nota, pagamenti e rate saldate dei documenti
+        public Task<List<PrimaNotaItem>> GetContoEconomico(DateTime ini, DateTime fin, Conto conto)
+        {
+            DateTime dal = ini.Date, al = fin.Date.AddDays(1);
+            bool periodo(DateTime? d) => d >= dal && d < al;
+            bool sulConto(string idConto) => conto == null || idConto == conto.Id;
+            var movimenti = new List<PrimaNotaItem>();
+
+            foreach (var nota in Items.Where(o => sulConto(o.IdConto) && periodo(o.Data)))
+            {
+                var item = Duplica(nota);
+                item.Tipo = "PRIMA_NOTA";
+                movimenti.Add(item);
+            }
+
+            foreach (var pag in AppManager.Pagamenti.Items.Where(o => sulConto(o.IdConto) && periodo(o.Data)))
+                movimenti.Add(new PrimaNotaItem
+                {
+                    Id = pag.Id,
+                    Tipo = "PAGAMENTO",
+                    Data = pag.Data,
+                    Fornitore = pag.Fornitore,
+                    IdConto = pag.IdConto,
+                    Causale = pag.Causale,
+                    Metodo = pag.Metodo.ToString().SplitCamelCase(),
+                    Documento = pag.DocumentiString,
+                    Avere = pag.IsIncasso ? pag.Importo : 0,
+                    Dare = pag.IsIncasso ? 0 : pag.Importo,
+                });
+
+            var documenti = AppManager.DDTUscita.Items.Select(o => (doc: (DocumentoBase)o, soggetto: o.Cliente, cliente: true))
+                .Concat(AppManager.DDTIngresso.Items.Select(o => (doc: (DocumentoBase)o, soggetto: o.Fornitore, cliente: false)));
+            foreach (var (doc, soggetto, cliente) in documenti.Where(o => o.doc.Pagamenti != null))
+                foreach (var rata in doc.Pagamenti.AtomPagamenti.Where(o => o.Importo != 0 && sulConto(o.IdConto) && periodo(o.DataPagamento)))
+                    movimenti.Add(new PrimaNotaItem
+                    {
+                        Id = rata.Id,
+                        Tipo = "AtomPagamento",
+                        Data = rata.DataPagamento,
+                        Day = rata.Day,
+                        Fornitore = soggetto,
+                        IsCliente = cliente,
+                        IdConto = rata.IdConto,
+                        Causale = cliente ? "Incasso rata" : "Pagamento rata",
+                        Documento = doc.RiferimentoString,
+                        Riferimento = new RiferimentoDocumento { IdDocumento = doc.Id },
+                        Avere = cliente ? rata.Importo : 0,
+                        Dare = cliente ? 0 : rata.Importo,
+                    });
+
+            return Task.FromResult(movimenti);
+        }
     }
 }

@@ -1,5 +1,4 @@
 using MelleZo.Models;
-using MelleZo.Models.Configurazioni;
 using MelleZo.Models.Documenti;
 using MelleZo.Services;
 using System;

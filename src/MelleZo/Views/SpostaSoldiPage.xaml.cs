@@ -4,7 +4,6 @@ using System.Linq;
 using MelleZo.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Plugin.Messaging;
 
 namespace MelleZo.Views
 {

@@ -14,6 +14,7 @@ namespace MelleZo.Models
         public DateTime? Data { get; set; }
         public string Metodo { get; set; }
         public string IdConto { get; set; }
+        public string IdContoDest { get; set; }
         public string Causale { get; set; }
         public decimal Avere { get; set; }
         public bool Importato { get; set; }

@@ -1,7 +1,6 @@
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using MelleZo.Util;
-using Syncfusion.Licensing;
 using System;
 using System.Collections.Generic;
 using System.Linq;

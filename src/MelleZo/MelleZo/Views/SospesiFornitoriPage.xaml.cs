@@ -9,7 +9,7 @@ using MelleZo.Models.Documenti;
 using MelleZo.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Item = MelleZo.Models.Item;
+using Item = MelleZo.Item;
 
 namespace MelleZo.Views
 {
@@ -123,7 +123,7 @@ namespace MelleZo.Views
             var ddts = await AppManager.DDTUscita.GetSospesi(dal, al);
 
             List<DocumentoUscita> documenti = ddts.Where(o => o.Causale == CausaleDocumentoUscita.NotaCredito).ToList();
-            var uscite = documenti.OrderBy(o => o.Data).GroupBy(o => o.Fornitore.Codice);
+            var uscite = documenti.OrderBy(o => o.Data).GroupBy(o => o.Cliente.Codice);
             foreach (var cliente in uscite)
             {
                 decimal xx = 0;
@@ -133,7 +133,7 @@ namespace MelleZo.Views
                 }
                 Items.Add(new Pagamento
                 {
-                    Fornitore = cliente.First().Fornitore,
+                    Fornitore = cliente.First().Cliente,
                     Importo = xx                    
                 });
             }
