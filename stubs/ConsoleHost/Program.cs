@@ -59,6 +59,10 @@ namespace MelleZo.ConsoleHost
             DependencyService.RegisterSingleton<IExitApp>(new ExitAppStandIn());
             DependencyService.RegisterSingleton<IGetLocation>(new GetLocationStandIn());
             DependencyService.RegisterSingleton<IStampa>(new StampaStandIn());
+            var file = new FileStandIn(Environment.GetEnvironmentVariable("MELLEZO_FILES") ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "MelleZo-files"));
+            DependencyService.RegisterSingleton<IFileExporter>(file);
+            DependencyService.RegisterSingleton<IEFatturaFileStore>(file);
+            Console.WriteLine($"files: {file.Cartella}");
             Dialogs.Handler = Dialogs.WaitForAnswer;
             MainThread.UnhandledException = e =>
             {

@@ -312,6 +312,13 @@ namespace Xamarin.Forms
 
     public class CarouselPage : MultiPage<ContentPage> { }
 
+    // Shell: the current one is the application's MainPage when that is a Shell; routes are not kept here.
+    public class Shell : Page
+    {
+        public static Shell Current => Application.Current?.MainPage as Shell;
+        public Task GoToAsync(string state) => Task.CompletedTask;
+    }
+
     public class MasterDetailPage : Page
     {
         public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create(nameof(IsPresented), typeof(bool), typeof(MasterDetailPage), false,

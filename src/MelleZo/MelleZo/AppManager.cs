@@ -6,7 +6,7 @@ using System;
 
 namespace MelleZo
 {
-    public static class AppManager
+    public static partial class AppManager
     {
         public static string IP_Server
         {

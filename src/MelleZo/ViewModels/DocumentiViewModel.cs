@@ -48,6 +48,15 @@ namespace MelleZo.ViewModels
             MessagingCenter.Send(documento, "Delete" + SubscribeString);
         }
 
+        //Salva un documento del back office: una fattura o nota al cliente ha la sua fattura elettronica, da inviare
+        public void SalvaDocumentoBW(T documento)
+        {
+            SalvaDocumento(documento);
+            if (documento is DocumentoUscita doc && doc.Causale >= CausaleDocumentoUscita.Fattura && doc.Causale <= CausaleDocumentoUscita.NotaDebito
+                && AppManager.FattureCModel.Items.All(o => o.IdFatturaAssociata != doc.Id))
+                MessagingCenter.Send(new Models.eFatture.eFattura { Id = Guid.NewGuid().ToString(), IdFatturaAssociata = doc.Id, Stato = "Da Inviare", Numero = doc.Numero, Data = doc.Data }, "Add" + AppManager.FattureCModel.SubscribeString);
+        }
+
         //Numero successivo all'ultimo dei documenti con la stessa causale nello stesso anno
         public int GetNextNumeroDocumento(Enum causale, int anno)
         {

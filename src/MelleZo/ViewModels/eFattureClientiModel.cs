@@ -1,5 +1,11 @@
 using MelleZo.Models;
+using MelleZo.Models.Documenti;
 using MelleZo.Models.eFatture;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Forms;
 
 namespace MelleZo.ViewModels
 {
@@ -10,6 +16,45 @@ namespace MelleZo.ViewModels
             Title = "Fatture elettroniche clienti";
             SubscribeString = "eFatturaC";
             DataStoreName = "UWP_eFattureClienti";
+        }
+
+        //L'ultimo documento scelto dalla lista (modo selezione)
+        public DocumentoUscita LastUsedItem { get; set; }
+
+        //Rilegge la lista dall'archivio; termina a caricamento completo
+        public Task AggiornaListaLocale(bool ricarica)
+        {
+            if (!ricarica)
+                return Task.CompletedTask;
+            var fatto = new TaskCompletionSource<bool>();
+            var chi = new object();
+            MessagingCenter.Subscribe<List<eFattura>>(chi, "Completed" + SubscribeString, l =>
+            {
+                MessagingCenter.Unsubscribe<List<eFattura>>(chi, "Completed" + SubscribeString);
+                fatto.TrySetResult(true);
+            });
+            LoadItemsCommand.Execute(null);
+            return fatto.Task;
+        }
+
+        //Riordina la lista: i documenti associati possono essere stati caricati dopo le fatture
+        public void Sort()
+        {
+            var ordinate = Items.OrderBy(o => o, Comparer<eFattura>.Create((a, b) => a.CompareTo(b))).ToList();
+            Items.Clear();
+            foreach (var fattura in ordinate)
+                Items.Add(fattura);
+        }
+
+        //Un nuovo identificativo nell'archivio dell'anno: il suo NumCode è il progressivo d'invio
+        public async Task<Item> CreaNextId(int anno)
+        {
+            if (anno == 0) anno = DateTime.Now.Year;
+            var dataStore = new MockDataStore<Item>();
+            await dataStore.InitAsync($"UWP_{anno}_efatture", null);
+            Item item = new Item { Id = Guid.NewGuid().ToString() };
+            await dataStore.AddItemAsync(item, null);
+            return item;
         }
     }
 }

@@ -1,5 +1,11 @@
 using MelleZo.Models;
+using MelleZo.Models.Documenti;
 using MelleZo.Models.eFatture;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Forms;
 
 namespace MelleZo.ViewModels
 {
@@ -10,6 +16,68 @@ namespace MelleZo.ViewModels
             Title = "Fatture elettroniche fornitori";
             SubscribeString = "eFatturaF";
             DataStoreName = "UWP_eFattureFornitori";
+        }
+
+        //Rilegge la lista dall'archivio; termina a caricamento completo
+        public Task AggiornaListaLocale(bool ricarica)
+        {
+            if (!ricarica)
+                return Task.CompletedTask;
+            var fatto = new TaskCompletionSource<bool>();
+            var chi = new object();
+            MessagingCenter.Subscribe<List<eFattura>>(chi, "Completed" + SubscribeString, l =>
+            {
+                MessagingCenter.Unsubscribe<List<eFattura>>(chi, "Completed" + SubscribeString);
+                fatto.TrySetResult(true);
+            });
+            LoadItemsCommand.Execute(null);
+            return fatto.Task;
+        }
+
+        //Una fattura ricevuta (letta dal file FatturaPA): il documento di acquisto che la rappresenta, con i totali
+        //della fattura (Sostituto), e la fattura in archivio da accettare
+        public void ImportaFattura(eFattura fattura)
+        {
+            if (string.IsNullOrEmpty(fattura.Id))
+                fattura.Id = Guid.NewGuid().ToString();
+            var cedente = fattura.Documento.FatturaElettronicaHeader.CedentePrestatore;
+            var dati = fattura.Documento.FatturaElettronicaBody[0].DatiGenerali.DatiGeneraliDocumento;
+            var riepilogo = fattura.Documento.FatturaElettronicaBody[0].DatiBeniServizi.DatiRiepilogo;
+
+            var piva = cedente.DatiAnagrafici.IdFiscaleIVA?.IdCodice;
+            var fornitore = AppManager.Fornitori.Items.FirstOrDefault(o => !string.IsNullOrEmpty(piva) && o.PartitaIVA?.Replace("IT", "") == piva)
+                ?? new Fornitore
+                {
+                    Id = Guid.NewGuid().ToString(),
+                    Nome = cedente.DatiAnagrafici.Anagrafica?.Denominazione,
+                    PartitaIVA = piva,
+                    CodiceFiscale = cedente.DatiAnagrafici.CodiceFiscale,
+                    Indirizzo = cedente.Sede?.Indirizzo,
+                    CAP = cedente.Sede?.CAP,
+                    Citta = cedente.Sede?.Comune,
+                    Provincia = cedente.Sede?.Provincia,
+                    Paese = cedente.Sede?.Nazione,
+                };
+
+            fattura.Numero = int.TryParse(dati.Numero, out int numero) ? numero : 0;
+            fattura.Data = dati.Data;
+            decimal imponibile = riepilogo.Sum(o => o.ImponibileImporto), iva = riepilogo.Sum(o => o.Imposta);
+            fattura.DocumentoIngresso = new DocumentoIngresso
+            {
+                Id = Guid.NewGuid().ToString(),
+                Causale = dati.TipoDocumento == "TD04" ? CausaleDocumentoIngresso.NotaCreditoAcquisto : CausaleDocumentoIngresso.FatturaAcquisto,
+                Fornitore = fornitore,
+                Numero = fattura.Numero,
+                SuffissoNumero = fattura.Numero == 0 ? dati.Numero : null,
+                Data = dati.Data,
+                DataCreazione = DateTime.Now,
+                IsServizio = true,
+                IsImportata = true,
+                Sostituto = new DocSostituto { IdeFat = fattura.Id, Imponibile = imponibile, IVA = iva, Totale = dati.ImportoTotaleDocumento != 0 ? dati.ImportoTotaleDocumento : imponibile + iva },
+            };
+            fattura.Stato = "Da accettare";
+            fattura.DaAccettare = true;
+            MessagingCenter.Send(fattura, "Add" + SubscribeString);
         }
     }
 }

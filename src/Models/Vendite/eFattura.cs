@@ -114,6 +114,9 @@ namespace MelleZo.Models.eFatture
         public bool Scartato { get => Stato == "Scartato"; set => OnPropertyChanged("Scartato"); }
 
         [JsonIgnore]
+        public string IdCliente => (DocumentoUscitaInviato ?? DocumentoUscita)?.Cliente?.Id;
+
+        [JsonIgnore]
         public string DocText => DocumentoUscitaInviato?.Text ?? DocumentoUscita?.Text;
         [JsonIgnore]
         public string DocDescription => DocumentoUscitaInviato?.Description ?? $"PROFORMA {DocumentoUscita?.Description}";

@@ -46,7 +46,7 @@ namespace MelleZo.Views
                 Contatto mioContatto = AppManager.Impostazioni.GetImpostazione<Fornitore>("AZIENDA").ContattoPrincipale; //Prendo la lista dei contatti della sede selezionata
 
                 bool risposta = await DependencyService.Get<IStampa>().Stampa(
-                    Items.ToList(),
+                    Items.ToList<Item>(),
                     $"Elenco fatture d'acquisto ({Title})",
                     $"Periodo dal {datadal.Date:d} al {datala.Date:d}",
                     mioContatto,
@@ -73,7 +73,7 @@ namespace MelleZo.Views
                     else
                         sb.Append(";");
                     sb.Append($"{doc.Data.ToShortDateString()};'{doc.NumeroDocumento}';{doc.Imponibile};{doc.IVA};{doc.Totale};");
-                    List<Pagamento> ps = AppManager.Pagamenti.Items.Where(o => o.Documenti.FirstOrDefault(a => a.IdDocumento == doc.NumeroDocumento)!=null).ToList();
+                    List<Pagamento> ps = AppManager.Pagamenti.Items.Where(o => o.Documenti.FirstOrDefault(a => a.IdDocumento == doc.Id)!=null).ToList();
                     if(ps.Count > 0)
                     {
                         sb.Append($"{ps[0].Metodo};{ps[0].Data.ToShortDateString()};{ps[0].NumeroAssegno};{ps[0].Importo};");

@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Text;
 using MelleZo.Services;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using MelleZo.Models.eFatture;
 using System.Linq;
 using System.Collections.Generic;
@@ -50,7 +51,7 @@ namespace MelleZo.Views
 			if(sender == print)
 			{
 				Contatto azienda = AppManager.Impostazioni.GetImpostazione<Fornitore>("AZIENDA").ContattoPrincipale;
-				await DependencyService.Get<IStampa>().Stampa(this.Items.ToList(), string.Format("Elenco documenti di vendita ({0})",Title),
+				await DependencyService.Get<IStampa>().Stampa(this.Items.ToList<Item>(), string.Format("Elenco documenti di vendita ({0})",Title),
 					string.Format("Periodo dal {0:d} al {1:d}", datadal.Date, datala.Date), azienda, Parent as Page);
 			} else if(sender == exporta)
             {
@@ -71,7 +72,7 @@ namespace MelleZo.Views
 					if (!String.IsNullOrEmpty(doc.Cliente.CodiceFiscale)) csv.Append($"'{doc.Cliente.CodiceFiscale}';"); else csv.Append(";");
 					if (!string.IsNullOrEmpty(doc.Cliente.PartitaIVA)) csv.Append($"'{doc.Cliente.PartitaIVA}';"); else csv.Append(";");
 					csv.Append($"{doc.Data.ToShortDateString()};'{doc.NumeroDocumento}';{doc.Imponibile};{doc.IVA};{doc.Totale};");
-					List<Pagamento> pagamenti = AppManager.Pagamenti.Items.Where(o => o.Documenti.FirstOrDefault(a => a.IdDocumento == doc.NumeroDocumento) != null).ToList();
+					List<Pagamento> pagamenti = AppManager.Pagamenti.Items.Where(o => o.Documenti.FirstOrDefault(a => a.IdDocumento == doc.Id) != null).ToList();
 					if (pagamenti.Count > 0)
 					{
 						csv.Append($"{pagamenti[0].Metodo};{pagamenti[0].Data.ToShortDateString()};{pagamenti[0].NumeroAssegno};{pagamenti[0].Importo};");

@@ -9,7 +9,7 @@ using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using MelleZo.Models.eFatture;
 using MelleZo.Services;
-using MelleZo.ViewModels.eFatture;
+using MelleZo.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -63,7 +63,8 @@ namespace MelleZo.Views.eFatture
                 if (item == null)
                     return;
 
-                var otherPage = new NewDocServiziUscitaPage(new MelleZo.Models.Documenti.DocumentoUscita(CausaleDocumentoUscita.DocumentoGenerico) { Cliente = item.Cliente, Azienda = item.Azienda, ClienteSedePrincipale = AppManager.DittaMainStore.SedePrincipale }, new Pagamento());
+                var otherPage = new NewDocServiziUscitaPage(AppManager.DDTUscita.Duplica(item.DocumentoUscitaInviato ?? item.DocumentoUscita), true);
+#if false // righe di un'altra versione: Model, Notifica, DataAccess, ModalitaPagamentoPredefinita non esistono qui
                 if (item.Cliente.ModalitaPagamentoPredefinita != null)
                 {
                     var tp = await DataAccess.GetTipoPagamentoCliente(item.Cliente.Id);
@@ -76,6 +77,7 @@ namespace MelleZo.Views.eFatture
                     otherPage.Model.Pagamento.AggiornaSospeso(item.Totale, item.Totale - item.Imposta);
                 }
                 otherPage.Notifica = true;
+#endif
                 MelleZo.Models.Documenti.DocumentoUscita lafatt = new MelleZo.Models.Documenti.DocumentoUscita();
                 if (item.DocumentoUscitaInviato != null)
                     lafatt = item.DocumentoUscitaInviato;
@@ -93,7 +95,9 @@ namespace MelleZo.Views.eFatture
                     await DependencyService.Get<IStampa>().Stampa(lafatt, stampantePredef, otherPage);
                 };
                 otherPage.ToolbarItems.Add(stampaItem);
+#if false // la pagina è una ContentPage: nessuna scheda di riepilogo (Children) in questa versione
                 ((NewDocRiepilogoUSPage)otherPage.Children[3]).Documento = lafatt;
+#endif
 
                 await Navigation.PushAsync(otherPage);
 

@@ -1,4 +1,3 @@
-using MelleZo.Data;
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using MelleZo.Models.eFatture;

@@ -1,7 +1,7 @@
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using MelleZo.Models.eFatture;
-using MelleZo.ViewModels.eFatture;
+using MelleZo.ViewModels;
 using System;
 using System.Linq;
 using Xamarin.Forms;
@@ -152,7 +152,7 @@ namespace MelleZo.Views.eFatture
                 try
                 {
 
-                    var item = await DependencyService.Get<MelleZo.Services.IEFatturaFileStore>().ImportAsync();
+                    var item = await DependencyService.Get<MelleZo.Services.IEFatturaFileStore>().ImportAsync(null);
 
                     if(item != null )
                         viewModel.ImportaFattura(item);
