@@ -116,5 +116,101 @@ namespace MelleZo.Tests
             Assert.Equal(("Fattura", "Imballaggi Srl"), (riga[0], riga[1]));
             Assert.Equal(new[] { 30m, 6.6m, 36.6m }, new[] { riga[6], riga[7], riga[8] }.Select(decimal.Parse));
         }
+
+        static T Riga<T>(ListView lista, Func<T, bool> quale) where T : class
+        {
+            Ui.Until(() => lista.Items.OfType<T>().Any(quale));
+            return lista.Items.OfType<T>().First(quale);
+        }
+
+        static Button Tasto(ListView lista, object riga, string testo) =>
+            lista.Rows[lista.Items.ToList().IndexOf(riga)].Descendants().OfType<Button>().First(b => b.Text == testo);
+
+        [Fact]
+        public void La_fattura_elettronica_del_cliente_si_crea_dal_documento_si_esporta_e_si_reimporta_con_gli_stessi_totali()
+        {
+            Ui.Start();
+            var (hub, nav) = Hub();
+            var azienda = new Fornitore { Nome = "Ortofrutta MelleZo Srl", PartitaIVA = "IT09876543210", Indirizzo = "Via dei Mercati 3", CAP = "35100", Citta = "Padova", Provincia = "PD" };
+            AppManager.Impostazioni.SalvaImpostazione("AZIENDA", azienda);
+            Ui.Until(() => AppManager.Impostazioni.GetImpostazione<Fornitore>("AZIENDA").Nome == azienda.Nome);
+            var cliente = new Cliente { Id = Guid.NewGuid().ToString(), Nome = "Hotel Laguna", PartitaIVA = "04567890123" };
+            var doc = Fattura(new DateTime(2016, 5, 4), 5, cliente, (200m, 22m), (100m, 10m));
+            AppManager.FattureProForma.SalvaDocumentoBW(doc);
+
+            // la fattura del documento è nella lista, da inviare; Esporta crea la FatturaPA e la scrive
+            var clienti = Assert.IsType<DocClientiPage>(hub.Children[3]);
+            hub.CurrentPage = clienti;
+            var lista = clienti.FindByName<ListView>("ItemsListView");
+            var efat = Riga<eFattura>(lista, o => o.IdFatturaAssociata == doc.Id && o.DocumentoUscita != null);
+            Assert.Equal("Da Inviare", efat.Stato);
+            Tasto(lista, efat, "Esporta").SendClicked();
+            Ui.Until(() => File_.UltimoFile?.EndsWith(".xml") == true);
+            Assert.Equal(efat.NomeFile, Path.GetFileName(File_.UltimoFile));
+            Assert.StartsWith("IT09876543210_", efat.NomeFile);
+            Assert.Contains("<p:FatturaElettronica", File.ReadAllText(File_.UltimoFile));
+
+            // l'invio allo SdI non si può fare: errore, la fattura resta da inviare
+            Exception errore = null;
+            MessagingCenter.Subscribe<Exception>(this, "Error", e => errore = e);
+            Tasto(lista, efat, "Invia").SendClicked();
+            Ui.Until(() => errore != null);
+            MessagingCenter.Unsubscribe<Exception>(this, "Error");
+            Assert.Contains("NovaEFatture.Manager.InviaFattureClientiNuove", errore.StackTrace);
+            Assert.Equal(("Da Inviare", true), (efat.Stato, efat.DaInviare));
+
+            // il file esportato si reimporta con gli stessi totali
+            var fornitori = Assert.IsType<DocFornitoriPage>(hub.Children[4]);
+            hub.CurrentPage = fornitori;
+            fornitori.ToolbarItems.First(t => t.Text == "Importa").Activate();
+            var letta = Riga<eFattura>(fornitori.FindByName<ListView>("ItemsListView"), o => o.NomeFile == efat.NomeFile);
+            Assert.Equal((300m, 54m, 354m), (doc.Imponibile, doc.IVA, doc.Totale));
+            Assert.Equal((doc.Imponibile, doc.IVA, doc.Totale), (letta.DocumentoIngresso.Imponibile, letta.DocumentoIngresso.IVA, letta.DocumentoIngresso.Totale));
+            Assert.Equal((azienda.Nome, 5, doc.Data), (letta.DocumentoIngresso.Fornitore.Nome, letta.DocumentoIngresso.Numero, letta.DocumentoIngresso.Data));
+        }
+
+        [Fact]
+        public void La_fattura_del_fornitore_si_importa_si_accetta_e_si_associa_a_un_DDT_di_acquisto()
+        {
+            Ui.Start();
+            var (hub, nav) = Hub();
+            var fornitore = Aggiungi(AppManager.Fornitori, new Fornitore { Nome = "Cartiera Veneta", PartitaIVA = "IT01112223334" });
+            var ddt = Aggiungi(AppManager.DDTIngresso, new DocumentoIngresso { Causale = CausaleDocumentoIngresso.DDTAcquisto, Numero = 12, Data = new DateTime(2024, 2, 3), Fornitore = fornitore });
+
+            // il file FatturaPA del fornitore
+            var xml = new FatturaOrdinaria();
+            xml.FatturaElettronicaHeader.CedentePrestatore.DatiAnagrafici.IdFiscaleIVA = new FatturaElettronica.Common.IdFiscaleIVA { IdPaese = "IT", IdCodice = "01112223334" };
+            xml.FatturaElettronicaHeader.CedentePrestatore.DatiAnagrafici.Anagrafica.Denominazione = "Cartiera Veneta";
+            var body = new FatturaElettronicaBody();
+            body.DatiGenerali.DatiGeneraliDocumento = new DatiGeneraliDocumento { TipoDocumento = "TD01", Numero = "77", Data = new DateTime(2024, 2, 5), ImportoTotaleDocumento = 97.6m };
+            body.DatiBeniServizi.DatiRiepilogo.Add(new DatiRiepilogo { AliquotaIVA = 22, ImponibileImporto = 80, Imposta = 17.6m });
+            xml.FatturaElettronicaBody.Add(body);
+            xml.WriteXml(Path.Combine(File_.Cartella, "IT01112223334_00077.xml"));
+
+            // importata: del fornitore in archivio, da accettare
+            var page = Assert.IsType<DocFornitoriPage>(hub.Children[4]);
+            hub.CurrentPage = page;
+            page.ToolbarItems.First(t => t.Text == "Importa").Activate();
+            var ef = Riga<eFattura>(page.FindByName<ListView>("ItemsListView"), o => o.NomeFile == "IT01112223334_00077.xml");
+            Assert.Equal(("Da accettare", fornitore.Id, 97.6m), (ef.Stato, ef.DocumentoIngresso.Fornitore.Id, ef.DocumentoIngresso.Totale));
+
+            // accettata (la riga della XAML non ha il tasto: il suo gestore, sulla riga)
+            Dialogs.Handler = r => System.Threading.Tasks.Task.FromResult(r.Choices.First(c => c == "Procedi"));
+            typeof(DocFornitoriPage).GetMethod("Button_Clicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(page, new object[] { new Button { BindingContext = ef }, EventArgs.Empty });
+            Ui.Until(() => Ui.Wait(AppManager.FattureFModel.DataStore.GetItemsAsyncDirect(null)).Any(o => o.Id == ef.Id && o.Stato == "Accettata" && !o.DaAccettare));
+            Dialogs.Handler = Dialogs.CancelAtOnce;
+
+            // associata al DDT del fornitore: il DDT prende i totali della fattura
+            var associa = new AssociaDocPage(ef);
+            nav.PushAsync(associa);
+            var lista = associa.FindByName<ListView>("ItemsListView");
+            var scelta = Riga<SelectDocIngresso>(lista, o => o.Documento.Id == ddt.Id);
+            lista.Rows[lista.Items.ToList().IndexOf(scelta)].Descendants().OfType<Switch>().First().SendToggle();
+            associa.ToolbarItems.First(t => t.Text == "Seleziona").Activate();
+            Ui.Until(() => nav.CurrentPage == hub);
+            var salvato = Ui.Wait(AppManager.DDTIngresso.DataStore.GetItemsAsyncDirect(null)).First(o => o.Id == ddt.Id);
+            Assert.Equal((ef.Id, 80m, 17.6m, 97.6m), (salvato.Sostituto?.IdeFat, salvato.Imponibile, salvato.IVA, salvato.Totale));
+        }
     }
 }
