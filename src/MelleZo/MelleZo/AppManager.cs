@@ -12,7 +12,7 @@ using System.Linq;
 
 namespace MelleZo
 {
-    public static class AppManager
+    public static partial class AppManager
     {
         public static string IP_Server
         {
