@@ -438,6 +438,7 @@ namespace MelleZo.Views.BW
             if (p == null)
                 return;
 
+            foreach (var o in p.Where(o => o.Color == Color.Accent).ToList()) p.Remove(o);
             foreach (var o in lista)
             {
                 o.ScheduleAppointment.Color = Color.Accent;
