@@ -329,7 +329,7 @@ namespace MelleZo.Tests
             var cliente = NuovoCliente("Osteria Fico");
             var fattura = Fattura(cliente, 100);
             var ddt = new DocumentoUscita { Causale = CausaleDocumentoUscita.DDT, Data = DateTime.Today, Cliente = cliente };
-            ddt.Imballi.Add(new ImballoUsato { Imballo = new Imballo { Codice = "CASSA-FICO", Descrizione = "Cassa" }, NumeroColli = 5, Causale = CausaleImballaggio.ResoConCauzione });
+            ddt.Imballi.Add(new ImballoUsato { Imballo = new Imballo { Codice = "CASSA-FICO", Descrizione = "Cassa", CodiceIVA = new CodiceIVA { Codice = "22", PercentualeIVA = 22 } }, NumeroColli = 5, Causale = CausaleImballaggio.ResoConCauzione });
             Salva(ddt, "AddDocUscita");
             var incasso = new Pagamento { Fornitore = cliente, IsIncasso = true, Data = DateTime.Today, Importo = 100, IdConto = cassa.Id, Causale = "Incasso Fattura" };
             incasso.Documenti.Add(new PagamentoDocumento { IdDocumento = fattura.Id, IdFornitore = cliente.Id, ImportoDovuto = 122 });

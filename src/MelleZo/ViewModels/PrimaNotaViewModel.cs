@@ -1,5 +1,6 @@
 using MelleZo.Models;
 using MelleZo.Models.Documenti;
+using MelleZo.Persist;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,6 +15,18 @@ namespace MelleZo.ViewModels
             Title = "Prima Nota";
             SubscribeString = "PrimaNota";
             DataStoreName = "UWP_PrimaNota";
+            //La data è un campo del contenitore, per le letture dirette di un periodo
+            _info = new List<PersistFieldInfo>
+            {
+                new PersistFieldInfo { Name = "Data", Tipo = typeof(DateTime) }
+            };
+        }
+
+        protected override Hashtable FillFields(PrimaNotaItem item, List<PersistFieldInfo> info)
+        {
+            var res = base.FillFields(item, info);
+            res.Add("Data", item.Data);
+            return res;
         }
 
         //Conto di un cliente o fornitore nel periodo: documenti contabili, pagamenti e movimenti di prima nota
