@@ -54,5 +54,21 @@ namespace MelleZo.ViewModels
         {
             return GetDirectList(ini, fin, (string[])null);
         }
+
+        //Vendite del periodo non pagate (note di credito escluse): una riga per documento con il da saldare in Dare
+        public async Task<List<PrimaNotaItem>> GetNonPagati(DateTime ini, DateTime fin)
+        {
+            var sospesi = await GetSospesi(ini, fin);
+            return sospesi.Where(o => o.Causale != CausaleDocumentoUscita.NotaCredito).OrderBy(o => o.Data).Select(o => new PrimaNotaItem
+            {
+                Id = o.Id,
+                Data = o.Data,
+                Causale = o.Causale.ToString().SplitCamelCase(),
+                Documento = o.RiferimentoString,
+                Fornitore = o.Cliente,
+                Riferimento = new RiferimentoDocumento { IdDocumento = o.Id },
+                Dare = o.ASaldare(),
+            }).ToList();
+        }
     }
 }
