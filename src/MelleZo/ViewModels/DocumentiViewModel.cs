@@ -49,7 +49,7 @@ namespace MelleZo.ViewModels
         }
 
         //Salva un documento del back office: una fattura o nota al cliente ha la sua fattura elettronica, da inviare
-        public void SalvaDocumentoBW(T documento)
+        public virtual void SalvaDocumentoBW(T documento)
         {
             SalvaDocumento(documento);
             if (documento is DocumentoUscita doc && doc.Causale >= CausaleDocumentoUscita.Fattura && doc.Causale <= CausaleDocumentoUscita.NotaDebito

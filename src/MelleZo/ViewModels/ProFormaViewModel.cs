@@ -15,8 +15,8 @@ namespace MelleZo.ViewModels
             DataStoreName = "UWP_ProForma";
         }
 
-        //Salva il documento BW; i prodotti di magazzino venduti passano allo storico, quelli resi con una nota di credito tornano in magazzino
-        public void SalvaDocumentoBW(DocumentoUscita documento)
+        //Salva il documento BW (con la sua fattura elettronica); i prodotti di magazzino venduti passano allo storico, quelli resi con una nota di credito tornano in magazzino
+        public override void SalvaDocumentoBW(DocumentoUscita documento)
         {
             var magazzino = AppManager.MagazzinoBW;
             bool reso = documento.Causale == CausaleDocumentoUscita.NotaCredito;
@@ -30,7 +30,7 @@ namespace MelleZo.ViewModels
                 MessagingCenter.Send(presente, "Delete" + da.SubscribeString);
                 MessagingCenter.Send(prodotto, (a.GetItem(prodotto.Id) != null ? "Edit" : "Add") + a.SubscribeString);
             }
-            SalvaDocumento(documento);
+            base.SalvaDocumentoBW(documento);
         }
 
         //Fattura pro forma delle rate selezionate del preventivo o contratto: una riga per rata, al netto dell'IVA dei servizi
