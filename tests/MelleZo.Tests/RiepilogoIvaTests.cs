@@ -194,10 +194,9 @@ namespace MelleZo.Tests
             var ef = Riga<eFattura>(page.FindByName<ListView>("ItemsListView"), o => o.NomeFile == "IT01112223334_00077.xml");
             Assert.Equal(("Da accettare", fornitore.Id, 97.6m), (ef.Stato, ef.DocumentoIngresso.Fornitore.Id, ef.DocumentoIngresso.Totale));
 
-            // accettata (la riga della XAML non ha il tasto: il suo gestore, sulla riga)
+            // accettata
             Dialogs.Handler = r => System.Threading.Tasks.Task.FromResult(r.Choices.First(c => c == "Procedi"));
-            typeof(DocFornitoriPage).GetMethod("Button_Clicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(page, new object[] { new Button { BindingContext = ef }, EventArgs.Empty });
+            Tasto(page.FindByName<ListView>("ItemsListView"), ef, "Accetta").SendClicked();
             Ui.Until(() => Ui.Wait(AppManager.FattureFModel.DataStore.GetItemsAsyncDirect(null)).Any(o => o.Id == ef.Id && o.Stato == "Accettata" && !o.DaAccettare));
             Dialogs.Handler = Dialogs.CancelAtOnce;
 
