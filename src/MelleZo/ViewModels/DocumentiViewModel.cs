@@ -48,6 +48,15 @@ namespace MelleZo.ViewModels
             MessagingCenter.Send(documento, "Delete" + SubscribeString);
         }
 
+        //Salva un documento del back office: una fattura o nota al cliente ha la sua fattura elettronica, da inviare
+        public virtual void SalvaDocumentoBW(T documento)
+        {
+            SalvaDocumento(documento);
+            if (documento is DocumentoUscita doc && doc.Causale >= CausaleDocumentoUscita.Fattura && doc.Causale <= CausaleDocumentoUscita.NotaDebito
+                && AppManager.FattureCModel.Items.All(o => o.IdFatturaAssociata != doc.Id))
+                MessagingCenter.Send(new Models.eFatture.eFattura { Id = Guid.NewGuid().ToString(), IdFatturaAssociata = doc.Id, Stato = "Da Inviare", Numero = doc.Numero, Data = doc.Data }, "Add" + AppManager.FattureCModel.SubscribeString);
+        }
+
         //Numero successivo all'ultimo dei documenti con la stessa causale nello stesso anno
         public int GetNextNumeroDocumento(Enum causale, int anno)
         {
@@ -55,5 +64,12 @@ namespace MelleZo.ViewModels
         }
 
         public ILookup<int, T> ItemsFiltered => Items.ToLookup(o => Convert.ToInt32(_causale(o)));
+
+        //Documenti del periodo non ancora saldati, esclusi quelli riferiti da un altro documento (i DDT già fatturati)
+        public Task<List<T>> GetSospesi(DateTime ini, DateTime fin)
+        {
+            var riferiti = new HashSet<string>(Items.SelectMany(o => o.Riferiti ?? new List<string>()));
+            return Task.FromResult(Items.Where(o => o.Data >= ini.Date && o.Data < fin.Date.AddDays(1) && !riferiti.Contains(o.Id) && o.NonSaldata()).ToList());
+        }
     }
 }

@@ -1,0 +1,215 @@
+using FatturaElettronica.Extensions;
+using FatturaElettronica.Ordinaria;
+using FatturaElettronica.Ordinaria.BodyElements;
+using MelleZo.ConsoleHost;
+using MelleZo.Models;
+using MelleZo.Models.Documenti;
+using MelleZo.Models.eFatture;
+using MelleZo.Models.Utility;
+using MelleZo.Services;
+using MelleZo.Util;
+using MelleZo.Views;
+using MelleZo.Views.eFatture;
+using System;
+using System.IO;
+using System.Linq;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xunit;
+
+namespace MelleZo.Tests
+{
+    [Collection("App")]
+    public class RiepilogoIvaTests
+    {
+        static readonly FileStandIn File_ = new FileStandIn(Path.Combine(Path.GetTempPath(), "mellezo-files-" + Guid.NewGuid().ToString("N")));
+
+        static T Aggiungi<T>(ViewModels.ItemsViewModel<T> store, T item) where T : Item
+        {
+            item.Id ??= Guid.NewGuid().ToString();
+            MessagingCenter.Send(item, "Add" + store.SubscribeString);
+            Ui.Until(() => store.GetItem(item.Id) != null);
+            return item;
+        }
+
+        // l'hub del menu "Riepilogo IVA", aperto come lo apre il menu
+        static (TabbedPage, NavigationPage) Hub()
+        {
+            AppManager.Postazione = TipoPostazione.Amministrativa;
+            var app = new App();
+            Ui.Until(() => app.MainPage is NavigationPage);
+            Ui.Until(() => AppManager.DDTUscita.LoadComplete && AppManager.DDTIngresso.LoadComplete && AppManager.Pagamenti.LoadComplete && AppManager.FattureProForma.LoadComplete
+                && AppManager.FattureCModel.LoadComplete && AppManager.FattureFModel.LoadComplete && AppManager.Impostazioni.LoadComplete && AppManager.Fornitori.LoadComplete);
+            DependencyService.RegisterSingleton<IFileExporter>(File_);
+            DependencyService.RegisterSingleton<IEFatturaFileStore>(File_);
+            var hub = new RiepilogoIvaTabbedPage();
+            var nav = new NavigationPage(hub);
+            nav.SendAppearing();
+            return (hub, nav);
+        }
+
+        // la scheda i, mostrata, sul periodo dal-al (una lettura alla volta: ogni data cambiata rilegge)
+        static T Scheda<T>(TabbedPage hub, int i, DateTime dal, DateTime al) where T : Page
+        {
+            var page = Assert.IsType<T>(hub.Children[i]);
+            hub.CurrentPage = page;
+            var indicatore = page.FindByName<ActivityIndicator>("indicatore");
+            Ui.Until(() => !indicatore.IsRunning);
+            page.FindByName<DatePicker>("datadal").SendDate(dal);
+            Ui.Until(() => !indicatore.IsRunning);
+            page.FindByName<DatePicker>("datala").SendDate(al);
+            Ui.Until(() => !indicatore.IsRunning);
+            return page;
+        }
+
+        // fattura di servizi al cliente: un servizio per aliquota (imponibile, percentuale)
+        static DocumentoUscita Fattura(DateTime data, int numero, Cliente cliente, params (decimal imponibile, decimal iva)[] righe)
+        {
+            var doc = new DocumentoUscita { Id = Guid.NewGuid().ToString(), Causale = CausaleDocumentoUscita.Fattura, Numero = numero, Data = data, Cliente = cliente, IsServizio = true };
+            foreach (var r in righe)
+                doc.Servizi.Add(new Servizio { Descrizione = $"Consulenza {r.iva}%", Quanto = 1, Prezzo = r.imponibile, CodiceIVA = new CodiceIVA { Codice = r.iva.ToString(), PercentualeIVA = r.iva } });
+            return doc;
+        }
+
+        static string[] RigaCsv(string numero) => File.ReadAllLines(File_.UltimoFile).Single(l => l.Contains($";'{numero}';")).Split(';');
+
+        [Fact]
+        public void Il_riepilogo_IVA_del_periodo_da_le_righe_per_aliquota_e_i_riepiloghi_si_esportano_in_CSV()
+        {
+            Ui.Start();
+            var (hub, nav) = Hub();
+            DateTime dal = new DateTime(2015, 3, 1), al = new DateTime(2015, 3, 31);
+            var cliente = new Cliente { Id = Guid.NewGuid().ToString(), Nome = "Bar Centrale", PartitaIVA = "01234567890" };
+            var f22 = Aggiungi(AppManager.DDTUscita, Fattura(new DateTime(2015, 3, 10), 1, cliente, (100m, 22m)));
+            Aggiungi(AppManager.DDTUscita, Fattura(new DateTime(2015, 3, 11), 2, cliente, (50m, 10m)));
+            Aggiungi(AppManager.DDTUscita, new DocumentoUscita { Causale = CausaleDocumentoUscita.DDT, Numero = 3, Data = new DateTime(2015, 3, 11), Cliente = cliente });
+            var incasso = new Pagamento { Data = new DateTime(2015, 3, 12), Importo = 122, Metodo = MetodiPagamento.Contanti, IsIncasso = true };
+            incasso.Documenti.Add(new PagamentoDocumento { IdDocumento = f22.Id, ImportoDovuto = 122 });
+            Aggiungi(AppManager.Pagamenti, incasso);
+
+            // IVA delle vendite del periodo, giorno per giorno, per aliquota (il DDT non conta)
+            var riepilogo = Scheda<RiepilogoIvaPage>(hub, 0, dal, al);
+            var righe = riepilogo.Items.OrderBy(g => g.Data).Select(g => g.Select(r => (r.Percentuale, r.Imponibile, r.IVA)).Single());
+            Assert.Equal(new[] { (22m, 100m, 22m), (10m, 50m, 5m) }, righe);
+            Assert.Equal((150m, 27m, 177m), (riepilogo.Imponibile, riepilogo.IVA, riepilogo.Totale));
+
+            // riepilogo delle vendite: le due fatture, in CSV con l'incasso della prima
+            var vendite = Scheda<ExportDocPage>(hub, 1, dal, al);
+            Assert.Equal(2, vendite.Items.Count);
+            vendite.ToolbarItems.First(t => t.Text == "Esporta CSV").Activate();
+            Ui.Until(() => File_.UltimoFile?.EndsWith(".csv") == true);
+            Assert.Equal(3, File.ReadAllLines(File_.UltimoFile).Length);
+            var riga = RigaCsv("1/2015");
+            Assert.Equal(("Fattura", "Bar Centrale", "'01234567890'", "Contanti"), (riga[0], riga[1], riga[3], riga[9]));
+            Assert.Equal(new[] { 100m, 22m, 122m, 122m }, new[] { riga[6], riga[7], riga[8], riga[12] }.Select(decimal.Parse));
+
+            // riepilogo degli acquisti, in CSV
+            var acquisto = new DocumentoIngresso { Causale = CausaleDocumentoIngresso.FatturaAcquisto, Numero = 40, Data = new DateTime(2015, 3, 20), Fornitore = new Fornitore { Nome = "Imballaggi Srl" }, IsServizio = true };
+            acquisto.Servizi.Add(new Servizio { Descrizione = "Cassette", Quanto = 10, Prezzo = 3, CodiceIVA = new CodiceIVA { Codice = "22", PercentualeIVA = 22 } });
+            Aggiungi(AppManager.DDTIngresso, acquisto);
+            var acquisti = Scheda<ExportDocIngressoPage>(hub, 2, dal, al);
+            Assert.Equal(36.6m, acquisti.Totale);
+            string prima = File_.UltimoFile;
+            acquisti.ToolbarItems.First(t => t.Text == "Esporta").Activate();
+            Ui.Until(() => File_.UltimoFile != prima);
+            riga = RigaCsv("40/2015");
+            Assert.Equal(("Fattura", "Imballaggi Srl"), (riga[0], riga[1]));
+            Assert.Equal(new[] { 30m, 6.6m, 36.6m }, new[] { riga[6], riga[7], riga[8] }.Select(decimal.Parse));
+        }
+
+        static T Riga<T>(ListView lista, Func<T, bool> quale) where T : class
+        {
+            Ui.Until(() => lista.Items.OfType<T>().Any(quale));
+            return lista.Items.OfType<T>().First(quale);
+        }
+
+        static Button Tasto(ListView lista, object riga, string testo) =>
+            lista.Rows[lista.Items.ToList().IndexOf(riga)].Descendants().OfType<Button>().First(b => b.Text == testo);
+
+        [Fact]
+        public void La_fattura_elettronica_del_cliente_si_crea_dal_documento_si_esporta_e_si_reimporta_con_gli_stessi_totali()
+        {
+            Ui.Start();
+            var (hub, nav) = Hub();
+            var azienda = new Fornitore { Nome = "Ortofrutta MelleZo Srl", PartitaIVA = "IT09876543210", Indirizzo = "Via dei Mercati 3", CAP = "35100", Citta = "Padova", Provincia = "PD" };
+            AppManager.Impostazioni.SalvaImpostazione("AZIENDA", azienda);
+            Ui.Until(() => AppManager.Impostazioni.GetImpostazione<Fornitore>("AZIENDA").Nome == azienda.Nome);
+            var cliente = new Cliente { Id = Guid.NewGuid().ToString(), Nome = "Hotel Laguna", PartitaIVA = "04567890123" };
+            var doc = Fattura(new DateTime(2016, 5, 4), 5, cliente, (200m, 22m), (100m, 10m));
+            AppManager.FattureProForma.SalvaDocumentoBW(doc);
+
+            // la fattura del documento è nella lista, da inviare; Esporta crea la FatturaPA e la scrive
+            var clienti = Assert.IsType<DocClientiPage>(hub.Children[3]);
+            hub.CurrentPage = clienti;
+            var lista = clienti.FindByName<ListView>("ItemsListView");
+            var efat = Riga<eFattura>(lista, o => o.IdFatturaAssociata == doc.Id && o.DocumentoUscita != null);
+            Assert.Equal("Da Inviare", efat.Stato);
+            Tasto(lista, efat, "Esporta").SendClicked();
+            Ui.Until(() => File_.UltimoFile?.EndsWith(".xml") == true);
+            Assert.Equal(efat.NomeFile, Path.GetFileName(File_.UltimoFile));
+            Assert.StartsWith("IT09876543210_", efat.NomeFile);
+            Assert.Contains("<p:FatturaElettronica", File.ReadAllText(File_.UltimoFile));
+
+            // l'invio allo SdI non si può fare: errore, la fattura resta da inviare
+            Exception errore = null;
+            MessagingCenter.Subscribe<Exception>(this, "Error", e => errore = e);
+            Tasto(lista, efat, "Invia").SendClicked();
+            Ui.Until(() => errore != null);
+            MessagingCenter.Unsubscribe<Exception>(this, "Error");
+            Assert.Contains("NovaEFatture.Manager.InviaFattureClientiNuove", errore.StackTrace);
+            Assert.Equal(("Da Inviare", true), (efat.Stato, efat.DaInviare));
+
+            // il file esportato si reimporta con gli stessi totali
+            var fornitori = Assert.IsType<DocFornitoriPage>(hub.Children[4]);
+            hub.CurrentPage = fornitori;
+            fornitori.ToolbarItems.First(t => t.Text == "Importa").Activate();
+            var letta = Riga<eFattura>(fornitori.FindByName<ListView>("ItemsListView"), o => o.NomeFile == efat.NomeFile);
+            Assert.Equal((300m, 54m, 354m), (doc.Imponibile, doc.IVA, doc.Totale));
+            Assert.Equal((doc.Imponibile, doc.IVA, doc.Totale), (letta.DocumentoIngresso.Imponibile, letta.DocumentoIngresso.IVA, letta.DocumentoIngresso.Totale));
+            Assert.Equal((azienda.Nome, 5, doc.Data), (letta.DocumentoIngresso.Fornitore.Nome, letta.DocumentoIngresso.Numero, letta.DocumentoIngresso.Data));
+        }
+
+        [Fact]
+        public void La_fattura_del_fornitore_si_importa_si_accetta_e_si_associa_a_un_DDT_di_acquisto()
+        {
+            Ui.Start();
+            var (hub, nav) = Hub();
+            var fornitore = Aggiungi(AppManager.Fornitori, new Fornitore { Nome = "Cartiera Veneta", PartitaIVA = "IT01112223334" });
+            var ddt = Aggiungi(AppManager.DDTIngresso, new DocumentoIngresso { Causale = CausaleDocumentoIngresso.DDTAcquisto, Numero = 12, Data = new DateTime(2024, 2, 3), Fornitore = fornitore });
+
+            // il file FatturaPA del fornitore
+            var xml = new FatturaOrdinaria();
+            xml.FatturaElettronicaHeader.CedentePrestatore.DatiAnagrafici.IdFiscaleIVA = new FatturaElettronica.Common.IdFiscaleIVA { IdPaese = "IT", IdCodice = "01112223334" };
+            xml.FatturaElettronicaHeader.CedentePrestatore.DatiAnagrafici.Anagrafica.Denominazione = "Cartiera Veneta";
+            var body = new FatturaElettronicaBody();
+            body.DatiGenerali.DatiGeneraliDocumento = new DatiGeneraliDocumento { TipoDocumento = "TD01", Numero = "77", Data = new DateTime(2024, 2, 5), ImportoTotaleDocumento = 97.6m };
+            body.DatiBeniServizi.DatiRiepilogo.Add(new DatiRiepilogo { AliquotaIVA = 22, ImponibileImporto = 80, Imposta = 17.6m });
+            xml.FatturaElettronicaBody.Add(body);
+            xml.WriteXml(Path.Combine(File_.Cartella, "IT01112223334_00077.xml"));
+
+            // importata: del fornitore in archivio, da accettare
+            var page = Assert.IsType<DocFornitoriPage>(hub.Children[4]);
+            hub.CurrentPage = page;
+            page.ToolbarItems.First(t => t.Text == "Importa").Activate();
+            var ef = Riga<eFattura>(page.FindByName<ListView>("ItemsListView"), o => o.NomeFile == "IT01112223334_00077.xml");
+            Assert.Equal(("Da accettare", fornitore.Id, 97.6m), (ef.Stato, ef.DocumentoIngresso.Fornitore.Id, ef.DocumentoIngresso.Totale));
+
+            // accettata
+            Dialogs.Handler = r => System.Threading.Tasks.Task.FromResult(r.Choices.First(c => c == "Procedi"));
+            Tasto(page.FindByName<ListView>("ItemsListView"), ef, "Accetta").SendClicked();
+            Ui.Until(() => Ui.Wait(AppManager.FattureFModel.DataStore.GetItemsAsyncDirect(null)).Any(o => o.Id == ef.Id && o.Stato == "Accettata" && !o.DaAccettare));
+            Dialogs.Handler = Dialogs.CancelAtOnce;
+
+            // associata al DDT del fornitore: il DDT prende i totali della fattura
+            var associa = new AssociaDocPage(ef);
+            nav.PushAsync(associa);
+            var lista = associa.FindByName<ListView>("ItemsListView");
+            var scelta = Riga<SelectDocIngresso>(lista, o => o.Documento.Id == ddt.Id);
+            lista.Rows[lista.Items.ToList().IndexOf(scelta)].Descendants().OfType<Switch>().First().SendToggle();
+            associa.ToolbarItems.First(t => t.Text == "Seleziona").Activate();
+            Ui.Until(() => nav.CurrentPage == hub);
+            var salvato = Ui.Wait(AppManager.DDTIngresso.DataStore.GetItemsAsyncDirect(null)).First(o => o.Id == ddt.Id);
+            Assert.Equal((ef.Id, 80m, 17.6m, 97.6m), (salvato.Sostituto?.IdeFat, salvato.Imponibile, salvato.IVA, salvato.Totale));
+        }
+    }
+}
