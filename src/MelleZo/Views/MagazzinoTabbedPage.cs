@@ -10,8 +10,8 @@ namespace MelleZo.Views
             Title = "Magazzino";
             Children.Add(new MagazzinoPage());
             Children.Add(new StockListPage());
-            Children.Add(new StockControlPage());
-            Children.Add(new ControlloLottoPage());
+            Children.Add(new StockControlPage { Title = "Controllo giacenze" });
+            Children.Add(new ControlloLottoPage { Title = "Controllo lotto" });
             Children.Add(new SelectFornitoreInternoPage());
         }
     }
