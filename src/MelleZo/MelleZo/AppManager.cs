@@ -114,10 +114,11 @@ namespace MelleZo
             Carica(reset);
         }
 
+        //Come Init, ma i lotti e il magazzino non si caricano: li carica il cruscotto, che ne mostra l'avanzamento
         public static void InitNoLoad()
         {
             Crea();
-            Carica(false);
+            Carica(true, false);
         }
 
         static void Crea()
@@ -170,7 +171,7 @@ namespace MelleZo
             Timeline = new TimelineContractViewModel();
         }
 
-        static void Carica(bool load)
+        static void Carica(bool load, bool magazzino = true)
         {
             AnnoManager.InitAsync(load);
             Impostazioni.InitAsync(load);
@@ -184,8 +185,8 @@ namespace MelleZo
             Imballi.InitAsync(load);
             MagazzinoImballi.InitAsync(load);
             Categorie.InitAsync(load);
-            Lotti.InitAsync(load);
-            Magazzino.InitAsync(load);
+            Lotti.InitAsync(load && magazzino);
+            Magazzino.InitAsync(load && magazzino);
             Arrivi.InitAsync(load);
             Pesate.InitAsync(load);
             Esterni.InitAsync(load);
