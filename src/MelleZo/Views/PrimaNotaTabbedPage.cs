@@ -11,7 +11,7 @@ namespace MelleZo.Views
             Children.Add(new PrimaNotaPage());
             Children.Add(new PagamentiDifferitiPage(true));
             Children.Add(new PagamentiDifferitiPage(false));
-            Children.Add(new SpostaSoldiPage());
+            Children.Add(new SpostaSoldiPage { Title = "Sposta soldi" });
             Children.Add(new ReportGiornalieroPage());
         }
     }

@@ -1,0 +1,75 @@
+using MelleZo.Models;
+using MelleZo.Views;
+using System;
+using System.Linq;
+using Xamarin.Forms;
+using Xunit;
+
+namespace MelleZo.Tests
+{
+    [Collection("App")]
+    public class ShellTests
+    {
+        static T Avvia<T>(TargetIdiom idioma) where T : MasterDetailPage
+        {
+            AppManager.Postazione = TipoPostazione.Amministrativa;
+            Device.Idiom = idioma;
+            try
+            {
+                var app = new App();
+                Ui.Until(() => app.MainPage != null);
+                var shell = Assert.IsType<T>(app.MainPage);
+                app.SendStart();
+                Ui.Until(() => AppManager.Impostazioni.LoadComplete && AppManager.Clienti.LoadComplete);
+                return shell;
+            }
+            finally
+            {
+                Device.Idiom = TargetIdiom.Desktop;
+            }
+        }
+
+        static Page Scegli(MasterDetailPage shell, ListView menu, int riga)
+        {
+            menu.TapRow(riga);
+            return ((NavigationPage)shell.Detail).CurrentPage;
+        }
+
+        [Fact]
+        public void Sul_telefono_si_apre_il_cruscotto_dei_prodotti_e_ogni_voce_del_menu_apre_la_sua_pagina()
+        {
+            Ui.Start();
+            var shell = Avvia<CruscottoMobilePage>(TargetIdiom.Phone);
+            var menu = shell.Master.FindByName<ListView>("MenuItemsListView");
+            var attese = new[] { typeof(AnagraficaPage), typeof(ArriviPage), typeof(DocIngressoPage), typeof(MagazzinoTabbedPage), typeof(PesatePage),
+                typeof(DocUscitaPage), typeof(PrimaNotaTabbedPage), typeof(ScadenziarioTabbedPage), typeof(RiepilogoIvaTabbedPage), typeof(ImpostazioniPage), typeof(AboutPage) };
+            Assert.Equal(attese.Length, menu.Items.Count);
+            for (int i = 0; i < attese.Length; i++)
+            {
+                var pagina = Scegli(shell, menu, i);
+                Assert.IsType(attese[i], pagina);
+                Assert.Equal(((CruscottoMobilePageMenuItem)menu.Items[i]).Title, pagina.Title);
+                Assert.All((pagina as TabbedPage)?.Children ?? Enumerable.Empty<Page>(), tab => Assert.False(string.IsNullOrEmpty(tab.Title)));
+            }
+        }
+
+        [Fact]
+        public void Il_cruscotto_del_telefono_carica_i_lotti_trova_il_lotto_del_codice_e_apre_gli_archivi()
+        {
+            Ui.Start();
+            var shell = Avvia<CruscottoMobilePage>(TargetIdiom.Phone);
+            var cruscotto = Assert.IsType<CruscottoMobilePageDetail>(((NavigationPage)shell.Detail).CurrentPage);
+            Ui.Until(() => cruscotto.FindByName<Label>("titolo").Text?.StartsWith("Caricamento completato") == true);
+            var lotto = new Lotto { Id = Guid.NewGuid().ToString(), BarCode = "CRU-" + Guid.NewGuid().ToString("N").Substring(0, 6), CodiceArticolo = "KIWI", QuantoDisponibile = 30, Colli = 3, DataCreazione = DateTime.Today, Attivo = true };
+            MessagingCenter.Send(lotto, "AddLotto");
+            Ui.Until(() => AppManager.Magazzino.Items.Any(o => o.Lotto.Id == lotto.Id));
+
+            cruscotto.FindByName<Entry>("entry_barcode").Text = lotto.BarCode;
+            Assert.Equal(lotto.Id, cruscotto.Item.Lotto.Id);
+
+            var righe = cruscotto.FindByName<ListView>("ItemsListView");
+            righe.TapItem(righe.Items.Cast<Item>().First(o => o.Text == "Clienti"));
+            Assert.IsType<ClientiPage>(cruscotto.Navigation.NavigationStack.Last());
+        }
+    }
+}
