@@ -240,6 +240,22 @@ namespace MelleZo.ViewModels
             MessagingCenter.Send(item, "Edit" + SubscribeString);
         }
 
+        //Rilegge la lista dall'archivio; termina a caricamento completo
+        public Task AggiornaListaLocale(bool ricarica)
+        {
+            if (!ricarica)
+                return Task.CompletedTask;
+            var fatto = new TaskCompletionSource<bool>();
+            var chi = new object();
+            MessagingCenter.Subscribe<List<T>>(chi, "Completed" + SubscribeString, l =>
+            {
+                MessagingCenter.Unsubscribe<List<T>>(chi, "Completed" + SubscribeString);
+                fatto.TrySetResult(true);
+            });
+            LoadItemsCommand.Execute(null);
+            return fatto.Task;
+        }
+
         public T GetItem(string id)
         {
             return Items.FirstOrDefault(o => o.Id == id);

@@ -21,22 +21,6 @@ namespace MelleZo.ViewModels
         //L'ultimo documento scelto dalla lista (modo selezione)
         public DocumentoUscita LastUsedItem { get; set; }
 
-        //Rilegge la lista dall'archivio; termina a caricamento completo
-        public Task AggiornaListaLocale(bool ricarica)
-        {
-            if (!ricarica)
-                return Task.CompletedTask;
-            var fatto = new TaskCompletionSource<bool>();
-            var chi = new object();
-            MessagingCenter.Subscribe<List<eFattura>>(chi, "Completed" + SubscribeString, l =>
-            {
-                MessagingCenter.Unsubscribe<List<eFattura>>(chi, "Completed" + SubscribeString);
-                fatto.TrySetResult(true);
-            });
-            LoadItemsCommand.Execute(null);
-            return fatto.Task;
-        }
-
         //Riordina la lista: i documenti associati possono essere stati caricati dopo le fatture
         public void Sort()
         {

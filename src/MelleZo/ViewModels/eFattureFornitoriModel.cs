@@ -18,22 +18,6 @@ namespace MelleZo.ViewModels
             DataStoreName = "UWP_eFattureFornitori";
         }
 
-        //Rilegge la lista dall'archivio; termina a caricamento completo
-        public Task AggiornaListaLocale(bool ricarica)
-        {
-            if (!ricarica)
-                return Task.CompletedTask;
-            var fatto = new TaskCompletionSource<bool>();
-            var chi = new object();
-            MessagingCenter.Subscribe<List<eFattura>>(chi, "Completed" + SubscribeString, l =>
-            {
-                MessagingCenter.Unsubscribe<List<eFattura>>(chi, "Completed" + SubscribeString);
-                fatto.TrySetResult(true);
-            });
-            LoadItemsCommand.Execute(null);
-            return fatto.Task;
-        }
-
         //Una fattura ricevuta (letta dal file FatturaPA): il documento di acquisto che la rappresenta, con i totali
         //della fattura (Sostituto), e la fattura in archivio da accettare
         public void ImportaFattura(eFattura fattura)
