@@ -168,6 +168,11 @@ namespace MelleZo.ConsoleHost
                     return false;
                 case "tap":
                     t = screen.Find(Kind.Tap, all);
+                    if (t == null && screen.Schedule != null && DateTime.TryParseExact(all, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var day))
+                    {
+                        screen.Schedule.SendCellTapped(day);
+                        return true;
+                    }
                     if (t == null) return Error($"nothing to tap called '{all}'");
                     if (!t.Enabled) return Error($"'{all}' is disabled");
                     t.Act();

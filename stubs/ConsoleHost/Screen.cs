@@ -27,6 +27,8 @@ namespace MelleZo.ConsoleHost
         const int MaxRows = 40;
         public readonly List<string> Lines = new List<string>();
         public readonly List<Target> Targets = new List<Target>();
+        /// <summary>The calendar on screen, if any: "tap <yyyy-mm-dd>" taps its day.</summary>
+        public Syncfusion.SfSchedule.XForms.SfSchedule Schedule;
         readonly Dictionary<Kind, int> _count = new Dictionary<Kind, int>();
 
         /// <summary>A list row being printed: its label texts and the controls inside it.</summary>
@@ -185,6 +187,9 @@ namespace MelleZo.ConsoleHost
                 case TableView tv:
                     WalkTable(tv, depth, row);
                     return;
+                case Syncfusion.SfSchedule.XForms.SfSchedule sc:
+                    WalkSchedule(sc, depth);
+                    return;
             }
             var kids = e.LogicalChildren.ToList();
             if (kids.Count == 0 && !(e is Layout)) Line(depth, row, Kn(e) + Nm(e));
@@ -219,6 +224,22 @@ namespace MelleZo.ConsoleHost
             }
             if (rows.Count > MaxRows) Lines.Add(new string(' ', depth * 2 + 2) + $"... ({rows.Count - MaxRows} more)");
             if (lv.Footer is Element f) Walk(f, depth + 1, null);
+        }
+
+        /// <summary>The calendar as its appointments by date, each one tappable (by subject or number).</summary>
+        void WalkSchedule(Syncfusion.SfSchedule.XForms.SfSchedule sc, int depth)
+        {
+            Schedule = sc;
+            var apps = sc.Appointments;
+            Lines.Add(new string(' ', depth * 2) + $"Schedule{Nm(sc)}: {apps.Count} appointments (tap one, or a day: tap <yyyy-mm-dd>)");
+            for (int i = 0; i < apps.Count; i++)
+            {
+                var a = apps[i];
+                var t = Add(Kind.Tap, null, Flat(a.Subject), true, () => sc.TapAppointment(a), sc.IsEnabled);
+                if (i < MaxRows)
+                    Lines.Add(new string(' ', depth * 2 + 2) + $"Appointment #{t.Index}: {a.StartTime:yyyy-MM-dd}{(a.IsAllDay ? "" : a.StartTime.ToString(" HH:mm"))} {Flat(a.Subject)}");
+            }
+            if (apps.Count > MaxRows) Lines.Add(new string(' ', depth * 2 + 2) + $"... ({apps.Count - MaxRows} more)");
         }
 
         /// <summary>A cell's texts joined with " | ", and the controls in it (numbered like the rest).</summary>

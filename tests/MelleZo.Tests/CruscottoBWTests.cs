@@ -44,6 +44,13 @@ namespace MelleZo.Tests
             return (cruscotto, nav, cruscotto.FindByName<SfSchedule>("schedule"));
         }
 
+        static void ConConferma(Action azione)
+        {
+            Dialogs.Handler = r => Task.FromResult(r.Accept);
+            try { azione(); }
+            finally { Dialogs.Handler = Dialogs.CancelAtOnce; }
+        }
+
         // il gesto apre l'editor T sopra il calendario; si torna indietro
         static T Apre<T>(NavigationPage nav, Action gesto) where T : Page
         {
@@ -87,10 +94,8 @@ namespace MelleZo.Tests
 
             riunione = calendario.AppointmentsOn(giorno)[0];
             calendario.SendCellTapped(giorno, riunione);
-            Dialogs.Handler = r => Task.FromResult(r.Accept);
-            Tocca(cruscotto, "Elimina");
+            ConConferma(() => Tocca(cruscotto, "Elimina"));
             Ui.Until(() => AppManager.Appuntamenti.GetItem(id) == null);
-            Dialogs.Handler = Dialogs.CancelAtOnce;
             Assert.Equal(new[] { "Visita cliente" }, calendario.AppointmentsOn(giorno).Select(a => a.Subject));
             Assert.DoesNotContain(Ui.Wait(AppManager.Appuntamenti.DataStore.GetItemsAsyncDirect(null)), o => o.Id == id);
             cruscotto.CleanUp();
@@ -140,10 +145,8 @@ namespace MelleZo.Tests
             Assert.Equal(corsista.Id, Apre<NewCorsistaPage>(nav, () => calendario.SendCellLongPressed(scadenza.StartTime, scadenza)).Item.Id);
 
             // toccata, la scadenza del corsista lo mette in preiscrizione al corso
-            Dialogs.Handler = r => Task.FromResult(r.Accept);
-            calendario.TapAppointment(Scadenza(Color.Violet, corsista.Id));
+            ConConferma(() => calendario.TapAppointment(Scadenza(Color.Violet, corsista.Id)));
             Ui.Until(() => AppManager.Iscrizioni.Items.Any(o => o.Corsista?.Id == corsista.Id));
-            Dialogs.Handler = Dialogs.CancelAtOnce;
             Assert.Equal(corso.Id, AppManager.Iscrizioni.Items.Single(o => o.Corsista?.Id == corsista.Id).Corso.Id);
             cruscotto.CleanUp();
         }
