@@ -48,8 +48,7 @@ namespace MelleZo.Tests
         static void Avvia()
         {
             AppManager.Postazione = TipoPostazione.Amministrativa;
-            var app = new App();
-            Ui.Until(() => app.MainPage is NavigationPage);
+            StoreTests.AvviaApp();
             Ui.Until(() => AppManager.CodiciIVA.LoadComplete && AppManager.Conti.LoadComplete && AppManager.TerminiPagamento.LoadComplete
                 && AppManager.Fornitori.LoadComplete && AppManager.DDTUscita.LoadComplete && AppManager.DDTIngresso.LoadComplete);
         }

@@ -49,11 +49,12 @@ namespace MelleZo.Tests
         public void Il_nome_dell_azienda_salvato_nelle_impostazioni_si_rilegge_dal_server()
         {
             Ui.Start();
-            AppManager.Postazione = TipoPostazione.Amministrativa;
-            var app = new App();
-            Ui.Until(() => app.MainPage is NavigationPage);
-            app.SendStart();
-            var page = Assert.IsType<ImpostazioniPage>(((NavigationPage)app.MainPage).CurrentPage);
+            var shell = Assert.IsType<Views.BW.CruscottoBWPage>(StoreTests.AvviaApp().MainPage);
+            var menu = shell.Master.FindByName<ListView>("MenuItemsListView");
+            menu.TapItem(menu.Items.Cast<CruscottoMobilePageMenuItem>().First(o => o.Title == "Impostazioni"));
+            Ui.Until(() => shell.Detail is NavigationPage nav && nav.CurrentPage is ImpostazioniPage);
+            var page = (ImpostazioniPage)((NavigationPage)shell.Detail).CurrentPage;
+            page.SendAppearing();
             int salvate = 0;
             MessagingCenter.Subscribe<Impostazione>(this, "ModifyListImpostazione", i => salvate++);
 

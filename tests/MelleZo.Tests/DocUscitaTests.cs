@@ -50,8 +50,7 @@ namespace MelleZo.Tests
         static void Avvia()
         {
             AppManager.Postazione = TipoPostazione.Amministrativa;
-            var app = new App();
-            Ui.Until(() => app.MainPage is NavigationPage);
+            StoreTests.AvviaApp();
             Ui.Until(() => AppManager.Clienti.LoadComplete && AppManager.CodiciIVA.LoadComplete && AppManager.Imballi.LoadComplete
                 && AppManager.Pesate.LoadComplete && AppManager.DDTUscita.LoadComplete && AppManager.TerminiPagamento.LoadComplete
                 && AppManager.Vettori.LoadComplete && AppManager.Servizi.LoadComplete);

@@ -71,8 +71,7 @@ namespace MelleZo.Tests
         {
             Ui.Start();
             AppManager.Postazione = TipoPostazione.Amministrativa;
-            var app = new App();
-            Ui.Until(() => app.MainPage is NavigationPage);
+            StoreTests.AvviaApp();
             var archivi = typeof(AppManager).GetProperties().Where(p => p.PropertyType.GetProperty("LoadComplete") != null).ToList();
             Ui.Until(() => archivi.All(p => (bool)p.PropertyType.GetProperty("LoadComplete").GetValue(p.GetValue(null))));
             if (!AppManager.CodiciIVA.Items.Any(o => o.Codice == "22"))

@@ -36,8 +36,7 @@ namespace MelleZo.Tests
         static (TabbedPage, NavigationPage) Hub()
         {
             AppManager.Postazione = TipoPostazione.Amministrativa;
-            var app = new App();
-            Ui.Until(() => app.MainPage is NavigationPage);
+            StoreTests.AvviaApp();
             Ui.Until(() => AppManager.DDTUscita.LoadComplete && AppManager.DDTIngresso.LoadComplete && AppManager.Pagamenti.LoadComplete && AppManager.FattureProForma.LoadComplete
                 && AppManager.FattureCModel.LoadComplete && AppManager.FattureFModel.LoadComplete && AppManager.Impostazioni.LoadComplete && AppManager.Fornitori.LoadComplete);
             DependencyService.RegisterSingleton<IFileExporter>(File_);

@@ -1,6 +1,9 @@
 using MelleZo.Models;
 using MelleZo.Views;
+using MelleZo.Views.BW;
+using MelleZo.Views.GARVEVEX;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xunit;
@@ -31,18 +34,16 @@ namespace MelleZo.Tests
 
         static Page Scegli(MasterDetailPage shell, ListView menu, int riga)
         {
+            var prima = shell.Detail;
             menu.TapRow(riga);
+            Ui.Until(() => shell.Detail != prima);
             return ((NavigationPage)shell.Detail).CurrentPage;
         }
 
-        [Fact]
-        public void Sul_telefono_si_apre_il_cruscotto_dei_prodotti_e_ogni_voce_del_menu_apre_la_sua_pagina()
+        // each row of the menu opens the page it names, with its title; a hub's tabs have titles
+        static void OgniVoce(MasterDetailPage shell, params Type[] attese)
         {
-            Ui.Start();
-            var shell = Avvia<CruscottoMobilePage>(TargetIdiom.Phone);
             var menu = shell.Master.FindByName<ListView>("MenuItemsListView");
-            var attese = new[] { typeof(AnagraficaPage), typeof(ArriviPage), typeof(DocIngressoPage), typeof(MagazzinoTabbedPage), typeof(PesatePage),
-                typeof(DocUscitaPage), typeof(PrimaNotaTabbedPage), typeof(ScadenziarioTabbedPage), typeof(RiepilogoIvaTabbedPage), typeof(ImpostazioniPage), typeof(AboutPage) };
             Assert.Equal(attese.Length, menu.Items.Count);
             for (int i = 0; i < attese.Length; i++)
             {
@@ -51,6 +52,39 @@ namespace MelleZo.Tests
                 Assert.Equal(((CruscottoMobilePageMenuItem)menu.Items[i]).Title, pagina.Title);
                 Assert.All((pagina as TabbedPage)?.Children ?? Enumerable.Empty<Page>(), tab => Assert.False(string.IsNullOrEmpty(tab.Title)));
             }
+        }
+
+        [Fact]
+        public void Sul_telefono_si_apre_il_cruscotto_dei_prodotti_e_ogni_voce_del_menu_apre_la_sua_pagina()
+        {
+            Ui.Start();
+            var shell = Avvia<CruscottoMobilePage>(TargetIdiom.Phone);
+            OgniVoce(shell, typeof(AnagraficaPage), typeof(ArriviPage), typeof(DocIngressoPage), typeof(MagazzinoTabbedPage), typeof(PesatePage),
+                typeof(DocUscitaPage), typeof(PrimaNotaTabbedPage), typeof(ScadenziarioTabbedPage), typeof(RiepilogoIvaTabbedPage), typeof(ImpostazioniPage), typeof(AboutPage));
+        }
+
+        [Fact]
+        public void Sul_PC_si_apre_il_cruscotto_del_back_office_e_il_menu_di_ogni_postazione_apre_le_sue_pagine()
+        {
+            Ui.Start();
+            StoreTests.Avvia(TipoPostazione.Amministrativa);
+            var tutte = new[] { typeof(CruscottoBWPageDetail), typeof(ResourcePage), typeof(AnagraficaBWPage), typeof(CorsiPage), typeof(DocumentiPage),
+                typeof(AmministrazionePage), typeof(ImpostazioniPage) };
+            var menu = new Dictionary<TipoPostazione, Type[]>
+            {
+                [TipoPostazione.Dirigente] = tutte.Where(t => t != typeof(AmministrazionePage)).ToArray(),
+                [TipoPostazione.Amministrativa] = tutte,
+                [TipoPostazione.Ufficio] = tutte.Where(t => t != typeof(DocumentiPage) && t != typeof(AmministrazionePage)).ToArray(),
+                [TipoPostazione.Esterna] = tutte,
+            };
+            foreach (var voce in menu)
+            {
+                AppManager.Postazione = voce.Key;
+                var app = new App();
+                Ui.Until(() => app.MainPage != null);
+                OgniVoce(Assert.IsType<CruscottoBWPage>(app.MainPage), voce.Value);
+            }
+            AppManager.Postazione = TipoPostazione.Amministrativa;
         }
 
         [Fact]

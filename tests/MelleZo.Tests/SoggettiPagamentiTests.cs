@@ -47,8 +47,7 @@ namespace MelleZo.Tests
         static void Avvia()
         {
             AppManager.Postazione = TipoPostazione.Amministrativa;
-            var app = new App();
-            Ui.Until(() => app.MainPage is NavigationPage);
+            StoreTests.AvviaApp();
             Ui.Until(() => AppManager.Clienti.LoadComplete && AppManager.Fornitori.LoadComplete && AppManager.Conti.LoadComplete
                 && AppManager.DDTUscita.LoadComplete && AppManager.DDTIngresso.LoadComplete && AppManager.Pagamenti.LoadComplete
                 && AppManager.PrimaNota.LoadComplete && AppManager.Imballi.LoadComplete);

@@ -18,6 +18,15 @@ namespace MelleZo.Tests
             Ui.Until(() => Archivi.All(p => (bool)p.PropertyType.GetProperty("LoadComplete").GetValue(p.GetValue(null))));
         }
 
+        // the program started as on a PC, as far as the tests need it: App's resources and every store loaded
+        internal static App AvviaApp()
+        {
+            var app = new App();
+            Ui.Until(() => app.MainPage != null);
+            Avvia(TipoPostazione.Amministrativa);
+            return app;
+        }
+
         static readonly System.Reflection.PropertyInfo[] Archivi = typeof(AppManager).GetProperties()
             .Where(p => p.PropertyType.GetProperty("LoadComplete") != null).ToArray();
 

@@ -29,7 +29,6 @@ namespace MelleZo.Views.BW
                 {
                     if (Detail is NavigationPage detailNavPage)
                         await detailNavPage.GoRootAsync();
-                    Detail = null;
                 }
                 Detail = new Util.NavigationCleanupPage(page);
                 if (AppManager.IsSlidingMenu) IsPresented = false;

@@ -17,6 +17,8 @@ namespace MelleZo.Views.BW {
 		CorsiModelView viewModel;
 		bool _selection = false;
 
+		public CorsiPage() : this(false) { }
+
 		public CorsiPage(bool selection = false) {
 			InitializeComponent();
 
