@@ -180,7 +180,7 @@ namespace MelleZo.Tests
             var esportatore = new Esportatore();
             DependencyService.RegisterSingleton<IFileExporter>(esportatore);
             var cliente = NuovoCliente("Palestra Sole");
-            var contratto = new Contratto { Numero = 9, Data = DateTime.Today, DataScadenza = DateTime.Today.AddYears(1), Cliente = cliente, IsServizio = true };
+            var contratto = new Contratto { Numero = 9, Data = DateTime.Today, DataScadenza = DateTime.Today.AddYears(1), Cliente = cliente, IsServizio = true, Stato = Stato.Firmato };
             contratto.Servizi.Add(new Servizio { Id = Guid.NewGuid().ToString(), Codice = "MAN", Descrizione = "Manutenzione", Quanto = 2, Prezzo = 500, CodiceIVA = AppManager.CodiciIVA.Items.First(o => o.Codice == "22") });
             contratto.PagamentiPrevisti.Add(new VocePagamento { Id = Guid.NewGuid().ToString(), Cosa = "Acconto", Importo = 610 });
             Aggiungi(AppManager.Contratti, contratto);
@@ -191,6 +191,7 @@ namespace MelleZo.Tests
             Assert.Contains(righe.Items.OfType<Contratto>(), o => o.Id == contratto.Id);
             righe.TapItem(AppManager.Contratti.GetItem(contratto.Id));
             var tab = Assert.IsType<NewContrattoTabbedPage>(nav.CurrentPage);
+            Assert.Equal(Stato.Firmato, ((NewContrattoPage)tab.Children[0]).Item.Stato);
 
             // la nuova rata propone quanto manca al totale
             var rate = Assert.IsType<PagamentiContrattoPage>(tab.Children[1]);

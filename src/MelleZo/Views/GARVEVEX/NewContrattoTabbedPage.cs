@@ -25,8 +25,9 @@ namespace MelleZo.Views.GARVEVEX
         //la pagina generale crea il suo contratto: le si dà quello da modificare e si rileggono i legami
         static NewContrattoPage Apri(Contratto contratto)
         {
-            var generale = new NewContrattoPage { Item = contratto };
+            var generale = new NewContrattoPage();
             generale.BindingContext = null;
+            generale.Item = contratto;
             generale.BindingContext = generale;
             return generale;
         }

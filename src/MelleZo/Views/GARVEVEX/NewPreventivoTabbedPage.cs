@@ -25,8 +25,9 @@ namespace MelleZo.Views.GARVEVEX
         //la pagina generale crea il suo preventivo: le si dà quello da modificare e si rileggono i legami
         static NewPreventivoPage Apri(PreventivoServizi preventivo)
         {
-            var generale = new NewPreventivoPage { Item = preventivo };
+            var generale = new NewPreventivoPage();
             generale.BindingContext = null;
+            generale.Item = preventivo;
             generale.BindingContext = generale;
             return generale;
         }
