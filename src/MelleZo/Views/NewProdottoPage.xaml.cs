@@ -38,17 +38,6 @@ namespace MelleZo.Views
 
         public List<string> NomiIVA => AppManager.CodiciIVA.Items.Select(b => b.Codice).ToList();
 
-        public string CodiceIVA
-        {
-            get => Item.CodiceIVA?.Codice;
-            set
-            {
-                var iva = AppManager.CodiciIVA.Items.FirstOrDefault(o => o.Codice == value);
-                if (iva != null)
-                    Item.CodiceIVA = AppManager.CodiciIVA.Duplica(iva);
-            }
-        }
-
         async void ToolbarItem_Clicked(object sender, EventArgs e)
         {
             if (sender == save)
