@@ -2,14 +2,12 @@ using Xamarin.Forms;
 
 namespace MelleZo.Views.GARVEVEX
 {
-    //Menu "Amministrazione" del cruscotto BW: rate dei documenti, voci di pagamento e aule
+    //Menu "Amministrazione" del cruscotto BW: le aule
     public class AmministrazionePage : TabbedPage
     {
         public AmministrazionePage()
         {
             Title = "Amministrazione";
-            Children.Add(new PagmentiUscitaPage());
-            Children.Add(new VociPagamentoPage());
             Children.Add(new AulePage());
         }
     }
