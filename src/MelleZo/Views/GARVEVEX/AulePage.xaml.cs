@@ -46,7 +46,12 @@ namespace MelleZo.Views.GARVEVEX
 
         async void AddItem_Clicked(object sender, EventArgs e)
         {
-            await Navigation.PushAsync(new NewAulaTabbedPage(new Aula { Id = Guid.NewGuid().ToString(), DataInizio = DateTime.Today }));
+            MessagingCenter.Subscribe<Corso>(this, "SelectCorso", (select) =>
+            {
+                MessagingCenter.Unsubscribe<Corso>(this, "SelectCorso");
+                Device.BeginInvokeOnMainThread(async () => await Navigation.PushAsync(new NewAulaTabbedPage(new Aula { Id = Guid.NewGuid().ToString(), DataInizio = DateTime.Today, Corso = AppManager.Corsi.Duplica(select) })));
+            });
+            await Navigation.PushAsync(new BW.CorsiPage(true));
         }
 
         protected override void OnAppearing()
