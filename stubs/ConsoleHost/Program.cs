@@ -40,7 +40,7 @@ namespace MelleZo.ConsoleHost
     static class Program
     {
         const int QuietMs = 300, MaxSettleMs = 5000;
-        const string Help = "commands: show | tap <name|text|#> | type <name|placeholder|#> <text> | pick <name|#> <text|#> | date <name|#> <yyyy-mm-dd>"
+        const string Help = "commands: show | tap <name|text|#> | type <name|placeholder|#> <text> | pick <name|#> <text|#> | date <name|#> <yyyy-mm-dd> | time <name|#> <hh:mm>"
             + " | toggle <name|#> | select <list> <row> | answer <button> | scan <code> | back | quit";
 
         public static volatile bool Exited;
@@ -210,6 +210,16 @@ namespace MelleZo.ConsoleHost
                         if (!DateTime.TryParseExact(args.Last(), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var d))
                             return Error($"'{args.Last()}' is not a yyyy-mm-dd date");
                         ((DatePicker)t.Control).SendDate(d);
+                        return true;
+                    }
+                case "time":
+                    {
+                        if (args.Count < 2) return Error("usage: time <name> <hh:mm>");
+                        t = screen.Find(Kind.Time, string.Join(" ", args.Take(args.Count - 1)));
+                        if (t == null) return Error($"no time picker '{string.Join(" ", args.Take(args.Count - 1))}'");
+                        if (!TimeSpan.TryParseExact(args.Last(), "hh\\:mm", CultureInfo.InvariantCulture, out var h))
+                            return Error($"'{args.Last()}' is not a hh:mm time");
+                        ((TimePicker)t.Control).SendTime(h);
                         return true;
                     }
                 case "select":

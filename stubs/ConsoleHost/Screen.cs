@@ -7,7 +7,7 @@ using Xamarin.Forms.Internals;
 
 namespace MelleZo.ConsoleHost
 {
-    enum Kind { Tap, Input, Picker, Date, Switch, List }
+    enum Kind { Tap, Input, Picker, Date, Time, Switch, List }
 
     /// <summary>Something the user can touch: found by x:Name, then text, then its printed number (#n, counted per kind).</summary>
     sealed class Target
@@ -165,7 +165,8 @@ namespace MelleZo.ConsoleHost
                     Line(depth, row, $"DatePicker #{t.Index}{Nm(dp)}: {dp.Date:yyyy-MM-dd}{Flags(dp)}");
                     return;
                 case TimePicker tp:
-                    Line(depth, row, $"TimePicker{Nm(tp)}: {tp.Time:hh\\:mm}");
+                    t = Add(Kind.Time, tp, null, true, null, tp.IsEnabled);
+                    Line(depth, row, $"TimePicker #{t.Index}{Nm(tp)}: {tp.Time:hh\\:mm}{Flags(tp)}");
                     return;
                 case Stepper st:
                     Line(depth, row, $"Stepper{Nm(st)}: {st.Value}");
