@@ -139,7 +139,7 @@ namespace MelleZo.Tests
             var nav = Mostra(preiscrizioni);
             Tocca(preiscrizioni, "Aula");
             Ui.Until(() => nav.CurrentPage is NewAulaTabbedPage);
-            var pagina = Assert.IsType<NewAulaPage>(((TabbedPage)nav.CurrentPage).Children.Single());
+            var pagina = Assert.IsType<NewAulaPage>(((TabbedPage)nav.CurrentPage).Children[0]);
             var righe = pagina.FindByName<ListView>("ItemsListView");
             Assert.Equal(new[] { anna.Id }, righe.Items.Cast<Corsista>().Select(o => o.Id));
 
@@ -162,7 +162,7 @@ namespace MelleZo.Tests
             nav = Mostra(aule);
             aule.FindByName<SearchBar>("searchbar1").Text = pagina.Item.CodiceUnivoco.ToLower();
             Scegli(aule, idAula);
-            var chiusura = (NewAulaPage)((TabbedPage)nav.CurrentPage).Children.Single();
+            var chiusura = (NewAulaPage)((TabbedPage)nav.CurrentPage).Children[0];
             Dialogs.Handler = r => Task.FromResult(r.Accept ?? r.Cancel);
             try
             {
@@ -192,6 +192,64 @@ namespace MelleZo.Tests
             }
             finally { Dialogs.Handler = Dialogs.CancelAtOnce; }
             Assert.Null(SulServer(AppManager.Aule, idAula));
+        }
+
+        [Fact]
+        public void L_aula_aggiunta_dall_amministrazione_per_un_corso_prende_corsisti_e_lezioni_e_chiusa_li_certifica_dal_giorno_della_lezione()
+        {
+            Ui.Start();
+            StoreTests.Avvia(TipoPostazione.Amministrativa);
+            var corso = Nuovo(AppManager.Corsi, new Corso { Descrizione = "Carrelli " + Sigla, Tipologia = "Sicurezza", AnniDurata = 5 });
+            var elena = Nuovo(AppManager.Corsisti, new Corsista { Nome = "Elena " + Sigla });
+            var fabio = Nuovo(AppManager.Corsisti, new Corsista { Nome = "Fabio " + Sigla });
+            var docente = Nuovo(AppManager.Collaboratori, new Collaboratore { Nome = "Docente " + Sigla });
+
+            // l'Amministrazione mostra le aule; l'aula nuova nasce dal corso scelto
+            var hub = new AmministrazionePage();
+            var nav = Mostra(hub);
+            var aule = Assert.IsType<AulePage>(Assert.Single(hub.Children));
+            Tocca(aule, "Aggiungi");
+            Scegli(Assert.IsType<CorsiPage>(nav.CurrentPage), corso.Id);
+            Ui.Until(() => nav.CurrentPage is NewAulaTabbedPage);
+            var scheda = (TabbedPage)nav.CurrentPage;
+            var dati = Assert.IsType<NewAulaPage>(scheda.Children[0]);
+            foreach (var c in new[] { elena, fabio })
+            {
+                Tocca(dati, "Aggiungi");
+                Scegli(Assert.IsType<CorsistiPage>(nav.CurrentPage), c.Id);
+                Ui.Until(() => nav.CurrentPage == scheda);
+            }
+
+            // la lezione: data, orario e docente, salvati con l'aula e non sul corso
+            var lezioni = Assert.IsType<ArgomentiPage>(scheda.Children[1]);
+            scheda.CurrentPage = lezioni;
+            Tocca(lezioni, "Aggiungi");
+            var lezione = Assert.IsType<NewArgomentoPage>(nav.CurrentPage);
+            lezione.Descendants().OfType<DatePicker>().Single().Date = new DateTime(2026, 3, 9);
+            lezione.Descendants().OfType<TimePicker>().Single().Time = new TimeSpan(14, 0, 0);
+            Bottone(lezione, "Docente").SendClicked();
+            Scegli(Assert.IsType<CollaboratoriBWPage>(nav.CurrentPage), docente.Id);
+            Tocca(lezione, "Salva");
+            Ui.Until(() => nav.CurrentPage == scheda);
+            Tocca(lezioni, "Salva");
+            var id = dati.Item.Id;
+            Ui.Until(() => nav.CurrentPage == hub && SulServer(AppManager.Aule, id) != null);
+            var salvata = SulServer(AppManager.Aule, id);
+            var l = salvata.Corso.Argomenti.Single();
+            Assert.Equal((corso.Id, 2, new DateTime(2026, 3, 9), new TimeSpan(14, 0, 0), docente.Id), (salvata.Corso.Id, salvata.Corsisti.Count, l.Data, l.Orario, l.Docente.Id));
+            Assert.Empty(SulServer(AppManager.Corsi, corso.Id).Argomenti);
+
+            // chiusa, certifica i due corsisti dal giorno della lezione per gli anni del corso
+            Scegli(aule, id);
+            var chiusura = (NewAulaPage)((TabbedPage)nav.CurrentPage).Children[0];
+            Dialogs.Handler = r => Task.FromResult(r.Accept ?? r.Cancel);
+            try
+            {
+                Bottone(chiusura, "Chiudi aula").SendClicked();
+                foreach (var c in new[] { elena, fabio })
+                    Ui.Until(() => SulServer(AppManager.Corsisti, c.Id).Certificazioni.Any(o => o.IdCorso == corso.Id && o.Conseguimento == new DateTime(2026, 3, 9) && o.Scadenza == new DateTime(2031, 3, 9)));
+            }
+            finally { Dialogs.Handler = Dialogs.CancelAtOnce; }
         }
 
         [Fact]
