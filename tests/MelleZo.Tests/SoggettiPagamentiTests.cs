@@ -119,10 +119,19 @@ namespace MelleZo.Tests
             var prov = editor.FindByName<Picker>("prov");
             prov.SendSelect(prov.Items.IndexOf("TO"));
             Campo(editor, "Partita IVA").Text = "09876543210";
+            foreach (var (voce, nome) in new[] { ("Aggiungi Contatto", "Anna Arancio"), ("Aggiungi Indirizzo", "Magazzino"), ("Aggiungi Indirizzo", "Negozio") })
+            {
+                Tocca(editor, voce);
+                Campo(nav.CurrentPage, "Nome").Text = nome;
+                Tocca(nav.CurrentPage, "Salva");
+                Assert.Same(editor, nav.CurrentPage);
+            }
             Tocca(editor, "Salva");
             Assert.Same(page, nav.CurrentPage);
             var id = editor.Item.Id;
             Ui.Until(() => SulServer(AppManager.Clienti).Any(o => o.Id == id) && IndiceDi(lista, id) >= 0);
+            var salvato = SulServer(AppManager.Clienti).Single(o => o.Id == id);
+            Assert.Equal(("Anna Arancio", "Magazzino, Negozio"), (salvato.Contatti.Single().Nome, string.Join(", ", salvato.IndirizziSpedizione.Select(o => o.Nome))));
 
             page.FindByName<SearchBar>("searchbar1").Text = "arancio";
             Assert.Equal(new[] { id }, lista.Items.OfType<Cliente>().Select(o => o.Id));
@@ -444,10 +453,23 @@ namespace MelleZo.Tests
             var prov = anagrafica.FindByName<Picker>("prov");
             prov.SendSelect(prov.Items.IndexOf("GE"));
             Campo(anagrafica, "Codice fiscale").Text = "MNTGLT80A01D969X";
+            // due contatti dalla scheda Contatti e uno dalla prima scheda, prima del primo salvataggio
+            foreach (var (dove, nome) in new Page[] { scheda.Children[2], scheda.Children[2], anagrafica }.Zip(new[] { "Rita Menta", "Ugo Menta", "Ivo Menta" }))
+            {
+                scheda.CurrentPage = dove;
+                Tocca(dove, dove == anagrafica ? "Aggiungi Contatto" : "Aggiungi");
+                Campo(nav.CurrentPage, "Nome").Text = nome;
+                Tocca(nav.CurrentPage, "Salva");
+                Assert.Same(scheda, nav.CurrentPage);
+            }
             Tocca(anagrafica, "Salva");
             Assert.Same(page, nav.CurrentPage);
             var id = anagrafica.Item.Id;
-            Ui.Until(() => SulServer(AppManager.Clienti).Count(o => o.Id == id) == 1 && IndiceDi(lista, id) >= 0);
+            Ui.Until(() => SulServer(AppManager.Clienti).Any(o => o.Id == id) && IndiceDi(lista, id) >= 0);
+            var nuovo = SulServer(AppManager.Clienti).Single(o => o.Id == id);
+            Assert.Equal(("GE", "Rita Menta, Ugo Menta, Ivo Menta"), (nuovo.Provincia, string.Join(", ", nuovo.Contatti.Select(o => o.Nome))));
+            page.FindByName<SearchBar>("searchbar1").Text = "menta";
+            Assert.Equal(new[] { id }, lista.Items.OfType<Cliente>().Select(o => o.Id));
 
             Riga(lista, id, "Modifica");
             scheda = Assert.IsType<NewClienteTabbedPage>(nav.CurrentPage);
@@ -470,9 +492,9 @@ namespace MelleZo.Tests
             sede.SendSelect(sede.Items.IndexOf("Chiosco al porto"));
             Tocca(contatto, "Salva");
             Assert.Same(scheda, nav.CurrentPage);
-            Ui.Until(() => SulServer(AppManager.Clienti).Single(o => o.Id == id).Contatti.Count == 1);
+            Ui.Until(() => SulServer(AppManager.Clienti).Single(o => o.Id == id).Contatti.Count == 4);
             var salvato = SulServer(AppManager.Clienti).Single(o => o.Id == id);
-            Assert.Equal(("Marta Menta", "Chiosco al porto", "Chiosco al porto"), (salvato.Contatti[0].Nome, salvato.Contatti[0].Sede.Nome, salvato.IndirizziSpedizione[0].Nome));
+            Assert.Equal(("Marta Menta", "Chiosco al porto", "Chiosco al porto"), (salvato.Contatti[3].Nome, salvato.Contatti[3].Sede.Nome, salvato.IndirizziSpedizione[0].Nome));
 
             // La mail al contatto parte verso il server SMTP delle impostazioni
             using (var smtp = new PostaFinta())
@@ -482,7 +504,7 @@ namespace MelleZo.Tests
                 AppManager.Impostazioni.SalvaImpostazione("SMTP_PORT", smtp.Porta);
                 Ui.Until(() => AppManager.Impostazioni.GetImpostazione<int>("SMTP_PORT") == smtp.Porta);
                 var righe = contatti.FindByName<ListView>("ItemsListView");
-                Bottone(righe.Rows[0], "Email");
+                Bottone(righe.Rows[3], "Email");
                 var mail = Assert.IsType<MailPage>(nav.CurrentPage);
                 Assert.Equal("marta@menta.example", mail.Descendants().OfType<Entry>().First().Text);
                 mail.Descendants().OfType<Entry>().ElementAt(1).Text = "Listino gelati";

@@ -86,7 +86,7 @@ namespace MelleZo.Views
                 if (answer)
                 {
                     Items.Remove(indirizzo);
-                    MessagingCenter.Send(_cliente, "EditCliente");
+                    if (!_cliente.IsNuovo) MessagingCenter.Send(_cliente, "EditCliente");
                 }
             }    
         }
@@ -145,7 +145,7 @@ namespace MelleZo.Views
 
             Items.Add(indirizzo);
 
-            MessagingCenter.Send(_cliente, "EditCliente");
+            if (!_cliente.IsNuovo) MessagingCenter.Send(_cliente, "EditCliente");
         }
     }
 }

@@ -24,6 +24,7 @@ namespace MelleZo.Views
             if (AppManager.Postazione != TipoPostazione.Amministrativa
                 && AppManager.Postazione != TipoPostazione.Dirigente)
                 IsEnabled = false;
+            AddHandler();
         }
 
         public NewClientePage(Models.Cliente cliente, bool isnuovo = false)
@@ -58,8 +59,8 @@ namespace MelleZo.Views
         void AddHandler() {
             MessagingCenter.Subscribe<Models.Contatto>(this, "EditContatto", (contatto) =>
             {
-                if (!Navigation.NavigationStack.Contains(this)) { RemoveHandler(); }
-                else
+                if (!Navigation.NavigationStack.Contains(this) && !Navigation.NavigationStack.Contains(Parent)) { RemoveHandler(); }
+                else if (Navigation.NavigationStack.Contains(this) || (Parent as TabbedPage)?.CurrentPage == this)
                 {
                     var toRefreshItem = Item.Contatti.Where(arg => arg.Id == contatto.Id).FirstOrDefault();
 
@@ -70,44 +71,43 @@ namespace MelleZo.Views
                         Item.Contatti.Insert(index, contatto);
                     }
 
-                    MessagingCenter.Send(Item, "EditCliente");
+                    if (!nuovo) MessagingCenter.Send(Item, "EditCliente");
                 }
             });
             MessagingCenter.Subscribe<Models.Contatto>(this, "AddContatto", (contatto) =>
             {
-                if (!Navigation.NavigationStack.Contains(this)) { RemoveHandler(); }
-                else
+                if (!Navigation.NavigationStack.Contains(this) && !Navigation.NavigationStack.Contains(Parent)) { RemoveHandler(); }
+                else if (Navigation.NavigationStack.Contains(this) || (Parent as TabbedPage)?.CurrentPage == this)
                 {
                     Item.Contatti.Add(contatto);
-                    MessagingCenter.Send(Item, "EditCliente");
+                    if (!nuovo) MessagingCenter.Send(Item, "EditCliente");
                 }
             });
             MessagingCenter.Subscribe<Models.Contatto>(this, "DeleteContatto", (contatto) =>
             {
-                if (!Navigation.NavigationStack.Contains(this)) { RemoveHandler(); }
-                else
+                if (!Navigation.NavigationStack.Contains(this) && !Navigation.NavigationStack.Contains(Parent)) { RemoveHandler(); }
+                else if (Navigation.NavigationStack.Contains(this) || (Parent as TabbedPage)?.CurrentPage == this)
                 {
                     var toRefreshItem = Item.Contatti.Where(arg => arg.Id == contatto.Id).FirstOrDefault();
 
                     if (toRefreshItem != null) Item.Contatti.Remove(toRefreshItem);
-                    MessagingCenter.Send(Item, "EditCliente");
+                    if (!nuovo) MessagingCenter.Send(Item, "EditCliente");
                 }
             });
 
             MessagingCenter.Subscribe<Models.IndirizzoSpedizione>(this, "AddIndirizzo", (indirizzo) =>
             {
-                if (!Navigation.NavigationStack.Contains(this)) { RemoveHandler(); }
-                else
+                if (!Navigation.NavigationStack.Contains(this) && !Navigation.NavigationStack.Contains(Parent)) { RemoveHandler(); }
+                else if (Navigation.NavigationStack.Contains(this) || (Parent as TabbedPage)?.CurrentPage == this)
                 {
-                    if (!Navigation.NavigationStack.Contains(this)) return;
                     Item.IndirizziSpedizione.Add(indirizzo);
-                    MessagingCenter.Send(Item, "EditCliente");
+                    if (!nuovo) MessagingCenter.Send(Item, "EditCliente");
                 }
             });
             MessagingCenter.Subscribe<Models.IndirizzoSpedizione>(this, "EditIndirizzo", (indirizzo) =>
             {
-                if (!Navigation.NavigationStack.Contains(this)) { RemoveHandler(); }
-                else
+                if (!Navigation.NavigationStack.Contains(this) && !Navigation.NavigationStack.Contains(Parent)) { RemoveHandler(); }
+                else if (Navigation.NavigationStack.Contains(this) || (Parent as TabbedPage)?.CurrentPage == this)
                 {
                     var toRefreshItem = Item.IndirizziSpedizione.Where(arg => arg.Id == indirizzo.Id).FirstOrDefault();
 
@@ -118,18 +118,18 @@ namespace MelleZo.Views
                         Item.IndirizziSpedizione.Insert(index, indirizzo);
                     }
 
-                    MessagingCenter.Send(Item, "EditCliente");
+                    if (!nuovo) MessagingCenter.Send(Item, "EditCliente");
                 }
             });
             MessagingCenter.Subscribe<Models.IndirizzoSpedizione>(this, "DeleteIndirizzo", (indirizzo) =>
             {
-                if (!Navigation.NavigationStack.Contains(this)) { RemoveHandler(); }
-                else
+                if (!Navigation.NavigationStack.Contains(this) && !Navigation.NavigationStack.Contains(Parent)) { RemoveHandler(); }
+                else if (Navigation.NavigationStack.Contains(this) || (Parent as TabbedPage)?.CurrentPage == this)
                 {
                     var toRefreshItem = Item.IndirizziSpedizione.Where(arg => arg.Id == indirizzo.Id).FirstOrDefault();
 
                     if (toRefreshItem != null) Item.IndirizziSpedizione.Remove(toRefreshItem);
-                    MessagingCenter.Send(Item, "EditCliente");
+                    if (!nuovo) MessagingCenter.Send(Item, "EditCliente");
                 }
             });
         }

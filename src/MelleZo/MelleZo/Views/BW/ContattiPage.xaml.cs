@@ -78,7 +78,7 @@ namespace MelleZo.Views.BW
                 if (await DisplayAlert("Eliminazione", "Eliminare l'oggetto selezonato?", "Elimina", "Annulla"))
                 {
                     Items.Remove(item);
-                    MessagingCenter.Send(_cliente, "EditCliente");
+                    if (!_cliente.IsNuovo) MessagingCenter.Send(_cliente, "EditCliente");
                 }
             }
         }
@@ -98,7 +98,7 @@ namespace MelleZo.Views.BW
                     if (Navigation.NavigationStack.Contains(Parent))
                     {
                         Items.Add(contatto);
-                        MessagingCenter.Send(_cliente, "EditCliente");
+                        if (!_cliente.IsNuovo) MessagingCenter.Send(_cliente, "EditCliente");
                     }
                 }, null);
                 var sedi = _cliente.IndirizziSpedizione.ToList();
