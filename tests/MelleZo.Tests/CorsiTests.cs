@@ -136,11 +136,17 @@ namespace MelleZo.Tests
             iscrizione.CurrentPage = nuovo;
             var luca = Nuovo("Luca");
             Campo(nuovo, "Nome").Text = luca;
+            nuovo.Descendants().OfType<Button>().First(b => b.Text == "Azienda").SendClicked();
+            var clienti = Assert.IsType<ClientiBWPage>(nav.CurrentPage).FindByName<ListView>("ItemsListView");
+            clienti.TapRow(Indice(clienti, azienda.Id));
+            Assert.Same(iscrizione, nav.CurrentPage);
             Tocca(nuovo, "Salva");
             Ui.Until(() => nav.CurrentPage == scheda && AppManager.Corsisti.Items.Any(o => o.Nome == luca));
+            Assert.Equal(azienda.Id, SulServer(AppManager.Corsisti, AppManager.Corsisti.Items.Single(o => o.Nome == luca).Id).Azienda.Id);
             Assert.Equal(new[] { azienda.Nome, luca, mario.Nome }.OrderBy(o => o), righe.Items.Cast<Preiscrizione>().Select(o => o.Text).OrderBy(o => o));
             Assert.Equal(5, preiscrizioni.Totale);
             Ui.Until(() => Ui.Wait(AppManager.Iscrizioni.DataStore.GetItemsAsyncDirect(null)).Count(o => o.Corso.Id == corso.Id) == 3);
+            Assert.Equal(azienda.Id, Ui.Wait(AppManager.Iscrizioni.DataStore.GetItemsAsyncDirect(null)).Single(o => o.Corsista?.Nome == luca).Corsista.Azienda.Id);
 
             Tocca(preiscrizioni, "Aula");
             Assert.IsType<NewAulaTabbedPage>(nav.CurrentPage);

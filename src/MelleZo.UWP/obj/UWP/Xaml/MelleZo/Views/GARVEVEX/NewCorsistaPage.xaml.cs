@@ -114,7 +114,7 @@ namespace MelleZo.Views.GARVEVEX
             MessagingCenter.Subscribe<Cliente>(this, "SelectCliente", select =>
             {
                 MessagingCenter.Unsubscribe<Cliente>(this, "SelectCliente");
-                if (!Navigation.NavigationStack.Contains(this)) return;
+                if (!Navigation.NavigationStack.Contains(this) && !Navigation.NavigationStack.Contains(Parent)) return;
 
                 if (select != null)
                 {
