@@ -33,6 +33,9 @@ namespace MelleZo.Views.BW
 
             Title = "Calendario";
 
+            MessagingCenter.Subscribe<List<TimelineVisit>>(this, "CompletedTimelineVisit", (lista) => BindTimeline(lista));
+            MessagingCenter.Subscribe<List<Contratto>>(this, "CompletedContratto", (lista) => BindTimeline(AppManager.Timeline.Items.ToList()));
+
             if (AppManager.Postazione != TipoPostazione.Amministrativa && AppManager.Postazione != TipoPostazione.Dirigente)
             {
                 ToolbarItems.Clear();
@@ -65,7 +68,7 @@ namespace MelleZo.Views.BW
                 {
                     if (!AppManager.FattureProForma.LoadComplete)
                     {
-                        MessagingCenter.Subscribe<List<DocumentoUscita>>(this, "CompletedDocUscita", (lista2) =>
+                        MessagingCenter.Subscribe<List<DocumentoUscita>>(this, "CompletedProForma", (lista2) =>
                         {
                             BindIncassi(lista2);
                         });
@@ -74,7 +77,7 @@ namespace MelleZo.Views.BW
                         BindIncassi(AppManager.FattureProForma.Items.ToList());
                 });
 
-                MessagingCenter.Subscribe<List<DocumentoUscita>>(this, "CompletedDocUscita", (lista) =>
+                MessagingCenter.Subscribe<List<DocumentoUscita>>(this, "CompletedProForma", (lista) =>
                 {
                     if (!AppManager.Contratti.LoadComplete)
                     {
