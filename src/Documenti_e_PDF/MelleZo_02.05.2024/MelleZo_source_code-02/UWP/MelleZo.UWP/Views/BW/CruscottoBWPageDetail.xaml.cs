@@ -583,7 +583,7 @@ namespace MelleZo.Views.BW
                             await Navigation.PushAsync(new NewDocUscitaBWTabbedPage(o));
                         }
                     }
-                    else if (a.Color==Color.Violet)
+                    else if (a.Color == Color.Violet || a.Color == Color.BlueViolet)
                     {
                         var c = AppManager.Corsisti.GetItem(a.Notes);
                         var cc = AppManager.Corsi.GetItem(a.Location);
@@ -622,6 +622,14 @@ namespace MelleZo.Views.BW
                         if (o != null)
                         {
                             await Navigation.PushAsync(new GARVEVEX.NewTimelinePage(o));
+                        }
+                    }
+                    else if (a.Color == Color.Crimson)
+                    {
+                        var o = AppManager.AVisita.Items.FirstOrDefault(v => v.Visite.Any(i => i.Id == a.Notes));
+                        if (o != null)
+                        {
+                            await Navigation.PushAsync(new NewAVisitaPage(AppManager.AVisita.Duplica(o)));
                         }
                     }
                     else
