@@ -33,7 +33,7 @@ namespace MelleZo.ViewModels
             base.SalvaDocumentoBW(documento);
         }
 
-        //Fattura pro forma delle rate selezionate del preventivo o contratto: una riga per rata, al netto dell'IVA dei servizi
+        //Fattura pro forma delle rate selezionate del preventivo o contratto: una riga per rata e codice IVA dei servizi, al netto dell'IVA, in proporzione
         public DocumentoUscita CreaFattura(PreventivoServizi preventivo)
         {
             var fattura = new DocumentoUscita
@@ -48,21 +48,22 @@ namespace MelleZo.ViewModels
                 SegnalatoDa = preventivo.SegnalatoDa
             };
             fattura.Numero = GetNextNumeroDocumento(fattura.Causale, fattura.Data.Year);
-            var iva = preventivo.Servizi.FirstOrDefault()?.CodiceIVA;
+            var aliquote = preventivo.Servizi.GroupBy(o => o.CodiceIVA?.Id).ToList();
             decimal netto = preventivo.Totale == 0 ? 1 : preventivo.Imponibile / preventivo.Totale;
             foreach (var voce in preventivo.PagamentiPrevisti.Where(o => o.Selezionato))
             {
                 fattura.Riferiti.Add(voce.Id);
                 fattura.PagamentiPrevisti.Add(voce);
-                fattura.Servizi.Add(new Servizio
-                {
-                    Id = Guid.NewGuid().ToString(),
-                    Descrizione = $"{voce.Cosa} - {preventivo.Description}",
-                    UM = "n.",
-                    Quanto = 1,
-                    Prezzo = Math.Round(voce.Importo * netto, 2),
-                    CodiceIVA = iva
-                });
+                foreach (var iva in aliquote)
+                    fattura.Servizi.Add(new Servizio
+                    {
+                        Id = Guid.NewGuid().ToString(),
+                        Descrizione = $"{voce.Cosa} - {preventivo.Description}",
+                        UM = "n.",
+                        Quanto = 1,
+                        Prezzo = Math.Round(voce.Importo * netto * iva.Sum(o => o.Imponibile) / preventivo.Servizi.Sum(o => o.Imponibile), 2),
+                        CodiceIVA = iva.First().CodiceIVA
+                    });
             }
             return fattura;
         }
