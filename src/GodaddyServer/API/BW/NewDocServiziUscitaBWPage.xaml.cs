@@ -82,6 +82,15 @@ namespace MelleZo.Views.BW
 
         public List<string> CausaleNomi => typeof(CausaleDocumentoUscita).GetEnumNames().Select(b => b.SplitCamelCase()).ToList();
 
+        //Un documento nuovo prende il numero successivo della causale scelta
+        private void Causale_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (Item.Nuovo)
+                Item.Numero = AppManager.FattureProForma.GetNextNumeroDocumento(Item.Causale, Item.Data.Year);
+            Title = $"{Item.Causale.ToString().SplitCamelCase()} Pro Forma";
+            OnPropertyChanged("Item");
+        }
+
         private async void ToolbarItem_Clicked(object sender, EventArgs e)
         {
             var toolbar = sender as ToolbarItem;
