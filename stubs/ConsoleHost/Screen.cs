@@ -76,7 +76,7 @@ namespace MelleZo.ConsoleHost
             foreach (var tp in path.OfType<TabbedPage>())
             {
                 Lines.Add("[tabs] " + string.Join(" | ", tp.Children.Select(c => c == tp.CurrentPage ? "*" + c.Title + "*" : c.Title)));
-                foreach (var c in tp.Children.ToList()) Add(Kind.Tap, c, c.Title, false, () => tp.CurrentPage = c);
+                foreach (var c in tp.Children.ToList()) Add(Kind.Tap, c, c.Title, false, () => tp.CurrentPage = c).Alt = new[] { "tab " + tp.Children.IndexOf(c) };
             }
             WalkPage(leaf, 0);
             foreach (var md in path.OfType<MasterDetailPage>())
