@@ -221,7 +221,7 @@ namespace MelleZo.Views.BW
             if (p == null)
                 return;
 
-            foreach (var o in p.Where(o => o.Color == Color.Violet).ToList())
+            foreach (var o in p.Where(o => o.Color == Color.Violet || o.Color == Color.BlueViolet).ToList())
             {
                 p.Remove(o);
             }
