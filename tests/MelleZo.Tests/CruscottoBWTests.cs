@@ -91,6 +91,7 @@ namespace MelleZo.Tests
             Assert.Equal((giorno.AddHours(9), giorno.AddHours(10)), (riunione.StartTime, riunione.EndTime));
 
             Assert.Equal(id, Apre<NewAppuntamentoPage>(nav, () => calendario.TapAppointment(riunione)).Item.Id);
+            Apre<AppuntamentiPage>(nav, () => cruscotto.Descendants().OfType<Button>().Single(b => b.Text == "Appuntamenti").SendClicked());
 
             riunione = calendario.AppointmentsOn(giorno)[0];
             calendario.SendCellTapped(giorno, riunione);
@@ -122,6 +123,13 @@ namespace MelleZo.Tests
             var corsista = new Corsista { Nome = "Mario Neri", Attivo = true };
             corsista.Certificazioni.Add(new Certificazione { Id = Guid.NewGuid().ToString(), IdCorso = corso.Id, Descrizione = "Antincendio", Scadenza = oggi.AddDays(20), Informato = "Non informato" });
             Aggiungi(AppManager.Corsisti, corsista);
+            var informato = new Corsista { Nome = "Anna Rossi", Attivo = true };
+            informato.Certificazioni.Add(new Certificazione { Id = Guid.NewGuid().ToString(), IdCorso = corso.Id, Descrizione = "Antincendio", Scadenza = oggi.AddDays(22), Informato = "Informato" });
+            Aggiungi(AppManager.Corsisti, informato);
+            var visitato = new AVisita { Nome = "Luca Bianchi", Attivo = true };
+            var visita = new Visita { Id = Guid.NewGuid().ToString(), Descrizione = "Visita medica", Scadenza = oggi.AddDays(18) };
+            visitato.Visite.Add(visita);
+            Aggiungi(AppManager.AVisita, visitato);
 
             var (cruscotto, nav, calendario) = Apri();
             ScheduleAppointment Scadenza(Color colore, string id) => calendario.Appointments.Single(a => a.Color == colore && a.Notes == id);
@@ -143,12 +151,55 @@ namespace MelleZo.Tests
             Assert.Equal(fattura.Id, Assert.IsType<NewDocServiziUscitaBWPage>(incasso.Children[0]).Item.Id);
             var scadenza = Scadenza(Color.Violet, corsista.Id);
             Assert.Equal(corsista.Id, Apre<NewCorsistaPage>(nav, () => calendario.SendCellLongPressed(scadenza.StartTime, scadenza)).Item.Id);
+            Assert.Equal(visitato.Id, Apre<NewAVisitaPage>(nav, () => calendario.TapAppointment(Scadenza(Color.Crimson, visita.Id))).Item.Id);
+
+            // la certificazione di cui il corsista è informato va come le altre: la preiscrizione, non un appuntamento vuoto
+            Dialogs.Log.Clear();
+            calendario.TapAppointment(Scadenza(Color.BlueViolet, informato.Id));
+            Assert.Equal("Corsista", Dialogs.Log.Last().Title);
+            Assert.Same(cruscotto, nav.CurrentPage);
 
             // toccata, la scadenza del corsista lo mette in preiscrizione al corso
             ConConferma(() => calendario.TapAppointment(Scadenza(Color.Violet, corsista.Id)));
             Ui.Until(() => AppManager.Iscrizioni.Items.Any(o => o.Corsista?.Id == corsista.Id));
             Assert.Equal(corso.Id, AppManager.Iscrizioni.Items.Single(o => o.Corsista?.Id == corsista.Id).Corso.Id);
             cruscotto.CleanUp();
+        }
+
+        [Fact]
+        public void Il_calendario_dell_avvio_mostra_le_scadenze_del_cruscotto_riaperto()
+        {
+            Avvia(TipoPostazione.Amministrativa);
+            var oggi = DateTime.Today;
+            var cliente = new Cliente { Id = Guid.NewGuid().ToString(), Nome = "Palestra Avvio" };
+            var acconto = new VocePagamento { Id = Guid.NewGuid().ToString(), Cosa = "Acconto", Importo = 87, Scadenza = oggi.AddDays(4) };
+            var contratto = new Contratto { Numero = 31, Data = oggi, DataScadenza = oggi.AddDays(90), Cliente = cliente, Stato = Stato.Firmato };
+            contratto.PagamentiPrevisti.Add(acconto);
+            Aggiungi(AppManager.Contratti, contratto);
+            var fattura = new DocumentoUscita { Causale = CausaleDocumentoUscita.Fattura, Numero = 32, Data = oggi, Cliente = cliente };
+            fattura.Riferiti.Add(acconto.Id);
+            fattura.PagamentiPrevisti.Add(acconto);
+            Aggiungi(AppManager.FattureProForma, fattura);
+            Aggiungi(AppManager.Timeline, new TimelineVisit { ContractId = contratto.Id, Data = oggi.AddDays(6), Calendarizza = true });
+            static string[] Scadenze(CruscottoBWPageDetail c) => c.FindByName<SfSchedule>("schedule").Appointments.Select(a => $"{a.StartTime:d} {a.Subject}").OrderBy(s => s).ToArray();
+
+            foreach (var postazione in new[] { TipoPostazione.Ufficio, TipoPostazione.Amministrativa })
+            {
+                // il calendario appare mentre gli archivi si caricano dal server
+                AppManager.Postazione = postazione;
+                var avvio = new CruscottoBWPageDetail();
+                avvio.SendAppearing();
+                Avvia(postazione);
+                var riaperto = new CruscottoBWPageDetail();
+                riaperto.SendAppearing();
+                Assert.Equal(Scadenze(riaperto), Scadenze(avvio));
+                Assert.Contains(Scadenze(avvio), s => s.EndsWith("-Palestra Avvio"));
+                if (postazione == TipoPostazione.Amministrativa)
+                    Assert.Contains(Scadenze(avvio), s => s.Contains("Incasso Fattura") && s.EndsWith("Palestra Avvio"));
+                Assert.DoesNotContain(Scadenze(avvio), s => s.Contains("Fatturare") && s.Contains("Palestra Avvio"));
+                avvio.CleanUp();
+                riaperto.CleanUp();
+            }
         }
     }
 }

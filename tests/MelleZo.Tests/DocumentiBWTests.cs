@@ -22,9 +22,10 @@ namespace MelleZo.Tests
         class Stampante : IStampa
         {
             public DocumentoUscita Etichetta;
+            public Item Stampato;
             public Task<bool> Stampa(Lotto page, Page parent, int numcopies) => Task.FromResult(true);
             public Task<bool> StampaEtichetta(DocumentoUscita doc, Page parent, int numcopies) { Etichetta = doc; return Task.FromResult(true); }
-            public Task<bool> Stampa(Item item, Contatto destinatario, Page parent) => Task.FromResult(true);
+            public Task<bool> Stampa(Item item, Contatto destinatario, Page parent) { Stampato = item; return Task.FromResult(true); }
             public Task<bool> Invia(Item item, Contatto destinatario, Page parent) => Task.FromResult(true);
             public Task<bool> Stampa(List<Item> list, string titolo, string sottotitolo, Contatto destinatario, Page parent) => Task.FromResult(true);
         }
@@ -180,9 +181,12 @@ namespace MelleZo.Tests
             var esportatore = new Esportatore();
             DependencyService.RegisterSingleton<IFileExporter>(esportatore);
             var cliente = NuovoCliente("Palestra Sole");
+            if (!AppManager.CodiciIVA.Items.Any(o => o.Codice == "10"))
+                Aggiungi(AppManager.CodiciIVA, new CodiceIVA { Codice = "10", PercentualeIVA = 10, Descrizione = "10%" });
             var contratto = new Contratto { Numero = 9, Data = DateTime.Today, DataScadenza = DateTime.Today.AddYears(1), Cliente = cliente, IsServizio = true, Stato = Stato.Firmato };
-            contratto.Servizi.Add(new Servizio { Id = Guid.NewGuid().ToString(), Codice = "MAN", Descrizione = "Manutenzione", Quanto = 2, Prezzo = 500, CodiceIVA = AppManager.CodiciIVA.Items.First(o => o.Codice == "22") });
-            contratto.PagamentiPrevisti.Add(new VocePagamento { Id = Guid.NewGuid().ToString(), Cosa = "Acconto", Importo = 610 });
+            contratto.Servizi.Add(new Servizio { Id = Guid.NewGuid().ToString(), Codice = "MAN", Descrizione = "Manutenzione", Quanto = 1, Prezzo = 100, CodiceIVA = AppManager.CodiciIVA.Items.First(o => o.Codice == "22") });
+            contratto.Servizi.Add(new Servizio { Id = Guid.NewGuid().ToString(), Codice = "COR", Descrizione = "Corso", Quanto = 1, Prezzo = 150, CodiceIVA = AppManager.CodiciIVA.Items.First(o => o.Codice == "10") });
+            contratto.PagamentiPrevisti.Add(new VocePagamento { Id = Guid.NewGuid().ToString(), Cosa = "Acconto", Importo = 87 });
             Aggiungi(AppManager.Contratti, contratto);
 
             var lista = new ContrattiPage();
@@ -197,7 +201,7 @@ namespace MelleZo.Tests
             var rate = Assert.IsType<PagamentiContrattoPage>(tab.Children[1]);
             Tocca(rate, "Aggiungi");
             var voce = Assert.IsType<VociPagamentoPage>(nav.CurrentPage);
-            Assert.Equal(610m, voce.Item.Importo);
+            Assert.Equal(200m, voce.Item.Importo);
             Campo(voce, "Descrizione").Text = "Saldo";
             Tocca(voce, "Salva");
             var elenco = rate.FindByName<ListView>("PagamentiListView");
@@ -219,7 +223,9 @@ namespace MelleZo.Tests
             Tocca(rate, "Fattura");
             var fatturaTab = Assert.IsType<NewDocUscitaBWTabbedPage>(nav.CurrentPage);
             var fattura = Assert.IsType<NewDocServiziUscitaBWPage>(fatturaTab.Children[0]).Item;
-            Assert.Equal((CausaleDocumentoUscita.Fattura, cliente.Id, 500m, 610m), (fattura.Causale, fattura.Cliente.Id, fattura.Imponibile, fattura.Totale));
+            // una riga per codice IVA, in proporzione: la fattura vale la rata
+            Assert.Equal((CausaleDocumentoUscita.Fattura, cliente.Id, 75.78m, 87.00m), (fattura.Causale, fattura.Cliente.Id, fattura.Imponibile, Math.Round(fattura.Totale, 2)));
+            Assert.Equal(new[] { (30.31m, "22"), (45.47m, "10") }, fattura.Servizi.Select(o => (o.Prezzo, o.CodiceIVA.Codice)));
             Assert.Equal(new[] { acconto.Id }, fattura.Riferiti);
             Tocca(fatturaTab.Children[0], "Salva");
             Ui.Until(() => AppManager.FattureProForma.GetItem(fattura.Id) != null);
@@ -229,7 +235,7 @@ namespace MelleZo.Tests
             Assert.Same(lista, nav.CurrentPage.Navigation.NavigationStack.First());
             Tocca(lista, "Esporta");
             var riga = esportatore.Csv.Split("\r\n").Single(o => o.StartsWith("Contratto;Palestra Sole;")).Split(';');
-            Assert.Equal(($"'{contratto.NumeroDocumento}'", 1000m, 220m, 1220m), (riga[6], decimal.Parse(riga[7]), decimal.Parse(riga[8]), decimal.Parse(riga[9])));
+            Assert.Equal(($"'{contratto.NumeroDocumento}'", 250m, 37m, 287m), (riga[6], decimal.Parse(riga[7]), decimal.Parse(riga[8]), decimal.Parse(riga[9])));
             DependencyService.Reset();
         }
 
@@ -304,6 +310,65 @@ namespace MelleZo.Tests
             lista.FindByName<SearchBar>("searchbar1").Text = "neri";
             Assert.Contains(lista.FindByName<ListView>("ItemsListView").Items.OfType<DocumentoUscita>(), o => o.Id == doc.Id);
             Assert.DoesNotContain(lista.FindByName<ListView>("ItemsListView").Items.OfType<DocumentoUscita>(), o => o.Causale == CausaleDocumentoUscita.NotaCredito);
+        }
+
+        [Fact]
+        public void Il_documento_BW_nuovo_prende_il_numero_della_causale_scelta()
+        {
+            Avvia();
+            var cliente = NuovoCliente("Hotel Laguna");
+            var servizio = NuovoServizio("Sopralluogo", 80);
+            int prossima = AppManager.FattureProForma.GetNextNumeroDocumento(CausaleDocumentoUscita.Fattura, DateTime.Today.Year);
+            var lista = new DocUscitaBWPage(CausaleDocumentoUscita.Tutti);
+            var nav = Apri(lista);
+            foreach (var numero in new[] { prossima, prossima + 1 })
+            {
+                Tocca(lista, "Aggiungi");
+                var generale = Assert.IsType<NewDocServiziUscitaBWPage>(Assert.IsType<NewDocUscitaBWTabbedPage>(nav.CurrentPage).Children[0]);
+                Assert.Equal(CausaleDocumentoUscita.DDT, generale.Item.Causale);
+                Vista<Picker>(generale, p => p.Title == "Causale").SendSelect((int)CausaleDocumentoUscita.Fattura);
+                Assert.Equal((numero, "Fattura Pro Forma"), (generale.Item.Numero, generale.Title));
+                Tasto(generale, "Cliente").SendClicked();
+                Scegli<ClientiBWPage>(nav, AppManager.Clienti.GetItem(cliente.Id));
+                Tasto(generale, "Aggiungi servizio").SendClicked();
+                Scegli<ServiziPage>(nav, servizio);
+                Tocca(generale, "Salva");
+                var id = generale.Item.Id;
+                Ui.Until(() => AppManager.FattureProForma.GetItem(id) != null && AppManager.FattureCModel.Items.Any(o => o.IdFatturaAssociata == id));
+                Assert.Equal(numero, AppManager.FattureCModel.Items.Single(o => o.IdFatturaAssociata == id).Numero);
+            }
+        }
+
+        [Fact]
+        public void Preventivo_contratto_e_fattura_si_aprono_si_stampano_e_si_eliminano_dalla_loro_riga()
+        {
+            Avvia();
+            var stampante = new Stampante();
+            DependencyService.RegisterSingleton<IStampa>(stampante);
+            var cliente = NuovoCliente("Studio Viola");
+            var preventivo = Aggiungi(AppManager.Preventivi, new PreventivoServizi { Numero = 70, Data = DateTime.Today, Cliente = cliente });
+            var contratto = Aggiungi(AppManager.Contratti, new Contratto { Numero = 71, Data = DateTime.Today, Cliente = cliente });
+            var fattura = Aggiungi(AppManager.FattureProForma, new DocumentoUscita { Causale = CausaleDocumentoUscita.Fattura, Numero = 72, Data = DateTime.Today, Cliente = cliente });
+            var righe = new (Page, Item, Func<bool>)[]
+            {
+                (new PreventiviPage(), preventivo, () => AppManager.Preventivi.GetItem(preventivo.Id) == null),
+                (new ContrattiPage(), contratto, () => AppManager.Contratti.GetItem(contratto.Id) == null),
+                (new DocUscitaBWPage(CausaleDocumentoUscita.Tutti), fattura, () => AppManager.FattureProForma.GetItem(fattura.Id) == null)
+            };
+            foreach (var (lista, item, eliminato) in righe)
+            {
+                var nav = Apri(lista);
+                var elenco = lista.FindByName<ListView>("ItemsListView");
+                Cell Riga() => elenco.Rows[elenco.Items.Cast<Item>().ToList().FindIndex(o => o.Id == item.Id)];
+                Tasto(Riga(), "Modifica").SendClicked();
+                Assert.IsAssignableFrom<TabbedPage>(nav.CurrentPage);
+                Ui.Wait(nav.PopAsync());
+                Tasto(Riga(), "Stampa").SendClicked();
+                Ui.Until(() => stampante.Stampato?.Id == item.Id);
+                ConConferma(() => Tasto(Riga(), "Elimina").SendClicked());
+                Ui.Until(eliminato);
+            }
+            DependencyService.Reset();
         }
 
         [Fact]
