@@ -33,6 +33,9 @@ namespace MelleZo.Views.BW
 
             Title = "Calendario";
 
+            MessagingCenter.Subscribe<List<TimelineVisit>>(this, "CompletedTimelineVisit", (lista) => BindTimeline(lista));
+            MessagingCenter.Subscribe<List<Contratto>>(this, "CompletedContratto", (lista) => BindTimeline(AppManager.Timeline.Items.ToList()));
+
             if (AppManager.Postazione != TipoPostazione.Amministrativa && AppManager.Postazione != TipoPostazione.Dirigente)
             {
                 ToolbarItems.Clear();
@@ -65,7 +68,7 @@ namespace MelleZo.Views.BW
                 {
                     if (!AppManager.FattureProForma.LoadComplete)
                     {
-                        MessagingCenter.Subscribe<List<DocumentoUscita>>(this, "CompletedDocUscita", (lista2) =>
+                        MessagingCenter.Subscribe<List<DocumentoUscita>>(this, "CompletedProForma", (lista2) =>
                         {
                             BindIncassi(lista2);
                         });
@@ -74,7 +77,7 @@ namespace MelleZo.Views.BW
                         BindIncassi(AppManager.FattureProForma.Items.ToList());
                 });
 
-                MessagingCenter.Subscribe<List<DocumentoUscita>>(this, "CompletedDocUscita", (lista) =>
+                MessagingCenter.Subscribe<List<DocumentoUscita>>(this, "CompletedProForma", (lista) =>
                 {
                     if (!AppManager.Contratti.LoadComplete)
                     {
@@ -218,7 +221,7 @@ namespace MelleZo.Views.BW
             if (p == null)
                 return;
 
-            foreach (var o in p.Where(o => o.Color == Color.Violet).ToList())
+            foreach (var o in p.Where(o => o.Color == Color.Violet || o.Color == Color.BlueViolet).ToList())
             {
                 p.Remove(o);
             }
@@ -580,7 +583,7 @@ namespace MelleZo.Views.BW
                             await Navigation.PushAsync(new NewDocUscitaBWTabbedPage(o));
                         }
                     }
-                    else if (a.Color==Color.Violet)
+                    else if (a.Color == Color.Violet || a.Color == Color.BlueViolet)
                     {
                         var c = AppManager.Corsisti.GetItem(a.Notes);
                         var cc = AppManager.Corsi.GetItem(a.Location);
@@ -619,6 +622,14 @@ namespace MelleZo.Views.BW
                         if (o != null)
                         {
                             await Navigation.PushAsync(new GARVEVEX.NewTimelinePage(o));
+                        }
+                    }
+                    else if (a.Color == Color.Crimson)
+                    {
+                        var o = AppManager.AVisita.Items.FirstOrDefault(v => v.Visite.Any(i => i.Id == a.Notes));
+                        if (o != null)
+                        {
+                            await Navigation.PushAsync(new NewAVisitaPage(AppManager.AVisita.Duplica(o)));
                         }
                     }
                     else
