@@ -147,6 +147,46 @@ namespace MelleZo.Tests
         }
 
         [Fact]
+        public void Due_spostamenti_nella_stessa_visita_sono_due_coppie_di_movimenti_e_rimuoverne_uno_lascia_l_altro()
+        {
+            Ui.Start();
+            var giorno = new DateTime(2031, 4, 2);
+            Avvia(() => new ContentPage());
+            // l'hub come lo apre il menu: radice della navigazione, che Salva non chiude
+            var hub = new PrimaNotaTabbedPage();
+            var nav = new NavigationPage(hub);
+            nav.SendAppearing();
+            NuovoConto("Cassa PN");
+            NuovoConto("Banca PN");
+            var sposta = (SpostaSoldiPage)hub.Children[3];
+            hub.CurrentPage = sposta;
+            foreach (var (causale, importo) in new[] { ("Giroconto A", "100"), ("Giroconto B", "30") })
+            {
+                Vista<DatePicker>(sposta, d => true).SendDate(giorno);
+                Campo(sposta, "Causale").Text = causale;
+                Scegli(sposta, "Conto", "Cassa PN");
+                Scegli(sposta, "Conto destinazione", "Banca PN");
+                Campo(sposta, "Importo").Text = importo;
+                Tocca(sposta, "Salva");
+            }
+            List<(string, decimal, decimal)> Movimenti() => SulServer(AppManager.PrimaNota).Where(o => o.Data == giorno)
+                .OrderBy(o => o.Causale).ThenBy(o => o.Avere).Select(o => (o.Causale, o.Dare, o.Avere)).ToList();
+            Ui.Until(() => Movimenti().Count == 4);
+            Assert.Equal(4, SulServer(AppManager.PrimaNota).Where(o => o.Data == giorno).Select(o => o.Id).Distinct().Count());
+
+            // rimosso dalla prima nota il versamento in banca di B, restano i due movimenti di A
+            var prima = (PrimaNotaPage)hub.Children[0];
+            hub.CurrentPage = prima;
+            Periodo(prima, giorno, giorno);
+            prima.FindByName<ListView>("NoteListView").TapItem(prima.Items.Single(o => o.Causale == "Giroconto B" && o.Avere == 30));
+            Dialogs.Handler = r => System.Threading.Tasks.Task.FromResult(r.Accept);
+            try { Tocca(Assert.IsType<NewNotaPage>(nav.CurrentPage), "Elimina"); }
+            finally { Dialogs.Handler = Dialogs.CancelAtOnce; }
+            Ui.Until(() => Movimenti().Count == 3);
+            Assert.Equal(new[] { ("Giroconto A", 100m, 0m), ("Giroconto A", 0m, 100m), ("Giroconto B", 30m, 0m) }, Movimenti());
+        }
+
+        [Fact]
         public void Gli_incassi_differiti_si_confermano_e_annullano_e_il_report_giornaliero_riassume_incassi_e_non_pagati()
         {
             Ui.Start();

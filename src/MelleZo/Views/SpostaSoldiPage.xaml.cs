@@ -82,6 +82,13 @@ namespace MelleZo.Views
                     MessagingCenter.Send(nota, "AddPrimaNota");
                 else
                     MessagingCenter.Send(nota, "EditPrimaNota");
+                if (_nuova)
+                {
+                    //scheda della prima nota, la pagina resta aperta: il prossimo spostamento è un altro movimento, con i dati di questo
+                    Item = Serializzatore<PrimaNotaItem>.BinaryClone(Item);
+                    Item.Id = Guid.NewGuid().ToString();
+                    OnPropertyChanged(nameof(Item));
+                }
 
                 await Navigation.PopAsync();
             }
