@@ -16,7 +16,7 @@ namespace NovaEFatture
         public static void Init()
         {
             RestAdapter = new MelleZo.Persist.RestAdapter();
-            RestAdapter.Init($"http://efatture.example:{8046}/NovaSDIService/rest/");
+            RestAdapter.Init($"http://{AppManager.IP_EFatture}:{8046}/NovaSDIService/rest/");
             
             _infodoc = new List<MelleZo.Persist.PersistFieldInfo>();
             MelleZo.Persist.PersistFieldInfo pfi = new MelleZo.Persist.PersistFieldInfo();

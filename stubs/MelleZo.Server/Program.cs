@@ -1,4 +1,5 @@
-// Stand-in for the MelleZo REST persistence server: the HTTP side (routes, RestfulResult wrappers, start-up).
+// Stand-in for the MelleZo REST persistence server: the HTTP side (routes, RestfulResult wrappers, start-up); also for
+// NovaSDIService, the e-invoice service, which speaks the same protocol under NovaSDIService/rest/.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -8,6 +9,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
+using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -54,8 +56,15 @@ namespace MelleZo.Server
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             builder.WebHost.UseUrls(url);
             WebApplication app = builder.Build();
-            UnitStore store = new UnitStore(dbPath);
+            Map(app, new UnitStore(dbPath));
+            // NovaSDIService, the e-invoice service (relay to SdI) NovaEFatture.Manager talks to: the same protocol on its
+            // own path, its units in a file of their own beside the product's
+            Map(app.MapGroup("NovaSDIService/rest"), new UnitStore(Path.ChangeExtension(dbPath, ".sdi.db")));
+            return app;
+        }
 
+        private static void Map(IEndpointRouteBuilder app, UnitStore store)
+        {
             app.MapPost("SPECIAL/{cmd}", (HttpContext ctx, string cmd) => Run(ctx, "ExecuteSpecial", body =>
             {
                 Unit pu = UnitOf(body, "oggetto");
@@ -94,7 +103,6 @@ namespace MelleZo.Server
                     store.Delete(name, ParseUid(uid));
                     return new Answer(null, "True");
                 }));
-            return app;
         }
 
         private class Answer

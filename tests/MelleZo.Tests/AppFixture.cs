@@ -19,6 +19,7 @@ namespace MelleZo.Tests
             var ip = Environment.GetEnvironmentVariable("MELLEZO_TEST_IP") ?? "127.0.0.1";
             _server = MelleZo.Server.ServerHost.Start(Path.Combine(_dir, "server.db"), $"http://{ip}:8046");
             AppManager.IP_Server = ip;
+            AppManager.IP_EFatture = ip;
         }
 
         public void Dispose()

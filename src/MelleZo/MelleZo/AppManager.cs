@@ -20,6 +20,13 @@ namespace MelleZo
             set => CrossSettings.Current.AddOrUpdateValue(nameof(IP_Server), value);
         }
 
+        //Il servizio delle fatture elettroniche (NovaSDIService, l'inoltro allo SdI), sulla porta 8046
+        public static string IP_EFatture
+        {
+            get => CrossSettings.Current.GetValueOrDefault(nameof(IP_EFatture), "efatture.example");
+            set => CrossSettings.Current.AddOrUpdateValue(nameof(IP_EFatture), value);
+        }
+
         public static TipoPostazione Postazione
         {
             get => (TipoPostazione)CrossSettings.Current.GetValueOrDefault(nameof(Postazione), (int)TipoPostazione.Ufficio);
@@ -132,6 +139,7 @@ namespace MelleZo
         {
             PrimaryAdapter = new RestAdapter();
             PrimaryAdapter.Init($"http://{IP_Server}:8046/");
+            NovaEFatture.Manager.Init();
 
             if (Clienti != null)
                 return;
