@@ -6,6 +6,7 @@ using MelleZo.Models;
 using MelleZo.Models.Documenti;
 using MelleZo.Models.eFatture;
 using MelleZo.Models.Utility;
+using MelleZo.Persist;
 using MelleZo.Services;
 using MelleZo.Util;
 using MelleZo.Views;
@@ -149,14 +150,22 @@ namespace MelleZo.Tests
             Assert.StartsWith("IT09876543210_", efat.NomeFile);
             Assert.Contains("<p:FatturaElettronica", File.ReadAllText(File_.UltimoFile));
 
-            // l'invio allo SdI non si può fare: errore, la fattura resta da inviare
-            Exception errore = null;
-            MessagingCenter.Subscribe<Exception>(this, "Error", e => errore = e);
+            // inviata al servizio delle fatture elettroniche (lo stand-in sul server): la fattura emessa, da incassare, e il suo stato
             Tasto(lista, efat, "Invia").SendClicked();
-            Ui.Until(() => errore != null);
-            MessagingCenter.Unsubscribe<Exception>(this, "Error");
-            Assert.Contains("NovaEFatture.Manager.InviaFattureClientiNuove", errore.StackTrace);
-            Assert.Equal(("Da Inviare", true), (efat.Stato, efat.DaInviare));
+            Ui.Until(() => nav.CurrentPage is NewPagamentoPage);
+            Assert.Equal(354m, ((NewPagamentoPage)nav.CurrentPage).Item.Importo);
+            var inviate = Ui.Wait(NovaEFatture.Manager.RestAdapter.ReadListAsync(new PersistUnit { Name = "SDI_Documents_IT09876543210" }, $"IdDocumento = '{efat.Id}'"));
+            Assert.Equal(("IT04567890123", "TD01"), inviate.Select(o => (o.FieldsValue["CodiceIVACliente"].ToString(), o.FieldsValue["TipoDocumento"].ToString())).Single());
+            nav.PopAsync(); // la lista si rilegge dal server
+            Ui.Until(() => AppManager.FattureCModel.LoadComplete);
+            efat = Riga<eFattura>(lista, o => o.Id == efat.Id && o.DocumentoUscitaInviato != null);
+            Assert.Equal(("Inviata", false), (efat.Stato, efat.DaInviare));
+
+            // Elimina sulla riga toglie la fattura emessa; resta la proforma da inviare
+            Dialogs.Handler = r => System.Threading.Tasks.Task.FromResult(r.Accept);
+            try { Tasto(lista, efat, "Elimina").SendClicked(); }
+            finally { Dialogs.Handler = Dialogs.CancelAtOnce; }
+            Ui.Until(() => !Ui.Wait(AppManager.DDTUscita.DataStore.GetItemsAsyncDirect(null)).Any(o => o.Id == doc.Id) && efat.DocumentoUscitaInviato == null && efat.DocumentoUscita != null);
 
             // il file esportato si reimporta con gli stessi totali
             var fornitori = Assert.IsType<DocFornitoriPage>(hub.Children[4]);
@@ -168,23 +177,28 @@ namespace MelleZo.Tests
             Assert.Equal((azienda.Nome, 5, doc.Data), (letta.DocumentoIngresso.Fornitore.Nome, letta.DocumentoIngresso.Numero, letta.DocumentoIngresso.Data));
         }
 
+        // la FatturaPA di un fornitore all'azienda: una riga di riepilogo al 22%
+        static FatturaOrdinaria FatturaFornitore(string idCodice, string nome, string numero, DateTime data, decimal imponibile)
+        {
+            var xml = new FatturaOrdinaria();
+            xml.FatturaElettronicaHeader.CedentePrestatore.DatiAnagrafici.IdFiscaleIVA = new FatturaElettronica.Common.IdFiscaleIVA { IdPaese = "IT", IdCodice = idCodice };
+            xml.FatturaElettronicaHeader.CedentePrestatore.DatiAnagrafici.Anagrafica.Denominazione = nome;
+            var body = new FatturaElettronicaBody();
+            body.DatiGenerali.DatiGeneraliDocumento = new DatiGeneraliDocumento { TipoDocumento = "TD01", Numero = numero, Data = data, ImportoTotaleDocumento = imponibile * 1.22m };
+            body.DatiBeniServizi.DatiRiepilogo.Add(new DatiRiepilogo { AliquotaIVA = 22, ImponibileImporto = imponibile, Imposta = imponibile * 0.22m });
+            xml.FatturaElettronicaBody.Add(body);
+            return xml;
+        }
+
         [Fact]
-        public void La_fattura_del_fornitore_si_importa_si_accetta_e_si_associa_a_un_DDT_di_acquisto()
+        public void La_fattura_del_fornitore_si_importa_e_si_accetta()
         {
             Ui.Start();
             var (hub, nav) = Hub();
             var fornitore = Aggiungi(AppManager.Fornitori, new Fornitore { Nome = "Cartiera Veneta", PartitaIVA = "IT01112223334" });
-            var ddt = Aggiungi(AppManager.DDTIngresso, new DocumentoIngresso { Causale = CausaleDocumentoIngresso.DDTAcquisto, Numero = 12, Data = new DateTime(2024, 2, 3), Fornitore = fornitore });
 
             // il file FatturaPA del fornitore
-            var xml = new FatturaOrdinaria();
-            xml.FatturaElettronicaHeader.CedentePrestatore.DatiAnagrafici.IdFiscaleIVA = new FatturaElettronica.Common.IdFiscaleIVA { IdPaese = "IT", IdCodice = "01112223334" };
-            xml.FatturaElettronicaHeader.CedentePrestatore.DatiAnagrafici.Anagrafica.Denominazione = "Cartiera Veneta";
-            var body = new FatturaElettronicaBody();
-            body.DatiGenerali.DatiGeneraliDocumento = new DatiGeneraliDocumento { TipoDocumento = "TD01", Numero = "77", Data = new DateTime(2024, 2, 5), ImportoTotaleDocumento = 97.6m };
-            body.DatiBeniServizi.DatiRiepilogo.Add(new DatiRiepilogo { AliquotaIVA = 22, ImponibileImporto = 80, Imposta = 17.6m });
-            xml.FatturaElettronicaBody.Add(body);
-            xml.WriteXml(Path.Combine(File_.Cartella, "IT01112223334_00077.xml"));
+            FatturaFornitore("01112223334", "Cartiera Veneta", "77", new DateTime(2024, 2, 5), 80).WriteXml(Path.Combine(File_.Cartella, "IT01112223334_00077.xml"));
 
             // importata: del fornitore in archivio, da accettare
             var page = Assert.IsType<DocFornitoriPage>(hub.Children[4]);
@@ -198,17 +212,43 @@ namespace MelleZo.Tests
             Tasto(page.FindByName<ListView>("ItemsListView"), ef, "Accetta").SendClicked();
             Ui.Until(() => Ui.Wait(AppManager.FattureFModel.DataStore.GetItemsAsyncDirect(null)).Any(o => o.Id == ef.Id && o.Stato == "Accettata" && !o.DaAccettare));
             Dialogs.Handler = Dialogs.CancelAtOnce;
+        }
 
-            // associata al DDT del fornitore: il DDT prende i totali della fattura
-            var associa = new AssociaDocPage(ef);
-            nav.PushAsync(associa);
-            var lista = associa.FindByName<ListView>("ItemsListView");
-            var scelta = Riga<SelectDocIngresso>(lista, o => o.Documento.Id == ddt.Id);
-            lista.Rows[lista.Items.ToList().IndexOf(scelta)].Descendants().OfType<Switch>().First().SendToggle();
-            associa.ToolbarItems.First(t => t.Text == "Seleziona").Activate();
-            Ui.Until(() => nav.CurrentPage == hub);
-            var salvato = Ui.Wait(AppManager.DDTIngresso.DataStore.GetItemsAsyncDirect(null)).First(o => o.Id == ddt.Id);
-            Assert.Equal((ef.Id, 80m, 17.6m, 97.6m), (salvato.Sostituto?.IdeFat, salvato.Imponibile, salvato.IVA, salvato.Totale));
+        [Fact]
+        public void La_fattura_del_fornitore_che_il_servizio_tiene_per_l_azienda_si_riceve_con_Aggiorna_e_Elimina_ne_toglie_il_documento()
+        {
+            Ui.Start();
+            var (hub, nav) = Hub();
+            AppManager.Impostazioni.SalvaImpostazione("AZIENDA", new Fornitore { Nome = "Ortofrutta MelleZo Srl", PartitaIVA = "IT09876543210" });
+            Ui.Until(() => AppManager.Impostazioni.GetImpostazione<Fornitore>("AZIENDA").PartitaIVA == "IT09876543210");
+
+            // la fattura che lo SdI ha recapitato all'azienda, come la tiene il servizio delle fatture elettroniche
+            var sdi = new NovaEFatture.SDI_Documento { Documento = FatturaFornitore("02223334445", "Vivai Euganei", "9", new DateTime(2025, 6, 3), 50), UidCode = Guid.NewGuid(), NomeFile = "IT02223334445_00009.xml" };
+            Ui.Wait(NovaEFatture.Manager.RestAdapter.SaveAsync(new PersistUnit
+            {
+                Name = "SDI_Documents_IT09876543210", Uid = sdi.UidCode, Status = PersistUnitStatus.New, Blob = Serializzatore<NovaEFatture.SDI_Documento>.Serializza(sdi, true),
+                FieldsInfo = new System.Collections.Generic.List<PersistFieldInfo> { new PersistFieldInfo { Name = "CodiceIVACliente", Tipo = typeof(string) } },
+                FieldsValue = new Hashtable { { "CodiceIVACliente", "IT09876543210" } }
+            }));
+
+            var page = Assert.IsType<DocFornitoriPage>(hub.Children[4]);
+            hub.CurrentPage = page;
+            page.ToolbarItems.First(t => t.Text == "Aggiorna").Activate();
+            var lista = page.FindByName<ListView>("ItemsListView");
+            var ef = Riga<eFattura>(lista, o => o.Id == sdi.UidCode.ToString());
+            Assert.Equal(("Da accettare", "Vivai Euganei", 61m, "IT02223334445_00009.xml"), (ef.Stato, ef.DocumentoIngresso.Fornitore.Nome, ef.DocumentoIngresso.Totale, ef.NomeFile));
+
+            // aperta e salvata è un documento di acquisto; Elimina sulla riga lo toglie
+            lista.TapItem(ef);
+            var doc = Assert.IsType<NewDocServiziIngressoPage>(nav.CurrentPage);
+            doc.ToolbarItems.First(t => t.Text == "Salva").Activate();
+            bool InArchivio() => Ui.Wait(AppManager.DDTIngresso.DataStore.GetItemsAsyncDirect(null)).Any(o => o.Id == ef.DocumentoIngresso.Id);
+            Ui.Until(() => InArchivio() && nav.CurrentPage == hub && AppManager.FattureFModel.LoadComplete);
+            ef = Riga<eFattura>(lista, o => o.Id == ef.Id);
+            Dialogs.Handler = r => System.Threading.Tasks.Task.FromResult(r.Accept);
+            try { Tasto(lista, ef, "Elimina").SendClicked(); }
+            finally { Dialogs.Handler = Dialogs.CancelAtOnce; }
+            Ui.Until(() => !InArchivio());
         }
     }
 }

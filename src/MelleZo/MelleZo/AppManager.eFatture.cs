@@ -52,7 +52,7 @@ namespace MelleZo
             return fattura;
         }
 
-        static IdFiscaleIVA IdFiscale(Fornitore soggetto)
+        internal static IdFiscaleIVA IdFiscale(Fornitore soggetto)
         {
             var piva = (soggetto.PartitaIVA ?? "").Replace(" ", "");
             var paese = piva.Length > 2 && char.IsLetter(piva[0]) && char.IsLetter(piva[1]) ? piva.Substring(0, 2) : "IT";

@@ -63,5 +63,22 @@ namespace MelleZo.ViewModels
             fattura.DaAccettare = true;
             MessagingCenter.Send(fattura, "Add" + SubscribeString);
         }
+
+        //Le fatture dei fornitori che il servizio delle fatture elettroniche tiene per la partita IVA dell'azienda e non
+        //ancora in lista: ciascuna entra come una fattura importata, da accettare
+        public async Task RiceviFattureNuove()
+        {
+            try
+            {
+                var piva = AppManager.IdFiscale(AppManager.Impostazioni.GetImpostazione<Fornitore>("AZIENDA")).GetIdIVA();
+                foreach (var documento in await NovaEFatture.Manager.RiceviFattureFornitoriNuove(piva))
+                    if (GetItem(documento.UidCode.ToString()) == null)
+                        ImportaFattura(new eFattura { Id = documento.UidCode.ToString(), Documento = documento.Documento, NomeFile = documento.NomeFile, IdentificativoSdI = documento.IdentificativoSdI, DataTrasmissione = documento.DataTrasmissione });
+            }
+            catch (Exception ex)
+            {
+                MessagingCenter.Send(ex, "Error");
+            }
+        }
     }
 }

@@ -241,7 +241,7 @@ namespace MelleZo.Views.eFatture
         async void Button_Clicked_1(object sender, EventArgs e)
         {
             var button = sender as Button;
-            var pp = button.BindingContext as MelleZo.Models.Documenti.DocumentoUscita;
+            var pp = (button.BindingContext as MelleZo.Models.eFatture.eFattura)?.DocumentoUscitaInviato;
             if (pp != null)
             {
                 bool answer = await DisplayAlert("Eliminazione", "Eliminare l'oggetto selezonato?", "Elimina", "Annulla");

@@ -130,7 +130,7 @@ namespace MelleZo.Views.eFatture
         private async void Button_Clicked_1(object sender, EventArgs e)
         {
             var button = sender as Button;
-            var doc = button.BindingContext as DocumentoIngresso;
+            var doc = (button.BindingContext as eFattura)?.DocumentoIngresso;
 
             if (doc != null)
             {
@@ -146,7 +146,10 @@ namespace MelleZo.Views.eFatture
         private async void ToolbarItem_Clicked(object sender, EventArgs e)
         {
             if (aggiorna == sender)
-                viewModel.LoadItemsCommand.Execute(null);
+            {
+                await viewModel.AggiornaListaLocale(true);
+                await viewModel.RiceviFattureNuove();
+            }
             else if (importa == sender)
             {
                 try
