@@ -189,7 +189,6 @@ namespace MelleZo.ConsoleHost
                         if (target == null) return Error($"no input field '{all}'");
                         if (!target.Enabled) return Error($"'{target.Name ?? target.Text}' is not editable");
                         if (target.Control is InputView iv) { iv.Focus(); iv.SendTextInput(text); iv.Unfocus(); }
-                        else if (target.Control is EntryCell ec) { ec.Text = text; ec.SendCompleted(); }
                         return true;
                     }
                 case "pick":

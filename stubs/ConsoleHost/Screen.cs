@@ -127,17 +127,13 @@ namespace MelleZo.ConsoleHost
             switch (e)
             {
                 case Label l:
-                    var tx = Flat(l.Text ?? l.FormattedText?.ToString());
+                    var tx = Flat(l.Text);
                     if (row != null) { if (!string.IsNullOrEmpty(tx)) row.Texts.Add(tx); }
                     else if (!string.IsNullOrEmpty(tx) || e.StyleId != null) Line(depth, row, $"Label{Nm(l)}: {tx}");
                     return;
                 case Button b:
                     t = Add(Kind.Tap, b, b.Text, true, b.SendClicked, b.IsEnabled);
                     Line(depth, row, $"Button #{t.Index}{Nm(b)}: {b.Text}{Flags(b)}");
-                    return;
-                case ImageButton ib:
-                    t = Add(Kind.Tap, ib, ib.Source?.ToString(), true, ib.SendClicked, ib.IsEnabled);
-                    Line(depth, row, $"ImageButton #{t.Index}{Nm(ib)}: {ib.Source}{Flags(ib)}");
                     return;
                 case InputView iv:
                     t = Add(Kind.Input, iv, iv.Placeholder, true, null, iv.IsEnabled && !iv.IsReadOnly);
@@ -170,14 +166,8 @@ namespace MelleZo.ConsoleHost
                 case Stepper st:
                     Line(depth, row, $"Stepper{Nm(st)}: {st.Value}");
                     return;
-                case Slider sl:
-                    Line(depth, row, $"Slider{Nm(sl)}: {sl.Value}");
-                    return;
                 case ActivityIndicator ai:
                     if (ai.IsRunning) Line(depth, row, "(loading)");
-                    return;
-                case WebView wv:
-                    Line(depth, row, $"WebView{Nm(wv)}: {(wv.Source as UrlWebViewSource)?.Url ?? "(html)"}");
                     return;
                 case Image _: case BoxView _: case ProgressBar _:
                     return;
@@ -250,8 +240,6 @@ namespace MelleZo.ConsoleHost
             {
                 case null: break;
                 case TextCell tc: row.Texts.AddRange(new[] { tc.Text, tc.Detail }.Where(s => !string.IsNullOrEmpty(s))); break;
-                case SwitchCell sc: row.Texts.Add($"{sc.Text}: {OnOff(sc.On)}"); break;
-                case EntryCell ec: row.Texts.Add($"{ec.Label}: {ec.Text}"); break;
                 case ViewCell vc: Walk(vc.View, depth, row); break;
             }
             if (c != null && c.HasContextActions)
@@ -274,14 +262,6 @@ namespace MelleZo.ConsoleHost
                     Target t;
                     switch (cell)
                     {
-                        case SwitchCell sc:
-                            t = Add(Kind.Switch, sc, sc.Text, true, sc.SendToggle, sc.IsEnabled);
-                            Line(depth, row, $"SwitchCell #{t.Index}{Nm(sc)}: {sc.Text}: {OnOff(sc.On)}");
-                            break;
-                        case EntryCell ec:
-                            t = Add(Kind.Input, ec, ec.Label ?? ec.Placeholder, true, null, ec.IsEnabled);
-                            Line(depth, row, $"EntryCell #{t.Index}{Nm(ec)}: {ec.Label}: " + (string.IsNullOrEmpty(ec.Text) ? $"[{ec.Placeholder}]" : $"\"{ec.Text}\""));
-                            break;
                         case ViewCell vc:
                             Walk(vc.View, depth, row);
                             break;

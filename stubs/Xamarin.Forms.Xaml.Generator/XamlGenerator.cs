@@ -14,7 +14,7 @@ namespace Xamarin.Forms.Xaml.Generator
 {
     /// <summary>
     /// For each AdditionalFiles item ending .xaml whose root has x:Class: a partial class with a private field per x:Name
-    /// (outside DataTemplate/ControlTemplate content; none for names the class already declares), the XAML text as the
+    /// (outside DataTemplate content; none for names the class already declares), the XAML text as the
     /// constant __xamlText, and InitializeComponent() that loads it and assigns the fields with FindByName (unless the
     /// class already declares InitializeComponent).
     /// </summary>
@@ -89,7 +89,7 @@ namespace Xamarin.Forms.Xaml.Generator
             foreach (var c in e.Elements())
             {
                 var ln = c.Name.LocalName;
-                if (ln == "DataTemplate" || ln == "ControlTemplate") continue; // template content gets its own name scope
+                if (ln == "DataTemplate") continue; // template content gets its own name scope
                 Collect(c, f, false);
             }
         }

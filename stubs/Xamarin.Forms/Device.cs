@@ -30,30 +30,6 @@ namespace Xamarin.Forms
 
         public static void BeginInvokeOnMainThread(Action action) => MainThread.Post(action);
 
-        public static Task InvokeOnMainThreadAsync(Action action)
-        {
-            var tcs = new TaskCompletionSource<object>();
-            MainThread.Post(() => { try { action(); tcs.SetResult(null); } catch (Exception e) { tcs.SetException(e); } });
-            return tcs.Task;
-        }
-
-        /// <summary>Calls callback on the main queue every interval while it returns true.</summary>
-        public static void StartTimer(TimeSpan interval, Func<bool> callback)
-        {
-            Timer timer = null;
-            timer = new Timer(_ => MainThread.Post(() =>
-            {
-                bool again;
-                try { again = callback(); } catch { timer.Dispose(); throw; }
-                if (again) timer.Change(interval, Timeout.InfiniteTimeSpan); else timer.Dispose();
-            }), null, Timeout.Infinite, Timeout.Infinite);
-            timer.Change(interval, Timeout.InfiniteTimeSpan);
-        }
-
-        public static double GetNamedSize(NamedSize size, Type targetElementType) => FontSizes.Get(size);
-        public static double GetNamedSize(NamedSize size, Element targetElement) => FontSizes.Get(size);
-        public static double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => FontSizes.Get(size);
-
         public static class Styles
         {
             public static readonly string TitleStyleKey = "TitleStyle";

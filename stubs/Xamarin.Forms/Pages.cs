@@ -310,8 +310,6 @@ namespace Xamarin.Forms
         public Color UnselectedTabColor { get => (Color)GetValue(UnselectedTabColorProperty); set => SetValue(UnselectedTabColorProperty, value); }
     }
 
-    public class CarouselPage : MultiPage<ContentPage> { }
-
     // Shell: the current one is the application's MainPage when that is a Shell; routes are not kept here.
     public class Shell : Page
     {

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms (not the real library): DataTemplate, DataTemplateSelector, ControlTemplate.
+// Stand-in for Xamarin.Forms (not the real library): DataTemplate.
 using System;
 using System.Collections.Generic;
 
@@ -45,35 +45,12 @@ namespace Xamarin.Forms
         }
     }
 
-    public abstract class DataTemplateSelector : DataTemplate
-    {
-        public DataTemplate SelectTemplate(object item, BindableObject container)
-        {
-            var t = OnSelectTemplate(item, container);
-            while (t is DataTemplateSelector s) t = s.OnSelectTemplate(item, container);
-            return t;
-        }
-        protected abstract DataTemplate OnSelectTemplate(object item, BindableObject container);
-    }
-
-    public class ControlTemplate : ElementTemplate
-    {
-        public ControlTemplate() { }
-        public ControlTemplate(Type type) : base(type) { }
-        public ControlTemplate(Func<object> createTemplate) : base(createTemplate) { }
-    }
-
     public static class DataTemplateExtensions
     {
-        /// <summary>The template to use for item (resolving selectors).</summary>
-        public static DataTemplate SelectDataTemplate(this DataTemplate self, object item, BindableObject container)
-            => self is DataTemplateSelector s ? s.SelectTemplate(item, container) : self;
-
         /// <summary>Creates the content for item; a View is wrapped in a ViewCell when a Cell is expected.</summary>
         public static Cell CreateCell(this DataTemplate self, object item, BindableObject container)
         {
-            var t = self.SelectDataTemplate(item, container);
-            var o = t?.CreateContent();
+            var o = self?.CreateContent();
             if (o is Cell c) return c;
             if (o is View v) return new ViewCell { View = v };
             return new TextCell { Text = item?.ToString() };

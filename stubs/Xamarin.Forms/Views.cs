@@ -46,32 +46,9 @@ namespace Xamarin.Forms
     }
 
     [ContentProperty(nameof(Text))]
-    public class Span : BindableObject
-    {
-        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Span), "");
-        public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(Span), Color.Default);
-        public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Span), -1d);
-        public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create(nameof(FontAttributes), typeof(FontAttributes), typeof(Span), FontAttributes.None);
-        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-        public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-        public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
-        public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
-    }
-
-    [ContentProperty(nameof(Spans))]
-    public class FormattedString
-    {
-        public IList<Span> Spans { get; } = new ObservableCollection<Span>();
-        public override string ToString() => string.Concat(Spans.Select(s => s.Text));
-        public static implicit operator FormattedString(string text) { var f = new FormattedString(); f.Spans.Add(new Span { Text = text }); return f; }
-    }
-
-    [ContentProperty(nameof(Text))]
     public class Label : View
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Label), null);
-        public static readonly BindableProperty FormattedTextProperty = BindableProperty.Create(nameof(FormattedText), typeof(FormattedString), typeof(Label), null,
-            propertyChanged: (b, o, n) => { if (n is FormattedString f) foreach (var s in f.Spans) SetInheritedBindingContext(s, b.BindingContext); });
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(Label), Color.Default);
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Label), 14d);
         public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create(nameof(FontAttributes), typeof(FontAttributes), typeof(Label), FontAttributes.None);
@@ -84,7 +61,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Label), default(Thickness));
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-        public FormattedString FormattedText { get => (FormattedString)GetValue(FormattedTextProperty); set => SetValue(FormattedTextProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
@@ -97,12 +73,6 @@ namespace Xamarin.Forms
         public int MaxLines { get => (int)GetValue(MaxLinesProperty); set => SetValue(MaxLinesProperty, value); }
         public TextDecorations TextDecorations { get => (TextDecorations)GetValue(TextDecorationsProperty); set => SetValue(TextDecorationsProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-
-        protected override void OnBindingContextChanged()
-        {
-            if (FormattedText != null) foreach (var s in FormattedText.Spans) SetInheritedBindingContext(s, BindingContext);
-            base.OnBindingContextChanged();
-        }
     }
 
     public class Button : View
@@ -148,23 +118,6 @@ namespace Xamarin.Forms
         }
         public void SendPressed() => Pressed?.Invoke(this, EventArgs.Empty);
         public void SendReleased() => Released?.Invoke(this, EventArgs.Empty);
-    }
-
-    public class ImageButton : View
-    {
-        public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(ImageButton), null);
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(ImageButton), null);
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(ImageButton), null);
-        public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-        public event EventHandler Clicked;
-        public void SendClicked()
-        {
-            if (!IsEnabled) return;
-            if (Command != null && Command.CanExecute(CommandParameter)) Command.Execute(CommandParameter);
-            Clicked?.Invoke(this, EventArgs.Empty);
-        }
     }
 
     public class InputView : View
@@ -263,12 +216,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty ProgressColorProperty = BindableProperty.Create(nameof(ProgressColor), typeof(Color), typeof(ProgressBar), Color.Default);
         public double Progress { get => (double)GetValue(ProgressProperty); set => SetValue(ProgressProperty, value); }
         public Color ProgressColor { get => (Color)GetValue(ProgressColorProperty); set => SetValue(ProgressColorProperty, value); }
-        public Task<bool> ProgressTo(double value, uint length, Easing easing) { Progress = value; return Task.FromResult(true); }
-    }
-
-    public class Easing
-    {
-        public static readonly Easing Linear = new Easing();
     }
 
     public class BoxView : View
@@ -310,21 +257,6 @@ namespace Xamarin.Forms
         public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
         public event EventHandler<CheckedChangedEventArgs> CheckedChanged;
         public void SendToggle() { if (IsEnabled) SetValueFromRenderer(IsCheckedProperty, !IsChecked); }
-    }
-
-    public class Slider : View
-    {
-        public static readonly BindableProperty MinimumProperty = BindableProperty.Create(nameof(Minimum), typeof(double), typeof(Slider), 0d);
-        public static readonly BindableProperty MaximumProperty = BindableProperty.Create(nameof(Maximum), typeof(double), typeof(Slider), 1d);
-        public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(double), typeof(Slider), 0d, BindingMode.TwoWay,
-            coerceValue: (b, v) => { var s = (Slider)b; return Math.Min(s.Maximum, Math.Max(s.Minimum, (double)v)); },
-            propertyChanged: (b, o, n) => ((Slider)b).ValueChanged?.Invoke(b, new ValueChangedEventArgs((double)o, (double)n)));
-        public Slider() { }
-        public Slider(double min, double max, double val) { Minimum = min; Maximum = max; Value = val; }
-        public double Minimum { get => (double)GetValue(MinimumProperty); set => SetValue(MinimumProperty, value); }
-        public double Maximum { get => (double)GetValue(MaximumProperty); set => SetValue(MaximumProperty, value); }
-        public double Value { get => (double)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
-        public event EventHandler<ValueChangedEventArgs> ValueChanged;
     }
 
     public class Stepper : View
@@ -378,19 +310,6 @@ namespace Xamarin.Forms
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
         public void SendTime(TimeSpan time) { if (IsEnabled) SetValueFromRenderer(TimeProperty, time); }
     }
-
-    public class WebView : View
-    {
-        public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView), null);
-        public WebViewSource Source { get => (WebViewSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
-    }
-
-    public abstract class WebViewSource : BindableObject
-    {
-        public static implicit operator WebViewSource(string url) => new UrlWebViewSource { Url = url };
-    }
-    public class UrlWebViewSource : WebViewSource { public string Url { get; set; } }
-    public class HtmlWebViewSource : WebViewSource { public string Html { get; set; } public string BaseUrl { get; set; } }
 
     [TypeConverter(typeof(ImageSourceConverter))]
     public abstract class ImageSource : Element

@@ -23,7 +23,7 @@ namespace Xamarin.Forms.Xaml
     /// Supports the Xamarin.Forms and x: namespaces, clr-namespace:/using: mappings, attributes with type
     /// conversion, property elements, attached properties, content properties, events wired to the root's
     /// methods, markup extensions (Binding, StaticResource, DynamicResource, x:Static, x:Reference, x:Type,
-    /// x:Null, OnPlatform, OnIdiom, custom IMarkupExtension), x:Name, x:Key, x:Arguments, DataTemplate, Style.
+    /// x:Null, custom IMarkupExtension), x:Name, x:Key, x:Arguments, DataTemplate, Style.
     /// </summary>
     public static class XamlLoader
     {
@@ -296,7 +296,7 @@ namespace Xamarin.Forms.Xaml
             var typeArgs = x.Attribute(XName.Get("TypeArguments", X2009))?.Value ?? x.Attribute(XName.Get("TypeArguments", X2006))?.Value;
             var type = ResolveType(name, x, ctx, typeArgs);
 
-            if (typeof(ElementTemplate).IsAssignableFrom(type) && x.Elements().Any(c => !c.Name.LocalName.Contains(".")) && !type.IsSubclassOf(typeof(DataTemplateSelector)))
+            if (typeof(ElementTemplate).IsAssignableFrom(type) && x.Elements().Any(c => !c.Name.LocalName.Contains(".")))
                 return MakeTemplate(type, x, ctx);
 
             // text content for value-like types: <Color x:Key="A">#fff</Color>, <x:Double>
@@ -323,7 +323,6 @@ namespace Xamarin.Forms.Xaml
             }
             Populate(obj, x, ctx);
             if (obj is Setter setter) FinishSetter(setter, ctx, x);
-            if (obj is IDeviceValue dv) return dv.Value;
             return obj;
         }
 
@@ -695,7 +694,6 @@ namespace Xamarin.Forms.Xaml
 
         static void AssignValue(object obj, PropertyInfo pi, BindableProperty bp, object value, XElement x, Context ctx)
         {
-            if (value is IDeviceValue dv) value = dv.Value;
             var type = pi?.PropertyType ?? bp.ReturnType;
             if (value is BindingBase binding && !typeof(BindingBase).IsAssignableFrom(type))
             {
@@ -707,7 +705,6 @@ namespace Xamarin.Forms.Xaml
             {
                 if (!ctx.TryGetResource(dr.Key, out var rv)) return; // unresolved dynamic resources keep the default value
                 value = rv;
-                if (value is IDeviceValue dv2) value = dv2.Value;
             }
             try
             {
@@ -723,7 +720,6 @@ namespace Xamarin.Forms.Xaml
 
         static void SetAttached(object obj, Type owner, string prop, object value, XElement x, Context ctx)
         {
-            if (value is IDeviceValue dv) value = dv.Value;
             var bp = XamlTypes.FindBindableProperty(owner, prop);
             if (value is BindingBase b)
             {
@@ -844,20 +840,6 @@ namespace Xamarin.Forms.Xaml
                     case "DynamicResource":
                     case "DynamicResourceExtension":
                         return new DynamicResourceValue(Str(Get("Key")));
-                    case "OnPlatform":
-                    case "OnPlatformExtension":
-                        {
-                            foreach (var kv in named)
-                                if (kv.Key != "Default" && kv.Key != "Converter" && kv.Key.Split(',').Select(s => s.Trim()).Contains(Device.RuntimePlatform)) return Val(kv.Value);
-                            var d = Get("Default");
-                            return d == null ? null : Val(d);
-                        }
-                    case "OnIdiom":
-                    case "OnIdiomExtension":
-                        {
-                            var v = Get(Device.Idiom.ToString(), 99) ?? Get("Default");
-                            return v == null ? null : Val(v);
-                        }
                     case "TemplateBinding":
                         throw Error(x, "TemplateBinding is not supported by this stand-in");
                 }
