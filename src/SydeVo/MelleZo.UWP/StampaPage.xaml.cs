@@ -455,14 +455,22 @@ namespace MelleZo.UWP
                             //stampa intestazione fattura di uscita 
                             PageToPrint.AddDocsUscitaItem((Models.Documenti.DocumentoUscita)item, page, rowpagin++, fgray, bgray);
 
+#if false // another version's payment: Pagamento.DescApp and DocOri do not exist here
+                            var pagame = AppManager.Pagamenti.Items.FirstOrDefault(o => o.DescApp == "SCONTROCASSA" && o.DocOri == ((Models.Documenti.DocumentoUscita)item).Codice);
+#else
                             var pagame = AppManager.Pagamenti.Items.FirstOrDefault(o => o.Documenti != null && o.Documenti.Any(d => d.IdDocumento == ((Models.Documenti.DocumentoUscita)item).Id));
+#endif
                             if (pagame != null)
                                 PageToPrint.AddPagamentoDoc(pagame, page, rowpagin++, fgray, bgray);
                         }
                         else
                         {
                             PageToPrint.AddDocsUscitaItem((Models.Documenti.DocumentoUscita)item, page, rowpagin++, fgray, bwhite);
+#if false // another version's payment: Pagamento.DescApp and DocOri do not exist here
+                            var pagame = AppManager.Pagamenti.Items.FirstOrDefault(o => o.DescApp == "SCONTROCASSA" && o.DocOri == ((Models.Documenti.DocumentoUscita)item).Codice);
+#else
                             var pagame = AppManager.Pagamenti.Items.FirstOrDefault(o => o.Documenti != null && o.Documenti.Any(d => d.IdDocumento == ((Models.Documenti.DocumentoUscita)item).Id));
+#endif
                             if (pagame != null)
                                 PageToPrint.AddPagamentoDoc(pagame, page, rowpagin++, fgray, bwhite);
                         }

@@ -99,12 +99,29 @@ namespace MelleZo.UWP.Print
             string[] altro = { $"Causale <> '{CausaleDocumentoIngresso.FatturaDifferitaAcquisto.ToString()}'" };
             string[] altro2 = { $"Causale <> '{CausaleDocumentoUscita.FatturaDifferita.ToString()}'" };
             DateTime dataini = new DateTime(2015, 1, 1);
+#if false // another version's lines: Utente, ImpostazioniDocumenti.GetSegnatempo, ScopoSegnatempo, AppManager.Prefernces do not exist here
+            Utente ut = null;
+            Task te = new Task(() => { ut = (AppManager.Impostazioni as ImpostazioniDocumenti)?.GetSegnatempo(ScopoSegnatempo.ReportInventario); });
+            te.Start();
+            Task.WaitAll(new[] { te }, 2000);
+
+            Utente emp = null;
+            Task ter = new Task(() => { emp = AppManager.Prefernces.GetEmployeeData(); });
+            ter.Start();
+            Task.WaitAll(new[] { ter }, 2000);
+
+#endif
             foreach (ImballoUsato imb in imballi)
             {
                 if (imb.Causale == CausaleImballaggio.ResoConCauzione)
                 {
+#if false // another version's shape: GetSaldoDettaglioImballi(..., ut, emp) and SaldoImballoItem.IdFornitore do not exist here
+                    List<SaldoImballoItem> saldo = AppManager.Saldi.GetSaldoDettaglioImballi(doc.Fornitore.Id, imb.CodiceImballo, doc.Data, ut, emp);
+                    SaldoImballoItem item = saldo.FirstOrDefault(o => o.IdFornitore < 9000000);
+#else
                     List<SaldoImballoItem> saldo = AppManager.Saldi.GetSaldoDettaglioImballi(doc.Fornitore.Id, imb.CodiceImballo, doc.Data);
                     SaldoImballoItem item = saldo.FirstOrDefault(o => !o.IsCliente);
+#endif
 
                     string valore = "";
                     string valorepre = "";

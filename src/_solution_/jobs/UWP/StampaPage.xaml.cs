@@ -567,6 +567,7 @@ namespace MelleZo.UWP
                 _nomedoc = null;
                 _destinatario = destinatario;
 
+                Navigation.InsertPageBefore(this, Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
                 var nav = parent.Navigation;
                 if (nav != null)
                     await Navigation.PopModalAsync();
@@ -603,6 +604,7 @@ namespace MelleZo.UWP
             {
                 _destinatario = null;
 
+                Navigation.InsertPageBefore(this, Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
                 var nav = parent.Navigation;
                 if (nav != null)
                     await Navigation.PopModalAsync();
@@ -643,6 +645,7 @@ namespace MelleZo.UWP
             {
                 docnum = 0;
 
+                Navigation.InsertPageBefore(this, Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
                 var nav = parent.Navigation;
                 if (nav != null)
                     await Navigation.PopModalAsync();
@@ -685,6 +688,7 @@ namespace MelleZo.UWP
                 _nomedoc = null;
                 _destinatario = destinatario;
 
+                Navigation.InsertPageBefore(this, Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
                 var nav = parent.Navigation;
                 if (nav != null)
                     await Navigation.PopModalAsync();
