@@ -170,9 +170,9 @@ namespace MelleZo.Views
         void Picker_Change(object sender, EventArgs e)
         {
             if (Item.Causale == CausalePesata.ResoAlFornitore)
-                forniname.SetBinding(Label.TextProperty, "Item.IdCliente", converter: new FornitoreConverter());
+                forniname.SetBinding(Label.TextProperty, "Item.IdFornitore", converter: new FornitoreConverter());
             else
-                forniname.SetBinding(Label.TextProperty, "Item.IdCliente", converter: new ClienteConverter());
+                forniname.SetBinding(Label.TextProperty, "Item.IdFornitore", converter: new ClienteConverter());
         }
 
         async void Imballo_Clicked(object sender, EventArgs e)

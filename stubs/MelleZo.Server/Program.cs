@@ -80,7 +80,7 @@ namespace MelleZo.Server
                     case "LISTUIDLAST":
                         return new Answer(Gzip(Json(store.ListUid(pu, ">"))), null);
                     default:
-                        return new Answer(null, "True");
+                        throw new BadRequestException("Unknown special command " + cmd);
                 }
             }));
             app.MapPost("SAVE", ctx => Run(ctx, "Save", body => new Answer(Json(store.Save(UnitOf(body, "pu"))), null)));

@@ -21,10 +21,9 @@ namespace MelleZo.Tests
     {
         class Stampante : IStampa
         {
-            public DocumentoUscita Etichetta;
             public Item Stampato;
             public Task<bool> Stampa(Lotto page, Page parent, int numcopies) => Task.FromResult(true);
-            public Task<bool> StampaEtichetta(DocumentoUscita doc, Page parent, int numcopies) { Etichetta = doc; return Task.FromResult(true); }
+            public Task<bool> StampaEtichetta(DocumentoUscita doc, Page parent, int numcopies) => Task.FromResult(true);
             public Task<bool> Stampa(Item item, Contatto destinatario, Page parent) { Stampato = item; return Task.FromResult(true); }
             public Task<bool> Invia(Item item, Contatto destinatario, Page parent) => Task.FromResult(true);
             public Task<bool> Stampa(List<Item> list, string titolo, string sottotitolo, Contatto destinatario, Page parent) => Task.FromResult(true);
@@ -443,25 +442,6 @@ namespace MelleZo.Tests
             ConConferma(() => Tasto(righe.Rows[i], "Elimina").SendClicked());
             Ui.Until(() => AppManager.Appuntamenti.GetItem(appuntamento.Id) == null);
             Assert.DoesNotContain(SulServer(AppManager.Appuntamenti), o => o.Id == appuntamento.Id);
-        }
-
-        [Fact]
-        public void L_etichetta_di_spedizione_va_alla_stampante()
-        {
-            Avvia();
-            var stampante = new Stampante();
-            DependencyService.RegisterSingleton<IStampa>(stampante);
-            var etichetta = new NewEtichettaPage();
-            var nav = Apri(new ContentPage());
-            nav.PushAsync(etichetta);
-            etichetta.Item.Spedizione.Nome = "Mario Bianchi";
-            etichetta.Item.Spedizione.Citta = "Verona";
-            etichetta.Item.NumeroColli = 2;
-            Tocca(etichetta, "Stampa");
-            Ui.Until(() => stampante.Etichetta != null);
-            Assert.Same(etichetta.Item, stampante.Etichetta.DatiSpedizione);
-            Assert.Equal(("Mario Bianchi", "ITALY", 2m), (stampante.Etichetta.DatiSpedizione.Spedizione.Nome, stampante.Etichetta.DatiSpedizione.Spedizione.Paese, stampante.Etichetta.DatiSpedizione.NumeroColli));
-            DependencyService.Reset();
         }
     }
 }

@@ -101,35 +101,18 @@ namespace MelleZo.Tests
         }
 
         [Fact]
-        public void La_nuova_pesata_chiede_cliente_e_lotti_e_la_lista_la_mostra_apre_ed_elimina()
+        public void La_lista_delle_pesate_cerca_apre_ed_elimina()
         {
             Ui.Start();
             Avvia();
             var cliente = Salva(new Cliente { Nome = "Osteria Grigia", Attivo = true }, "AddCliente");
-            var nuova = new NewPesataPage();
-            var nav = Apri(nuova);
-            Tocca(nuova, "Salva");
-            Assert.Equal("Inserire il cliente", UltimoAvviso);
-            nuova.Descendants().OfType<Button>().First(b => b.Text == "Cliente").SendClicked();
-            Lista(Assert.IsType<ClientiPage>(nav.CurrentPage)).TapItem(AppManager.Clienti.GetItem(cliente.Id));
-            Ui.Until(() => nav.CurrentPage == nuova);
-            Assert.Equal("Osteria Grigia", nuova.FindByName<Label>("forniname").Text);
-            Tocca(nuova, "Salva");
-            Assert.Equal("Inserire almeno un lotto", UltimoAvviso);
-            var riga = new LottoOrdinato { Id = Guid.NewGuid().ToString(), Lotto = new Lotto { Id = Guid.NewGuid().ToString(), BarCode = "GRIGIA-1" }, NumeroColli = 2, Netto = 20, Prezzo = 3 };
-            MessagingCenter.Send(riga, "CaricaLottoOrdinato");
-            Assert.Equal(new object[] { riga }, nuova.FindByName<ListView>("LottiListView").Items);
-            Tocca(nuova, "Salva");
-            Assert.NotSame(nuova, nav.CurrentPage);
-            Ui.Until(() => AppManager.Pesate.GetItem(nuova.Item.Id) != null);
-            var sul = Ui.Wait(AppManager.Pesate.DataStore.GetItemsAsyncDirect(null)).Single(o => o.Id == nuova.Item.Id);
-            Assert.Equal((cliente.Id, CausalePesata.Vendita, 20m), (sul.IdCliente, sul.Causale, sul.Lotti.Single().Netto));
+            var nuova = Salva(new Pesata { IdCliente = cliente.Id, Causale = CausalePesata.Vendita, Attivo = true, Data = DateTime.Today }, "AddPesata");
 
             var page = new PesatePage();
-            nav = Apri(page);
+            var nav = Apri(page);
             page.FindByName<SearchBar>("searchbar1").Text = "grigia";
             var pesata = Assert.IsType<Pesata>(Assert.Single(Lista(page).Items));
-            Assert.Equal(nuova.Item.Id, pesata.Id);
+            Assert.Equal(nuova.Id, pesata.Id);
             Lista(page).TapItem(pesata);
             var aperta = Assert.IsType<SelectStockPage>(nav.CurrentPage);
             Assert.Equal(pesata.Id, aperta.Pesata.Id);

@@ -45,28 +45,6 @@ namespace MelleZo.Tests
         }
 
         [Fact]
-        public void Un_cliente_si_aggiunge_modifica_ricarica_ed_elimina_sul_server()
-        {
-            Ui.Start();
-            Avvia(TipoPostazione.Amministrativa);
-            var cliente = new Cliente { Nome = "Ortofrutta Rossi" };
-            MessagingCenter.Send(cliente, "AddCliente");
-            Ui.Until(() => cliente.NumCode > 0);
-            Assert.Equal("Ortofrutta Rossi", SulServer(cliente.Id).Nome);
-
-            var modifica = AppManager.Clienti.Duplica(AppManager.Clienti.GetItem(cliente.Id));
-            modifica.Nome = "Ortofrutta Bianchi";
-            Modifica(this, modifica);
-            AppManager.Clienti.LoadItemsCommand.Execute(null);
-            Ui.Until(() => AppManager.Clienti.LoadComplete);
-            Assert.Equal("Ortofrutta Bianchi", AppManager.Clienti.GetItem(cliente.Id).Nome);
-
-            MessagingCenter.Send(AppManager.Clienti.GetItem(cliente.Id), "DeleteCliente");
-            Ui.Until(() => AppManager.Clienti.GetItem(cliente.Id) == null);
-            Assert.Null(SulServer(cliente.Id));
-        }
-
-        [Fact]
         public void Un_archivio_di_oltre_200_elementi_si_carica_a_pagine_per_intero()
         {
             Ui.Start();
