@@ -184,6 +184,11 @@ namespace MelleZo.Tests
             var letto = SulServer(ddt.Item.Id);
             Assert.Equal((fornitore.Id, 2m, "CASSA10", 214.1m), (letto.Fornitore.Id, letto.Lotti.Single().Costo, letto.Imballi.Single().CodiceImballo, letto.Totale));
 
+            // l'arrivo registrato nel DDT ne porta il riferimento e non si offre più
+            Ui.Until(() => AppManager.Arrivi.GetItem(arrivo.Id).IdDocumento == ddt.Item.Id);
+            Assert.EndsWith($"Documento: Acquisto n° {ddt.Item.NumeroDocumento} del {ddt.Item.Data:d}", AppManager.Arrivi.GetItem(arrivo.Id).Description);
+            Assert.DoesNotContain(AppManager.Arrivi.GetArriviNonRegistrati(), o => o.Id == arrivo.Id);
+
             // fattura differita: il DDT si sceglie tra quelli non registrati, i pagamenti seguono il totale
             var fattura = Mostra(nav, new NewDocIngressoTabbedPage(CausaleDocumentoIngresso.FatturaDifferitaAcquisto));
             Bottone(fattura.Children[0], "DDT").SendClicked();
