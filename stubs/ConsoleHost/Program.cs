@@ -52,6 +52,8 @@ namespace MelleZo.ConsoleHost
         static int Main(string[] args)
         {
             Console.OutputEncoding = Encoding.UTF8;
+            // the device the program was written for is Italian: numbers and dates are typed and shown as there
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("it-IT");
             bool phone = string.Equals(Environment.GetEnvironmentVariable("MELLEZO_IDIOM"), "Phone", StringComparison.OrdinalIgnoreCase);
             Device.Idiom = phone ? TargetIdiom.Phone : TargetIdiom.Desktop;
             Device.RuntimePlatform = phone ? Device.Android : Device.UWP;

@@ -169,7 +169,7 @@ namespace MelleZo.Tests
             Assert.Equal((10, 100m), (lotto.Colli, lotto.QuantoDisponibile));
         }
 
-        [Fact]
+        [Fact, Italiano]
         public void La_pesata_trova_il_lotto_scansionato_e_lo_scarica_dal_magazzino()
         {
             Ui.Start();
@@ -200,11 +200,11 @@ namespace MelleZo.Tests
             Assert.Equal((lotto.Id, 2m), (page.Item.Lotto.Id, page.Prezzo));
             Assert.Equal("CASSA", Campo(page, "entry_imballo").Text);
 
-            Campo(page, "pesata_entry").Text = "35";
-            Campo(page, "colli_entry").Text = "5";
+            Campo(page, "pesata_entry").Text = "10.5";
+            Campo(page, "colli_entry").Text = "1";
             Bottone(page, "Aggiungi").SendClicked();
             var riga = Assert.Single(page.Pesata.Lotti);
-            Assert.Equal((lotto.Id, 5m, 30m, 2m), (riga.IdLotto, riga.NumeroColli, riga.Netto, riga.Prezzo));
+            Assert.Equal((lotto.Id, 1m, 9.5m, 2m), (riga.IdLotto, riga.NumeroColli, riga.Netto, riga.Prezzo));
             Voce(page, "Salva");
             Ui.Until(() => nav.CurrentPage != page);
 
@@ -212,7 +212,7 @@ namespace MelleZo.Tests
             Assert.Equal(cliente.Id, SulServer(AppManager.Pesate).Single(o => o.Id == page.Pesata.Id).IdCliente);
             Ui.Until(() => SulServer(AppManager.Magazzino).Single(o => o.Lotto.Id == lotto.Id).Scarichi.Count == 1);
             var scarico = SulServer(AppManager.Magazzino).Single(o => o.Lotto.Id == lotto.Id).Scarichi.Single();
-            Assert.Equal((page.Pesata.Id, cliente.Id, 30m, 5m), (scarico.IdPesata, scarico.IdCliente, scarico.PesoNetto, scarico.Pezzi));
+            Assert.Equal((page.Pesata.Id, cliente.Id, 9.5m, 1m), (scarico.IdPesata, scarico.IdCliente, scarico.PesoNetto, scarico.Pezzi));
         }
 
         [Fact]

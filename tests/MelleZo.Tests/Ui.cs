@@ -1,8 +1,11 @@
 using System;
+using System.Globalization;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms.Internals;
 using Xunit;
+using Xunit.Sdk;
 
 namespace MelleZo.Tests
 {
@@ -25,5 +28,19 @@ namespace MelleZo.Tests
             Until(() => task.IsCompleted);
             return task.GetAwaiter().GetResult();
         }
+    }
+
+    // The test runs as on the Italian device the program was written for, as the console host does: numbers typed and shown as there
+    sealed class ItalianoAttribute : BeforeAfterTestAttribute
+    {
+        CultureInfo _cultura;
+
+        public override void Before(MethodInfo metodo)
+        {
+            _cultura = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("it-IT");
+        }
+
+        public override void After(MethodInfo metodo) => CultureInfo.CurrentCulture = _cultura;
     }
 }
