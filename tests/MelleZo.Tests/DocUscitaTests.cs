@@ -63,13 +63,13 @@ namespace MelleZo.Tests
             return Aggiungi(AppManager.Clienti, cliente);
         }
 
-        [Fact]
+        [Fact, Italiano]
         public void Il_documento_di_vendita_si_numera_prende_pesate_imballi_pagamenti_e_spedizione_si_salva_e_si_elimina()
         {
             Ui.Start();
             Avvia();
             int anno = DateTime.Today.Year;
-            Aggiungi(AppManager.DDTUscita, new DocumentoUscita { Causale = CausaleDocumentoUscita.DDT, Numero = 7000, Data = new DateTime(anno, 1, 2), Cliente = new Cliente { Nome = "Altro" } });
+            var aperto = Aggiungi(AppManager.DDTUscita, new DocumentoUscita { Causale = CausaleDocumentoUscita.DDT, Numero = 7000, Data = new DateTime(anno, 1, 2), Cliente = new Cliente { Nome = "Altro" }, Nuovo = false });
             Aggiungi(AppManager.DDTUscita, new DocumentoUscita { Causale = CausaleDocumentoUscita.DDT, Numero = 8000, Data = new DateTime(anno - 1, 6, 1), Cliente = new Cliente { Nome = "Altro" } });
             Aggiungi(AppManager.DDTUscita, new DocumentoUscita { Causale = CausaleDocumentoUscita.Fattura, Numero = 9000, Data = new DateTime(anno, 1, 3), Cliente = new Cliente { Nome = "Altro" } });
             var cliente = NuovoCliente("Frutta Rossi");
@@ -79,6 +79,8 @@ namespace MelleZo.Tests
             var lotto = new Lotto { Id = Guid.NewGuid().ToString(), BarCode = "L0001", CodiceArticolo = "MEL", DescArticolo = "Mele", CodiceIVA = iva10, IdImballo = cassa.Id, Colli = 10, QuantoDisponibile = 100, Costo = 1 };
             var pesata = new Pesata { IdCliente = cliente.Id, Causale = CausalePesata.Vendita, Attivo = true, Data = DateTime.Today };
             pesata.Lotti.Add(new LottoOrdinato { Id = Guid.NewGuid().ToString(), Lotto = lotto, Netto = 100, NumeroColli = 10, Prezzo = 2 });
+            var lotto2 = new Lotto { Id = Guid.NewGuid().ToString(), BarCode = "L0003", CodiceArticolo = "PER", DescArticolo = "Pere", CodiceIVA = iva10, IdImballo = cassa.Id, Colli = 5, QuantoDisponibile = 50, Costo = 1 };
+            pesata.Lotti.Add(new LottoOrdinato { Id = Guid.NewGuid().ToString(), Lotto = lotto2, Netto = 50, NumeroColli = 5, Prezzo = 1 });
             Aggiungi(AppManager.Pesate, pesata);
             var contanti = Aggiungi(AppManager.TerminiPagamento, new TerminiPagamento { Codice = "contanti-f", Immediato = new AtomPagamento { Day = 0, ImportoPercentuale = 100 } });
             var vettore = Aggiungi(AppManager.Vettori, new Vettore { Nome = "Trasporti Veloci", Attivo = true });
@@ -92,6 +94,12 @@ namespace MelleZo.Tests
             Vista<Picker>(generale, p => p.Title == "Causale").SendSelect((int)CausaleDocumentoUscita.Fattura);
             Assert.Equal(9001, doc.Numero);
 
+            // un documento aperto tiene il suo numero; cambiata la causale, prende il successivo di quella
+            var esistente = (NewDocUscitaPage)new NewDocUscitaTabbedPage(AppManager.DDTUscita.Duplica(aperto)).Children[0];
+            Assert.Equal(7000, esistente.Item.Numero);
+            Vista<Picker>(esistente, p => p.Title == "Causale").SendSelect((int)CausaleDocumentoUscita.Fattura);
+            Assert.Equal(9001, esistente.Item.Numero);
+
             // le pesate del cliente danno cliente, righe e imballi
             Tasto(generale, "Pesate").SendClicked();
             var scelta = Assert.IsType<SelectPesatePage>(nav.CurrentPage);
@@ -102,14 +110,20 @@ namespace MelleZo.Tests
             Tocca(scelta, "Seleziona");
             Assert.Same(tab, nav.CurrentPage);
             Assert.Equal(cliente.Id, doc.Cliente.Id);
-            Assert.Equal(new[] { 100m }, doc.LottiOrdinati.Select(o => o.Netto));
-            Assert.Equal((200m, 20m, 10m, 230m), (doc.Imponibile, doc.IVA, doc.Cauzione, doc.Totale));
+            Assert.Equal("Frutta Rossi", generale.FindByName<Entry>("entry_fornitore").Text);
+            Assert.Equal(new[] { 100m, 50m }, doc.LottiOrdinati.Select(o => o.Netto));
+            Assert.Equal((250m, 25m, 15m, 290m), (doc.Imponibile, doc.IVA, doc.Cauzione, doc.Totale));
+
+            // la scheda degli imballi mostra gli imballi e i totali di entrambi i lotti
+            var imballi = Assert.IsType<NewDocUscitaImballiPage>(tab.Children[1]);
+            tab.CurrentPage = imballi;
+            Assert.Equal("CP40 15,0", string.Join(" ", imballi.FindByName<ListView>("ImbListView").Rows.Select(r => string.Join(" ", r.Descendants().OfType<Label>().Take(2).Select(l => l.Text)))));
+            Assert.Equal(new[] { "15,0", "15,0", "250,00", "25,00", "290,00" }, ((StackLayout)imballi.Content).Children.OfType<Label>().Select(l => l.Text));
 
             // il prezzo di riga e la causale dell'imballo cambiano i totali
             Vista<Stepper>(generale.FindByName<ListView>("LottiListView").Rows[0], s => true).SendIncrement();
-            var imballi = Assert.IsType<NewDocUscitaImballiPage>(tab.Children[1]);
             Vista<Picker>(imballi.FindByName<ListView>("ImbListView").Rows[0], p => true).SendSelect((int)CausaleImballaggio.Venduto);
-            Assert.Equal((206m, 21.2m, 0m, 227.2m), (doc.Imponibile, doc.IVA, doc.Cauzione, doc.Totale));
+            Assert.Equal((258.5m, 26.75m, 0m, 285.25m), (doc.Imponibile, doc.IVA, doc.Cauzione, doc.Totale));
 
             // pagamento in contanti, saldato
             var pagamenti = Assert.IsType<NewDocUscitaPagamentiPage>(tab.Children[2]);
@@ -118,7 +132,7 @@ namespace MelleZo.Tests
             Assert.Same(tab, nav.CurrentPage);
             var rate = pagamenti.FindByName<ListView>("PagamentiListView");
             Vista<Switch>(rate.Rows[0], s => true).SendToggle();
-            Assert.Equal(227.2m, doc.Pagamenti.Immediato.Importo);
+            Assert.Equal(285.25m, doc.Pagamenti.Immediato.Importo);
 
             // spedizione con vettore all'indirizzo del cliente
             var spedizione = Assert.IsType<NewDocUscitaSpedizionePage>(tab.Children[3]);
@@ -136,8 +150,8 @@ namespace MelleZo.Tests
             Ui.Until(() => AppManager.DDTUscita.GetItem(doc.Id) != null);
             var salvato = SulServer().Single(o => o.Id == doc.Id);
             Assert.Equal((CausaleDocumentoUscita.Fattura, 9001, cliente.Id), (salvato.Causale, salvato.Numero, salvato.Cliente.Id));
-            Assert.Equal((206m, 21.2m, 227.2m), (salvato.Imponibile, salvato.IVA, salvato.Totale));
-            Assert.Equal(227.2m, salvato.Pagamenti.Immediato.Importo);
+            Assert.Equal((258.5m, 26.75m, 285.25m), (salvato.Imponibile, salvato.IVA, salvato.Totale));
+            Assert.Equal(285.25m, salvato.Pagamenti.Immediato.Importo);
             Assert.Equal((Trasporto.Vettore, vettore.Id, "Via Roma 1"), (salvato.DatiSpedizione.Trasporto, salvato.DatiSpedizione.Vettore.Id, salvato.DatiSpedizione.Spedizione.Indirizzo));
 
             AppManager.DDTUscita.EliminaDocumento(AppManager.DDTUscita.GetItem(doc.Id));

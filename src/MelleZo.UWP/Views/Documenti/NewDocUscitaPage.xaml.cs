@@ -44,7 +44,7 @@ namespace MelleZo.Views
             BindingContext = this;
             this.AddCommonToolbar();
             Title = "Generale";
-            recalcnumber = false;
+            recalcnumber = true;
         }
 
         public bool IsResoSelectable

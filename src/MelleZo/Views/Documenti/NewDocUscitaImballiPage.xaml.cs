@@ -45,6 +45,11 @@ namespace MelleZo.Views
             this.AddCommonToolbar();
             ImbListView.ItemsSource = item.ImballiResi;
         }
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            OnPropertyChanged("Item");
+        }
         private void PreparaPesate()
         {
             if (Item.Causale == CausaleDocumentoUscita.FatturaDifferita) return;
