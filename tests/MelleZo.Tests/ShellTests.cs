@@ -94,12 +94,18 @@ namespace MelleZo.Tests
             var shell = Avvia<CruscottoMobilePage>(TargetIdiom.Phone);
             var cruscotto = Assert.IsType<CruscottoMobilePageDetail>(((NavigationPage)shell.Detail).CurrentPage);
             Ui.Until(() => cruscotto.FindByName<Label>("titolo").Text?.StartsWith("Caricamento completato") == true);
-            var lotto = new Lotto { Id = Guid.NewGuid().ToString(), BarCode = "CRU-" + Guid.NewGuid().ToString("N").Substring(0, 6), CodiceArticolo = "KIWI", QuantoDisponibile = 30, Colli = 3, DataCreazione = DateTime.Today, Attivo = true };
+            var lotto = new Lotto { Id = Guid.NewGuid().ToString(), BarCode = "CRU-" + Guid.NewGuid().ToString("N").Substring(0, 6), CodiceArticolo = "KIWI", DescArticolo = "Kiwi", QuantoDisponibile = 30, Colli = 3, DataCreazione = DateTime.Today, Attivo = true };
             MessagingCenter.Send(lotto, "AddLotto");
             Ui.Until(() => AppManager.Magazzino.Items.Any(o => o.Lotto.Id == lotto.Id));
 
             cruscotto.FindByName<Entry>("entry_barcode").Text = lotto.BarCode;
             Assert.Equal(lotto.Id, cruscotto.Item.Lotto.Id);
+            Assert.Equal("KIWI - Kiwi", cruscotto.FindByName<Label>("dettaglio0").Text);
+
+            // i colli scritti sul cruscotto si salvano con "Fatto"
+            cruscotto.FindByName<Entry>("colli_entry").Text = "2";
+            cruscotto.FindByName<Button>("tastone").SendClicked();
+            Ui.Until(() => Ui.Wait(AppManager.Magazzino.DataStore.GetItemsAsyncDirect(null)).Single(o => o.IdLotto == lotto.Id).Rilevato == 2);
 
             var righe = cruscotto.FindByName<ListView>("ItemsListView");
             righe.TapItem(righe.Items.Cast<Item>().First(o => o.Text == "Clienti"));
