@@ -294,7 +294,7 @@ namespace MelleZo.Tests
             Voce(page, "Salva");
             Assert.Equal("Inserire l'imballo", UltimoAvviso);
 
-            Campo(page, "entry_imballo").Text = "cauz";
+            Campo(page, "entry_imballo").Text = "CAUZ";
             page.Descendants().OfType<Picker>().First().SelectedIndex = (int)CausaleImballaggio.Acquisto;
             Campo(page, "colli_entry").Text = "3";
             Campo(page, "entry_prezzo").Text = "2";
