@@ -151,7 +151,7 @@ namespace MelleZo.Tests
             Ui.Start();
             Avvia();
             var file = Path.Combine(Path.GetTempPath(), "conti-" + Guid.NewGuid().ToString("N") + ".csv");
-            File.WriteAllLines(file, new[] { "Codice;Descrizione;Coordinate", "IMP1;Cassa negozio;", "IMP2;Banca importata;IT02L1234512345123456789012" });
+            File.WriteAllLines(file, new[] { "Codice;Descrizione;SaldoIniziale", "IMP0;Cassa errata;abc" });
             try
             {
                 var page = new ContiPage(false);
@@ -159,6 +159,10 @@ namespace MelleZo.Tests
                 Tocca(page, "Importa");
                 var importer = Assert.IsType<ImporterPage>(nav.CurrentPage);
                 importer.FindByName<Entry>("percorso").Text = file;
+                Vista<Button>(importer, b => b.Text == "Importa").SendClicked();
+                Assert.Equal("Riga 2: valore non valido per SaldoIniziale (abc)", Dialogs.Log.Last().Message);
+
+                File.WriteAllLines(file, new[] { "Codice;Descrizione;Coordinate", "IMP1;Cassa negozio;", "IMP2;Banca importata;IT02L1234512345123456789012" });
                 Vista<Button>(importer, b => b.Text == "Importa").SendClicked();
 
                 Ui.Until(() => SulServer(AppManager.Conti).Count(o => o.Codice == "IMP1" || o.Codice == "IMP2") == 2);

@@ -1,5 +1,6 @@
 using MelleZo.ViewModels;
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -45,7 +46,7 @@ namespace MelleZo.Views
             var righe = File.ReadAllLines(percorso.Text).Where(r => r.Trim().Length > 0).ToList();
             char sep = righe.Count > 0 && righe[0].Contains(";") ? ';' : ',';
             var colonne = righe.Count > 0 ? righe[0].Split(sep).Select(c => itemType.GetProperty(c.Trim())).ToArray() : new System.Reflection.PropertyInfo[0];
-            int importate = 0;
+            var items = new List<Item>();
             foreach (var riga in righe.Skip(1))
             {
                 var item = (Item)Activator.CreateInstance(itemType);
@@ -53,11 +54,20 @@ namespace MelleZo.Views
                 var valori = riga.Split(sep);
                 for (int i = 0; i < colonne.Length && i < valori.Length; i++)
                     if (colonne[i] != null && colonne[i].CanWrite && valori[i].Trim().Length > 0)
-                        colonne[i].SetValue(item, Converti(valori[i].Trim(), colonne[i].PropertyType));
-                send.Invoke(null, new object[] { item, messaggio });
-                importate++;
+                        try
+                        {
+                            colonne[i].SetValue(item, Converti(valori[i].Trim(), colonne[i].PropertyType));
+                        }
+                        catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException || ex is ArgumentException)
+                        {
+                            await DisplayAlert("Importa", $"Riga {items.Count + 2}: valore non valido per {colonne[i].Name} ({valori[i].Trim()})", "OK");
+                            return;
+                        }
+                items.Add(item);
             }
-            await DisplayAlert("Importa", importate + " righe importate", "OK");
+            foreach (var item in items)
+                send.Invoke(null, new object[] { item, messaggio });
+            await DisplayAlert("Importa", items.Count + " righe importate", "OK");
             await Navigation.PopAsync();
         }
 
