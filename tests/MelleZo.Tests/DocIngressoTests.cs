@@ -145,6 +145,7 @@ namespace MelleZo.Tests
 
             // DDT: fornitore e lotti dall'arrivo scelto
             var ddt = Mostra(nav, new NewDocIngressoTabbedPage(CausaleDocumentoIngresso.DDTAcquisto));
+            var ddtDoc = ((NewDocIngressoPage)ddt.Children[0]).Item;
             Assert.Equal(new[] { "Generale", "Imballi", "Pagamenti" }, ddt.Children.Select(c => c.Title));
             var generale = (NewDocIngressoPage)ddt.Children[0];
             Bottone(generale, "Arrivi").SendClicked();
@@ -154,17 +155,17 @@ namespace MelleZo.Tests
             Scegli(listaArrivi, o => (o as SelectArrivi)?.Arrivo.Id == arrivo.Id);
             Tocca(arrivi, "Seleziona");
             Ui.Until(() => nav.CurrentPage == ddt);
-            Assert.Equal(fornitore.Id, ddt.Item.Fornitore.Id);
-            Assert.Equal(new[] { lotto.BarCode }, ddt.Item.Lotti.Select(l => l.BarCode));
+            Assert.Equal(fornitore.Id, ddtDoc.Fornitore.Id);
+            Assert.Equal(new[] { lotto.BarCode }, ddtDoc.Lotti.Select(l => l.BarCode));
 
             // il costo del lotto si corregge nella sua scheda
             var lotti = generale.FindByName<ListView>("LottiListView");
-            lotti.TapItem(ddt.Item.Lotti[0]);
+            lotti.TapItem(ddtDoc.Lotti[0]);
             var scheda = Assert.IsType<NewLotto>(nav.CurrentPage);
             Campo(scheda, "Costo").Text = "2";
             Tocca(scheda, "Assegna");
             Ui.Until(() => nav.CurrentPage == ddt);
-            Assert.Equal((200m, 8m), (ddt.Item.Imponibile, ddt.Item.IVA));
+            Assert.Equal((200m, 8m), (ddtDoc.Imponibile, ddtDoc.IVA));
 
             // imballi acquistati
             var imballi = (NewDocIngressoImballiPage)ddt.Children[1];
@@ -176,45 +177,46 @@ namespace MelleZo.Tests
             Campo(riga, "Colli").Text = "10";
             Campo(riga, "Prezzo").Text = "0.5";
             Tocca(riga, "Salva");
-            Ui.Until(() => nav.CurrentPage == ddt && ddt.Item.Imballi.Count == 1);
-            Assert.Equal((205m, 9.1m, 214.1m), (ddt.Item.Imponibile, ddt.Item.IVA, ddt.Item.Totale));
+            Ui.Until(() => nav.CurrentPage == ddt && ddtDoc.Imballi.Count == 1);
+            Assert.Equal((205m, 9.1m, 214.1m), (ddtDoc.Imponibile, ddtDoc.IVA, ddtDoc.Totale));
 
             Tocca(imballi, "Salva");
-            Ui.Until(() => nav.CurrentPage != ddt && SulServer(ddt.Item.Id) != null);
-            var letto = SulServer(ddt.Item.Id);
+            Ui.Until(() => nav.CurrentPage != ddt && SulServer(ddtDoc.Id) != null);
+            var letto = SulServer(ddtDoc.Id);
             Assert.Equal((fornitore.Id, 2m, "CASSA10", 214.1m), (letto.Fornitore.Id, letto.Lotti.Single().Costo, letto.Imballi.Single().CodiceImballo, letto.Totale));
 
             // l'arrivo registrato nel DDT ne porta il riferimento e non si offre più
-            Ui.Until(() => AppManager.Arrivi.GetItem(arrivo.Id).IdDocumento == ddt.Item.Id);
-            Assert.EndsWith($"Documento: Acquisto n° {ddt.Item.NumeroDocumento} del {ddt.Item.Data:d}", AppManager.Arrivi.GetItem(arrivo.Id).Description);
+            Ui.Until(() => AppManager.Arrivi.GetItem(arrivo.Id).IdDocumento == ddtDoc.Id);
+            Assert.EndsWith($"Documento: Acquisto n° {ddtDoc.NumeroDocumento} del {ddtDoc.Data:d}", AppManager.Arrivi.GetItem(arrivo.Id).Description);
             Assert.DoesNotContain(AppManager.Arrivi.GetArriviNonRegistrati(), o => o.Id == arrivo.Id);
 
             // fattura differita: il DDT si sceglie tra quelli non registrati, i pagamenti seguono il totale
             var fattura = Mostra(nav, new NewDocIngressoTabbedPage(CausaleDocumentoIngresso.FatturaDifferitaAcquisto));
+            var fatturaDoc = ((NewDocIngressoPage)fattura.Children[0]).Item;
             Bottone(fattura.Children[0], "DDT").SendClicked();
             var scelta = Assert.IsType<SelectDDTPage>(nav.CurrentPage);
             var listaDDT = scelta.FindByName<ListView>("ItemsListView");
-            Ui.Until(() => Righe(listaDDT).Any(c => (c.BindingContext as SelectDDT)?.Documento.Id == ddt.Item.Id));
-            Scegli(listaDDT, o => (o as SelectDDT)?.Documento.Id == ddt.Item.Id);
+            Ui.Until(() => Righe(listaDDT).Any(c => (c.BindingContext as SelectDDT)?.Documento.Id == ddtDoc.Id));
+            Scegli(listaDDT, o => (o as SelectDDT)?.Documento.Id == ddtDoc.Id);
             Tocca(scelta, "Seleziona");
             Ui.Until(() => nav.CurrentPage == fattura);
-            Assert.Equal(new[] { ddt.Item.Id }, fattura.Item.Riferiti);
-            Assert.Equal((fornitore.Id, 214.1m), (fattura.Item.Fornitore.Id, fattura.Item.Totale));
+            Assert.Equal(new[] { ddtDoc.Id }, fatturaDoc.Riferiti);
+            Assert.Equal((fornitore.Id, 214.1m), (fatturaDoc.Fornitore.Id, fatturaDoc.Totale));
 
             var pagamenti = (NewDocIngressoPagamentiPage)fattura.Children[2];
             fattura.CurrentPage = pagamenti;
             Assert.Equal("contanti", pagamenti.FindByName<Entry>("entry_pagamenti").Text);
             Tocca(pagamenti, "Allinea");
-            Assert.Equal(214.1m, fattura.Item.Pagamenti.AtomPagamenti.Single().ImportoDovuto);
+            Assert.Equal(214.1m, fatturaDoc.Pagamenti.AtomPagamenti.Single().ImportoDovuto);
             Tocca(pagamenti, "Salva");
-            Ui.Until(() => nav.CurrentPage != fattura && SulServer(fattura.Item.Id) != null);
-            var registrata = SulServer(fattura.Item.Id);
-            Assert.Equal(new[] { ddt.Item.Id }, registrata.Riferiti);
+            Ui.Until(() => nav.CurrentPage != fattura && SulServer(fatturaDoc.Id) != null);
+            var registrata = SulServer(fatturaDoc.Id);
+            Assert.Equal(new[] { ddtDoc.Id }, registrata.Riferiti);
             Assert.Equal(214.1m, registrata.Pagamenti.AtomPagamenti.Single().ImportoDovuto);
 
             // il DDT registrato non si offre più
             scelta = Mostra(nav, new SelectDDTPage(new List<string>(), CausaleDocumentoIngresso.DDTAcquisto));
-            Assert.DoesNotContain(Righe(scelta.FindByName<ListView>("ItemsListView")), c => (c.BindingContext as SelectDDT)?.Documento.Id == ddt.Item.Id);
+            Assert.DoesNotContain(Righe(scelta.FindByName<ListView>("ItemsListView")), c => (c.BindingContext as SelectDDT)?.Documento.Id == ddtDoc.Id);
         }
 
         [Fact]
@@ -228,6 +230,7 @@ namespace MelleZo.Tests
             var nav = Apri();
 
             var ddt = Mostra(nav, new NewDocIngressoTabbedPage(CausaleDocumentoIngresso.DDTAcquisto));
+            var ddtDoc = ((NewDocIngressoPage)ddt.Children[0]).Item;
             Tocca(ddt.Children[0], "Salva");
             Assert.Equal("Inserire il fornitore", UltimoAvviso);
             Assert.Same(ddt, nav.CurrentPage);

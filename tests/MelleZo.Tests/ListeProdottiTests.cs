@@ -234,11 +234,12 @@ namespace MelleZo.Tests
             Assert.Equal(new object[] { ddt }, Lista(page).Items);
             Lista(page).TapItem(ddt);
             var aperto = Assert.IsType<NewDocIngressoTabbedPage>(nav.CurrentPage);
-            Assert.Equal(ddt.Id, aperto.Item.Id);
-            Assert.NotSame(ddt, aperto.Item);
+            var apertoDoc = ((NewDocIngressoPage)aperto.Children[0]).Item;
+            Assert.Equal(ddt.Id, apertoDoc.Id);
+            Assert.NotSame(ddt, apertoDoc);
             Ui.Wait(nav.PopAsync());
             Tocca(page, "Aggiungi");
-            Assert.Equal(CausaleDocumentoIngresso.DDTAcquisto, Assert.IsType<NewDocIngressoTabbedPage>(nav.CurrentPage).Item.Causale);
+            Assert.Equal(CausaleDocumentoIngresso.DDTAcquisto, ((NewDocIngressoPage)Assert.IsType<NewDocIngressoTabbedPage>(nav.CurrentPage).Children[0]).Item.Causale);
             Ui.Wait(nav.PopAsync());
 
             // tutti i documenti: quello di servizi si apre nella sua pagina; in scelta si manda il documento

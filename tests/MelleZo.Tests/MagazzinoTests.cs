@@ -204,14 +204,15 @@ namespace MelleZo.Tests
             Vista<Switch>(righe.Rows[righe.Items.ToList().FindIndex(o => ((Stock)o).Lotto.Id == oggi1.Id)], s => true).SendToggle();
             scelta.ToolbarItems.Single().Activate();
             var fattura = Assert.IsType<NewDocIngressoTabbedPage>(nav.CurrentPage);
-            Assert.Equal((CausaleDocumentoIngresso.FatturaAcquisto, bianchi.Id, true), (fattura.Item.Causale, fattura.Item.Fornitore.Id, fattura.Item.LottiInterni));
-            Assert.Equal(new[] { oggi1.Id }, fattura.Item.Lotti.Select(o => o.Id));
+            var fatturaDoc = ((NewDocIngressoPage)fattura.Children[0]).Item;
+            Assert.Equal((CausaleDocumentoIngresso.FatturaAcquisto, bianchi.Id, true), (fatturaDoc.Causale, fatturaDoc.Fornitore.Id, fatturaDoc.LottiInterni));
+            Assert.Equal(new[] { oggi1.Id }, fatturaDoc.Lotti.Select(o => o.Id));
             Assert.Equal(new[] { oggi2.Id }, righe.Items.Cast<Stock>().Select(o => o.Lotto.Id));
 
             fattura.Children[0].ToolbarItems.First(t => t.Text == "Salva").Activate();
             Ui.Until(() => nav.CurrentPage == scelta);
-            Ui.Until(() => SulServer(AppManager.DDTIngresso).Any(o => o.Id == fattura.Item.Id));
-            var salvata = SulServer(AppManager.DDTIngresso).Single(o => o.Id == fattura.Item.Id);
+            Ui.Until(() => SulServer(AppManager.DDTIngresso).Any(o => o.Id == fatturaDoc.Id));
+            var salvata = SulServer(AppManager.DDTIngresso).Single(o => o.Id == fatturaDoc.Id);
             Assert.Equal((bianchi.Id, true, oggi1.Id), (salvata.Fornitore.Id, salvata.LottiInterni, salvata.Lotti.Single().Id));
         }
     }

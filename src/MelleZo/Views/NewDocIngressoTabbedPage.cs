@@ -7,8 +7,6 @@ namespace MelleZo.Views
     //Documento di acquisto: generale, imballi e pagamenti sullo stesso documento
     public class NewDocIngressoTabbedPage : TabbedPage
     {
-        public DocumentoIngresso Item { get; set; }
-
         public NewDocIngressoTabbedPage(CausaleDocumentoIngresso causale) : this(new DocumentoIngresso
         {
             Id = Guid.NewGuid().ToString(),
@@ -22,7 +20,6 @@ namespace MelleZo.Views
 
         public NewDocIngressoTabbedPage(DocumentoIngresso item)
         {
-            Item = item;
             Title = item.Nuovo ? "Nuovo documento" : item.RiferimentoString;
             Children.Add(new NewDocIngressoPage(item));
             Children.Add(new NewDocIngressoImballiPage(item));
