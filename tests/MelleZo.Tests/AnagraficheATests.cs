@@ -11,28 +11,13 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static MelleZo.Tests.Ui;
 
 namespace MelleZo.Tests
 {
     [Collection("App")]
     public class AnagraficheATests
     {
-        static NavigationPage Apri(Page page)
-        {
-            var nav = new NavigationPage(page);
-            nav.SendAppearing();
-            return nav;
-        }
-
-        static T Vista<T>(Element el, Func<T, bool> quale) where T : Element
-        {
-            return el.Descendants().OfType<T>().First(quale);
-        }
-
-        static Entry Campo(Page page, string placeholder) => Vista<Entry>(page, e => e.Placeholder == placeholder);
-
-        static void Tocca(Page page, string toolbar) => page.ToolbarItems.First(t => t.Text == toolbar).Activate();
-
         static void TastoRiga(ListView lista, string id, string testo)
         {
             int i = lista.Items.ToList().FindIndex(o => ((Item)o).Id == id);

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static MelleZo.Tests.Ui;
 
 namespace MelleZo.Tests
 {
@@ -28,33 +29,9 @@ namespace MelleZo.Tests
                 && AppManager.Arrivi.LoadComplete && AppManager.MagazzinoImballi.LoadComplete && AppManager.Saldi.LoadComplete);
         }
 
-        // la pagina sopra una radice, come la apre un menu
-        static NavigationPage Apri(Page page)
-        {
-            var nav = new NavigationPage(new ContentPage());
-            nav.SendAppearing();
-            nav.PushAsync(page);
-            return nav;
-        }
-
-        static Entry Campo(Element page, string nome)
-        {
-            return page.Descendants().OfType<Entry>().First(e => e.StyleId == nome || e.Placeholder == nome);
-        }
-
-        static Button Bottone(Element el, string testo)
-        {
-            return el.Descendants().OfType<Button>().First(b => b.Text == testo);
-        }
-
         static Button BottoneRiga(ListView lista, int riga, string testo)
         {
             return Bottone(((ViewCell)lista.Rows[riga]).View, testo);
-        }
-
-        static void Voce(Page page, string testo)
-        {
-            page.ToolbarItems.First(t => t.Text == testo).Activate();
         }
 
         static T SulServer<T>(ItemsViewModel<T> store, string id) where T : Item
@@ -84,15 +61,15 @@ namespace MelleZo.Tests
             Ui.Start();
             Avvia();
             var lista = new ImballiPage();
-            var nav = Apri(lista);
+            var nav = Apri(lista, true);
             var righe = lista.FindByName<ListView>("ItemsListView");
 
-            Voce(lista, "Aggiungi");
+            Tocca(lista, "Aggiungi");
             var editor = Assert.IsType<NewImballoPage>(nav.CurrentPage);
             Campo(editor, "Codice").Text = "cassa9";
             Campo(editor, "Descrizione").Text = "Cassa legno";
             Campo(editor, "Tara").Text = "2";
-            Voce(editor, "Salva");
+            Tocca(editor, "Salva");
             Ui.Until(() => nav.CurrentPage == lista && AppManager.Imballi.Items.Any(o => o.Codice == "CASSA9" && o.NumCode > 0));
             var imballo = AppManager.Imballi.Items.First(o => o.Codice == "CASSA9");
             Assert.Equal(2m, SulServer(AppManager.Imballi, imballo.Id).Tara);
@@ -104,11 +81,11 @@ namespace MelleZo.Tests
             editor = Assert.IsType<NewImballoPage>(nav.CurrentPage);
             Assert.NotSame(imballo, editor.Item);
             Campo(editor, "Descrizione").Text = "Cassa plastica";
-            Voce(editor, "Salva");
+            Tocca(editor, "Salva");
             Ui.Until(() => AppManager.Imballi.GetItem(imballo.Id)?.Descrizione == "Cassa plastica");
             Assert.Equal("Cassa plastica", SulServer(AppManager.Imballi, imballo.Id).Descrizione);
 
-            Voce(lista, "Aggiorna");
+            Tocca(lista, "Aggiorna");
             Ui.Until(() => AppManager.Imballi.LoadComplete);
             lista.FindByName<SearchBar>("searchbar1").Text = "";
             lista.FindByName<SearchBar>("searchbar1").Text = "cassa9";
@@ -132,17 +109,17 @@ namespace MelleZo.Tests
         {
             Ui.Start();
             Avvia();
-            var nav = Apri(new NewImballoPage());
+            var nav = Apri(new NewImballoPage(), true);
             var imballo = (NewImballoPage)nav.CurrentPage;
             Campo(imballo, "Descrizione").Text = "Senza codice";
-            Voce(imballo, "Salva");
+            Tocca(imballo, "Salva");
             Assert.Equal("Inserire il codice.", UltimoAvviso);
             Assert.Same(imballo, nav.CurrentPage);
 
             var prodotto = new NewProdottoPage();
             nav.PushAsync(prodotto);
             Campo(prodotto, "Codice").Text = "nuovo";
-            Voce(prodotto, "Salva");
+            Tocca(prodotto, "Salva");
             Assert.Equal("Inserire la descrizione", UltimoAvviso);
             Assert.Same(prodotto, nav.CurrentPage);
         }
@@ -153,18 +130,18 @@ namespace MelleZo.Tests
             Ui.Start();
             Avvia();
             var lista = new ProdottiPage();
-            var nav = Apri(lista);
-            Voce(lista, "Aggiungi");
+            var nav = Apri(lista, true);
+            Tocca(lista, "Aggiungi");
             var editor = Assert.IsType<NewProdottoPage>(nav.CurrentPage);
             Campo(editor, "Codice").Text = "mela";
             Campo(editor, "Descrizione").Text = "Mela golden";
             Campo(editor, "Giorni di scadenza").Text = "10";
-            Voce(editor, "Salva");
+            Tocca(editor, "Salva");
             Ui.Until(() => nav.CurrentPage == lista && AppManager.Prodotti.Items.Any(o => o.Codice == "MELA" && o.NumCode > 0));
             Assert.Contains(lista.FindByName<ListView>("ItemsListView").Items, o => ((Prodotto)o).Descrizione == "Mela golden");
 
             var lotto = new NewLotto();
-            nav = Apri(lotto);
+            nav = Apri(lotto, true);
             Ui.Until(() => lotto.Item.LottoCode > 0);
             Assert.Equal(lotto.Item.Codice, lotto.Item.BarCode);
             Bottone(lotto, "Articolo").SendClicked();
@@ -194,13 +171,13 @@ namespace MelleZo.Tests
             Salva(new Arrivo { IdFornitore = "forn-lotti", DataArrivo = DateTime.Today.AddDays(-3), IdLotti = { precedente.Id } }, "AddArrivo");
 
             var page = new NewLotto("forn-lotti");
-            var nav = Apri(page);
+            var nav = Apri(page, true);
             Ui.Until(() => page.Item.LottoCode > 0);
             Campo(page, "entry_articolo").Text = "pera";
             Assert.Equal(("PERA", "Abate", 1.2m, "BINS", 20m), (page.Item.CodiceArticolo, page.Item.Varieta, page.Item.Costo, page.Item.CodiceImballo, page.Item.Tara));
             Assert.Equal(page.Item.DataCreazione.AddDays(5), page.Item.DataScadenza);
 
-            Voce(page, "Assegna");
+            Tocca(page, "Assegna");
             Assert.Equal("Inserire il numero di colli", UltimoAvviso);
             Assert.Same(page, nav.CurrentPage);
 
@@ -208,7 +185,7 @@ namespace MelleZo.Tests
             MessagingCenter.Subscribe<Lotto>(this, "CaricaLotto", l => caricato = l);
             page.RefreshLotto += (s, l) => aggiornato = l;
             Campo(page, "Colli").Text = "4";
-            Voce(page, "Assegna");
+            Tocca(page, "Assegna");
             Ui.Until(() => nav.CurrentPage != page);
             MessagingCenter.Unsubscribe<Lotto>(this, "CaricaLotto");
 
@@ -227,13 +204,13 @@ namespace MelleZo.Tests
             var lotto = Salva(new Lotto { BarCode = "STOCK-77", CodiceArticolo = "PERA", Costo = 1, PrezzoConsigliato = 3, DataCreazione = DateTime.Today, DataScadenza = DateTime.Today }, "AddLotto");
 
             var page = new EditStockPage(lotto.BarCode);
-            Apri(page);
+            Apri(page, true);
             Assert.Same(lotto, page.Item);
             Campo(page, "entry_articolo").Text = "kiwi";
             Campo(page, "Costo").Text = "2";
             bool salvato = false;
             MessagingCenter.Subscribe<Lotto>(this, "PostEditLotto", l => salvato = true);
-            Voce(page, "Salva");
+            Tocca(page, "Salva");
             Ui.Until(() => salvato);
             MessagingCenter.Unsubscribe<Lotto>(this, "PostEditLotto");
 
@@ -251,15 +228,15 @@ namespace MelleZo.Tests
             NuovoImballo("CAUZ", 1, 5);
             var fornitore = new Fornitore { Id = "forn-resi", Nome = "Rossi" };
             var page = new ImballiResiPage(fornitore);
-            var nav = Apri(page);
+            var nav = Apri(page, true);
             var righe = page.FindByName<ListView>("ItemListView");
 
-            Voce(page, "Aggiungi");
+            Tocca(page, "Aggiungi");
             var editor = Assert.IsType<NewResoImballoPage>(nav.CurrentPage);
             Campo(editor, "entry_imballo").Text = "cauz";
             Campo(editor, "colli_entry").Text = "4";
             Assert.Equal(20m, editor.Item.Cauzione);
-            Voce(editor, "Salva");
+            Tocca(editor, "Salva");
             Ui.Until(() => nav.CurrentPage == page && righe.Items.Count == 1 && ((Item)righe.Items[0]).NumCode > 0);
             var reso = (ImballoReso)righe.Items[0];
             Assert.Equal(("forn-resi", "CAUZ", 4m, CausaleImballaggio.ResoConCauzione), (reso.IdFornitore, reso.CodiceImballo, reso.NumeroColli, reso.Causale));
@@ -290,8 +267,8 @@ namespace MelleZo.Tests
             Avvia();
             NuovoImballo("CAUZ", 1, 5);
             var page = new NewtImballoUsatoPage();
-            var nav = Apri(page);
-            Voce(page, "Salva");
+            var nav = Apri(page, true);
+            Tocca(page, "Salva");
             Assert.Equal("Inserire l'imballo", UltimoAvviso);
 
             Campo(page, "entry_imballo").Text = "CAUZ";
@@ -322,7 +299,7 @@ namespace MelleZo.Tests
             Salva(uscita, "AddDocUscita");
 
             var page = new SituazioneImballiPage(fornitore);
-            var nav = Apri(page);
+            var nav = Apri(page, true);
             Ui.Until(() => page.Items != null);
             var saldo = Assert.Single(page.Items);
             Assert.Equal(("PED", 10m, 4m, 6m), (saldo.Codice, saldo.Dare, saldo.Avere, saldo.Saldo));

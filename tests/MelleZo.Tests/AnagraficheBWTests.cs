@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static MelleZo.Tests.Ui;
 
 namespace MelleZo.Tests
 {
@@ -24,19 +25,6 @@ namespace MelleZo.Tests
             public Task<string> GetLocation(Page parent) => Task.FromResult("45.41,11.87");
             public Task<string> NavigaVerso(IndirizzoSpedizione indirizzo, Page parent) { Verso = indirizzo; return Task.FromResult<string>(null); }
         }
-
-        static NavigationPage Mostra(Page page)
-        {
-            var nav = new NavigationPage(page);
-            nav.SendAppearing();
-            return nav;
-        }
-
-        static Entry Campo(Page page, string placeholder) => page.Descendants().OfType<Entry>().First(e => e.Placeholder == placeholder);
-
-        static Button Bottone(Element e, string testo) => e.Descendants().OfType<Button>().First(b => b.Text == testo);
-
-        static void Tocca(Page page, string testo) => page.ToolbarItems.First(t => t.Text == testo).Activate();
 
         static Cell Riga(ListView list, string id) => list.Rows[list.Items.ToList().FindIndex(o => ((Item)o).Id == id)];
 
@@ -62,7 +50,7 @@ namespace MelleZo.Tests
             where T : Item where TEditor : Page
         {
             var lista = apri(false);
-            var nav = Mostra(lista);
+            var nav = Apri(lista);
             Ui.Until(() => store.LoadComplete);
             var list = lista.FindByName<ListView>("ItemsListView");
             var testo = "Prova " + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -175,7 +163,7 @@ namespace MelleZo.Tests
             Iva22();
             Ui.Until(() => AppManager.Servizi.LoadComplete);
             var radice = new ContentPage();
-            var nav = Mostra(radice);
+            var nav = Apri(radice);
             var editor = new NewServizioPage();
             nav.PushAsync(editor);
             Assert.Equal(AppManager.Servizi.Items.Select(o => int.TryParse(o.Codice, out int c) ? c : 0).DefaultIfEmpty(0).Max() + 1, int.Parse(editor.Item.Codice));
@@ -211,7 +199,7 @@ namespace MelleZo.Tests
             Ui.Start();
             StoreTests.Avvia(TipoPostazione.Amministrativa);
             var radice = new ContentPage();
-            var nav = Mostra(radice);
+            var nav = Apri(radice);
             var editor = new NewArticoloBWPage();
             ProdottoBW salvato = null;
             editor.Salva += (s, p) => salvato = p;
@@ -239,7 +227,7 @@ namespace MelleZo.Tests
         {
             Ui.Start();
             var radice = new ContentPage();
-            var nav = Mostra(radice);
+            var nav = Apri(radice);
             var editor = new VociPagamentoPage(true);
             VocePagamento voce = null;
             editor.Salva += (s, v) => voce = v;
@@ -271,7 +259,7 @@ namespace MelleZo.Tests
             var preventivo = new PreventivoServizi { Id = Guid.NewGuid().ToString(), Data = DateTime.Today };
             preventivo.Condizioni.Add("Validità 30 giorni");
             var radice = new ContentPage();
-            var nav = Mostra(radice);
+            var nav = Apri(radice);
             var termini = new CondizioniPage(preventivo);
             nav.PushAsync(termini);
             var testo = termini.FindByName<Editor>("condizioni_list");

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static MelleZo.Tests.Ui;
 
 namespace MelleZo.Tests
 {
@@ -21,23 +22,12 @@ namespace MelleZo.Tests
             public Task<string> NavigaVerso(IndirizzoSpedizione indirizzo, Page parent) { Navigato = indirizzo; return Task.FromResult(""); }
         }
 
-        static NavigationPage Apri(Page page)
-        {
-            var nav = new NavigationPage(page);
-            nav.SendAppearing();
-            return nav;
-        }
-
         static T Mostra<T>(NavigationPage nav, Page page) where T : Page
         {
             nav.PushAsync(page);
             Ui.Until(() => nav.CurrentPage == page);
             return (T)page;
         }
-
-        static Entry Campo(Page page, string placeholder) => page.Descendants().OfType<Entry>().First(e => e.Placeholder == placeholder);
-
-        static void Tocca(Page page, string toolbar) => page.ToolbarItems.First(t => t.Text == toolbar).Activate();
 
         static void Bottone(ListView lista, Func<object, bool> riga, string testo)
         {

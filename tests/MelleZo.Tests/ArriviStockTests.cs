@@ -11,6 +11,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
 using ZXing.Net.Mobile.Forms;
+using static MelleZo.Tests.Ui;
 
 namespace MelleZo.Tests
 {
@@ -34,20 +35,6 @@ namespace MelleZo.Tests
         // l'archivio dei lotti esauriti del magazzino
         static StoricoModelView Storico => (StoricoModelView)typeof(MagazzinoViewModel)
             .GetProperty("Storico", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppManager.Magazzino);
-
-        static NavigationPage Apri(Page page)
-        {
-            var nav = new NavigationPage(new ContentPage());
-            nav.SendAppearing();
-            nav.PushAsync(page);
-            return nav;
-        }
-
-        static Entry Campo(Element page, string nome) => page.Descendants().OfType<Entry>().First(e => e.StyleId == nome || e.Placeholder == nome);
-
-        static Button Bottone(Element el, string testo) => el.Descendants().OfType<Button>().First(b => b.Text == testo);
-
-        static void Voce(Page page, string testo) => page.ToolbarItems.First(t => t.Text == testo).Activate();
 
         static string UltimoAvviso => Dialogs.Log.Last().Message;
 
@@ -91,9 +78,9 @@ namespace MelleZo.Tests
             var fornitore = NuovoFornitore("0000501", "Agricola Neri");
             Anagrafica(AppManager.Prodotti, o => o.Codice == "ARANCIA", new Prodotto { Codice = "ARANCIA", Descrizione = "Arancia", GiorniScadenza = 10 }, "AddProdotto");
             var page = new NewArrivoPage();
-            var nav = Apri(page);
+            var nav = Apri(page, true);
 
-            Voce(page, "Salva");
+            Tocca(page, "Salva");
             Assert.Equal("Inserire il fornitore", UltimoAvviso);
             Bottone(page, "Fornitore/Cliente").SendClicked();
             var fornitori = Assert.IsType<FornitoriPage>(nav.CurrentPage);
@@ -101,7 +88,7 @@ namespace MelleZo.Tests
             Ui.Until(() => nav.CurrentPage == page);
             Assert.Equal(fornitore.Id, page.Item.IdFornitore);
             Assert.Equal("Agricola Neri", page.FindByName<Label>("forniname").Text);
-            Voce(page, "Salva");
+            Tocca(page, "Salva");
             Assert.Equal("Inserire almeno un lotto", UltimoAvviso);
 
             Bottone(page, "Crea lotto").SendClicked();
@@ -111,11 +98,11 @@ namespace MelleZo.Tests
             Campo(lotto, "Costo").Text = "1";
             Campo(lotto, "Colli").Text = "8";
             Campo(lotto, "Quantità").Text = "80";
-            Voce(lotto, "Assegna");
+            Tocca(lotto, "Assegna");
             Ui.Until(() => nav.CurrentPage == page && lotto.Item.NumCode > 0 && page.Item.NumCode > 0);
             Assert.Equal(new object[] { lotto.Item }, page.FindByName<ListView>("LottiListView").Items);
 
-            Voce(page, "Salva");
+            Tocca(page, "Salva");
             Ui.Until(() => nav.CurrentPage != page);
             Ui.Until(() => SulServer(AppManager.Magazzino).Any(o => o.Lotto.Id == lotto.Item.Id));
             var arrivo = SulServer(AppManager.Arrivi).Single(o => o.Id == page.Item.Id);
@@ -135,7 +122,7 @@ namespace MelleZo.Tests
             var cliente = NuovoCliente("0000601", "Bar Centrale");
             var lotto = LottoInMagazzino("RESO-1", "forn-reso");
             var page = new NewArrivoPage();
-            var nav = Apri(page);
+            var nav = Apri(page, true);
             page.Descendants().OfType<Picker>().First().SendSelect((int)CausaleArrivo.Reso);
             Assert.Equal(CausaleArrivo.Reso, page.Item.Causale);
 
@@ -159,7 +146,7 @@ namespace MelleZo.Tests
             var riga = Assert.IsType<Lotto>(Assert.Single(page.FindByName<ListView>("LottiListView").Items));
             Assert.NotSame(lotto, riga);
 
-            Voce(page, "Salva");
+            Tocca(page, "Salva");
             Ui.Until(() => nav.CurrentPage != page);
             Ui.Until(() => SulServer(AppManager.Arrivi).Any(o => o.Id == page.Item.Id));
             var arrivo = SulServer(AppManager.Arrivi).Single(o => o.Id == page.Item.Id);
@@ -177,8 +164,8 @@ namespace MelleZo.Tests
             var cliente = NuovoCliente("0000602", "Trattoria Sole");
             var lotto = LottoInMagazzino("SCAN-1", "forn-scan");
             var page = new SelectStockPage();
-            var nav = Apri(page);
-            Voce(page, "Salva");
+            var nav = Apri(page, true);
+            Tocca(page, "Salva");
             Assert.Equal("Inserire il cliente", UltimoAvviso);
             Campo(page, "entry_fornitore").Text = "602";
             Assert.Equal(cliente.Id, page.Pesata.IdCliente);
@@ -205,7 +192,7 @@ namespace MelleZo.Tests
             Bottone(page, "Aggiungi").SendClicked();
             var riga = Assert.Single(page.Pesata.Lotti);
             Assert.Equal((lotto.Id, 1m, 9.5m, 2m), (riga.IdLotto, riga.NumeroColli, riga.Netto, riga.Prezzo));
-            Voce(page, "Salva");
+            Tocca(page, "Salva");
             Ui.Until(() => nav.CurrentPage != page);
 
             Ui.Until(() => SulServer(AppManager.Pesate).Any(o => o.Id == page.Pesata.Id));
@@ -230,7 +217,7 @@ namespace MelleZo.Tests
             Ui.Until(() => AppManager.Magazzino.Items.Any(o => o.Lotto.Id == lotto.Id && o.Scarichi.Count == 1));
 
             var lista = new StockListPage(false);
-            var nav = Apri(lista);
+            var nav = Apri(lista, true);
             var righe = lista.FindByName<ListView>("ItemsListView");
             lista.FindByName<SearchBar>("searchbar1").Text = "dett-1";
             var stock = Assert.IsType<Stock>(Assert.Single(righe.Items));
@@ -256,12 +243,12 @@ namespace MelleZo.Tests
 
             // il lotto esaurito non si trova più per la pesata
             var vendita = new SelectStockPage();
-            Apri(vendita);
+            Apri(vendita, true);
             Campo(vendita, "barcode_entry").Text = "DETT-1";
             Assert.Null(vendita.Item);
 
             var esauriti = new StockListPage(Storico);
-            Apri(esauriti);
+            Apri(esauriti, true);
             righe = esauriti.FindByName<ListView>("ItemsListView");
             int i = righe.Items.ToList().FindIndex(o => ((Stock)o).Lotto.Id == lotto.Id);
             ((ViewCell)righe.Rows[i]).View.Descendants().OfType<Switch>().Single().SendToggle();
@@ -283,7 +270,7 @@ namespace MelleZo.Tests
             Salva(new Arrivo { IdFornitore = fornitore.Id, Causale = CausaleArrivo.Acquisto, DataArrivo = DateTime.Today, IdDocumento = "registrato" }, "AddArrivo");
 
             var page = new SelectArriviPage(new List<Arrivo>(), CausaleArrivo.Acquisto);
-            var nav = Apri(page);
+            var nav = Apri(page, true);
             var lista = page.FindByName<ListView>("ItemsListView");
             Ui.Until(() => lista.Groups.Any(g => ((GruppoArrivi)g.Group).IdFornitore == fornitore.Id));
             var gruppo = lista.Groups.Single(g => ((GruppoArrivi)g.Group).IdFornitore == fornitore.Id);

@@ -4,6 +4,7 @@ using MelleZo.Views;
 using System.Linq;
 using Xamarin.Forms;
 using Xunit;
+using static MelleZo.Tests.Ui;
 
 namespace MelleZo.Tests
 {
@@ -21,11 +22,6 @@ namespace MelleZo.Tests
         public AvvioTests()
         {
             DependencyService.RegisterSingleton<IExitApp>(_uscita);
-        }
-
-        static T Vista<T>(Page page, System.Func<T, bool> quale) where T : Element
-        {
-            return page.Descendants().OfType<T>().First(quale);
         }
 
         [Fact]

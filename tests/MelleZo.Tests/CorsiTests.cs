@@ -8,23 +8,13 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static MelleZo.Tests.Ui;
 
 namespace MelleZo.Tests
 {
     [Collection("App")]
     public class CorsiTests
     {
-        static NavigationPage Mostra(Page page)
-        {
-            var nav = new NavigationPage(page);
-            nav.SendAppearing();
-            return nav;
-        }
-
-        static Entry Campo(Page page, string placeholder) => page.Descendants().OfType<Entry>().First(e => e.Placeholder == placeholder);
-
-        static void Tocca(Page page, string testo) => page.ToolbarItems.First(t => t.Text == testo).Activate();
-
         static int Indice(ListView list, string id) => list.Items.ToList().FindIndex(o => ((Item)o).Id == id);
 
         static T SulServer<T>(ItemsViewModel<T> store, string id) where T : Item
@@ -46,7 +36,7 @@ namespace MelleZo.Tests
             Ui.Start();
             StoreTests.Avvia(TipoPostazione.Amministrativa);
             var corsi = new CorsiPage();
-            var nav = Mostra(corsi);
+            var nav = Apri(corsi);
             var list = corsi.FindByName<ListView>("ItemsListView");
             var nome = Nuovo("Sicurezza");
 
@@ -114,7 +104,7 @@ namespace MelleZo.Tests
             var azienda = Archivia(new Cliente { Nome = Nuovo("Edilizia") }, "AddCliente");
             var gruppo = Archivia(new Preiscrizione { Corso = corso, Azienda = azienda, Partecipanti = 2, Data = DateTime.Today }, "AddPreiscrizione");
             var corsi = new CorsiPage();
-            var nav = Mostra(corsi);
+            var nav = Apri(corsi);
             var list = corsi.FindByName<ListView>("ItemsListView");
             list.TapRow(Indice(list, corso.Id));
             var scheda = Assert.IsType<NewCorsoTabbedPage>(nav.CurrentPage);
@@ -164,7 +154,7 @@ namespace MelleZo.Tests
             Ui.Start();
             StoreTests.Avvia(TipoPostazione.Amministrativa);
             var corsi = new CorsiPage();
-            var nav = Mostra(corsi);
+            var nav = Apri(corsi);
             Tocca(corsi, "Aggiungi");
             var scheda = Assert.IsType<NewCorsoTabbedPage>(nav.CurrentPage);
             var dati = Assert.IsType<NewCorsoPage>(scheda.Children[0]);

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static MelleZo.Tests.Ui;
 
 namespace MelleZo.Tests
 {
@@ -16,19 +17,6 @@ namespace MelleZo.Tests
     public class CorsistiTests
     {
         static readonly string Sigla = Guid.NewGuid().ToString("N").Substring(0, 6);
-
-        static NavigationPage Mostra(Page page)
-        {
-            var nav = new NavigationPage(page);
-            nav.SendAppearing();
-            return nav;
-        }
-
-        static void Tocca(Page page, string testo) => page.ToolbarItems.First(t => t.Text == testo).Activate();
-
-        static Button Bottone(Element e, string testo) => e.Descendants().OfType<Button>().First(b => b.Text == testo);
-
-        static Entry Campo(Page page, string placeholder) => page.Descendants().OfType<Entry>().First(e => e.Placeholder == placeholder);
 
         // Sceglie nella lista della pagina la riga dell'elemento (per Id)
         static void Scegli(Page page, string id)
@@ -60,7 +48,7 @@ namespace MelleZo.Tests
             var corso = Nuovo(AppManager.Corsi, new Corso { Descrizione = "Antincendio " + Sigla, Tipologia = "Sicurezza", AnniDurata = 3 });
             var azienda = Nuovo(AppManager.Clienti, new Cliente { Nome = "Officina " + Sigla });
             var corsisti = new CorsistiPage(false, null);
-            var nav = Mostra(corsisti);
+            var nav = Apri(corsisti);
             var ultimo = UltimoCodice(AppManager.Corsisti);
 
             Tocca(corsisti, "Aggiungi");
@@ -136,7 +124,7 @@ namespace MelleZo.Tests
 
             // l'aula nasce dalle preiscrizioni del corso
             var preiscrizioni = new PreiscrizionePage(corso);
-            var nav = Mostra(preiscrizioni);
+            var nav = Apri(preiscrizioni);
             Tocca(preiscrizioni, "Aula");
             Ui.Until(() => nav.CurrentPage is NewAulaTabbedPage);
             var pagina = Assert.IsType<NewAulaPage>(((TabbedPage)nav.CurrentPage).Children[0]);
@@ -159,7 +147,7 @@ namespace MelleZo.Tests
 
             // dall'elenco delle aule: cerca, apri e chiudi
             var aule = new AulePage();
-            nav = Mostra(aule);
+            nav = Apri(aule);
             aule.FindByName<SearchBar>("searchbar1").Text = pagina.Item.CodiceUnivoco.ToLower();
             Scegli(aule, idAula);
             var chiusura = (NewAulaPage)((TabbedPage)nav.CurrentPage).Children[0];
@@ -206,7 +194,7 @@ namespace MelleZo.Tests
 
             // l'Amministrazione mostra le aule; l'aula nuova nasce dal corso scelto
             var hub = new AmministrazionePage();
-            var nav = Mostra(hub);
+            var nav = Apri(hub);
             var aule = Assert.IsType<AulePage>(Assert.Single(hub.Children));
             Tocca(aule, "Aggiungi");
             Scegli(Assert.IsType<CorsiPage>(nav.CurrentPage), corso.Id);
@@ -261,7 +249,7 @@ namespace MelleZo.Tests
             var studio = Nuovo(AppManager.Clienti, new Cliente { Nome = "Studio " + Sigla });
             var dario = Nuovo(AppManager.Corsisti, new Corsista { Nome = "Dario " + Sigla, Citta = "Verona", Provincia = "VR", Azienda = cantiere });
             var visite = new AVisitaPage();
-            var nav = Mostra(visite);
+            var nav = Apri(visite);
             var ultimo = UltimoCodice(AppManager.AVisita);
 
             Tocca(visite, "Aggiungi");

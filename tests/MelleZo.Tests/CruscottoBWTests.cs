@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static MelleZo.Tests.Ui;
 
 namespace MelleZo.Tests
 {
@@ -23,8 +24,6 @@ namespace MelleZo.Tests
             Ui.Until(() => store.GetItem(item.Id) != null);
             return item;
         }
-
-        static void Tocca(Page page, string toolbar) => page.ToolbarItems.First(t => t.Text == toolbar).Activate();
 
         // il back office parte come all'avvio, con tutti gli archivi caricati dal server
         static void Avvia(TipoPostazione postazione)
@@ -42,13 +41,6 @@ namespace MelleZo.Tests
             var cruscotto = (CruscottoBWPageDetail)nav.CurrentPage;
             nav.SendAppearing();
             return (cruscotto, nav, cruscotto.FindByName<SfSchedule>("schedule"));
-        }
-
-        static void ConConferma(Action azione)
-        {
-            Dialogs.Handler = r => Task.FromResult(r.Accept);
-            try { azione(); }
-            finally { Dialogs.Handler = Dialogs.CancelAtOnce; }
         }
 
         // il gesto apre l'editor T sopra il calendario; si torna indietro
@@ -95,7 +87,7 @@ namespace MelleZo.Tests
 
             riunione = calendario.AppointmentsOn(giorno)[0];
             calendario.SendCellTapped(giorno, riunione);
-            ConConferma(() => Tocca(cruscotto, "Elimina"));
+            Accetta(() => Tocca(cruscotto, "Elimina"));
             Ui.Until(() => AppManager.Appuntamenti.GetItem(id) == null);
             Assert.Equal(new[] { "Visita cliente" }, calendario.AppointmentsOn(giorno).Select(a => a.Subject));
             Assert.DoesNotContain(Ui.Wait(AppManager.Appuntamenti.DataStore.GetItemsAsyncDirect(null)), o => o.Id == id);
@@ -160,7 +152,7 @@ namespace MelleZo.Tests
             Assert.Same(cruscotto, nav.CurrentPage);
 
             // toccata, la scadenza del corsista lo mette in preiscrizione al corso
-            ConConferma(() => calendario.TapAppointment(Scadenza(Color.Violet, corsista.Id)));
+            Accetta(() => calendario.TapAppointment(Scadenza(Color.Violet, corsista.Id)));
             Ui.Until(() => AppManager.Iscrizioni.Items.Any(o => o.Corsista?.Id == corsista.Id));
             Assert.Equal(corso.Id, AppManager.Iscrizioni.Items.Single(o => o.Corsista?.Id == corsista.Id).Corso.Id);
             cruscotto.CleanUp();

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static MelleZo.Tests.Ui;
 
 namespace MelleZo.Tests
 {
@@ -56,12 +57,6 @@ namespace MelleZo.Tests
                ?? Salva(new CodiceIVA { Codice = codice, Descrizione = "IVA " + codice, PercentualeIVA = percentuale }, "AddCodIva");
 
         static Fornitore NuovoFornitore(string nome) => Salva(new Fornitore { Nome = nome + " " + Guid.NewGuid().ToString("N").Substring(0, 6) }, "AddFornitore");
-
-        static Entry Campo(Page page, string placeholder) => page.Descendants().OfType<Entry>().First(e => e.Placeholder == placeholder);
-
-        static void Tocca(Page page, string toolbar) => page.ToolbarItems.First(t => t.Text == toolbar).Activate();
-
-        static Button Bottone(Element e, string testo) => e.Descendants().OfType<Button>().First(b => b.Text == testo);
 
         static string UltimoAvviso => Dialogs.Log.Last().Message;
 

@@ -9,18 +9,13 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static MelleZo.Tests.Ui;
 
 namespace MelleZo.Tests
 {
     [Collection("App")]
     public class DocUscitaTests
     {
-        static T Vista<T>(Element el, Func<T, bool> quale) where T : Element => el.Descendants().OfType<T>().First(quale);
-
-        static Button Tasto(Element el, string testo) => Vista<Button>(el, b => b.Text == testo);
-
-        static void Tocca(Page page, string toolbar) => page.ToolbarItems.First(t => t.Text == toolbar).Activate();
-
         static List<DocumentoUscita> SulServer() => Ui.Wait(AppManager.DDTUscita.DataStore.GetItemsAsyncDirect(null));
 
         static T Aggiungi<T>(ViewModels.ItemsViewModel<T> store, T item) where T : Item
@@ -36,15 +31,6 @@ namespace MelleZo.Tests
             var page = Assert.IsType<T>(nav.CurrentPage);
             page.FindByName<ListView>("ItemsListView").TapItem(item);
             return page;
-        }
-
-        // la pagina si apre sopra la lista da cui il programma la raggiunge
-        static NavigationPage Apri(Page page)
-        {
-            var nav = new NavigationPage(new ContentPage { Title = "Documenti in uscita" });
-            nav.SendAppearing();
-            nav.PushAsync(page);
-            return nav;
         }
 
         static void Avvia()
@@ -87,7 +73,7 @@ namespace MelleZo.Tests
 
             // nuovo documento dalla lista (DDT): prende il numero successivo della causale nell'anno
             var tab = new NewDocUscitaTabbedPage(CausaleDocumentoUscita.DDT);
-            var nav = Apri(tab);
+            var nav = Apri(tab, true);
             var generale = Assert.IsType<NewDocUscitaPage>(tab.Children[0]);
             var doc = generale.Item;
             Assert.Equal(7001, doc.Numero);
@@ -101,7 +87,7 @@ namespace MelleZo.Tests
             Assert.Equal(9001, esistente.Item.Numero);
 
             // le pesate del cliente danno cliente, righe e imballi
-            Tasto(generale, "Pesate").SendClicked();
+            Bottone(generale, "Pesate").SendClicked();
             var scelta = Assert.IsType<SelectPesatePage>(nav.CurrentPage);
             var righe = scelta.FindByName<ListView>("ItemsListView");
             Ui.Until(() => righe.Items.OfType<SelectPesate>().Any(o => o.Pesata.Id == pesata.Id));
@@ -127,7 +113,7 @@ namespace MelleZo.Tests
 
             // pagamento in contanti, saldato
             var pagamenti = Assert.IsType<NewDocUscitaPagamentiPage>(tab.Children[2]);
-            Tasto(pagamenti, "...").SendClicked();
+            Bottone(pagamenti, "...").SendClicked();
             Scegli<TerminiPagamentoPage>(nav, AppManager.TerminiPagamento.GetItem(contanti.Id));
             Assert.Same(tab, nav.CurrentPage);
             var rate = pagamenti.FindByName<ListView>("PagamentiListView");
@@ -175,9 +161,9 @@ namespace MelleZo.Tests
             Assert.Contains(AppManager.DDTUscita.GetDDTNonRegistrati(), o => o.Id == ddt.Id);
 
             var tab = new NewDocUscitaTabbedPage(CausaleDocumentoUscita.FatturaDifferita);
-            var nav = Apri(tab);
+            var nav = Apri(tab, true);
             var generale = (NewDocUscitaPage)tab.Children[0];
-            Tasto(generale, "DDT").SendClicked();
+            Bottone(generale, "DDT").SendClicked();
             var scelta = Assert.IsType<SelectDDTOutPage>(nav.CurrentPage);
             var righe = scelta.FindByName<ListView>("ItemsListView");
             Ui.Until(() => righe.Items.OfType<SelectDDT>().Any(o => o.Documento.Id == ddt.Id));
@@ -203,14 +189,14 @@ namespace MelleZo.Tests
             if (!AppManager.CodiciIVA.Items.Any(o => o.Codice == "22"))
                 Aggiungi(AppManager.CodiciIVA, new CodiceIVA { Codice = "22", PercentualeIVA = 22, Descrizione = "22%" });
             var page = new NewDocServiziUscitaPage();
-            var nav = Apri(page);
+            var nav = Apri(page, true);
             Assert.Equal(AppManager.DDTUscita.GetNextNumeroDocumento(CausaleDocumentoUscita.Fattura, DateTime.Today.Year), page.Item.Numero);
 
-            Tasto(page, "Cliente").SendClicked();
+            Bottone(page, "Cliente").SendClicked();
             Scegli<ClientiPage>(nav, AppManager.Clienti.GetItem(cliente.Id));
             foreach (var (descrizione, quanto, prezzo) in new[] { ("Consulenza", "2", "100"), ("Trasporto", "1", "50") })
             {
-                Tasto(page, "Aggiungi servizio").SendClicked();
+                Bottone(page, "Aggiungi servizio").SendClicked();
                 var riga = Assert.IsType<NewServizioPage>(nav.CurrentPage);
                 Vista<Entry>(riga, e => e.Placeholder == "Descrizione").Text = descrizione;
                 Vista<Entry>(riga, e => e.Placeholder == "Quantità").Text = quanto;
@@ -229,7 +215,7 @@ namespace MelleZo.Tests
             try
             {
                 int i = servizi.Items.ToList().FindIndex(o => ((Servizio)o).Descrizione == "Consulenza");
-                Tasto(servizi.Rows[i], "Elimina").SendClicked();
+                Bottone(servizi.Rows[i], "Elimina").SendClicked();
                 Ui.Until(() => page.Item.Servizi.Count == 1);
             }
             finally
@@ -253,7 +239,7 @@ namespace MelleZo.Tests
             int prima = SulServer().Count;
             Dialogs.Log.Clear();
             var tab = new NewDocUscitaTabbedPage(CausaleDocumentoUscita.DDT);
-            var nav = Apri(tab);
+            var nav = Apri(tab, true);
             foreach (var scheda in tab.Children)
                 Tocca(scheda, "Salva");
             Assert.Same(tab, nav.CurrentPage);

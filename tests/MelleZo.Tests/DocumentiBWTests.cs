@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static MelleZo.Tests.Ui;
 
 namespace MelleZo.Tests
 {
@@ -36,14 +37,6 @@ namespace MelleZo.Tests
             public Task ExportCSVAsync(StringBuilder builder) { Csv = builder.ToString(); return Task.CompletedTask; }
         }
 
-        static T Vista<T>(Element el, Func<T, bool> quale) where T : Element => el.Descendants().OfType<T>().First(quale);
-
-        static Button Tasto(Element el, string testo) => Vista<Button>(el, b => b.Text == testo);
-
-        static void Tocca(Page page, string toolbar) => page.ToolbarItems.First(t => t.Text == toolbar).Activate();
-
-        static Entry Campo(Element el, string placeholder) => Vista<Entry>(el, e => e.Placeholder == placeholder);
-
         static T Aggiungi<T>(ViewModels.ItemsViewModel<T> store, T item) where T : Item
         {
             item.Id ??= Guid.NewGuid().ToString();
@@ -57,13 +50,6 @@ namespace MelleZo.Tests
         {
             var page = Assert.IsType<T>(nav.CurrentPage);
             page.FindByName<ListView>("ItemsListView").TapItem(item);
-        }
-
-        static NavigationPage Apri(Page page)
-        {
-            var nav = new NavigationPage(page);
-            nav.SendAppearing();
-            return nav;
         }
 
         // il programma parte come all'avvio, con tutti gli archivi caricati dal server
@@ -90,13 +76,6 @@ namespace MelleZo.Tests
 
         static List<T> SulServer<T>(ViewModels.ItemsViewModel<T> store) where T : Item => Ui.Wait(store.DataStore.GetItemsAsyncDirect(null));
 
-        static void ConConferma(Action azione)
-        {
-            Dialogs.Handler = r => Task.FromResult(r.Accept);
-            try { azione(); }
-            finally { Dialogs.Handler = Dialogs.CancelAtOnce; }
-        }
-
         [Fact]
         public void Il_preventivo_con_due_servizi_condizioni_e_rate_si_numera_si_salva_e_diventa_un_contratto_con_le_sue_righe()
         {
@@ -117,11 +96,11 @@ namespace MelleZo.Tests
             Assert.Equal(ultimo + 1, preventivo.Numero);
 
             // cliente e servizi: uno dall'elenco, uno nuovo creato dall'elenco stesso
-            Tasto(generale, "Cliente").SendClicked();
+            Bottone(generale, "Cliente").SendClicked();
             Scegli<ClientiBWPage>(nav, AppManager.Clienti.GetItem(cliente.Id));
-            Tasto(generale, "Aggiungi servizio").SendClicked();
+            Bottone(generale, "Aggiungi servizio").SendClicked();
             Scegli<ServiziPage>(nav, consulenza);
-            Tasto(generale, "Aggiungi servizio").SendClicked();
+            Bottone(generale, "Aggiungi servizio").SendClicked();
             var servizi = Assert.IsType<ServiziPage>(nav.CurrentPage);
             Tocca(servizi, "Aggiungi");
             var nuovo = Assert.IsType<NewServizioPage>(nav.CurrentPage);
@@ -263,11 +242,11 @@ namespace MelleZo.Tests
             Assert.Equal((CausaleDocumentoUscita.Fattura, ultimo + 1), (doc.Causale, doc.Numero));
 
             // cliente, un servizio e un prodotto del magazzino
-            Tasto(generale, "Cliente").SendClicked();
+            Bottone(generale, "Cliente").SendClicked();
             Scegli<ClientiBWPage>(nav, AppManager.Clienti.GetItem(cliente.Id));
-            Tasto(generale, "Aggiungi servizio").SendClicked();
+            Bottone(generale, "Aggiungi servizio").SendClicked();
             Scegli<ServiziPage>(nav, servizio);
-            Tasto(generale, "Prodotti").SendClicked();
+            Bottone(generale, "Prodotti").SendClicked();
             Scegli<MagazzinoBWPage>(nav, AppManager.MagazzinoBW.GetItem(prodotto.Id));
             Assert.Same(tab, nav.CurrentPage);
             Assert.Equal(new[] { prodotto.Id }, doc.ListaProdotti.Select(o => o.Id));
@@ -275,7 +254,7 @@ namespace MelleZo.Tests
 
             // pagamento in contanti saldato
             var pagamenti = Assert.IsType<NewDocUscitaPagamentiBWPage>(tab.Children[1]);
-            Tasto(pagamenti, "...").SendClicked();
+            Bottone(pagamenti, "...").SendClicked();
             Scegli<TerminiPagamentoPage>(nav, AppManager.TerminiPagamento.Items.First(o => o.Codice == "contanti"));
             Vista<Switch>(pagamenti.FindByName<ListView>("PagamentiListView").Rows[0], s => true).SendToggle();
             Assert.Equal(1220m, doc.Pagamenti.Immediato.Importo);
@@ -283,9 +262,9 @@ namespace MelleZo.Tests
             // spedizione con vettore alla sede del cliente
             var spedizione = Assert.IsType<NewDocUscitaSpedizioneBWPage>(tab.Children[2]);
             Vista<Picker>(spedizione, p => p.Title == "Trasporto").SendSelect((int)Trasporto.Vettore);
-            Tasto(spedizione, "Indirizzo").SendClicked();
+            Bottone(spedizione, "Indirizzo").SendClicked();
             Scegli<IndirizziPage>(nav, AppManager.Clienti.GetItem(cliente.Id).IndirizziSpedizione[0]);
-            Tasto(spedizione, "Vettore").SendClicked();
+            Bottone(spedizione, "Vettore").SendClicked();
             Scegli<VettoriPage>(nav, AppManager.Vettori.GetItem(vettore.Id));
 
             // rata prevista: propone il totale da incassare
@@ -327,9 +306,9 @@ namespace MelleZo.Tests
                 Assert.Equal(CausaleDocumentoUscita.DDT, generale.Item.Causale);
                 Vista<Picker>(generale, p => p.Title == "Causale").SendSelect((int)CausaleDocumentoUscita.Fattura);
                 Assert.Equal((numero, "Fattura Pro Forma"), (generale.Item.Numero, generale.Title));
-                Tasto(generale, "Cliente").SendClicked();
+                Bottone(generale, "Cliente").SendClicked();
                 Scegli<ClientiBWPage>(nav, AppManager.Clienti.GetItem(cliente.Id));
-                Tasto(generale, "Aggiungi servizio").SendClicked();
+                Bottone(generale, "Aggiungi servizio").SendClicked();
                 Scegli<ServiziPage>(nav, servizio);
                 Tocca(generale, "Salva");
                 var id = generale.Item.Id;
@@ -359,12 +338,12 @@ namespace MelleZo.Tests
                 var nav = Apri(lista);
                 var elenco = lista.FindByName<ListView>("ItemsListView");
                 Cell Riga() => elenco.Rows[elenco.Items.Cast<Item>().ToList().FindIndex(o => o.Id == item.Id)];
-                Tasto(Riga(), "Modifica").SendClicked();
+                Bottone(Riga(), "Modifica").SendClicked();
                 Assert.IsAssignableFrom<TabbedPage>(nav.CurrentPage);
                 Ui.Wait(nav.PopAsync());
-                Tasto(Riga(), "Stampa").SendClicked();
+                Bottone(Riga(), "Stampa").SendClicked();
                 Ui.Until(() => stampante.Stampato?.Id == item.Id);
-                ConConferma(() => Tasto(Riga(), "Elimina").SendClicked());
+                Accetta(() => Bottone(Riga(), "Elimina").SendClicked());
                 Ui.Until(eliminato);
             }
             DependencyService.Reset();
@@ -383,7 +362,7 @@ namespace MelleZo.Tests
                 Dialogs.Log.Clear();
                 Tocca(editor, "Salva");
                 Assert.Equal("Inserire il cliente", Dialogs.Log.Last().Message);
-                Tasto(editor, "Cliente").SendClicked();
+                Bottone(editor, "Cliente").SendClicked();
                 Scegli<ClientiBWPage>(nav, AppManager.Clienti.GetItem(cliente.Id));
                 Tocca(editor, "Salva");
                 Assert.Equal("Inserire almeno un servizio", Dialogs.Log.Last().Message);
@@ -412,11 +391,11 @@ namespace MelleZo.Tests
             editor.FindByName<TimePicker>("starttime").SendTime(new TimeSpan(10, 0, 0));
             editor.FindByName<DatePicker>("enddata").SendDate(DateTime.Today);
             editor.FindByName<TimePicker>("endtime").SendTime(new TimeSpan(11, 30, 0));
-            Tasto(editor, "Cliente").SendClicked();
+            Bottone(editor, "Cliente").SendClicked();
             Scegli<ClientiPage>(nav, AppManager.Clienti.GetItem(cliente.Id));
-            Tasto(editor, "Fornitore").SendClicked();
+            Bottone(editor, "Fornitore").SendClicked();
             Scegli<FornitoriPage>(nav, AppManager.Fornitori.GetItem(fornitore.Id));
-            Tasto(editor, "Partner").SendClicked();
+            Bottone(editor, "Partner").SendClicked();
             Scegli<PartnersPage>(nav, AppManager.Partners.GetItem(partner.Id));
             Assert.Same(editor, nav.CurrentPage);
             Assert.Equal("Agenzia Blu", Vista<Label>(editor, l => l.Text == "Agenzia Blu").Text);
@@ -433,13 +412,13 @@ namespace MelleZo.Tests
             Assert.True(i >= 0);
             Assert.Contains(righe.Rows[i].Descendants().OfType<Label>(), l => l.Text == "Agenzia Blu");
 
-            Tasto(righe.Rows[i], "Modifica").SendClicked();
+            Bottone(righe.Rows[i], "Modifica").SendClicked();
             editor = Assert.IsType<NewAppuntamentoPage>(nav.CurrentPage);
             editor.Descendants().OfType<Button>().First(b => b.Text == "X").SendClicked();
             Tocca(editor, "Salva");
             Ui.Until(() => SulServer(AppManager.Appuntamenti).Single(o => o.Id == appuntamento.Id).Cliente == null);
 
-            ConConferma(() => Tasto(righe.Rows[i], "Elimina").SendClicked());
+            Accetta(() => Bottone(righe.Rows[i], "Elimina").SendClicked());
             Ui.Until(() => AppManager.Appuntamenti.GetItem(appuntamento.Id) == null);
             Assert.DoesNotContain(SulServer(AppManager.Appuntamenti), o => o.Id == appuntamento.Id);
         }

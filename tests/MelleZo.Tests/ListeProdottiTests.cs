@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static MelleZo.Tests.Ui;
 
 namespace MelleZo.Tests
 {
@@ -26,14 +27,6 @@ namespace MelleZo.Tests
             StoreTests.Avvia(TipoPostazione.Amministrativa);
         }
 
-        static NavigationPage Apri(Page page)
-        {
-            var nav = new NavigationPage(new ContentPage());
-            nav.SendAppearing();
-            nav.PushAsync(page);
-            return nav;
-        }
-
         static T Salva<T>(T item, string messaggio) where T : Item
         {
             item.Id = item.Id ?? Guid.NewGuid().ToString();
@@ -43,8 +36,6 @@ namespace MelleZo.Tests
         }
 
         static ListView Lista(Page page) => page.FindByName<ListView>("ItemsListView");
-
-        static void Tocca(Page page, string toolbar) => page.ToolbarItems.First(t => t.Text == toolbar).Activate();
 
         // il pulsante della riga dell'oggetto, con la conferma di chi elimina
         static void Premi(ListView lista, object item, string testo)
@@ -74,7 +65,7 @@ namespace MelleZo.Tests
             var nuovo = Salva(new Arrivo { IdFornitore = fornitore.Id, DataArrivo = DateTime.Today, Peso = 20, IdLotti = { lotto.Id } }, "AddArrivo");
 
             var page = new ArriviPage();
-            var nav = Apri(page);
+            var nav = Apri(page, true);
             var righe = Lista(page).Items.Cast<Arrivo>().Where(o => o.IdFornitore == fornitore.Id);
             Assert.Equal(new[] { nuovo.Id, vecchio.Id }, righe.Select(o => o.Id));
 
@@ -109,7 +100,7 @@ namespace MelleZo.Tests
             var nuova = Salva(new Pesata { IdCliente = cliente.Id, Causale = CausalePesata.Vendita, Attivo = true, Data = DateTime.Today }, "AddPesata");
 
             var page = new PesatePage();
-            var nav = Apri(page);
+            var nav = Apri(page, true);
             page.FindByName<SearchBar>("searchbar1").Text = "grigia";
             var pesata = Assert.IsType<Pesata>(Assert.Single(Lista(page).Items));
             Assert.Equal(nuova.Id, pesata.Id);
@@ -140,7 +131,7 @@ namespace MelleZo.Tests
 
             // nuovo DDT dalla lista dei DDT, con la pesata del cliente
             var ddt = new DocUscitaPage(CausaleDocumentoUscita.DDT);
-            var nav = Apri(ddt);
+            var nav = Apri(ddt, true);
             Tocca(ddt, "Aggiungi");
             var generale = (NewDocUscitaPage)Assert.IsType<NewDocUscitaTabbedPage>(nav.CurrentPage).Children[0];
             var doc = generale.Item;
@@ -201,7 +192,7 @@ namespace MelleZo.Tests
             Salva(fattura, "AddDocUscita");
 
             var page = new DocUscitaPage();
-            var nav = Apri(page);
+            var nav = Apri(page, true);
             AppManager.Postazione = TipoPostazione.Dirigente;
             try
             {
@@ -227,7 +218,7 @@ namespace MelleZo.Tests
             var servizi = Salva(new DocumentoIngresso { Causale = CausaleDocumentoIngresso.FatturaAcquisto, Numero = 12, Data = DateTime.Today, Fornitore = fornitore, IsServizio = true }, "AddDocIngresso");
 
             var page = new DocIngressoPage(CausaleDocumentoIngresso.DDTAcquisto);
-            var nav = Apri(page);
+            var nav = Apri(page, true);
             Assert.Contains(ddt, Lista(page).Items.Cast<DocumentoIngresso>());
             Assert.DoesNotContain(servizi, Lista(page).Items.Cast<DocumentoIngresso>());
             page.FindByName<SearchBar>("searchbar1").Text = "ocra";

@@ -10,6 +10,7 @@ using System.Reflection;
 using Xamarin.Forms;
 using Xunit;
 using ZXing.Net.Mobile.Forms;
+using static MelleZo.Tests.Ui;
 
 namespace MelleZo.Tests
 {
@@ -69,8 +70,6 @@ namespace MelleZo.Tests
             ?? Salva(new Fornitore { Codice = codice, Nome = nome, Attivo = true }, "AddFornitore");
 
         static List<T> SulServer<T>(ItemsViewModel<T> store) where T : Item => Ui.Wait(store.DataStore.GetItemsAsyncDirect(null));
-
-        static T Vista<T>(Element el, Func<T, bool> cerca) where T : Element => el.Descendants().OfType<T>().First(cerca);
 
         [Fact]
         public void La_situazione_mostra_i_lotti_del_fornitore_scelto_per_prodotto_con_i_totali()

@@ -8,6 +8,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static MelleZo.Tests.Ui;
 
 namespace MelleZo.Tests
 {
@@ -29,17 +30,11 @@ namespace MelleZo.Tests
             return nav;
         }
 
-        static T Vista<T>(Element el, Func<T, bool> quale) where T : Element => el.Descendants().OfType<T>().First(quale);
-
-        static Entry Campo(Page page, string placeholder) => Vista<Entry>(page, e => e.Placeholder == placeholder);
-
         static void Scegli(Page page, string titolo, string voce)
         {
             var picker = Vista<Picker>(page, p => p.Title == titolo);
             picker.SendSelect(picker.Items.IndexOf(voce));
         }
-
-        static void Tocca(Page page, string toolbar) => page.ToolbarItems.First(t => t.Text == toolbar).Activate();
 
         static void Bottone(ListView lista, int riga, string testo) => Vista<Button>(lista.Rows[riga], b => b.Text == testo).SendClicked();
 

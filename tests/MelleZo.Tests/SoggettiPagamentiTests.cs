@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static MelleZo.Tests.Ui;
 
 namespace MelleZo.Tests
 {
@@ -53,19 +54,6 @@ namespace MelleZo.Tests
                 && AppManager.PrimaNota.LoadComplete && AppManager.Imballi.LoadComplete);
         }
 
-        static NavigationPage Apri(Page page)
-        {
-            var nav = new NavigationPage(page);
-            nav.SendAppearing();
-            return nav;
-        }
-
-        static T Vista<T>(Element el, Func<T, bool> quale) where T : Element => el.Descendants().OfType<T>().First(quale);
-
-        static Entry Campo(Page page, string placeholder) => Vista<Entry>(page, e => e.Placeholder == placeholder);
-
-        static void Tocca(Page page, string toolbar) => page.ToolbarItems.First(t => t.Text == toolbar).Activate();
-
         static void Bottone(Element el, string testo) => Vista<Button>(el, b => b.Text == testo).SendClicked();
 
         static void Riga(ListView lista, string id, string testo) => Bottone(lista.Rows[IndiceDi(lista, id)], testo);
@@ -92,13 +80,6 @@ namespace MelleZo.Tests
             var doc = new DocumentoUscita { IsServizio = true, Causale = causale, Data = DateTime.Today, Cliente = cliente };
             doc.Servizi.Add(new Servizio { CodiceIVA = new CodiceIVA { Codice = "22", PercentualeIVA = 22 }, Prezzo = prezzo, Quanto = 1 });
             return Salva(doc, "AddDocUscita");
-        }
-
-        static void Accetta(Action azione)
-        {
-            Dialogs.Handler = r => Task.FromResult(r.Accept);
-            try { azione(); }
-            finally { Dialogs.Handler = Dialogs.CancelAtOnce; }
         }
 
         [Fact]

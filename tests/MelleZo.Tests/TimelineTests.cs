@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static MelleZo.Tests.Ui;
 
 namespace MelleZo.Tests
 {
@@ -35,11 +36,6 @@ namespace MelleZo.Tests
         static TimelineVisit SulServer(string id)
         {
             return Ui.Wait(AppManager.Timeline.DataStore.GetItemsAsyncDirect(null)).FirstOrDefault(o => o.Id == id);
-        }
-
-        static T Vista<T>(Element page, Func<T, bool> quale) where T : Element
-        {
-            return page.Descendants().OfType<T>().First(quale);
         }
 
         static Button Riga(ListView lista, Func<object, bool> quale, string testo)

@@ -1,8 +1,10 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
 using Xunit.Sdk;
@@ -27,6 +29,33 @@ namespace MelleZo.Tests
         {
             Until(() => task.IsCompleted);
             return task.GetAwaiter().GetResult();
+        }
+
+        // La pagina mostrata in una NavigationPage: come radice, o sopra una radice come la apre un menu
+        public static NavigationPage Apri(Page page, bool sopraUnaRadice = false)
+        {
+            var nav = new NavigationPage(sopraUnaRadice ? new ContentPage() : page);
+            nav.SendAppearing();
+            if (sopraUnaRadice)
+                nav.PushAsync(page);
+            return nav;
+        }
+
+        public static T Vista<T>(Element el, Func<T, bool> quale) where T : Element => el.Descendants().OfType<T>().First(quale);
+
+        // L'Entry per placeholder o per nome (x:Name)
+        public static Entry Campo(Element el, string nome) => Vista<Entry>(el, e => e.StyleId == nome || e.Placeholder == nome);
+
+        public static Button Bottone(Element el, string testo) => Vista<Button>(el, b => b.Text == testo);
+
+        public static void Tocca(Page page, string testo) => page.ToolbarItems.First(t => t.Text == testo).Activate();
+
+        // L'azione con i dialoghi confermati
+        public static void Accetta(Action azione)
+        {
+            Dialogs.Handler = r => Task.FromResult(r.Accept);
+            try { azione(); }
+            finally { Dialogs.Handler = Dialogs.CancelAtOnce; }
         }
     }
 
