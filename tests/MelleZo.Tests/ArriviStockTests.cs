@@ -192,6 +192,7 @@ namespace MelleZo.Tests
             Bottone(page, "Aggiungi").SendClicked();
             var riga = Assert.Single(page.Pesata.Lotti);
             Assert.Equal((lotto.Id, 1m, 9.5m, 2m), (riga.IdLotto, riga.NumeroColli, riga.Netto, riga.Prezzo));
+            Ui.Until(() => page.Pesata.NumCode > 0); // la pesata aggiunta è sul server prima che Salva la modifichi
             Tocca(page, "Salva");
             Ui.Until(() => nav.CurrentPage != page);
 
