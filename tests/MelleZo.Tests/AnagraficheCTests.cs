@@ -289,15 +289,15 @@ namespace MelleZo.Tests
             var page = Mostra<NewClientePage>(nav, new NewClientePage(AppManager.Clienti.Duplica(cliente), false));
             Assert.Equal("PD", page.FindByName<Picker>("prov").SelectedItem);
 
-            foreach (var nome in new[] { "Filiale", "Cella frigo" })
+            // Each address is saved with the client before the next is added: two edits on their way at once may land in either order
+            foreach (var (nome, n) in new[] { ("Filiale", 1), ("Cella frigo", 2) })
             {
                 Tocca(page, "Aggiungi Indirizzo");
                 var indirizzo = Assert.IsType<NewIndirizzoPage>(nav.CurrentPage);
                 Campo(indirizzo, "Nome").Text = nome;
                 Tocca(indirizzo, "Salva");
-                Ui.Until(() => nav.CurrentPage == page);
+                Ui.Until(() => nav.CurrentPage == page && Sul(AppManager.Clienti, cliente.Id).IndirizziSpedizione.Count == n);
             }
-            Ui.Until(() => Sul(AppManager.Clienti, cliente.Id).IndirizziSpedizione.Count == 2);
 
             Tocca(page, "Aggiungi Contatto");
             var contatto = Assert.IsType<NewContattoPage>(nav.CurrentPage);
