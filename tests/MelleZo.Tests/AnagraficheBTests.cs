@@ -16,19 +16,6 @@ namespace MelleZo.Tests
     [Collection("App")]
     public class AnagraficheBTests
     {
-        static void Avvia()
-        {
-            // le righe delle liste chiedono le risorse di App.xaml (Accent)
-            if (!(Application.Current is App))
-            {
-                var app = new App();
-                Ui.Until(() => app.MainPage != null);
-            }
-            StoreTests.Avvia(TipoPostazione.Amministrativa);
-            Ui.Until(() => AppManager.Imballi.LoadComplete && AppManager.Prodotti.LoadComplete && AppManager.Lotti.LoadComplete
-                && AppManager.Arrivi.LoadComplete && AppManager.MagazzinoImballi.LoadComplete && AppManager.Saldi.LoadComplete);
-        }
-
         static Button BottoneRiga(ListView lista, int riga, string testo)
         {
             return Bottone(((ViewCell)lista.Rows[riga]).View, testo);
@@ -59,7 +46,7 @@ namespace MelleZo.Tests
         public void Gli_imballi_si_aggiungono_cercano_modificano_ed_eliminano_dalla_lista()
         {
             Ui.Start();
-            Avvia();
+            StoreTests.AvviaApp();
             var lista = new ImballiPage();
             var nav = Apri(lista, true);
             var righe = lista.FindByName<ListView>("ItemsListView");
@@ -108,7 +95,7 @@ namespace MelleZo.Tests
         public void Le_schede_di_imballo_e_prodotto_rifiutano_codice_o_descrizione_mancanti()
         {
             Ui.Start();
-            Avvia();
+            StoreTests.AvviaApp();
             var nav = Apri(new NewImballoPage(), true);
             var imballo = (NewImballoPage)nav.CurrentPage;
             Campo(imballo, "Descrizione").Text = "Senza codice";
@@ -128,7 +115,7 @@ namespace MelleZo.Tests
         public void Il_prodotto_aggiunto_si_sceglie_dal_lotto_che_ne_prende_descrizione_e_scadenza()
         {
             Ui.Start();
-            Avvia();
+            StoreTests.AvviaApp();
             var lista = new ProdottiPage();
             var nav = Apri(lista, true);
             Tocca(lista, "Aggiungi");
@@ -159,7 +146,7 @@ namespace MelleZo.Tests
         public void Il_nuovo_lotto_riprende_l_ultimo_lotto_del_fornitore_e_si_assegna_solo_completo()
         {
             Ui.Start();
-            Avvia();
+            StoreTests.AvviaApp();
             if (!AppManager.Prodotti.Items.Any(o => o.Codice == "PERA"))
                 Salva(new Prodotto { Codice = "PERA", Descrizione = "Pera", GiorniScadenza = 5 }, "AddProdotto");
             var bins = NuovoImballo("BINS", 20);
@@ -198,7 +185,7 @@ namespace MelleZo.Tests
         public void Il_lotto_in_magazzino_si_trova_per_codice_a_barre_e_si_modifica()
         {
             Ui.Start();
-            Avvia();
+            StoreTests.AvviaApp();
             if (!AppManager.Prodotti.Items.Any(o => o.Codice == "KIWI"))
                 Salva(new Prodotto { Codice = "KIWI", Descrizione = "Kiwi", GiorniScadenza = 20 }, "AddProdotto");
             var lotto = Salva(new Lotto { BarCode = "STOCK-77", CodiceArticolo = "PERA", Costo = 1, PrezzoConsigliato = 3, DataCreazione = DateTime.Today, DataScadenza = DateTime.Today }, "AddLotto");
@@ -224,7 +211,7 @@ namespace MelleZo.Tests
         public void Gli_imballi_resi_del_fornitore_si_aggiungono_modificano_ed_eliminano()
         {
             Ui.Start();
-            Avvia();
+            StoreTests.AvviaApp();
             NuovoImballo("CAUZ", 1, 5);
             var fornitore = new Fornitore { Id = "forn-resi", Nome = "Rossi" };
             var page = new ImballiResiPage(fornitore);
@@ -264,7 +251,7 @@ namespace MelleZo.Tests
         public void La_riga_imballi_di_un_documento_richiede_l_imballo_e_calcola_l_imponibile()
         {
             Ui.Start();
-            Avvia();
+            StoreTests.AvviaApp();
             NuovoImballo("CAUZ", 1, 5);
             var page = new NewtImballoUsatoPage();
             var nav = Apri(page, true);
@@ -288,7 +275,7 @@ namespace MelleZo.Tests
         public void La_situazione_imballi_somma_i_documenti_e_il_dettaglio_ne_da_il_saldo_progressivo()
         {
             Ui.Start();
-            Avvia();
+            StoreTests.AvviaApp();
             var pedana = NuovoImballo("PED", 10, 8);
             var fornitore = new Fornitore { Id = "forn-sit", Nome = "Verdi" };
             var entrata = new DocumentoIngresso { Fornitore = fornitore, Causale = CausaleDocumentoIngresso.DDTAcquisto, Data = DateTime.Today.AddDays(-2) };

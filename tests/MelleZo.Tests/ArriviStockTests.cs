@@ -21,15 +21,9 @@ namespace MelleZo.Tests
     {
         static void Avvia()
         {
-            if (!(Application.Current is App))
-            {
-                var app = new App();
-                Ui.Until(() => app.MainPage != null);
-            }
-            StoreTests.Avvia(TipoPostazione.Amministrativa);
-            Ui.Until(() => AppManager.Fornitori.LoadComplete && AppManager.Prodotti.LoadComplete && AppManager.Imballi.LoadComplete
-                && AppManager.Lotti.LoadComplete && AppManager.Magazzino.LoadComplete && Storico.LoadComplete && AppManager.Arrivi.LoadComplete
-                && AppManager.Pesate.LoadComplete && AppManager.DDTUscita.LoadComplete);
+            StoreTests.AvviaApp();
+            // the exhausted lots' store is not one of AppManager's
+            Ui.Until(() => Storico.LoadComplete);
         }
 
         // l'archivio dei lotti esauriti del magazzino

@@ -17,19 +17,6 @@ namespace MelleZo.Tests
     [Collection("App")]
     public class DocIngressoTests
     {
-        static void Avvia()
-        {
-            // le righe delle liste chiedono le risorse di App.xaml (Accent)
-            if (!(Application.Current is App))
-            {
-                var app = new App();
-                Ui.Until(() => app.MainPage != null);
-            }
-            StoreTests.Avvia(TipoPostazione.Amministrativa);
-            Ui.Until(() => AppManager.Fornitori.LoadComplete && AppManager.CodiciIVA.LoadComplete && AppManager.Imballi.LoadComplete && AppManager.Lotti.LoadComplete
-                && AppManager.Arrivi.LoadComplete && AppManager.TerminiPagamento.LoadComplete && AppManager.Servizi.LoadComplete && AppManager.Prodotti.LoadComplete && AppManager.DDTIngresso.LoadComplete);
-        }
-
         static NavigationPage Apri()
         {
             var nav = new NavigationPage(new ContentPage());
@@ -72,7 +59,7 @@ namespace MelleZo.Tests
         public void La_fattura_di_servizi_ricevuta_somma_le_righe_e_si_salva_sul_server()
         {
             Ui.Start();
-            Avvia();
+            StoreTests.AvviaApp();
             Iva("22", 22);
             var fornitore = NuovoFornitore("Consulenze Neri");
             var nav = Apri();
@@ -121,7 +108,7 @@ namespace MelleZo.Tests
         public void Il_DDT_prende_lotti_dagli_arrivi_e_imballi_e_la_fattura_differita_lo_riferisce_con_i_pagamenti()
         {
             Ui.Start();
-            Avvia();
+            StoreTests.AvviaApp();
             var iva = Iva("4", 4);
             var ivaImb = Iva("22", 22);
             if (!AppManager.TerminiPagamento.Items.Any(o => o.Codice.ToLower() == "contanti"))
@@ -218,7 +205,7 @@ namespace MelleZo.Tests
         public void Il_documento_senza_fornitore_o_gia_registrato_non_si_salva()
         {
             Ui.Start();
-            Avvia();
+            StoreTests.AvviaApp();
             Iva("22", 22);
             var fornitore = NuovoFornitore("Servizi Gialli");
             var registrata = Salva(new DocumentoIngresso { Fornitore = fornitore, Causale = CausaleDocumentoIngresso.FatturaAcquisto, Numero = 12, Data = DateTime.Today, IsServizio = true }, "AddDocIngresso");

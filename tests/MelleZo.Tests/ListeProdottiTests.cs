@@ -17,16 +17,6 @@ namespace MelleZo.Tests
     [Collection("App")]
     public class ListeProdottiTests
     {
-        static void Avvia()
-        {
-            if (!(Application.Current is App))
-            {
-                var app = new App();
-                Ui.Until(() => app.MainPage != null);
-            }
-            StoreTests.Avvia(TipoPostazione.Amministrativa);
-        }
-
         static T Salva<T>(T item, string messaggio) where T : Item
         {
             item.Id = item.Id ?? Guid.NewGuid().ToString();
@@ -58,7 +48,7 @@ namespace MelleZo.Tests
         public void Gli_arrivi_si_mostrano_dal_piu_recente_si_cercano_si_aprono_e_si_eliminano()
         {
             Ui.Start();
-            Avvia();
+            StoreTests.AvviaApp();
             var fornitore = Salva(new Fornitore { Nome = "Agricola Viola", Attivo = true }, "AddFornitore");
             var vecchio = Salva(new Arrivo { IdFornitore = fornitore.Id, DataArrivo = DateTime.Today.AddDays(-2), Peso = 10 }, "AddArrivo");
             var lotto = Salva(new Lotto { BarCode = "VIOLA-1", IdFornitore = fornitore.Id, CodiceArticolo = "PERA", Attivo = true }, "AddLotto");
@@ -95,7 +85,7 @@ namespace MelleZo.Tests
         public void La_lista_delle_pesate_cerca_apre_ed_elimina()
         {
             Ui.Start();
-            Avvia();
+            StoreTests.AvviaApp();
             var cliente = Salva(new Cliente { Nome = "Osteria Grigia", Attivo = true }, "AddCliente");
             var nuova = Salva(new Pesata { IdCliente = cliente.Id, Causale = CausalePesata.Vendita, Attivo = true, Data = DateTime.Today }, "AddPesata");
 
@@ -122,7 +112,7 @@ namespace MelleZo.Tests
         public void La_pesata_messa_in_un_DDT_non_e_piu_da_registrare_e_il_DDT_sta_nella_sua_causale()
         {
             Ui.Start();
-            Avvia();
+            StoreTests.AvviaApp();
             var cliente = Salva(new Cliente { Nome = "Mercato Azzurro", Attivo = true }, "AddCliente");
             var cassa = Salva(new Imballo { Codice = "CP-AZZ", Descrizione = "Cassa", CodiceIVA = new CodiceIVA { Codice = "0" } }, "AddImballo");
             var pesata = new Pesata { IdCliente = cliente.Id, Causale = CausalePesata.Vendita, Attivo = true, Data = DateTime.Today };
@@ -184,7 +174,7 @@ namespace MelleZo.Tests
         public void Il_DDT_gia_fatturato_non_si_riapre_se_non_dall_amministrazione()
         {
             Ui.Start();
-            Avvia();
+            StoreTests.AvviaApp();
             var cliente = Salva(new Cliente { Nome = "Bar Indaco", Attivo = true }, "AddCliente");
             var ddt = Salva(new DocumentoUscita { Causale = CausaleDocumentoUscita.DDT, Numero = 501, Data = DateTime.Today, Cliente = cliente }, "AddDocUscita");
             var fattura = new DocumentoUscita { Causale = CausaleDocumentoUscita.FatturaDifferita, Numero = 502, Data = DateTime.Today, Cliente = cliente };
@@ -212,7 +202,7 @@ namespace MelleZo.Tests
         public void I_documenti_in_entrata_della_causale_si_cercano_si_aprono_si_scelgono_e_si_eliminano()
         {
             Ui.Start();
-            Avvia();
+            StoreTests.AvviaApp();
             var fornitore = Salva(new Fornitore { Nome = "Agricola Ocra", Attivo = true }, "AddFornitore");
             var ddt = Salva(new DocumentoIngresso { Causale = CausaleDocumentoIngresso.DDTAcquisto, Numero = 11, Data = DateTime.Today, Fornitore = fornitore }, "AddDocIngresso");
             var servizi = Salva(new DocumentoIngresso { Causale = CausaleDocumentoIngresso.FatturaAcquisto, Numero = 12, Data = DateTime.Today, Fornitore = fornitore, IsServizio = true }, "AddDocIngresso");

@@ -25,14 +25,9 @@ namespace MelleZo.Tests
         static void Avvia()
         {
             Ui.Start();
-            if (!(Application.Current is App))
-            {
-                var app = new App();
-                Ui.Until(() => app.MainPage != null);
-            }
-            StoreTests.Avvia(TipoPostazione.Amministrativa);
-            Ui.Until(() => AppManager.Fornitori.LoadComplete && AppManager.Imballi.LoadComplete && AppManager.Lotti.LoadComplete
-                && AppManager.Magazzino.LoadComplete && Storico.LoadComplete && AppManager.Pesate.LoadComplete && AppManager.DDTIngresso.LoadComplete);
+            StoreTests.AvviaApp();
+            // the exhausted lots' store is not one of AppManager's
+            Ui.Until(() => Storico.LoadComplete);
         }
 
         // il menu Magazzino aperto sulla scheda indice
