@@ -267,14 +267,17 @@ namespace MelleZo.Tests
             Bottone(spedizione, "Vettore").SendClicked();
             Scegli<VettoriPage>(nav, AppManager.Vettori.GetItem(vettore.Id));
 
-            // rata prevista: propone il totale da incassare
+            // rata prevista: propone il totale da incassare; sotto la lista il pagato e il residuo
             var rate = Assert.IsType<PagmentiUscitaPage>(tab.Children[3]);
+            tab.CurrentPage = rate;
             rate.FindByName<ToolbarItem>("aggiungi").Activate();
             var voce = Assert.IsType<VociPagamentoPage>(nav.CurrentPage);
             Assert.Equal(1220m, voce.Item.Importo);
             Campo(voce, "Descrizione").Text = "Saldo";
+            Campo(voce, "Importo").Text = "1000";
             Tocca(voce, "Salva");
             Assert.Single(rate.FindByName<ListView>("PagamentiListView").Items);
+            Assert.Equal(new[] { 1000m, 1220m, 220m }.Select(o => o.ToString("n2")), Bottone(rate, "Annulla").Parent.Descendants().OfType<Label>().Select(l => l.Text).Where(t => t != "/" && t != "Residuo"));
 
             Tocca(spedizione, "Salva");
             Assert.Same(lista, nav.CurrentPage);

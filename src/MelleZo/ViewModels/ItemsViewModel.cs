@@ -58,7 +58,10 @@ namespace MelleZo.ViewModels
             Subscribe("Edit", Modifica);
             Subscribe("Delete", Elimina);
             if (start_load)
+            {
                 LoadComplete = false;
+                IsBusy = true;
+            }
             try
             {
                 await DataStore.InitAsync(DataStoreName, _info);
@@ -67,6 +70,7 @@ namespace MelleZo.ViewModels
             }
             catch (Exception ex)
             {
+                IsBusy = false;
                 MessagingCenter.Send(ex, "Error");
             }
         }

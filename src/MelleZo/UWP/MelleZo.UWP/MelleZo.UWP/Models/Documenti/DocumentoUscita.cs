@@ -318,6 +318,11 @@ namespace MelleZo.Models.Documenti
                 return Totale;
             }
         }
+        //Rate elencate nei pagamenti e quanto resta del totale
+        [JsonIgnore]
+        public decimal TotalePagamentiRealizzati => PagamentiPrevisti.Sum(o => o.Importo);
+        [JsonIgnore]
+        public decimal TotalePagamentiNonRealizzati => Totale - TotalePagamentiRealizzati;
 
         //Costo dei lotti venduti e utile sull'imponibile
         [JsonIgnore]
