@@ -57,6 +57,7 @@ namespace MelleZo.Util
         internal static void CalcolaPagamenti(DocumentoUscita fattura)
         {
             TerminiPagamento tp = fattura.Pagamenti;
+            if (tp == null) return;
             decimal importo = fattura.Totale - fattura.Acconto;
             DateTime datafattura = fattura.Data;
             if (tp.FineMese)
