@@ -197,9 +197,12 @@ namespace MelleZo.Views.BW
                         {
                             var a = AppManager.Appuntamenti.Items.FirstOrDefault(o => o.ScheduleAppointment == _current);
 
-                            MessagingCenter.Send<Appuntamento>(a, "DeleteAppuntamento");
+                            if (a != null)
+                            {
+                                MessagingCenter.Send<Appuntamento>(a, "DeleteAppuntamento");
 
-                            appuntamenti.Remove(_current);
+                                appuntamenti.Remove(_current);
+                            }
 
                             a = null;
                         }
@@ -594,7 +597,7 @@ namespace MelleZo.Views.BW
 
                             if (r)
                             {
-                                var p = AppManager.Iscrizioni.Items.FirstOrDefault(o => o.Corso.Id == cc.Id);
+                                var p = AppManager.Iscrizioni.Items.FirstOrDefault(o => o.Corso.Id == cc.Id && o.Corsista != null && o.Corsista.Id == c.Id);
                                 if (p == null)
                                 {
                                     p = new Preiscrizione()
