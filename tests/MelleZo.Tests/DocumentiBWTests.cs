@@ -251,6 +251,13 @@ namespace MelleZo.Tests
             Assert.Same(tab, nav.CurrentPage);
             Assert.Equal(new[] { prodotto.Id }, doc.ListaProdotti.Select(o => o.Id));
             Assert.Equal((1000m, 220m, 1220m), (doc.Imponibile, doc.IVA, doc.Totale));
+            // un prodotto tolto dalle righe non si scarica
+            var tolto = Aggiungi(AppManager.MagazzinoBW, new ProdottoBW { Codice = "PC2", Descrizione = "Tablet", Matricola = "SN2", Quanto = 1, Prezzo = 300, Costo = 200, CodiceIVA = iva, DataCreazione = DateTime.Now });
+            Bottone(generale, "Prodotti").SendClicked();
+            Scegli<MagazzinoBWPage>(nav, AppManager.MagazzinoBW.GetItem(tolto.Id));
+            var righe = generale.FindByName<ListView>("ServiziListView");
+            Accetta(() => Bottone(righe.Rows[righe.Items.Cast<Servizio>().ToList().FindIndex(o => o.Id == tolto.Id)], "Elimina").SendClicked());
+            Assert.Equal(new[] { prodotto.Id }, doc.ListaProdotti.Select(o => o.Id));
 
             // pagamento in contanti saldato
             var pagamenti = Assert.IsType<NewDocUscitaPagamentiBWPage>(tab.Children[1]);
@@ -288,6 +295,7 @@ namespace MelleZo.Tests
             Assert.Equal("Saldo", salvata.PagamentiPrevisti.Single().Cosa);
             Assert.DoesNotContain(SulServer(AppManager.MagazzinoBW), o => o.Id == prodotto.Id);
             Assert.Contains(SulServer(AppManager.MagazzinoBW.Storico), o => o.Id == prodotto.Id);
+            Assert.Contains(SulServer(AppManager.MagazzinoBW), o => o.Id == tolto.Id);
             lista.FindByName<SearchBar>("searchbar1").Text = "neri";
             Assert.Contains(lista.FindByName<ListView>("ItemsListView").Items.OfType<DocumentoUscita>(), o => o.Id == doc.Id);
             Assert.DoesNotContain(lista.FindByName<ListView>("ItemsListView").Items.OfType<DocumentoUscita>(), o => o.Causale == CausaleDocumentoUscita.NotaCredito);

@@ -136,6 +136,12 @@ namespace MelleZo.Views.BW
                     return;
                 }
 
+                // Leggi la segnalazione
+                if (segnalato.SelectedIndex > 0)
+                    Item.SegnalatoDa = segnalato.SelectedItem as Ente;
+                else
+                    Item.SegnalatoDa = null;
+
                 AppManager.FattureProForma.SalvaDocumentoBW(Item);
 
                 Contatto c = null;
@@ -315,7 +321,7 @@ namespace MelleZo.Views.BW
             if (se == null)
                 return;
 
-            se.Prezzo += 0.01m;
+            se.Prezzo += e.NewValue >= e.OldValue ? 0.01m : -0.01m;
 
             OnPropertyChanged("Item");
         }
@@ -428,6 +434,7 @@ namespace MelleZo.Views.BW
             if (res)
             {
                 Item.Servizi.Remove(d);
+                Item.ListaProdotti.RemoveAll(o => o.Id == d.Id);
                 OnPropertyChanged("Item");
             }
         }
