@@ -129,7 +129,7 @@ namespace MelleZo
 				{
 					foreach (string ddt in doc.Riferiti)
 					{
-						pag = AppManager.Pagamenti.Items.Where(o => o.Documenti.Find(a => a.IdDocumento == ddt) != null);
+						pag = pagamenti.Where(o => o.Documenti.Find(a => a.IdDocumento == ddt) != null);
 						res += pag.Sum(o => o.Documenti.Pagato(ddt));
 					}
 				}
@@ -141,7 +141,7 @@ namespace MelleZo
 				{
 					foreach (string ddt in doc.Riferiti)
 					{
-						pag = AppManager.Pagamenti.Items.Where(o => o.Documenti.Find(a => a.IdDocumento == ddt) != null);
+						pag = pagamenti.Where(o => o.Documenti.Find(a => a.IdDocumento == ddt) != null);
 						res += pag.Sum(o => o.Documenti.Pagato(ddt));
 					}
 				}
