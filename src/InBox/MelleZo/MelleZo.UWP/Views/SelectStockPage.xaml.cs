@@ -71,6 +71,14 @@ namespace MelleZo.Views
 
             InitializeComponent();
 
+            _th.Interval = 300;
+            _th.Elapsed += (sender, ee) =>
+            {
+                _th.Stop();
+                Device.BeginInvokeOnMainThread(() => CercaLotto(barcode_entry.Text));
+
+            };
+
 
             Pesata = new Pesata
             {
@@ -95,6 +103,7 @@ namespace MelleZo.Views
             {
                 Id = Guid.NewGuid().ToString(),
                 Data = DateTime.Now,
+                IdCliente = cliente?.Id,
                 Ora = DateTime.Now.TimeOfDay
             };
 
@@ -228,9 +237,9 @@ namespace MelleZo.Views
                 decimal colli = 0;
 
                 if (string.IsNullOrEmpty(Item.Lotto.IdImballo)) stringa = "Indicare un imballaggio valido!";
-                else if (!decimal.TryParse(pesata_entry.Text.Replace(".", ","), out pesata)) stringa = "Indicare una pesata valida!";
+                else if (!decimal.TryParse(pesata_entry.Text.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out pesata)) stringa = "Indicare una pesata valida!";
                 else if (pesata == 0) stringa = "Indicare un peso > 0!";
-                else if (!decimal.TryParse(colli_entry.Text.Replace(".", ","), out colli)) stringa = "Indicare il numero di pezzi!";
+                else if (!decimal.TryParse(colli_entry.Text.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out colli)) stringa = "Indicare il numero di pezzi!";
                 else if (colli == 0) stringa = "Indicare il numero di colli!";
                 decimal netto = pesata - Item.Lotto.Tara * colli;
                 if (!azzerata.IsToggled) netto -= Pesata.PesoLordo;
@@ -380,6 +389,11 @@ namespace MelleZo.Views
             editing = item.Id;
             tastone.Text = "Modifica";
             barcode_entry.Text = item.Lotto.BarCode;
+            if (AppManager.RitardaRicerca)
+            {
+                _th.Stop();
+                CercaLotto(barcode_entry.Text);
+            }
             if (Item == null)
             {
                 var lotto = AppManager.Magazzino.GetAllBarcode(item.Lotto.BarCode);
@@ -406,7 +420,7 @@ namespace MelleZo.Views
         private void Picker_Change(object sender, EventArgs e)
         {
             if (Pesata.Causale == CausalePesata.ResoAlFornitore)
-                forniname.SetBinding(Label.TextProperty, "Pesata.IdClientee", BindingMode.Default, new Converters.FornitoreConverter(), null);
+                forniname.SetBinding(Label.TextProperty, "Pesata.IdCliente", BindingMode.Default, new Converters.FornitoreConverter(), null);
             else
                 forniname.SetBinding(Label.TextProperty, "Pesata.IdCliente", BindingMode.Default, new Converters.ClienteConverter(), null);
 
