@@ -185,7 +185,7 @@ namespace MelleZo.Models.Documenti
                 if (IsServizio)
                 return Imponibile + IVA + CostiAccessori - Ritenuta;
             else
-                return GetImponibile() + GetIVA() + Cauzione + CostiAccessori;
+                return GetImponibile() + GetIVA() + Cauzione + CostiAccessori - Ritenuta;
         }
 
         /// <summary>
