@@ -187,11 +187,11 @@ namespace MelleZo.UWP.Print
             int? destinatarioId = null;
             t = new Task(() => destinatarioId = ridocs(filterQuery, filterQuery2, dateInitial));
             t.Start();
-            Task.WaitAll(new Task[] { t }, 2000);
+            Task.WaitAll(new Task[] { t });
             int? docIdRif = null;
             t = new Task(() => docIdRif = ridoc(filterQuery, filterQuery2, dateInitial));
             t.Start();
-            Task.WaitAll(new Task[] { t }, 2000);
+            Task.WaitAll(new Task[] { t });
             foreach (ImballoUsato imb in accresi)
             {
                 if (imb.Causale == CausaleImballaggio.ResoConCauzione)
