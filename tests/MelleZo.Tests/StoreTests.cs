@@ -95,25 +95,37 @@ namespace MelleZo.Tests
             AppManager.Postazione = TipoPostazione.Ufficio;
             AppManager.Clienti.LoadItemsCommand.Execute(null);
             Ui.Until(() => AppManager.Clienti.LoadComplete);
-            var modifica = AppManager.Clienti.Duplica(AppManager.Clienti.GetItem(cliente.Id));
-            Assert.Equal("2025", modifica.Archivied);
-            modifica.Nome = "Cambiato";
-            Exception errore = null;
-            MessagingCenter.Subscribe<Exception>(this, "Error", e => errore = e);
-            MessagingCenter.Send(modifica, "EditCliente");
-            Ui.Until(() => errore != null);
-            MessagingCenter.Unsubscribe<Exception>(this, "Error");
+            // archived items are loaded only when the setting asks for them
+            Assert.Null(AppManager.Clienti.GetItem(cliente.Id));
+            AppManager.CaricaArchiviati = true;
+            try
+            {
+                AppManager.Clienti.LoadItemsCommand.Execute(null);
+                Ui.Until(() => AppManager.Clienti.LoadComplete);
+                var modifica = AppManager.Clienti.Duplica(AppManager.Clienti.GetItem(cliente.Id));
+                Assert.Equal("2025", modifica.Archivied);
+                modifica.Nome = "Cambiato";
+                Exception errore = null;
+                MessagingCenter.Subscribe<Exception>(this, "Error", e => errore = e);
+                MessagingCenter.Send(modifica, "EditCliente");
+                Ui.Until(() => errore != null);
+                MessagingCenter.Unsubscribe<Exception>(this, "Error");
 
-            Assert.IsType<ArgumentException>(errore);
-            Assert.Equal("Storico", SulServer(cliente.Id).Nome);
+                Assert.IsType<ArgumentException>(errore);
+                Assert.Equal("Storico", SulServer(cliente.Id).Nome);
 
-            errore = null;
-            MessagingCenter.Subscribe<Exception>(this, "Error", e => errore = e);
-            MessagingCenter.Send(modifica, "DeleteCliente");
-            Ui.Until(() => errore != null);
-            MessagingCenter.Unsubscribe<Exception>(this, "Error");
-            Assert.IsType<InvalidOperationException>(errore);
-            Assert.NotNull(SulServer(cliente.Id));
+                errore = null;
+                MessagingCenter.Subscribe<Exception>(this, "Error", e => errore = e);
+                MessagingCenter.Send(modifica, "DeleteCliente");
+                Ui.Until(() => errore != null);
+                MessagingCenter.Unsubscribe<Exception>(this, "Error");
+                Assert.IsType<InvalidOperationException>(errore);
+                Assert.NotNull(SulServer(cliente.Id));
+            }
+            finally
+            {
+                AppManager.CaricaArchiviati = false;
+            }
         }
     }
 }

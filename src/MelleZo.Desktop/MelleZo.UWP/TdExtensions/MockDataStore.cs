@@ -275,7 +275,7 @@ namespace MelleZo
 
                     if (unitList.Count < 200)
                     {
-                        var itemList = await GetItemsAsyncDirect(null);
+                        var itemList = await GetItemsAsyncDirect(AppManager.CaricaArchiviati ? null : new[] { "UserNameLock IS NULL OR UserNameLock = ''" });
 
                         carica(new Item { Text = "NUMLOAD", NumCode = itemList.Count });
 
@@ -470,6 +470,7 @@ namespace MelleZo
                             item.Id = el.Uid.ToString();
                             item.LastSaved = el.LastMod;
                             item.NumCode = el.Id;
+                            item.Archivied = el.UserNameLock;
                             carica(item);
                         }
                     }
