@@ -27,7 +27,7 @@ namespace MelleZo.UWP.Print
             Grid.SetRow(b, riga);
 
             //TIPO DOC
-            var d1 = new TextBlock { FontSize = fontsize, Text = Extensions.SplitCamelCase(Enum.GetName(typeof(TipoDocumento), pagamento.Riferimento.Tipo)), HorizontalTextAlignment = TextAlignment.Left };
+            var d1 = new TextBlock { FontSize = fontsize, Text = pagamento.Riferimento != null ? Extensions.SplitCamelCase(Enum.GetName(typeof(TipoDocumento), pagamento.Riferimento.Tipo)) : "", HorizontalTextAlignment = TextAlignment.Left };
             b = new Border { Child = d1, BorderBrush = colorebold, BorderThickness = new Thickness(1, 0, 0, 0), Padding = new Thickness(marginrighe, marginrighe, marginrighe, marginrighe), Background = sfondo };
             gridpag.Children.Add(b);
             Grid.SetColumn(b, 1);
