@@ -236,6 +236,9 @@ namespace MelleZo.Tests
             var precedente = new Fornitore { Codice = "0000950", Nome = "Fornitore precedente" };
             MessagingCenter.Send(precedente, "AddFornitore");
             Ui.Until(() => precedente.NumCode > 0);
+            var siglato = new Fornitore { Codice = "AGR", Nome = "Fornitore con una sigla per codice" }; // un codice non numerico non conta
+            MessagingCenter.Send(siglato, "AddFornitore");
+            Ui.Until(() => siglato.NumCode > 0);
 
             var nav = Apri(new ContentPage());
             var editor = new NewFornitorePage();

@@ -17,7 +17,7 @@ namespace MelleZo.ViewModels
             if (Items.Count == 0)
                 return "0000001";
             else
-                return (Items.Max(o => int.Parse(o.CodiceCliente ?? "0")) + 1).ToString().PadLeft(7, '0');
+                return (Items.Max(o => int.TryParse(o.CodiceCliente, out var codice) ? codice : 0) + 1).ToString().PadLeft(7, '0');
         }
     }
 }

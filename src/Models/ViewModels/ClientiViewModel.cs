@@ -19,7 +19,7 @@ namespace MelleZo.ViewModels
                 return 1.ToString().PadLeft(7, '0');
             else
             {
-                int cod = Items.Max(o => Int32.Parse(o.CodiceCliente ?? "0")) + 1;
+                int cod = Items.Max(o => Int32.TryParse(o.CodiceCliente, out var codice) ? codice : 0) + 1;
                 return cod.ToString().PadLeft(7, '0');
             }
         }
