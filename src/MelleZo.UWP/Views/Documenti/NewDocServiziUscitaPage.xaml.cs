@@ -173,7 +173,7 @@ namespace MelleZo.Views
             if (!(stepper.BindingContext is Servizio item))
                 return;
 
-            item.Prezzo += 0.01M;
+            item.Prezzo += e.NewValue > e.OldValue ? 0.01M : -0.01M;
             OnPropertyChanged(nameof(Item));
         }
 
