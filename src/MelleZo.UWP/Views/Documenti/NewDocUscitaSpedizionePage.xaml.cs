@@ -130,6 +130,12 @@ namespace MelleZo.Views
 
 		private async void Button_Clicked(object sender, EventArgs e)
 		{
+			if (Item.Cliente == null)
+			{
+				await DisplayAlert(" Inserimento dati", "Inserire il cliente", "Ok");
+				return;
+			}
+
 			MessagingCenter.Subscribe<IndirizzoSpedizione>(this, "SelectIndirizzo", (select) =>
 			{
 				MessagingCenter.Unsubscribe<IndirizzoSpedizione>(this, "SelectIndirizzo");
