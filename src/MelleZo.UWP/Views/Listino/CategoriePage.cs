@@ -70,7 +70,26 @@ namespace MelleZo.Views.Listino
                         await ModificaCategoria(item);
                     }
                 };
-            ColorTemplate.RequestDelete += async (sse, ees) => await ModificaCategoria(new());
+            ColorTemplate.RequestDelete += async (sse, ees) => {
+                try
+                {
+                    try
+                    {
+                        Categoria item = sse as Categoria;
+                        if (item == null)
+                            return;
+                        await AppManager.Categorie.DataStore.DeleteItemAsync(item.Id);
+                    }
+                    catch (Exception ex)
+                    {
+                        await DisplayAlert("Errore durante l'eliminazione", ex.Message, "OK");
+                    }
+                }
+                finally
+                {
+                    LoadCat();
+                }
+            };
             ColorSelectTemplate.RequestDelete += async (ss, ee) => {
                 try
                 {
@@ -283,7 +302,8 @@ namespace MelleZo.Views.Listino
             salva.Clicked += async (ss, ee) =>
             {
                 profi.Name = nome.Text;
-                profi.Priorita = int.Parse(prio.Text);
+                if (int.TryParse(prio.Text, out int priorita))
+                    profi.Priorita = priorita;
                 NamedColor ncol = lcol.SelectedItem as NamedColor;
                 if (ncol != null)
                 {
