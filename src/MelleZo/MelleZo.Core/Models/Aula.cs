@@ -25,12 +25,12 @@ namespace MelleZo.Models
         public DateTime DataScadenza { get; set; }
         public DateTime DataInizioCorso
         {
-            get { return Corso.Argomenti?.Count == 0? DataInizio: Corso.Argomenti.Min(o => o.Data) ; }
+            get { return (Corso.Argomenti?.Count ?? 0) == 0? DataInizio: Corso.Argomenti.Min(o => o.Data) ; }
             set { }
         }
         public DateTime DataFine
         {
-            get { return Corso.Argomenti?.Count == 0 ? DataInizio : Corso.Argomenti.Max(o => o.Data); }
+            get { return (Corso.Argomenti?.Count ?? 0) == 0 ? DataInizio : Corso.Argomenti.Max(o => o.Data); }
             set { }
         }
         public String Sede { get; set; }
