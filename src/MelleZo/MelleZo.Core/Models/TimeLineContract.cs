@@ -39,7 +39,7 @@ namespace MelleZo.Models
             start = Math.Round(start, 2);
             double margin = 1 - end - start;
             if (end > 0)
-                Retto = new Rectangle(0, 0, margin, 2);
+                Retto = new Rectangle(start / (start + end), 0, margin, 2);
             else
                 Retto = new Rectangle(1, 0, margin, 2);
             foreach (var visita in Visite)
