@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Collections.Specialized;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MelleZo.Models;
@@ -23,6 +24,26 @@ namespace MelleZo.Views
                     .Where(o => !(o.Lotto.Codice.Contains("i")));
             this.AddCommonToolbar();
 
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (viewModel.Items is INotifyCollectionChanged items)
+                items.CollectionChanged += Items_CollectionChanged;
+            SearchBar_TextChanged(searchbar1, null);
+        }
+
+        protected override void OnDisappearing()
+        {
+            if (viewModel.Items is INotifyCollectionChanged items)
+                items.CollectionChanged -= Items_CollectionChanged;
+            base.OnDisappearing();
+        }
+
+        private void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            Device.BeginInvokeOnMainThread(() => SearchBar_TextChanged(searchbar1, null));
         }
 
         async void OnItemSelected(object sender, SelectedItemChangedEventArgs args)
@@ -89,6 +110,7 @@ namespace MelleZo.Views
                     item.IsEsaurito = false;
                     AppManager.Magazzino.UnArchivia(item);
                 }
+                SearchBar_TextChanged(searchbar1, null);
 
             }
             catch (Exception exc)
