@@ -40,7 +40,7 @@ namespace MelleZo.Views.BW
             InitializeComponent();
              
             Item = contatto;
-            Item.Paese = "Italia";
+            if (string.IsNullOrEmpty(Item.Paese)) Item.Paese = "Italia";
             Title = "Modifica";
             this.AddCommonToolbar();
         }
