@@ -108,7 +108,7 @@ namespace MelleZo.Views
                 {
                     CodiceIVA iva = AppManager.CodiciIVA.Items.FirstOrDefault(o => o.Codice.ToLower() == "22");
                     if (iva != null) Item.CodiceIVA = iva;
-                    else Item.CodiceIVA = AppManager.CodiciIVA.Duplica(AppManager.CodiciIVA.Items[0]);
+                    else if (AppManager.CodiciIVA.Items.Count > 0) Item.CodiceIVA = AppManager.CodiciIVA.Duplica(AppManager.CodiciIVA.Items[0]);
                 }
 
                 if (nuovo) MessagingCenter.Send(Item, "AddServizio");
