@@ -103,7 +103,7 @@ namespace MelleZo.Views
             }
             else
             {
-                if (Item.CodiceImballo != select.Codice)
+                if (Item.Imballo == null || Item.CodiceImballo != select.Codice)
                 {
                     Item.Imballo = AppManager.Imballi.Duplica(select);
                     Item.CodiceImballo = select.Codice;
