@@ -38,6 +38,8 @@ namespace MelleZo.Views
 
         public decimal Totale { get; set; }
 
+        private int _reloadVersion;
+
         async void ToolbarItem_Clicked(System.Object sender, System.EventArgs e)
         {
             if (sender == print)
@@ -95,12 +97,15 @@ namespace MelleZo.Views
 
         public async void ReloadItems()
         {
+            var versione = ++_reloadVersion;
             var dal = datadal.Date;
             var al = datala.Date;
 
             indicatore.IsRunning = true;
             indicatore.IsVisible = indicatore.IsRunning;
             List<DocumentoIngresso> documenti_ingresso = await AppManager.DDTIngresso.GetSospesi(dal, al);
+            if (versione != _reloadVersion)
+                return;
             Items.Clear();
             var entrate = documenti_ingresso.OrderBy(o => o.Data).GroupBy(o => o.Fornitore.Codice);
             foreach (var cliente in entrate)
@@ -121,6 +126,8 @@ namespace MelleZo.Views
             }
 
             var ddts = await AppManager.DDTUscita.GetSospesi(dal, al);
+            if (versione != _reloadVersion)
+                return;
 
             List<DocumentoUscita> documenti = ddts.Where(o => o.Causale == CausaleDocumentoUscita.NotaCredito).ToList();
             var uscite = documenti.OrderBy(o => o.Data).GroupBy(o => o.Cliente.Codice);
