@@ -14,7 +14,7 @@ namespace MelleZo.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (double.TryParse(value.ToString().Replace('.', ','), System.Globalization.NumberStyles.Currency, System.Globalization.CultureInfo.CurrentCulture, out double dbl))
+            if (double.TryParse(value.ToString().Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator), System.Globalization.NumberStyles.Currency, System.Globalization.CultureInfo.CurrentCulture, out double dbl))
                 return (decimal)dbl;
             else if (double.TryParse(value.ToString(), System.Globalization.NumberStyles.Currency, System.Globalization.CultureInfo.CurrentCulture, out dbl))
                 return (decimal)dbl;
