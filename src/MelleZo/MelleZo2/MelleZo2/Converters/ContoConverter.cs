@@ -18,7 +18,7 @@ namespace MelleZo.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (string.IsNullOrEmpty(value.ToString())) return null;
+            if (string.IsNullOrEmpty(value?.ToString())) return null;
             else
             {
                 var cliente = value as MelleZo.Models.Conto;
