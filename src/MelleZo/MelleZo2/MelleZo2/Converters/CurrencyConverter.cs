@@ -14,7 +14,7 @@ namespace MelleZo.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (double.TryParse(value.ToString().Replace('.', ','), NumberStyles.Currency, System.Globalization.CultureInfo.CurrentCulture, out double dbl))
+            if (double.TryParse(value.ToString().Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator), NumberStyles.Currency, System.Globalization.CultureInfo.CurrentCulture, out double dbl))
                 return (decimal)dbl;
             else
             {
