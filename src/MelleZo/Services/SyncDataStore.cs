@@ -156,7 +156,16 @@ namespace MelleZo.Services
         }
         public async void LoadAsyncItemsAsync(Carica carica, Carica rimuovi, bool descending = false, bool annoRegolato = false, int lastCreated = 0)
         {
-            var locale = await GetItemsLocale(carica);
+            List<T> locale;
+            try
+            {
+                locale = await GetItemsLocale(carica);
+            }
+            catch (Exception ee)
+            {
+                MessagingCenter.Send(ee, "Error");
+                return;
+            }
 
             await System.Threading.Tasks.Task.Run(async () =>
             {
