@@ -19,7 +19,8 @@ namespace MelleZo.ViewModels
         public string CheckEsistente(DocumentoIngresso documento)
         {
             var esistente = Items.FirstOrDefault(o => o.Id != documento.Id && o.Fornitore?.Id == documento.Fornitore?.Id &&
-                o.Causale == documento.Causale && o.NumeroDocumento == documento.NumeroDocumento);
+                o.Causale == documento.Causale && o.NumeroDocumento == documento.NumeroDocumento &&
+                o.Data.Year == documento.Data.Year);
             return esistente == null ? "" : $"Documento già registrato: {esistente.RiferimentoString}";
         }
 
