@@ -195,6 +195,14 @@ namespace MelleZo.Tests
             Ui.Until(() => SulServer(AppManager.Magazzino).Single(o => o.Lotto.Id == lotto.Id).Scarichi.Count == 1);
             var scarico = SulServer(AppManager.Magazzino).Single(o => o.Lotto.Id == lotto.Id).Scarichi.Single();
             Assert.Equal((page.Pesata.Id, cliente.Id, 9.5m, 1m), (scarico.IdPesata, scarico.IdCliente, scarico.PesoNetto, scarico.Pezzi));
+
+            // eliminata la pesata dalla sua lista, il lotto torna in magazzino
+            var pesate = new PesatePage();
+            Apri(pesate, true);
+            var righe = pesate.FindByName<ListView>("ItemsListView");
+            var i = righe.Items.Cast<Pesata>().ToList().FindIndex(o => o.Id == page.Pesata.Id);
+            Accetta(() => Bottone(righe.Rows[i], "Elimina").SendClicked());
+            Ui.Until(() => SulServer(AppManager.Magazzino).Single(o => o.Lotto.Id == lotto.Id).Scarichi.Count == 0);
         }
 
         [Fact]

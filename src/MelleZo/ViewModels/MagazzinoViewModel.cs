@@ -227,6 +227,7 @@ namespace MelleZo.ViewModels
         }
         public async void AggiornaMagazzino(Pesata pesata)
         {
+            var causale = pesata.Causale;
             var storici = Items.Where(o => o.Scarichi.FirstOrDefault(a => a.IdPesata == pesata.Id) != null).ToList();
 
             foreach (var lotto in pesata.Lotti)
@@ -259,7 +260,7 @@ namespace MelleZo.ViewModels
                     item.Scarichi.Remove(old);
             }
 
-            if (pesata.Causale != CausalePesata.NonSpecificato)
+            if (causale != CausalePesata.NonSpecificato)
             {
                 foreach (var lotto in pesata.Lotti)
                 {
