@@ -171,6 +171,11 @@ namespace MelleZo.Views.BW
 
         private async void Button_Clicked(object sender, EventArgs e)
         {
+            if (Item.Cliente == null)
+            {
+                await DisplayAlert(" Inserimento dati", "Inserire il cliente", "Ok");
+                return;
+            }
             MessagingCenter.Subscribe<IndirizzoSpedizione>(this, "SelectIndirizzo", select =>
             {
                 MessagingCenter.Unsubscribe<IndirizzoSpedizione>(this, "SelectIndirizzo");
