@@ -149,7 +149,7 @@ namespace MelleZo.Views
 			if (string.IsNullOrEmpty(searchbar1.Text))
 			{
 				if (_causale != CausaleDocumentoIngresso.NonSpecificato)
-					ItemsListView.ItemsSource = viewModel.ItemsFiltered[(int)_causale];
+					ItemsListView.ItemsSource = _isservizio ? viewModel.ItemsFiltered[(int)_causale].Where(o => o.IsServizio) : viewModel.ItemsFiltered[(int)_causale];
 				else
 					ItemsListView.ItemsSource = viewModel.Items;
 			}
