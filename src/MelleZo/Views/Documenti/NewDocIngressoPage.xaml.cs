@@ -104,6 +104,7 @@ namespace MelleZo.Views
 				var msg = "";
 				if (Item.Fornitore == null) msg = "Inserire il fornitore";
 				else if (Item.Lotti.Count == 0 && Item.Imballi.Count == 0) msg = "Inserire almeno un lotto o un imballaggio";
+				else msg = AppManager.DDTIngresso.CheckEsistente(Item);
 				if (msg != "") await DisplayAlert(" Inserimento dati", msg, "Ok");
 				else
 				{
