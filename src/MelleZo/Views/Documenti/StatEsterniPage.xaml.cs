@@ -16,6 +16,7 @@ namespace MelleZo.Views.Documenti
     {
         public ObservableCollection<DocumentoUscita> Items { get; set; }
         private string SEZIONALE = "EST";
+        private int _reloadVersion = 0;
         public StatEsterniPage(string sezionale)
         {
             InitializeComponent();
@@ -74,7 +75,7 @@ namespace MelleZo.Views.Documenti
             else if (sender == ieri)
             {
                 datala.Date = DateTime.Today;
-                datadal.Date = DateTime.Today.AddDays(1 - (int)DateTime.Today.DayOfWeek);
+                datadal.Date = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
             }
             else if (sender == mese)
             {
@@ -143,6 +144,7 @@ namespace MelleZo.Views.Documenti
                 var _peai = AppManager.Esterni.Items.Where(o => o.IdCliente == cli.Id);
                 _peai = _peai.Where(o => o.Data <= datala.Date && o.Data >= datadal.Date);
 
+                var _ver = ++_reloadVersion;
                 Items.Clear();
                 if (cld_solo.IsToggled)
                 {
@@ -154,6 +156,7 @@ namespace MelleZo.Views.Documenti
                 }
                 filtri.Add($"NumeroDoc LIKE '%{SEZIONALE}/{datala.Date.Year}'");
                 List<DocumentoUscita> list = await AppManager.DDTUscita.GetDirectList(datadal.Date, datala.Date, filtri.ToArray());
+                if (_ver != _reloadVersion) return;
 
                 if (sospesi.IsToggled) list.RemoveAll(o => o.IsSaldato);
 
