@@ -41,9 +41,10 @@ namespace MelleZo.Views
             if (sender == salva || sender == zino)
             {
                 if (Item != null)
+                {
                     Item.Prezzo = Item.PrezzoConsigliato;
-
-                MessagingCenter.Send(Item, "EditLotto");
+                    MessagingCenter.Send(Item, "EditLotto");
+                }
                 entry_barcode.Text = "";
             }
             else
@@ -60,7 +61,7 @@ namespace MelleZo.Views
 
                 if (!Navigation.NavigationStack.Contains(this)) return;
 
-                if (select != null)
+                if (select != null && Item != null)
                     SetProdotto(select);
             });
 
@@ -75,7 +76,7 @@ namespace MelleZo.Views
 
                 if (!Navigation.NavigationStack.Contains(this)) return;
 
-                if (select != null)
+                if (select != null && Item != null)
                 {
                     SetImballo(select);
                 }
@@ -159,6 +160,8 @@ namespace MelleZo.Views
                         var tempoScadenzaOriginario = lotto.DataScadenza - lotto.DataCreazione;
                         Item.DataScadenza = Item.DataCreazione.AddDays(tempoScadenzaOriginario.TotalDays);
                     }
+                    else
+                        Item.DataScadenza = Item.DataCreazione.AddDays((double)select.GiorniScadenza);
                 } else
                     Item.DataScadenza = Item.DataCreazione.AddDays((double)select.GiorniScadenza);
 
