@@ -103,6 +103,8 @@ namespace MelleZo.Views.GARVEVEX
 			if (answer)
 			{
 				Item.Corsisti.Remove(item);
+				ItemsListView.ItemsSource = null;
+				ItemsListView.ItemsSource = Item.Corsisti;
 
 				var answerIscr = await DisplayAlert("Reinserimento preiscrizione", "Desidera reinserire il corsista in preiscrizione all'aula?", "Si", "No");
 				if (answerIscr)
