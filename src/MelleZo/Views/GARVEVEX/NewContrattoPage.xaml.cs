@@ -88,6 +88,12 @@ namespace MelleZo.Views.GARVEVEX
                     return;
                 }
 
+                Item.Sede = sede.SelectedItem as IndirizzoSpedizione;
+                if( segnalato.SelectedIndex > 0)
+                    Item.SegnalatoDa = segnalato.SelectedItem as Ente;
+                else 
+                    Item.SegnalatoDa = null;
+
                 AppManager.Contratti.SalvaDocumento(Item);
 
                 Contatto c = null;
@@ -165,7 +171,7 @@ namespace MelleZo.Views.GARVEVEX
             if (obj == null)
                 return;
 
-            obj.Prezzo += (decimal)0.01;
+            obj.Prezzo += e.NewValue < e.OldValue ? -(decimal)0.01 : (decimal)0.01;
             OnPropertyChanged("Item");
         }
         private void Nosede_Clicked(object sender, EventArgs e)
