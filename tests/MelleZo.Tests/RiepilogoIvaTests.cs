@@ -92,6 +92,10 @@ namespace MelleZo.Tests
             var righe = riepilogo.Items.OrderBy(g => g.Data).Select(g => g.Select(r => (r.Percentuale, r.Imponibile, r.IVA)).Single());
             Assert.Equal(new[] { (22m, 100m, 22m), (10m, 50m, 5m) }, righe);
             Assert.Equal((150m, 27m, 177m), (riepilogo.Imponibile, riepilogo.IVA, riepilogo.Totale));
+            // "Anno": il periodo diventa l'anno in corso e il riepilogo si rilegge
+            Ui.Bottone(riepilogo, "Anno").SendClicked();
+            Ui.Until(() => !riepilogo.FindByName<ActivityIndicator>("indicatore").IsRunning);
+            Assert.DoesNotContain(riepilogo.Items, g => g.Data.Year == 2015);
 
             // riepilogo delle vendite: le due fatture, in CSV con l'incasso della prima
             var vendite = Scheda<ExportDocPage>(hub, 1, dal, al);

@@ -85,6 +85,7 @@ namespace MelleZo.Views
             OnPropertyChanged(nameof(DataIni));
             datadal.DateSelected += Data_DateSelected;
             datala.DateSelected += Data_DateSelected;
+            ReloadItems();
         }
 
         private void Data_DateSelected(object sender, DateChangedEventArgs e)
