@@ -271,7 +271,7 @@ namespace MelleZo.Views
 
                 var saldo = saldoiniziale;
 
-                foreach (var item in Items)
+                foreach (var item in Items.Reverse())
                 {
                     item.Saldo = saldo;
                     saldo += item.Dare - item.Avere;
