@@ -14,6 +14,7 @@ namespace MelleZo.Views
     {
 
         public ObservableCollection<Pagamento> Items { get; set; }
+        private int reloadVersion;
         public SospesiPage()
         {
             InitializeComponent();
@@ -87,10 +88,13 @@ namespace MelleZo.Views
         {
             DateTime datada = datadal.Date;
             DateTime dataa = datala.Date;
+            int versione = ++reloadVersion;
             indicatore.IsRunning = true;
             indicatore.IsVisible = indicatore.IsRunning;
             Items.Clear();
             var documenti = await AppManager.DDTUscita.GetSospesi(datada, dataa);
+            if (versione != reloadVersion)
+                return;
             var cu = documenti.OrderBy(o => o.Data).GroupBy(o => o.Cliente.Codice);
             foreach (var gruppo in cu)
             {
@@ -105,6 +109,8 @@ namespace MelleZo.Views
                 Items.Add(new Pagamento() { Fornitore = gruppo.First().Cliente, Importo = sospeso });
             }
             var documenti1 = await AppManager.DDTIngresso.GetSospesi(datada, dataa);
+            if (versione != reloadVersion)
+                return;
             var cu1 = documenti1.Where(o => o.Causale == CausaleDocumentoIngresso.NotaCreditoAcquisto).OrderBy(o => o.Data).GroupBy(o => o.Fornitore.Codice);
             foreach (var gruppo in cu1)
             {
