@@ -31,7 +31,7 @@ namespace MelleZo.Views
         protected async override void OnAppearing()
         {
             base.OnAppearing();
-            if (gino)
+            if (gino && _nuova)
             {
                 gino = false;
                 if (ContiId.Count > 0)
