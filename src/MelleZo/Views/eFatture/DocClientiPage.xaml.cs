@@ -100,6 +100,8 @@ namespace MelleZo.Views.eFatture
 #endif
 
                 await Navigation.PushAsync(otherPage);
+                // Manually deselect item.
+                ItemsListView.SelectedItem = null;
 
             }
         }
