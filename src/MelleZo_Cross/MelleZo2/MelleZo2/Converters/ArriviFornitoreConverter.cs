@@ -118,13 +118,13 @@ namespace MelleZo.Converters
                     if (this._chino.Causale == CausaleArrivo.Reso)
                     {                        
                         var cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == strozzo);
-                        if (cli == null) cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && (o.Nome.ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
+                        if (cli == null) cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && ((o.Nome ?? "").ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
                         this._chino.IdFornitore = cli?.Id;
                     }
                     else
                     {                        
                         var fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == strozzo);
-                        if (fi == null) fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && (o.Nome.ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
+                        if (fi == null) fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && ((o.Nome ?? "").ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
                         this._chino.IdFornitore = fi?.Id;
                     }
                     return this._chino;
@@ -145,14 +145,14 @@ namespace MelleZo.Converters
                     if (this._peso.Causale == CausalePesata.ResoAlFornitore)
                     {
                         var fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == strozzo);
-                        if (fi == null) fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && (o.CodiceCliente == strozzo || o.Nome.ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
+                        if (fi == null) fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && (o.CodiceCliente == strozzo || (o.Nome ?? "").ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
                         this._peso.IdCliente = fi?.Id;
                     }
                     else
                     {
                         if (strozzo.Contains("254/")) strozzo = "0000254";
                         var cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == strozzo);
-                        if (cli == null) cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && (o.Nome.ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
+                        if (cli == null) cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && ((o.Nome ?? "").ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
                         this._peso.IdCliente = cli?.Id;
                     }
                     return this._peso;
@@ -173,13 +173,13 @@ namespace MelleZo.Converters
                     if (!this._primanota.IsCliente)
                     {
                         var fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == strozzo);
-                        if (fi == null) fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && (o.CodiceCliente == strozzo || o.Nome.ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
+                        if (fi == null) fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && (o.CodiceCliente == strozzo || (o.Nome ?? "").ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
                         this._primanota.Fornitore = fi;
                     }
                     else
                     {                        
                         var cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == strozzo);
-                        if (cli == null) cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && (o.Nome.ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
+                        if (cli == null) cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && ((o.Nome ?? "").ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
                         this._primanota.Fornitore = cli;
                     }
                     return this._primanota;
