@@ -135,7 +135,7 @@ namespace MelleZo.Views
             Servizio c = ste.BindingContext as Servizio;
            
             if (c == null) return;
-            c.Prezzo += 0.01m;
+            c.Prezzo += e.NewValue > e.OldValue ? 0.01m : -0.01m;
             OnPropertyChanged("Item");
         }
 
