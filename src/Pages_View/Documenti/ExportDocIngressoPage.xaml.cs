@@ -206,7 +206,7 @@ namespace MelleZo.Views
             if (creazione.IsToggled)
             {
                 leMie = await AppManager.DDTIngresso.GetDirectList(datadal.Date.AddMonths(-1), datala.Date.AddMonths(1), condizioni.ToArray());
-                leMie.RemoveAll(o=> o.DataCreazione < datadal.Date || o.DataCreazione > datala.Date);
+                leMie.RemoveAll(o=> o.DataCreazione < datadal.Date || o.DataCreazione >= datala.Date.AddDays(1));
             }
             else
             {
