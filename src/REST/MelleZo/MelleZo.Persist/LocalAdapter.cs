@@ -39,11 +39,12 @@ namespace MelleZo.Persist
 
         public async Task<PersistUnit> Read(PersistUnit pu)
 		{
-			string query_string = string.Format("select * from {0} where uid = '{1}'", QuoteIdentifier(pu.Name), pu.Uid);
+			string query_string = string.Format("select * from {0} where uid = @Uid", QuoteIdentifier(pu.Name));
 
 			SqliteCommand comand = await GetCommand();
 
 			comand.CommandText = query_string;
+			comand.Parameters.Add(new SqliteParameter("@Uid", pu.Uid) { DbType = DbType.Guid });
 
 			return await FillPU(comand, pu);
 		}
@@ -65,11 +66,13 @@ namespace MelleZo.Persist
 			else if (pu.IdReference > 0)
 				query_string += string.Format(" where idreference = {0}", pu.IdReference);
 			else if (pu.Uid != Guid.Empty)
-				query_string += string.Format(" where uid = '{0}'", pu.Uid);
+				query_string += " where uid = @Uid";
 
 			SqliteCommand comand = await GetCommand();
 
 			comand.CommandText = query_string;
+			if (query_string.EndsWith("@Uid"))
+				comand.Parameters.Add(new SqliteParameter("@Uid", pu.Uid) { DbType = DbType.Guid });
 
 			return await FillListPU(comand, pu);
 		}
@@ -366,7 +369,8 @@ namespace MelleZo.Persist
 				throw new ArgumentException("La PU passata si trova in uno stato non ammissibile per un'operazione di eliminazione");
 
 			SqliteCommand command = await GetCommand();
-			command.CommandText = string.Format("delete from {0} where Uid = '{1}'", QuoteIdentifier(pu.Name), pu.Uid);
+			command.CommandText = string.Format("delete from {0} where Uid = @Uid", QuoteIdentifier(pu.Name));
+			command.Parameters.Add(new SqliteParameter("@Uid", pu.Uid) { DbType = DbType.Guid });
 			using (command)
 			{
 				await command.ExecuteNonQueryAsync();
@@ -398,6 +402,7 @@ namespace MelleZo.Persist
 			if (pu.Status == PersistUnitStatus.New)
 			{
 				query_string = String.Format("insert  into {0} (IdReference, Uid, BlobData, Version, LastMod, MachineNameLock, UserNameLock) values (@IdReference, @Uid, @Blob, @Version, @LastMod, @MachineNameLock, @UserNameLock )", QuoteIdentifier(pu.Name));
+				new_element = true;
 				p.Direction = ParameterDirection.Input;
 				p.Value = pu.Id;
 			}
