@@ -14,6 +14,8 @@ namespace MelleZo.Views.Documenti
     public partial class StatRicarichi : ContentPage
     {
         public ObservableCollection<PrimaNotaItem> Items { get; set; }
+
+        private int _reloadVersion;
         
         public StatRicarichi()
         {
@@ -103,6 +105,7 @@ namespace MelleZo.Views.Documenti
 
         public async void ReloadItems()
         {
+            var version = ++_reloadVersion;
             indicatore.IsRunning = true;
             indicatore.IsVisible = indicatore.IsRunning;
 
@@ -113,6 +116,8 @@ namespace MelleZo.Views.Documenti
             l.Add(string.Format("Causale = '{0}' OR Causale = '{1}'", CausaleDocumentoUscita.DDT.ToString(), CausaleDocumentoUscita.Ricevuta.ToString()));
 
             var lista = await AppManager.DDTUscita.GetDirectList(datadal.Date, datala.Date, l.ToArray());
+            if (version != _reloadVersion)
+                return;
             var docs = lista.OrderByDescending(o => o.Data).ToList();
             if (!string.IsNullOrEmpty(searchbar1.Text))
             {                
