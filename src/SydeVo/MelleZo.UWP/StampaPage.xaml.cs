@@ -65,7 +65,7 @@ namespace MelleZo.UWP
                 int rowpagin = 1;
                 bool writing = false;
 
-                if (list.Count > 0 && typeof(Models.Pagamento) == list[0].GetType())
+                if (list.Count > 0 && typeof(Models.Pagamento) == list[0].GetType() && !(titolo?.ToLower().Contains("sospesi") ?? false) && !(titolo?.ToLower().Contains("differiti") ?? false))
                 {
                     PageToPrint.AddHeaderPagamentoCompleto(page, fgray, bgray);
                     rowpagin = 1;
@@ -301,6 +301,8 @@ namespace MelleZo.UWP
                         Grid.SetColumn(grida, 0); Grid.SetRow(grida, rowpage++);
 
                         grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
+                        grid.Measure(size);
+                        hpage = size.Height - grid.DesiredSize.Height - 30;
                         PageToPrint.AddHeaderReportGiornaliero(page, fgray, bgray);
 
 
