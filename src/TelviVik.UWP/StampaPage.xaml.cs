@@ -327,7 +327,7 @@ namespace MelleZo.UWP
 
                             gservizi = new Grid();
                             riga = false;
-                            PageToPrint.AddHeaderPreventivo(gservizi, bordeaux, azzurrochiaro, servoit, false);
+                            PageToPrint.AddHeaderPreventivo(gservizi, bordeaux, azzurrochiaro, ricevuta, servoit);
                             _index2 = 1;
                             if (!String.IsNullOrEmpty(da.Note))
                                 _index2 += 1;
@@ -837,7 +837,7 @@ namespace MelleZo.UWP
 
                             gservizi = new Grid();
                             riga = false;
-                            PageToPrint.AddHeaderPreventivo(gservizi, bordeaux, azzurrochiaro, isser, false);
+                            PageToPrint.AddHeaderPreventivo(gservizi, bordeaux, azzurrochiaro, ricevuta, isser);
                             _index2 = 1;
                             if (!String.IsNullOrEmpty(da.Note))
                                 _index2 += 1;
