@@ -37,6 +37,7 @@ namespace MelleZo.Models
             set
             {
                 _idlotti = value;
+                _lotti.CollectionChanged -= Lotti_CollectionChanged;
                 _lotti.Clear();
             }
         }
@@ -79,8 +80,12 @@ namespace MelleZo.Models
                 return _lotti;
             }
             set {
+                _lotti.CollectionChanged -= Lotti_CollectionChanged;
                 _lotti = value;
-                Lotti_CollectionChanged(null, null);
+                _idlotti = new List<string>();
+                foreach (var lot in _lotti)
+                    _idlotti.Add(lot.Id);
+                _lotti.CollectionChanged += Lotti_CollectionChanged;
             }
         }
 
