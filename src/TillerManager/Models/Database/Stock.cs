@@ -31,6 +31,7 @@ namespace MelleZo.Models
         {
             Lotto = lotto;
             Scarichi = new System.Collections.ObjectModel.ObservableCollection<Scarico>();
+            InfoListino = new InfoListino();
         }
 
         /// <summary>
@@ -61,7 +62,7 @@ namespace MelleZo.Models
         public DateTime LastControl
         {
             get {
-                if (_lastcontrol < Lotto.DataCreazione)
+                if (Lotto != null && _lastcontrol < Lotto.DataCreazione)
                     LastControl = Lotto.DataCreazione;
                 return _lastcontrol;
             }
@@ -130,7 +131,7 @@ namespace MelleZo.Models
 
                 decimal pmedio;
 
-                if (Lotto.Colli > 0)
+                if (Lotto != null && Lotto.Colli > 0)
                     pmedio = Lotto.QuantoDisponibile / Lotto.Colli;
                 else
                     return false;
@@ -140,7 +141,7 @@ namespace MelleZo.Models
                     if (s.Pezzi > 0)
                     {
                         var p = s.PesoNetto / s.Pezzi;
-                        if ( (p- pmedio) / pmedio < -0.1m)
+                        if (pmedio != 0 && (p- pmedio) / pmedio < -0.1m)
                             return true;
                     }
                 }
@@ -400,7 +401,7 @@ namespace MelleZo.Models
                 if (Lotto.Costo == 0)
                     return 0;
                 else
-                    return 100 * (InfoListino.PrezzoA - Lotto.Costo) / Lotto.Costo;
+                    return 100 * (PrezzoA - Lotto.Costo) / Lotto.Costo;
             }
         }
 
@@ -430,7 +431,7 @@ namespace MelleZo.Models
                 if (Lotto.Costo == 0)
                     return 0;
                 else
-                    return 100 * (InfoListino.PrezzoB - Lotto.Costo) / Lotto.Costo;
+                    return 100 * (PrezzoB - Lotto.Costo) / Lotto.Costo;
             }
         }
 
@@ -460,7 +461,7 @@ namespace MelleZo.Models
                 if (Lotto.Costo == 0)
                     return 0;
                 else
-                    return 100 * (InfoListino.PrezzoC - Lotto.Costo) / Lotto.Costo;
+                    return 100 * (PrezzoC - Lotto.Costo) / Lotto.Costo;
             }
         }
         #endregion
