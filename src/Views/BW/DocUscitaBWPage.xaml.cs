@@ -191,7 +191,7 @@ namespace MelleZo.Views.BW
             if (String.IsNullOrEmpty(searchbar1.Text))
             {
                 if (_causale != CausaleDocumentoUscita.Tutti)
-                    ItemsListView.ItemsSource = viewModel.ItemsFiltered[(int)_causale];
+                    ItemsListView.ItemsSource = _isservizio ? viewModel.ItemsFiltered[(int)_causale].Where(o => o.IsServizio == true) : viewModel.ItemsFiltered[(int)_causale];
                 else
                     ItemsListView.ItemsSource = viewModel.Items;
             }
