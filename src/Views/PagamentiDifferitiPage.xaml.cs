@@ -124,6 +124,7 @@ namespace MelleZo.Views
             // Let's update dates again
             datadal.DateSelected += Data_DateSelected;
             datala.DateSelected += Data_DateSelected;
+            ReloadItems();
         }
 
         async void Button_Clicked(object sender, TextChangedEventArgs e)
