@@ -202,11 +202,11 @@ namespace MelleZo.Views
                 Avere = items.Sum(o => o.Avere);
                 Saldo = Avere - Dare;
 
-                decimal saldo = Saldo;
+                decimal saldo = 0;
                 foreach (var item in items)
                 {
+                    saldo += (item.Avere - item.Dare);
                     item.Saldo = saldo;
-                    saldo += (item.Dare - item.Avere);
                     Items.Add(item);
                 }
 

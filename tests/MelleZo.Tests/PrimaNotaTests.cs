@@ -134,6 +134,7 @@ namespace MelleZo.Tests
                 nav.PushAsync(page);
                 Periodo(page, giorno, giorno);
                 Assert.Equal((dare, avere, avere - dare), (page.Dare, page.Avere, page.Saldo));
+                Assert.Equal(page.Saldo, page.Items.Last().Saldo); // il saldo progressivo dell'ultima riga è quello del periodo
             }
             // Senza le uscite, in cassa resta il solo fondo
             var cassaPage = (PrimaNotaPage)nav.CurrentPage;
