@@ -215,6 +215,10 @@ namespace MelleZo.Views.GARVEVEX {
                 dati.Append(header);
             }
             string emailDestinatario = "commerciale@studio.example";
+            if ((contratto == null)) {
+                MessagingCenter.Send(new Exception("Contratto della visita non trovato!"), "Error");
+                return;
+            }
             string subject = string.Format("Report visita effettuata in data {0} presso {1}", this.Item.Data.ToShortDateString(), contratto.Cliente.Nome);
             string message = dati.ToString();
             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("^(?(\")(\".+?(?<!\\\\)\"@)|(([0-9a-z]((\\.(?!\\.))|[-!#\\$%&\'\\*\\+/=\\?\\^`\\{\\}\\|~\\w])*)(?<=[" +
