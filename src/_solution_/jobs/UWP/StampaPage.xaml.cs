@@ -321,6 +321,7 @@ namespace MelleZo.UWP
             {
                 AppManager.Logger.LogError("StampaPage", "Exception printing: " + ex.ToString());
                 AppManager.SendError(ex);
+                timer.Stop();
             }
         }
 
