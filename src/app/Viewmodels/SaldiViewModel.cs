@@ -139,7 +139,7 @@ namespace MelleZo.ViewModels
             DateTime dataini = new DateTime(2015, 01, 01);
             List<DocumentoIngresso> zz = null;
             Task dio = Task.Run(async () => zz = await AppManager.DDTIngresso.GetDirectList(dataini, fin, id, altro));
-            Task.WaitAll(new Task[] { dio }, 2000);
+            Task.WaitAll(new Task[] { dio });
             foreach (DocumentoIngresso ddt in zz)
             {
                 var imbs = ddt.Imballi.Where(o => o.CodiceImballo == codeimb && (o.Causale == CausaleImballaggio.ResoConCauzione || o.Causale == CausaleImballaggio.ResoSenzaCauzione));
@@ -167,7 +167,7 @@ namespace MelleZo.ViewModels
             var altro2 = new string[] { $"Causale <> '{CausaleDocumentoUscita.FatturaDifferita}'" };
             List<DocumentoUscita> yy = null;
             Task dio2 = Task.Run(async () => yy = await AppManager.DDTUscita.GetDirectList(dataini, fin, id, altro2));
-            Task.WaitAll(new Task[] { dio2 }, 2000);
+            Task.WaitAll(new Task[] { dio2 });
             foreach (DocumentoUscita ddt in yy)
             {
                 var imbs = ddt.Imballi.Where(o => o.CodiceImballo == codeimb && (o.Causale == CausaleImballaggio.ResoConCauzione || o.Causale == CausaleImballaggio.ResoSenzaCauzione));
@@ -193,6 +193,26 @@ namespace MelleZo.ViewModels
                         items.Add(riga);
                         if (imb.IsReso) riga.Dare = imb.NumeroColli;
                     }
+                }
+                foreach (var imb in ddt.ImballiResi.Where(o => o.CodiceImballo == codeimb))
+                {
+                    var riga = new SaldoImballoItem
+                    {
+                        Codice = imb.CodiceImballo,
+                        Descrizione = imb.Imballo.Descrizione,
+                        Causale = Enum.GetName(typeof(CausaleImballaggio), imb.Causale).SplitCamelCase(),
+                        Riferimento = new RiferimentoDocumento()
+                        {
+                            Data = ddt.Data,
+                            IdDocumento = ddt.Id,
+                            NumeroDocumento = ddt.NumeroDocumento,
+                            Tipo = (TipoDocumento)(ddt.Causale) + 6,
+                        },
+                        IsCliente = true,
+                        Dare = imb.NumeroColli,
+                        Data = ddt.Data,
+                    };
+                    items.Add(riga);
                 }
             }
             items = items.OrderBy(o => o.Data).ToList();
