@@ -53,7 +53,7 @@ namespace MelleZo.Views.eFatture
 
         async void OnItemSelected(object sender, SelectedItemChangedEventArgs args)
         {
-            var item = args.SelectedItem as DocumentoIngresso;
+            var item = (args.SelectedItem as SelectDocIngresso)?.Documento;
             if (item == null)
                 return;
             if (item.IsServizio)
