@@ -144,10 +144,14 @@ namespace MelleZo.Views
 
 
         }
+        private int _reloadVersion;
+
         async public void ReloadItems()
         {
+            var versione = ++_reloadVersion;
             Items.Clear();
             var list = await viewModel.GetContoEconomicoDifferito(DataIni, DataFin, _isincasso);
+            if (versione != _reloadVersion) return;
             list = list.OrderByDescending(o => o.Data).ToList();
             foreach (var pag in list)
             {

@@ -180,8 +180,11 @@ namespace MelleZo.Views
                 }
             }
         }
+        private int _reloadVersion;
+
         public async void ReloadItems()
         {
+            var versione = ++_reloadVersion;
             var daldate = this.datadal.Date;
             var aldate = this.datala.Date;
             if (Items != null)
@@ -192,6 +195,7 @@ namespace MelleZo.Views
                 Items.Clear();
 
                 var items = await viewModel.GetContoEconomico(daldate, aldate, _conto);
+                if (versione != _reloadVersion) return;
                 if (!uscite_switch.IsToggled)
                     items.RemoveAll(o => o.Dare > 0); 
                 if (!entrate_switch.IsToggled)

@@ -107,8 +107,11 @@ namespace MelleZo.Views
         public decimal Totale { get; set; }
         
 
+        private int _reloadVersion;
+
         public async void ReloadItems()
         {
+            var versione = ++_reloadVersion;
             indicatore.IsRunning = true;
             indicatore.IsVisible = indicatore.IsRunning;
             var list = new List<string>();
@@ -128,6 +131,7 @@ namespace MelleZo.Views
             else list.Add($"Causale = 'NULLO'");
 
             var l = await AppManager.DDTUscita.GetDirectList(DataIni, DataFin, list.ToArray());
+            if (versione != _reloadVersion) return;
             var juch = l.OrderByDescending(o => o.Data).ToList();
             Imponibile = decimal.Zero;
             Cauzione = decimal.Zero;

@@ -183,8 +183,11 @@ namespace MelleZo.Views
             }
         }
 
+        private int _reloadVersion;
+
         public async void ReloadItems()
         {
+            var versione = ++_reloadVersion;
             indicatore.IsRunning = true;
             indicatore.IsVisible = indicatore.IsRunning;
             Items.Clear();
@@ -193,10 +196,12 @@ namespace MelleZo.Views
             if (tog_saldare.IsToggled)
             {
                 var olas = await AppManager.Pagamenti.GetDirectList(dataIni, dataFin, Fornitore.Id);
+                if (versione != _reloadVersion) return;
 
                 if (Fornitore.GetType() == typeof(Cliente))
                 {
                     var ddtcl = await AppManager.DDTUscita.GetDirectList(dataIni, dataFin, Fornitore.Id);
+                    if (versione != _reloadVersion) return;
 
                     ddtcl.RemoveAll(o => o.Causale == CausaleDocumentoUscita.DDT);
                     if (!AppManager.InCLoud) ddtcl.RemoveAll(o => o.Causale == CausaleDocumentoUscita.CLD);
@@ -232,6 +237,7 @@ namespace MelleZo.Views
                 else
                 {
                     var ddt = await AppManager.DDTIngresso.GetDirectList(dataIni, dataFin, Fornitore.Id);
+                    if (versione != _reloadVersion) return;
                     ddt.RemoveAll(o => o.Causale == CausaleDocumentoIngresso.DDTAcquisto);
                     if (!AppManager.InCLoud) ddt.RemoveAll(o => o.Causale == CausaleDocumentoIngresso.CLDAcquisto);
                     ddt.RemoveAll(o => o.ASaldare(olas) < (decimal)0.01);
@@ -280,6 +286,7 @@ namespace MelleZo.Views
             else
             {
                 var contoeconomico = await viewModel.GetContoEconomico(DataIni, DataFin, Fornitore);
+                if (versione != _reloadVersion) return;
 
                 contoeconomico = contoeconomico.OrderByDescending(o => o.Data).ToList();
 

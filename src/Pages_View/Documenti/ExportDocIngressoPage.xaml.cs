@@ -187,8 +187,11 @@ namespace MelleZo.Views
         public decimal Cauzione { get; set; }
         public decimal IVA { get; set; }
         public decimal Totale { get; set; }
+        private int _reloadVersion;
+
         public async void ReloadItems()
         {
+            var versione = ++_reloadVersion;
             indicatore.IsRunning = true;
             indicatore.IsVisible = indicatore.IsRunning;
             List<string> condizioni = new List<string>();
@@ -206,11 +209,13 @@ namespace MelleZo.Views
             if (creazione.IsToggled)
             {
                 leMie = await AppManager.DDTIngresso.GetDirectList(datadal.Date.AddMonths(-1), datala.Date.AddMonths(1), condizioni.ToArray());
+                if (versione != _reloadVersion) return;
                 leMie.RemoveAll(o=> o.DataCreazione < datadal.Date || o.DataCreazione >= datala.Date.AddDays(1));
             }
             else
             {
                 leMie = await AppManager.DDTIngresso.GetDirectList(datadal.Date, datala.Date, condizioni.ToArray());
+                if (versione != _reloadVersion) return;
             }
 
             if (ddt_solo.IsToggled)

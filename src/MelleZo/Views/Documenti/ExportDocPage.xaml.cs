@@ -192,8 +192,11 @@ namespace MelleZo.Views
 		public decimal IVA { get; set; }
 		public decimal Totale { get; set; }
 
+		private int _reloadVersion;
+
 		public async void ReloadItems()
 		{
+			var versione = ++_reloadVersion;
 			indicatore.IsRunning = true;
 			indicatore.IsVisible = indicatore.IsRunning;
 
@@ -220,6 +223,7 @@ namespace MelleZo.Views
 			else querydata.Add("Causale = 'NULLO'");
 
 			List < DocumentoUscita > list = await AppManager.DDTUscita.GetDirectList(datadal.Date, datala.Date, querydata.ToArray());
+			if (versione != _reloadVersion) return;
 			list = list.OrderByDescending(o => o.Data).ToList();
 
 			Imponibile = 0;

@@ -148,14 +148,18 @@ namespace MelleZo.Views
 		}
 
 
+		private int _reloadVersion;
+
 		public async void ReloadItems()
 		{
+			var versione = ++_reloadVersion;
 			var dadata = datadal.Date;
 			var adata = datala.Date;
 			indicatore.IsRunning = true;
 			indicatore.IsVisible = indicatore.IsRunning;
 			Items.Clear();
 			var vetton = await viewModel.GetContoEconomico(dadata, adata, _isincasso, _causale, _conto);
+			if (versione != _reloadVersion) return;
 			foreach (var item in vetton.OrderBy(o => o.Data))
 				Items.Add(item);
 
