@@ -1,6 +1,7 @@
 using MelleZo.Models;
 using MelleZo.ViewModels;
 using System;
+using System.Collections.Specialized;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -69,9 +70,25 @@ namespace MelleZo.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            viewModel.Items.CollectionChanged -= Items_CollectionChanged;
+            viewModel.Items.CollectionChanged += Items_CollectionChanged;
             if (viewModel.Items.Count == 0 && !viewModel.LoadComplete && !viewModel.IsBusy)
                 viewModel.LoadItemsCommand.Execute(null);
             SearchBar_TextChanged(null, null);
+        }
+
+        protected override void OnDisappearing()
+        {
+            viewModel.Items.CollectionChanged -= Items_CollectionChanged;
+            base.OnDisappearing();
+        }
+
+        private void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                if (ItemsListView.ItemsSource != viewModel.Items) SearchBar_TextChanged(null, null);
+            });
         }
 
         void SearchBar_TextChanged(object sender, TextChangedEventArgs e)

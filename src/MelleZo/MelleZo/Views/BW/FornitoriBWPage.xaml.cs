@@ -3,6 +3,7 @@ using FluentValidation.Results;
 using MelleZo.Models;
 using MelleZo.ViewModels;
 using System;
+using System.Collections.Specialized;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -55,10 +56,26 @@ namespace MelleZo.Views.BW
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            viewModel.Items.CollectionChanged -= Items_CollectionChanged;
+            viewModel.Items.CollectionChanged += Items_CollectionChanged;
 
             if (viewModel.Items.Count == 0 && !viewModel.LoadComplete && !viewModel.IsBusy)
                 viewModel.LoadItemsCommand.Execute(null);
             SearchBar_TextChanged(null, null);
+        }
+
+        protected override void OnDisappearing()
+        {
+            viewModel.Items.CollectionChanged -= Items_CollectionChanged;
+            base.OnDisappearing();
+        }
+
+        private void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                if (ItemsListView.ItemsSource != viewModel.Items) SearchBar_TextChanged(null, null);
+            });
         }
 
         async void Button_Clicked(object sender, EventArgs e)
