@@ -11,7 +11,7 @@ namespace MelleZo.UWP
 {
     public partial class StampaPage : ContentPage, IStampa
     {
-#if false // repeated: the _solution_ part (jobs/UWP/StampaPage.xaml.cs) declares these fields
+#if false // repeated: StampaPage.xaml.cs declares these fields
         private static IPrintDocumentSource printSource;
         private static PrintTask printTask;
         private static bool landscape;
