@@ -8,7 +8,7 @@ namespace MelleZo.Converters
 {
     class ArriviFornitoreConverter : IValueConverter
     {
-        private Arrivo _chino = null;
+        private Arrivo _arrivo = null;
         private Pesata _peso = null;
         private PrimaNotaItem _primanota = null;
         private Pagamento _pago = null;
@@ -18,18 +18,18 @@ namespace MelleZo.Converters
             if (value == null) return "";
             else if (value.GetType() == typeof(Arrivo))
             {
-                this._chino = value as Arrivo;
-                if (this._chino == null) return "";
+                this._arrivo = value as Arrivo;
+                if (this._arrivo == null) return "";
                 else
                 {
                     MelleZo.Models.Fornitore f;
-                    if (this._chino.Causale == CausaleArrivo.Reso)
+                    if (this._arrivo.Causale == CausaleArrivo.Reso)
                     {
-                        var c = AppManager.Clienti.Items.FirstOrDefault(o => o.Id == _chino.IdFornitore);
+                        var c = AppManager.Clienti.Items.FirstOrDefault(o => o.Id == _arrivo.IdFornitore);
                         return c?.CodiceCliente ?? "";
                     }
                     else {                        
-                        f = AppManager.Fornitori.Items.FirstOrDefault(o => o.Id == _chino.IdFornitore);
+                        f = AppManager.Fornitori.Items.FirstOrDefault(o => o.Id == _arrivo.IdFornitore);
                         return f?.CodiceCliente ?? "";
                     }                    
                 }
@@ -100,34 +100,34 @@ namespace MelleZo.Converters
         {
             if (targetType == typeof(Arrivo))
             {
-                if (this._chino == null) return null;
+                if (this._arrivo == null) return null;
                 else
                 {
-                    var strozzo = value.ToString();
-                    if (string.IsNullOrEmpty(strozzo))
+                    var codice = value.ToString();
+                    if (string.IsNullOrEmpty(codice))
                     {
-                        this._chino.IdFornitore = null;
-                        return this._chino;
+                        this._arrivo.IdFornitore = null;
+                        return this._arrivo;
                     }
-                    if (strozzo.Length < 8)
+                    if (codice.Length < 8)
                     {
-                        if (this._chino.Causale == CausaleArrivo.Reso) this._chino.IdFornitore = null;
-                        else this._chino.IdFornitore = null;
-                        strozzo = strozzo.PadLeft(7, '0');
+                        if (this._arrivo.Causale == CausaleArrivo.Reso) this._arrivo.IdFornitore = null;
+                        else this._arrivo.IdFornitore = null;
+                        codice = codice.PadLeft(7, '0');
                     }
-                    if (this._chino.Causale == CausaleArrivo.Reso)
+                    if (this._arrivo.Causale == CausaleArrivo.Reso)
                     {                        
-                        var cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == strozzo);
+                        var cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == codice);
                         if (cli == null) cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && ((o.Nome ?? "").ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
-                        this._chino.IdFornitore = cli?.Id;
+                        this._arrivo.IdFornitore = cli?.Id;
                     }
                     else
                     {                        
-                        var fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == strozzo);
+                        var fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == codice);
                         if (fi == null) fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && ((o.Nome ?? "").ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
-                        this._chino.IdFornitore = fi?.Id;
+                        this._arrivo.IdFornitore = fi?.Id;
                     }
-                    return this._chino;
+                    return this._arrivo;
                 }
             }
             else if (targetType == typeof(Pesata))
@@ -135,23 +135,23 @@ namespace MelleZo.Converters
                 if (this._peso == null) return null;
                 else
                 {
-                    var strozzo = value.ToString();
-                    if (string.IsNullOrEmpty(strozzo))
+                    var codice = value.ToString();
+                    if (string.IsNullOrEmpty(codice))
                     {
                         this._peso.IdCliente = null;
                         return this._peso;
                     }
-                    if (strozzo.Length < 8) strozzo = strozzo.PadLeft(7, '0');
+                    if (codice.Length < 8) codice = codice.PadLeft(7, '0');
                     if (this._peso.Causale == CausalePesata.ResoAlFornitore)
                     {
-                        var fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == strozzo);
-                        if (fi == null) fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && (o.CodiceCliente == strozzo || (o.Nome ?? "").ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
+                        var fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == codice);
+                        if (fi == null) fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && (o.CodiceCliente == codice || (o.Nome ?? "").ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
                         this._peso.IdCliente = fi?.Id;
                     }
                     else
                     {
-                        if (strozzo.Contains("254/")) strozzo = "0000254";
-                        var cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == strozzo);
+                        if (codice.Contains("254/")) codice = "0000254";
+                        var cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == codice);
                         if (cli == null) cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && ((o.Nome ?? "").ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
                         this._peso.IdCliente = cli?.Id;
                     }
@@ -163,22 +163,22 @@ namespace MelleZo.Converters
                 if (this._primanota == null) return null;
                 else
                 {
-                    var strozzo = value.ToString();
-                    if (string.IsNullOrEmpty(strozzo)) {
+                    var codice = value.ToString();
+                    if (string.IsNullOrEmpty(codice)) {
                         this._primanota.Fornitore = null;
                         return this._primanota;
                     }
-                    if (strozzo.Length < 8)
-                        strozzo = strozzo.PadLeft(7, '0');
+                    if (codice.Length < 8)
+                        codice = codice.PadLeft(7, '0');
                     if (!this._primanota.IsCliente)
                     {
-                        var fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == strozzo);
-                        if (fi == null) fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && (o.CodiceCliente == strozzo || (o.Nome ?? "").ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
+                        var fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == codice);
+                        if (fi == null) fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && (o.CodiceCliente == codice || (o.Nome ?? "").ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
                         this._primanota.Fornitore = fi;
                     }
                     else
                     {                        
-                        var cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == strozzo);
+                        var cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && o.CodiceCliente == codice);
                         if (cli == null) cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && ((o.Nome ?? "").ToLower().Contains(value.ToString().ToLower()) || (!string.IsNullOrEmpty(o.Tag) && o.Tag.ToLower().Contains(value.ToString().ToLower())) || (!string.IsNullOrEmpty(o.NomeReferente) && o.NomeReferente.ToLower().Contains(value.ToString().ToLower()))));
                         this._primanota.Fornitore = cli;
                     }
@@ -190,21 +190,21 @@ namespace MelleZo.Converters
                 if (this._pago == null) return null;
                 else
                 {
-                    var strozzo = value.ToString().ToLower();
-                    if (string.IsNullOrEmpty(strozzo)) {
+                    var codice = value.ToString().ToLower();
+                    if (string.IsNullOrEmpty(codice)) {
                         _pago.Fornitore = null;
                         return this._pago;
                     }
-                    if (strozzo.Length < 8)
-                        strozzo = strozzo.PadLeft(7, '0');
+                    if (codice.Length < 8)
+                        codice = codice.PadLeft(7, '0');
                     if (!this._pago.IsDocUscita)
                     {
-                        var fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && (o.CodiceCliente == strozzo || (o.Nome ?? "").ToLower().Contains(value.ToString().ToLower())));
+                        var fi = AppManager.Fornitori.Items.FirstOrDefault(o => o.Attivo && (o.CodiceCliente == codice || (o.Nome ?? "").ToLower().Contains(value.ToString().ToLower())));
                         _pago.Fornitore = fi;
                     }
                     else
                     {
-                        var cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && (o.CodiceCliente == strozzo || (o.Nome ?? "").ToLower().Contains(value.ToString().ToLower())));
+                        var cli = AppManager.Clienti.Items.FirstOrDefault(o => o.Attivo && (o.CodiceCliente == codice || (o.Nome ?? "").ToLower().Contains(value.ToString().ToLower())));
                         _pago.Fornitore = cli;
                     }
                     return this._pago;                    

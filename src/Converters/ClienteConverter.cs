@@ -23,8 +23,8 @@ namespace MelleZo.Converters
             }
             else
             {
-                var chino = AppManager.Clienti.Items.FirstOrDefault(o => o.Id == value.ToString());
-                return chino?.Text ?? "";
+                var cliente = AppManager.Clienti.Items.FirstOrDefault(o => o.Id == value.ToString());
+                return cliente?.Text ?? "";
             }            
         }
 

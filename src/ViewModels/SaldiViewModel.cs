@@ -45,8 +45,8 @@ namespace MelleZo.ViewModels
 
             var altro = new string[] { $"Causale <> '{CausaleDocumentoIngresso.FatturaDifferitaAcquisto}'" };
             DateTime dataini = new DateTime(2015, 01, 01);
-            List<DocumentoIngresso> zz = await AppManager.DDTIngresso.GetDirectList(dataini, DateTime.Now, id, altro);
-            foreach (DocumentoIngresso ddt in zz)
+            List<DocumentoIngresso> ingressi = await AppManager.DDTIngresso.GetDirectList(dataini, DateTime.Now, id, altro);
+            foreach (DocumentoIngresso ddt in ingressi)
             {
                 foreach (var imb in ddt.Imballi.Where(o => !o.IsReso && (o.Causale == CausaleImballaggio.ResoConCauzione || o.Causale == CausaleImballaggio.ResoSenzaCauzione)))
                 {
@@ -67,8 +67,8 @@ namespace MelleZo.ViewModels
                     }
                 }
             }
-            List<DocumentoUscita> yy = await AppManager.DDTUscita.GetDirectList(dataini, DateTime.Now, id, null);
-            foreach (DocumentoUscita ddt in yy)
+            List<DocumentoUscita> uscite = await AppManager.DDTUscita.GetDirectList(dataini, DateTime.Now, id, null);
+            foreach (DocumentoUscita ddt in uscite)
             {
                 if (ddt.Causale != CausaleDocumentoUscita.FatturaDifferita)
                 {
@@ -137,10 +137,10 @@ namespace MelleZo.ViewModels
             }
             var altro = new string[] { $"Causale <> '{CausaleDocumentoIngresso.FatturaDifferitaAcquisto}'" };
             DateTime dataini = new DateTime(2015, 01, 01);
-            List<DocumentoIngresso> zz = null;
-            Task dio = Task.Run(async () => zz = await AppManager.DDTIngresso.GetDirectList(dataini, fin, id, altro));
-            Task.WaitAll(new Task[] { dio });
-            foreach (DocumentoIngresso ddt in zz)
+            List<DocumentoIngresso> ingressi = null;
+            Task letturaIngressi = Task.Run(async () => ingressi = await AppManager.DDTIngresso.GetDirectList(dataini, fin, id, altro));
+            Task.WaitAll(new Task[] { letturaIngressi });
+            foreach (DocumentoIngresso ddt in ingressi)
             {
                 var imbs = ddt.Imballi.Where(o => o.CodiceImballo == codeimb && (o.Causale == CausaleImballaggio.ResoConCauzione || o.Causale == CausaleImballaggio.ResoSenzaCauzione));
                 foreach (var imb in imbs)
@@ -165,10 +165,10 @@ namespace MelleZo.ViewModels
                 }
             }
             var altro2 = new string[] { $"Causale <> '{CausaleDocumentoUscita.FatturaDifferita}'" };
-            List<DocumentoUscita> yy = null;
-            Task dio2 = Task.Run(async () => yy = await AppManager.DDTUscita.GetDirectList(dataini, fin, id, altro2));
-            Task.WaitAll(new Task[] { dio2 });
-            foreach (DocumentoUscita ddt in yy)
+            List<DocumentoUscita> uscite = null;
+            Task letturaUscite = Task.Run(async () => uscite = await AppManager.DDTUscita.GetDirectList(dataini, fin, id, altro2));
+            Task.WaitAll(new Task[] { letturaUscite });
+            foreach (DocumentoUscita ddt in uscite)
             {
                 var imbs = ddt.Imballi.Where(o => o.CodiceImballo == codeimb && (o.Causale == CausaleImballaggio.ResoConCauzione || o.Causale == CausaleImballaggio.ResoSenzaCauzione));
                 foreach (var imb in imbs)
@@ -219,7 +219,7 @@ namespace MelleZo.ViewModels
             return items;
         }
 
-        internal List<SaldoImballoItem> GetSaldoDettaglioImballi(string id, string codeimb, DateTime datafin, List<DocumentoIngresso> zz, List<DocumentoUscita> yy)
+        internal List<SaldoImballoItem> GetSaldoDettaglioImballi(string id, string codeimb, DateTime datafin, List<DocumentoIngresso> ingressi, List<DocumentoUscita> uscite)
         {
             DateTime fin = datafin.Date.AddDays(1);
 
@@ -236,7 +236,7 @@ namespace MelleZo.ViewModels
                     Data = saldo.Data
                 });
             }
-            foreach (DocumentoIngresso ddt in zz)
+            foreach (DocumentoIngresso ddt in ingressi)
             {
                 var imbs = ddt.Imballi.Where(o => o.CodiceImballo == codeimb && (o.Causale == CausaleImballaggio.ResoConCauzione || o.Causale == CausaleImballaggio.ResoSenzaCauzione));
                 foreach (var imb in imbs)
@@ -260,7 +260,7 @@ namespace MelleZo.ViewModels
                     items.Add(riga);
                 }
             }
-            foreach (DocumentoUscita ddt in yy)
+            foreach (DocumentoUscita ddt in uscite)
             {
                 var imbs = ddt.Imballi.Where(o => o.CodiceImballo == codeimb && (o.Causale == CausaleImballaggio.ResoConCauzione || o.Causale == CausaleImballaggio.ResoSenzaCauzione));
                 foreach (var imb in imbs)

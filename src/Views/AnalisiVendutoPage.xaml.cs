@@ -209,10 +209,10 @@ namespace MelleZo.Views
 		{
 			if (privato_entry.Text.Length > 0)
 			{
-				var strozzo = privato_entry.Text;
-				if (strozzo.Length < 8)
-					strozzo = strozzo.PadLeft(7, '0');
-				_cliente = AppManager.Clienti.Items.FirstOrDefault(o => o.CodiceCliente == strozzo || o.Nome.ToLower().Contains(privato_entry.Text.ToLower()));
+				var codice = privato_entry.Text;
+				if (codice.Length < 8)
+					codice = codice.PadLeft(7, '0');
+				_cliente = AppManager.Clienti.Items.FirstOrDefault(o => o.CodiceCliente == codice || o.Nome.ToLower().Contains(privato_entry.Text.ToLower()));
 			}
 			else
 				_cliente = null;

@@ -205,26 +205,26 @@ namespace MelleZo.Views
                 condizioni.Add($"Causale = '{CausaleDocumentoIngresso.DDTAcquisto}'");
             }
 
-            List<DocumentoIngresso> leMie = null;
+            List<DocumentoIngresso> documenti = null;
             if (creazione.IsToggled)
             {
-                leMie = await AppManager.DDTIngresso.GetDirectList(datadal.Date.AddMonths(-1), datala.Date.AddMonths(1), condizioni.ToArray());
+                documenti = await AppManager.DDTIngresso.GetDirectList(datadal.Date.AddMonths(-1), datala.Date.AddMonths(1), condizioni.ToArray());
                 if (versione != _reloadVersion) return;
-                leMie.RemoveAll(o=> o.DataCreazione < datadal.Date || o.DataCreazione >= datala.Date.AddDays(1));
+                documenti.RemoveAll(o=> o.DataCreazione < datadal.Date || o.DataCreazione >= datala.Date.AddDays(1));
             }
             else
             {
-                leMie = await AppManager.DDTIngresso.GetDirectList(datadal.Date, datala.Date, condizioni.ToArray());
+                documenti = await AppManager.DDTIngresso.GetDirectList(datadal.Date, datala.Date, condizioni.ToArray());
                 if (versione != _reloadVersion) return;
             }
 
             if (ddt_solo.IsToggled)
             {
-                var pino = AppManager.DDTIngresso.ItemsFiltered[3];
-                leMie.RemoveAll(o => pino.FirstOrDefault(a => a.Riferiti.Contains(o.Id))!=null );
+                var fattureDifferite = AppManager.DDTIngresso.ItemsFiltered[3];
+                documenti.RemoveAll(o => fattureDifferite.FirstOrDefault(a => a.Riferiti.Contains(o.Id))!=null );
             }
 
-            leMie = leMie.OrderByDescending(o => o.Data).ToList();
+            documenti = documenti.OrderByDescending(o => o.Data).ToList();
             
             
             Imponibile = 0;
@@ -232,7 +232,7 @@ namespace MelleZo.Views
             IVA = 0;
             Totale = 0;
 
-            foreach (DocumentoIngresso doc in leMie)
+            foreach (DocumentoIngresso doc in documenti)
             {
                 Imponibile += doc.ImponibileContabile;
                 Cauzione += doc.CauzioneContabile;

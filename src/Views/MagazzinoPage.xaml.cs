@@ -191,11 +191,11 @@ namespace MelleZo.Views
                 var value = cliente_entry.Text;
                 if (value.Length > 0)
                 {
-                    string strozzo = cliente_entry.Text;
+                    string codice = cliente_entry.Text;
                     string cerca = cliente_entry.Text.ToLower();
-                    if (strozzo.Length < 8)
-                        strozzo = strozzo.PadLeft(7, '0');
-                    _cliente = AppManager.Clienti.Items.FirstOrDefault(o => o.CodiceCliente == strozzo || o.Nome.ToLower().Contains(cerca));
+                    if (codice.Length < 8)
+                        codice = codice.PadLeft(7, '0');
+                    _cliente = AppManager.Clienti.Items.FirstOrDefault(o => o.CodiceCliente == codice || o.Nome.ToLower().Contains(cerca));
                 }
                 else
                 {
@@ -211,11 +211,11 @@ namespace MelleZo.Views
                 var value = privato_entry.Text;
                 if (value.Length > 0)
                 {
-                    string strozzo = privato_entry.Text;
+                    string codice = privato_entry.Text;
                     string cerca = privato_entry.Text.ToLower();
-                    if (strozzo.Length < 8)
-                        strozzo = strozzo.PadLeft(7, '0');
-                    _fornitore = AppManager.Fornitori.Items.FirstOrDefault(o => o.CodiceCliente == strozzo || o.Nome.ToLower().Contains(cerca));
+                    if (codice.Length < 8)
+                        codice = codice.PadLeft(7, '0');
+                    _fornitore = AppManager.Fornitori.Items.FirstOrDefault(o => o.CodiceCliente == codice || o.Nome.ToLower().Contains(cerca));
                 }
                 else
                 {

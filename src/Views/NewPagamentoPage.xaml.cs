@@ -271,12 +271,12 @@ namespace MelleZo.Views
         private async void Button_Clicked_1(object sender, EventArgs e)
         {
             Button? b = sender as Button;
-            DocumentoBase? xx = b?.BindingContext as DocumentoBase;
-            if (xx == null) return;
+            DocumentoBase? documento = b?.BindingContext as DocumentoBase;
+            if (documento == null) return;
             Boolean determinazione = await DisplayAlert("Rimozione", "Rimuovere il documento selezionato?", "Rimuovi", "Annulla");
             if (determinazione)
             {
-                Item.Documenti.RemoveAll(o => o.IdDocumento == xx.Id);
+                Item.Documenti.RemoveAll(o => o.IdDocumento == documento.Id);
                 ReloadDocumenti();
             }
         }

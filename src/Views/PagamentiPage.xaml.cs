@@ -158,12 +158,12 @@ namespace MelleZo.Views
 			indicatore.IsRunning = true;
 			indicatore.IsVisible = indicatore.IsRunning;
 			Items.Clear();
-			var vetton = await viewModel.GetContoEconomico(dadata, adata, _isincasso, _causale, _conto);
+			var movimenti = await viewModel.GetContoEconomico(dadata, adata, _isincasso, _causale, _conto);
 			if (versione != _reloadVersion) return;
-			foreach (var item in vetton.OrderBy(o => o.Data))
+			foreach (var item in movimenti.OrderBy(o => o.Data))
 				Items.Add(item);
 
-			Totale = vetton.Sum(o => o.Importo);
+			Totale = movimenti.Sum(o => o.Importo);
 			OnPropertyChanged(nameof(Items));
 			OnPropertyChanged(nameof(Totale));
 			SearchBar_TextChanged(null, null);

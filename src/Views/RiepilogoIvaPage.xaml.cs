@@ -132,14 +132,14 @@ namespace MelleZo.Views
 
             var l = await AppManager.DDTUscita.GetDirectList(DataIni, DataFin, list.ToArray());
             if (versione != _reloadVersion) return;
-            var juch = l.OrderByDescending(o => o.Data).ToList();
+            var documenti = l.OrderByDescending(o => o.Data).ToList();
             Imponibile = decimal.Zero;
             Cauzione = decimal.Zero;
             IVA = decimal.Zero;
             Totale = decimal.Zero;
             if (_dettaglio)
             {
-                foreach (var o in juch)
+                foreach (var o in documenti)
                 {
                     Imponibile += o.ImponibileContabile;
                     Cauzione += o.CauzioneContabile;
@@ -152,7 +152,7 @@ namespace MelleZo.Views
             }
             else
             {
-                var raggr = juch.GroupBy(o => o.Data.Date).ToList();
+                var raggr = documenti.GroupBy(o => o.Data.Date).ToList();
                 foreach (var gruppo in raggr)
                 {
                     Imponibile += gruppo.Sum(o => o.ImponibileContabile);

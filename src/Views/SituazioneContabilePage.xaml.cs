@@ -195,7 +195,7 @@ namespace MelleZo.Views
             DateTime dataFin = DataFin.Date.AddDays(1), dataIni = DataIni.Date;
             if (tog_saldare.IsToggled)
             {
-                var olas = await AppManager.Pagamenti.GetDirectList(dataIni, dataFin, Fornitore.Id);
+                var pagamenti = await AppManager.Pagamenti.GetDirectList(dataIni, dataFin, Fornitore.Id);
                 if (versione != _reloadVersion) return;
 
                 if (Fornitore.GetType() == typeof(Cliente))
@@ -205,7 +205,7 @@ namespace MelleZo.Views
 
                     ddtcl.RemoveAll(o => o.Causale == CausaleDocumentoUscita.DDT);
                     if (!AppManager.InCLoud) ddtcl.RemoveAll(o => o.Causale == CausaleDocumentoUscita.CLD);
-                    ddtcl.RemoveAll(o => o.ASaldare(olas) < (decimal)0.01);
+                    ddtcl.RemoveAll(o => o.ASaldare(pagamenti) < (decimal)0.01);
                     if (!AppManager.InCLoud) ddtcl = ddtcl.Where(o => o.Causale != CausaleDocumentoUscita.CLD).ToList();
                     var ddtcllist = ddtcl.OrderBy(o => o.Data).ToList();
 
@@ -223,13 +223,13 @@ namespace MelleZo.Views
                         };
                         if (ddt.Causale == CausaleDocumentoUscita.NotaCredito)
                         {
-                            item.Avere = ddt.ASaldare(olas);
+                            item.Avere = ddt.ASaldare(pagamenti);
                             item.Dare = 0;
                         }
                         else
                         {
                             item.Avere = 0;
-                            item.Dare = ddt.ASaldare(olas);
+                            item.Dare = ddt.ASaldare(pagamenti);
                         }
                         Items.Add(item);
                     }
@@ -240,7 +240,7 @@ namespace MelleZo.Views
                     if (versione != _reloadVersion) return;
                     ddt.RemoveAll(o => o.Causale == CausaleDocumentoIngresso.DDTAcquisto);
                     if (!AppManager.InCLoud) ddt.RemoveAll(o => o.Causale == CausaleDocumentoIngresso.CLDAcquisto);
-                    ddt.RemoveAll(o => o.ASaldare(olas) < (decimal)0.01);
+                    ddt.RemoveAll(o => o.ASaldare(pagamenti) < (decimal)0.01);
                     var ddtlist = ddt.OrderBy(o => o.Data).ToList();
 
                     foreach (var doc in ddtlist)
@@ -257,13 +257,13 @@ namespace MelleZo.Views
                         };
                         if (doc.Causale == CausaleDocumentoIngresso.NotaCreditoAcquisto)
                         {
-                            item.Dare = doc.ASaldare(olas);
+                            item.Dare = doc.ASaldare(pagamenti);
                             item.Avere = 0;
                         }
                         else
                         {
                             item.Dare = 0;
-                            item.Avere = doc.ASaldare(olas);
+                            item.Avere = doc.ASaldare(pagamenti);
                         }
                         Items.Add(item);
                     }

@@ -110,18 +110,18 @@ namespace MelleZo.Views
             var entrate = documenti_ingresso.OrderBy(o => o.Data).GroupBy(o => o.Fornitore.Codice);
             foreach (var cliente in entrate)
             {
-                decimal xx = 0;
+                decimal totale = 0;
                 foreach (var doc in cliente)
                 {
                     if (doc.Causale == CausaleDocumentoIngresso.NotaCreditoAcquisto)
-                        xx -= doc.ASaldare();
+                        totale -= doc.ASaldare();
                     else
-                        xx += doc.ASaldare();
+                        totale += doc.ASaldare();
                 }
                 Items.Add(new Pagamento
                 {
                     Fornitore = cliente.First().Fornitore,
-                    Importo = xx
+                    Importo = totale
                 });
             }
 
@@ -133,15 +133,15 @@ namespace MelleZo.Views
             var uscite = documenti.OrderBy(o => o.Data).GroupBy(o => o.Cliente.Codice);
             foreach (var cliente in uscite)
             {
-                decimal xx = 0;
+                decimal totale = 0;
                 foreach (var doc in cliente)
                 {
-                    xx += doc.ASaldare();
+                    totale += doc.ASaldare();
                 }
                 Items.Add(new Pagamento
                 {
                     Fornitore = cliente.First().Cliente,
-                    Importo = xx                    
+                    Importo = totale                    
                 });
             }
 

@@ -27,13 +27,13 @@ namespace MelleZo.Views
             this.AddCommonToolbar();
         }
         public PrimaNotaItem Item { get; set; }
-        bool gino = true;
+        bool primaVolta = true;
         protected async override void OnAppearing()
         {
             base.OnAppearing();
-            if (gino && _nuova)
+            if (primaVolta && _nuova)
             {
-                gino = false;
+                primaVolta = false;
                 if (ContiId.Count > 0)
                 {
                     Item.IdConto = ContiId[0].Id;

@@ -23,8 +23,8 @@ namespace MelleZo.UWP.Print
                 var pp = new Paragraph();
                 var rr = new Run { FontSize = 8, Text = $"Corrispettivo pagato:\r", FontWeight = FontWeights.Normal };
                 pp.Inlines.Add(rr);
-                var zz = new Run { FontSize = 12, Text = $"{doc.Totale:c}", FontWeight = FontWeights.Bold };
-                pp.Inlines.Add(zz);
+                var run = new Run { FontSize = 12, Text = $"{doc.Totale:c}", FontWeight = FontWeights.Bold };
+                pp.Inlines.Add(run);
                 var richTextBlock = new RichTextBlock { HorizontalTextAlignment = TextAlignment.Right };
                 richTextBlock.Blocks.Add(pp);
                 border.Child = richTextBlock;
@@ -36,8 +36,8 @@ namespace MelleZo.UWP.Print
                 pp = new Paragraph();
                 rr = new Run { FontSize = 8, Text = $"Corrispettivo non pagato:\r", FontWeight = FontWeights.Normal };
                 pp.Inlines.Add(rr);
-                zz = new Run { FontSize = 12, Text = $"{0:c}", FontWeight = FontWeights.Bold };
-                pp.Inlines.Add(zz);
+                run = new Run { FontSize = 12, Text = $"{0:c}", FontWeight = FontWeights.Bold };
+                pp.Inlines.Add(run);
                 richTextBlock = new RichTextBlock { HorizontalTextAlignment = TextAlignment.Right };
                 richTextBlock.Blocks.Add(pp);
                 border.Child = richTextBlock;
@@ -49,8 +49,8 @@ namespace MelleZo.UWP.Print
                 pp = new Paragraph();
                 rr = new Run { FontSize = 8, Text = $"Totale corrispettivo:\r", FontWeight = FontWeights.Normal };
                 pp.Inlines.Add(rr);
-                zz = new Run { FontSize = 12, Text = $"{doc.Totale:c}", FontWeight = FontWeights.Bold };
-                pp.Inlines.Add(zz);
+                run = new Run { FontSize = 12, Text = $"{doc.Totale:c}", FontWeight = FontWeights.Bold };
+                pp.Inlines.Add(run);
                 richTextBlock = new RichTextBlock { HorizontalTextAlignment = TextAlignment.Right };
                 richTextBlock.Blocks.Add(pp);
                 border.Child = richTextBlock;
@@ -65,8 +65,8 @@ namespace MelleZo.UWP.Print
                 var pp = new Paragraph();
                 var rr = new Run { FontSize = 8, Text = $"imponibile:\r", FontWeight = FontWeights.Normal };
                 pp.Inlines.Add(rr);
-                var zz = new Run { FontSize = 12, Text = $"{doc.Imponibile:c}", FontWeight = FontWeights.Bold };
-                pp.Inlines.Add(zz);
+                var run = new Run { FontSize = 12, Text = $"{doc.Imponibile:c}", FontWeight = FontWeights.Bold };
+                pp.Inlines.Add(run);
                 var richTextBlock = new RichTextBlock { HorizontalTextAlignment = TextAlignment.Right };
                 richTextBlock.Blocks.Add(pp);
                 border.Child = richTextBlock;
@@ -80,8 +80,8 @@ namespace MelleZo.UWP.Print
                     pp = new Paragraph();
                     rr = new Run { FontSize = 8, Text = $"totale IVA:\r", FontWeight = FontWeights.Normal };
                     pp.Inlines.Add(rr);
-                    zz = new Run { FontSize = 12, Text = $"{doc.IVA:c}", FontWeight = FontWeights.Bold };
-                    pp.Inlines.Add(zz);
+                    run = new Run { FontSize = 12, Text = $"{doc.IVA:c}", FontWeight = FontWeights.Bold };
+                    pp.Inlines.Add(run);
                     richTextBlock = new RichTextBlock { HorizontalTextAlignment = TextAlignment.Right };
                     richTextBlock.Blocks.Add(pp);
                     border.Child = richTextBlock;
@@ -96,8 +96,8 @@ namespace MelleZo.UWP.Print
                     pp = new Paragraph();
                     rr = new Run { FontSize = 8, Text = $"cauzioni:\r", FontWeight = FontWeights.Normal };
                     pp.Inlines.Add(rr);
-                    zz = new Run { FontSize = 12, Text = $"{doc.Cauzione:c}", FontWeight = FontWeights.Bold };
-                    pp.Inlines.Add(zz);
+                    run = new Run { FontSize = 12, Text = $"{doc.Cauzione:c}", FontWeight = FontWeights.Bold };
+                    pp.Inlines.Add(run);
                     richTextBlock = new RichTextBlock { HorizontalTextAlignment = TextAlignment.Right };
                     richTextBlock.Blocks.Add(pp);
                     border.Child = richTextBlock;
@@ -110,8 +110,8 @@ namespace MelleZo.UWP.Print
                 pp = new Paragraph();
                 rr = new Run { FontSize = 8, Text = $"totale documento:\r", FontWeight = FontWeights.Normal };
                 pp.Inlines.Add(rr);
-                zz = new Run { FontSize = 12, Text = $"{doc.Totale:c}", FontWeight = FontWeights.Bold };
-                pp.Inlines.Add(zz);
+                run = new Run { FontSize = 12, Text = $"{doc.Totale:c}", FontWeight = FontWeights.Bold };
+                pp.Inlines.Add(run);
                 richTextBlock = new RichTextBlock { HorizontalTextAlignment = TextAlignment.Right };
                 richTextBlock.Blocks.Add(pp);
                 border.Child = richTextBlock;

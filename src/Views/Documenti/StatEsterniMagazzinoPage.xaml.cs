@@ -115,9 +115,9 @@ namespace MelleZo.Views.Documenti
             }
         }
 
-        private List<Stock> GetStocks(AuxClass pippo)
+        private List<Stock> GetStocks(AuxClass riga)
         {
-            var scarichi = _lotti.Where(o => o.Lotto.DescArticolo == pippo.Lotto.DescArticolo);
+            var scarichi = _lotti.Where(o => o.Lotto.DescArticolo == riga.Lotto.DescArticolo);
             var stockList = new List<Stock>();
             foreach (var lotto in scarichi)
             {
