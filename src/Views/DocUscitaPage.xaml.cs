@@ -73,7 +73,7 @@ namespace MelleZo.Views
 			}
 			else if (item.Causale == CausaleDocumentoUscita.DDT)
 			{
-				var fatturato = AppManager.DDTUscita.ItemsFiltered[3].FirstOrDefault(o => o.Riferiti.Contains(item.Id));
+				var fatturato = AppManager.DDTUscita.ItemsFiltered[(int)CausaleDocumentoUscita.FatturaDifferita].FirstOrDefault(o => o.Riferiti.Contains(item.Id));
 
 				if (fatturato != null && AppManager.Postazione != TipoPostazione.Amministrativa)
 				{

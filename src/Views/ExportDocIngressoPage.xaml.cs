@@ -220,7 +220,7 @@ namespace MelleZo.Views
 
             if (ddt_solo.IsToggled)
             {
-                var fattureDifferite = AppManager.DDTIngresso.ItemsFiltered[3];
+                var fattureDifferite = AppManager.DDTIngresso.ItemsFiltered[(int)CausaleDocumentoIngresso.FatturaDifferitaAcquisto];
                 documenti.RemoveAll(o => fattureDifferite.FirstOrDefault(a => a.Riferiti.Contains(o.Id))!=null );
             }
 

@@ -127,7 +127,7 @@ namespace MelleZo.Views
 			}
 			else if (item.Causale == CausaleDocumentoUscita.DDT)
 			{
-				DocumentoUscita fattura = AppManager.DDTUscita.ItemsFiltered[3].FirstOrDefault(o => o.Riferiti.Contains(item.Id));
+				DocumentoUscita fattura = AppManager.DDTUscita.ItemsFiltered[(int)CausaleDocumentoUscita.FatturaDifferita].FirstOrDefault(o => o.Riferiti.Contains(item.Id));
 				if (fattura != null && AppManager.Postazione != TipoPostazione.Amministrativa)
 				{
 					ItemListView.SelectedItem = null;

@@ -31,7 +31,7 @@ namespace MelleZo.Models.Documenti
             {
                 if (Causale == CausaleDocumentoIngresso.DDTAcquisto)
                 {
-                    var ddt = AppManager.DDTIngresso.ItemsFiltered[3].FirstOrDefault(o => o.Riferiti.Contains(Id));
+                    var ddt = AppManager.DDTIngresso.ItemsFiltered[(int)CausaleDocumentoIngresso.FatturaDifferitaAcquisto].FirstOrDefault(o => o.Riferiti.Contains(Id));
                     if (ddt == null)
                         return null;
                 }
