@@ -35,8 +35,7 @@ namespace MelleZo.Services
             unit.Status = PersistUnitStatus.New;
 
             var fromSecondary = await AppManager.PrimaryAdapter.SaveAsync(unit);
-            var unitFromSecondary = fromSecondary;
-            item.NumCode = unitFromSecondary.Id;
+            item.NumCode = fromSecondary.Id;
             unit.Blob = data = Serializzatore<T>.Serializza(item, true);
             await AppManager.SecondaryAdapter.SaveAsync(unit);
             return true;
@@ -53,8 +52,7 @@ namespace MelleZo.Services
             unit.LastMod = item.LastSaved;
             unit.Version = "1";
             unit.Status = PersistUnitStatus.Updated;
-            var fromSecondary = await AppManager.PrimaryAdapter.SaveAsync(unit);
-            var unitFromSecondary = fromSecondary;
+            await AppManager.PrimaryAdapter.SaveAsync(unit);
             await AppManager.SecondaryAdapter.SaveAsync(unit);
             return true;
         }

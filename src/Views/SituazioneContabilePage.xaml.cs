@@ -205,7 +205,7 @@ namespace MelleZo.Views
 
                     ddtcl.RemoveAll(o => o.Causale == CausaleDocumentoUscita.DDT);
                     if (!AppManager.InCLoud) ddtcl.RemoveAll(o => o.Causale == CausaleDocumentoUscita.CLD);
-                    ddtcl.RemoveAll(o => o.ASaldare(pagamenti) < (decimal)0.01);
+                    ddtcl.RemoveAll(o => o.ASaldare(pagamenti) < 0.01m);
                     if (!AppManager.InCLoud) ddtcl = ddtcl.Where(o => o.Causale != CausaleDocumentoUscita.CLD).ToList();
                     var ddtcllist = ddtcl.OrderBy(o => o.Data).ToList();
 
@@ -240,7 +240,7 @@ namespace MelleZo.Views
                     if (versione != _reloadVersion) return;
                     ddt.RemoveAll(o => o.Causale == CausaleDocumentoIngresso.DDTAcquisto);
                     if (!AppManager.InCLoud) ddt.RemoveAll(o => o.Causale == CausaleDocumentoIngresso.CLDAcquisto);
-                    ddt.RemoveAll(o => o.ASaldare(pagamenti) < (decimal)0.01);
+                    ddt.RemoveAll(o => o.ASaldare(pagamenti) < 0.01m);
                     var ddtlist = ddt.OrderBy(o => o.Data).ToList();
 
                     foreach (var doc in ddtlist)

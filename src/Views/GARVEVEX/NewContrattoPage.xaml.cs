@@ -171,7 +171,7 @@ namespace MelleZo.Views.GARVEVEX
             if (obj == null)
                 return;
 
-            obj.Prezzo += e.NewValue < e.OldValue ? -(decimal)0.01 : (decimal)0.01;
+            obj.Prezzo += e.NewValue < e.OldValue ? -0.01m : 0.01m;
             OnPropertyChanged("Item");
         }
         private void Nosede_Clicked(object sender, EventArgs e)

@@ -169,7 +169,7 @@ namespace MelleZo.Views.GARVEVEX
             Servizio prod = product.BindingContext as Servizio;
             if (prod == null) return;
 
-            prod.Prezzo += e.NewValue >= e.OldValue ? (decimal)0.01 : -(decimal)0.01;
+            prod.Prezzo += e.NewValue >= e.OldValue ? 0.01m : -0.01m;
             OnPropertyChanged(nameof(Item));
         }
 

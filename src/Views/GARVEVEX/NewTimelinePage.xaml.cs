@@ -254,8 +254,7 @@ namespace MelleZo.Views.GARVEVEX {
                 }
             }
             catch (Exception exc) {
-                Exception exc2 = exc;
-                MessagingCenter.Send(exc2, "Error");
+                MessagingCenter.Send(exc, "Error");
             }
         }
         
