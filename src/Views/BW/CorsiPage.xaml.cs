@@ -5,7 +5,6 @@ using System.Linq;
 using MelleZo.Models;
 using MelleZo.Views.BW;
 using MelleZo.ViewModels;
-using MelleZo.Views.BW;
 using MelleZo.Views.GARVEVEX;
 using Xamarin.Essentials;
 using Xamarin.Forms;
