@@ -61,6 +61,8 @@ namespace MelleZo.Views
                 {
                     if (doc.Causale == CausaleDocumentoIngresso.NotaCreditoAcquisto)
                         sb.Append("Nota credito;");
+                    else if (doc.Causale == CausaleDocumentoIngresso.DDTAcquisto || doc.Causale == CausaleDocumentoIngresso.CLDAcquisto)
+                        sb.Append(doc.Causale.ToString().SplitCamelCase() + ";");
                     else
                         sb.Append("Fattura;");
                     sb.Append(doc.Fornitore.Nome + ";");

@@ -64,6 +64,10 @@ namespace MelleZo.Views
                     {
 						csv.Append("Nota credito;");
                     }
+					else if (doc.Causale == CausaleDocumentoUscita.Ricevuta || doc.Causale == CausaleDocumentoUscita.CLD)
+                    {
+						csv.Append($"{doc.Causale};");
+                    }
 					else
                     {
 						csv.Append("Fattura;");

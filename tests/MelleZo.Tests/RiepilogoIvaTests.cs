@@ -97,14 +97,16 @@ namespace MelleZo.Tests
             Ui.Until(() => !riepilogo.FindByName<ActivityIndicator>("indicatore").IsRunning);
             Assert.DoesNotContain(riepilogo.Items, g => g.Data.Year == 2015);
 
-            // riepilogo delle vendite: le due fatture, in CSV con l'incasso della prima
+            // riepilogo delle vendite: le due fatture e una ricevuta, in CSV con l'incasso della prima
+            Aggiungi(AppManager.DDTUscita, new DocumentoUscita { Causale = CausaleDocumentoUscita.Ricevuta, Numero = 4, Data = new DateTime(2015, 3, 12), Cliente = cliente });
             var vendite = Scheda<ExportDocPage>(hub, 1, dal, al);
-            Assert.Equal(2, vendite.Items.Count);
+            Assert.Equal(3, vendite.Items.Count);
             vendite.ToolbarItems.First(t => t.Text == "Esporta CSV").Activate();
             Ui.Until(() => File_.UltimoFile?.EndsWith(".csv") == true);
-            Assert.Equal(3, File.ReadAllLines(File_.UltimoFile).Length);
+            Assert.Equal(4, File.ReadAllLines(File_.UltimoFile).Length);
             var riga = RigaCsv("1/2015");
             Assert.Equal(("Fattura", "Bar Centrale", "'01234567890'", "Contanti"), (riga[0], riga[1], riga[3], riga[9]));
+            Assert.Equal("Ricevuta", RigaCsv("4/2015")[0]);
             Assert.Equal(new[] { 100m, 22m, 122m, 122m }, new[] { riga[6], riga[7], riga[8], riga[12] }.Select(decimal.Parse));
 
             // riepilogo degli acquisti, in CSV
@@ -119,6 +121,14 @@ namespace MelleZo.Tests
             riga = RigaCsv("40/2015");
             Assert.Equal(("Fattura", "Imballaggi Srl"), (riga[0], riga[1]));
             Assert.Equal(new[] { 30m, 6.6m, 36.6m }, new[] { riga[6], riga[7], riga[8] }.Select(decimal.Parse));
+            // un DDT di acquisto si esporta come tale
+            Aggiungi(AppManager.DDTIngresso, new DocumentoIngresso { Causale = CausaleDocumentoIngresso.DDTAcquisto, Numero = 41, Data = new DateTime(2015, 3, 21), Fornitore = acquisto.Fornitore });
+            acquisti.ToolbarItems.First(t => t.Text == "Aggiorna").Activate();
+            Ui.Until(() => acquisti.Items.Count == 2);
+            prima = File_.UltimoFile;
+            acquisti.ToolbarItems.First(t => t.Text == "Esporta").Activate();
+            Ui.Until(() => File_.UltimoFile != prima);
+            Assert.Equal("DDT Acquisto", RigaCsv("41/2015")[0]);
         }
 
         static T Riga<T>(ListView lista, Func<T, bool> quale) where T : class
