@@ -135,7 +135,7 @@ namespace MelleZo.Persist
             return o;
         }
 
-        async public void
+        async public Task
             ExecuteAsync(string command_string)
         {
             try
