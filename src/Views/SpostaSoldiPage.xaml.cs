@@ -68,6 +68,7 @@ namespace MelleZo.Views
                     return;
                 }
 
+                PrimaNotaItem vecchia = AppManager.PrimaNota.GetItem(Item.Id);
                 if (_nuova)
                     MessagingCenter.Send(this.Item, "AddPrimaNota");
                 else
@@ -77,7 +78,7 @@ namespace MelleZo.Views
                 nota.IdConto = Item.IdContoDest;
                 nota.Avere = Item.Dare;
                 nota.Dare = 0.0M;
-                nota.Id = Guid.NewGuid().ToString();
+                nota.Id = AppManager.PrimaNota.Items.FirstOrDefault(o => vecchia != null && o.IdConto == vecchia.IdContoDest && o.IdContoDest == vecchia.IdContoDest && o.Data == vecchia.Data && o.Causale == vecchia.Causale && o.Avere == vecchia.Dare)?.Id ?? Guid.NewGuid().ToString();
                 if (_nuova)
                     MessagingCenter.Send(nota, "AddPrimaNota");
                 else
