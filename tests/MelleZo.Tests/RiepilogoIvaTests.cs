@@ -106,8 +106,8 @@ namespace MelleZo.Tests
             Assert.Equal(4, File.ReadAllLines(File_.UltimoFile).Length);
             var riga = RigaCsv("1/2015");
             Assert.Equal(("Fattura", "Bar Centrale", "'01234567890'", "Contanti"), (riga[0], riga[1], riga[3], riga[9]));
-            Assert.Equal("Ricevuta", RigaCsv("4/2015")[0]);
             Assert.Equal(new[] { 100m, 22m, 122m, 122m }, new[] { riga[6], riga[7], riga[8], riga[12] }.Select(decimal.Parse));
+            Assert.Equal("Ricevuta", RigaCsv("4/2015")[0]);
 
             // riepilogo degli acquisti, in CSV
             var acquisto = new DocumentoIngresso { Causale = CausaleDocumentoIngresso.FatturaAcquisto, Numero = 40, Data = new DateTime(2015, 3, 20), Fornitore = new Fornitore { Nome = "Imballaggi Srl" }, IsServizio = true };
